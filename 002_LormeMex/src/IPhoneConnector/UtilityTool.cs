@@ -1,0 +1,10 @@
+namespace IPhoneConnector
+{
+    public static class UtilityTool
+    {
+        public static byte[] GetXmlFileData(string path)
+        {
+            return AppleMobileDeviceAPI.GetXmlFileData(path);
+        }
+    }
+}

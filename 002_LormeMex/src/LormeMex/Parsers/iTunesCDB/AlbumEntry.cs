@@ -1,0 +1,10 @@
+namespace LormeMex.Parsers.iTunesCDB
+{
+    /// <summary>
+    /// Adds the owning artist's Id, which is 0 until assigned.
+    /// </summary>
+    internal class AlbumEntry : Entry
+    {
+        public long ArtistId { get; set; }
+    }
+}
