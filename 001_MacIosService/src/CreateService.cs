@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using LormeMex;
 using System.Threading;
-using LormeMex.Transfer.MediaTrans;
-using LormeMex.Transfer.MediaTrans.AbstractProgress;
-using LormeMex.Transfer.MediaTrans.Main;
 using IPhoneConnector;
 using System.Reflection;
 namespace MacIosService

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using BriviTec.Common;
-using VelraLixEncryptor;
 using BriviTec.SysLog;
 
 namespace MacIosService

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using Mono.Data.Sqlite;
 using System.Data;
-using Google.ProtocolBuffers;
 
 namespace GarbeVex
 {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using LormeMex.Parsers.DataModel;
 using BriviTec.SysLog;
 using Mono.Data.Sqlite;
 

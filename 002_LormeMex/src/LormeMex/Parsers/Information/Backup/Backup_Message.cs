@@ -1,5 +1,3 @@
-using BriviTec.Base;
-using LormeMex.Parsers.Information.Interface;
 using LormeMex.Parsers.Information.Model;
 
 namespace LormeMex.Parsers.Information.Backup

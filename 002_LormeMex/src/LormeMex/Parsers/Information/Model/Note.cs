@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using LormeMex.CommonEnum;
 using System.Security.Cryptography;
 
 namespace LormeMex.Parsers.Information.Model

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using log4net;
 using BriviTec.SysLog;
 
 namespace LormeMex.Transfer.Util.Photo
