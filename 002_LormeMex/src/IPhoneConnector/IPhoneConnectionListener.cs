@@ -6,7 +6,6 @@ using IPhoneConnector.Exceptions;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.Win32;
-using Plist;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,7 +15,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using VisioForge.Tools;
 
 #pragma warning disable 618
 
@@ -1181,8 +1179,8 @@ namespace IPhoneConnector
 					for (int i = 0; i <= num4; i++)
 					{
 						// Entries are read at a 4-byte stride.
-						nint num5 = Marshal.ReadIntPtr(num2, i * 4);
-						nint num6 = Marshal.ReadIntPtr(num3, i * 4);
+						nint num5 = Marshal.ReadIntPtr(num2, i * IntPtr.Size);
+						nint num6 = Marshal.ReadIntPtr(num3, i * IntPtr.Size);
 						// Keys and values are converted recursively. A duplicate managed key makes
 						// Add throw, which ends the loop and keeps the entries read so far.
 						object value = ManagedTypeFromCFType(ref num5);
@@ -1223,13 +1221,13 @@ namespace IPhoneConnector
 				}
 				// num - 1 + 1 is simply num elements.
 				array = new object[num - 1 + 1];
-				nint arrayBuffer = Marshal.AllocCoTaskMem(num * 4);
+				nint arrayBuffer = Marshal.AllocCoTaskMem(num * IntPtr.Size);
 				CFRange range = new CFRange(0L, num);
 				AppleMobileDeviceAPI.CFArrayGetValues(sourceRef, range, arrayBuffer);
 				int num2 = num - 1;
 				for (int i = 0; i <= num2; i++)
 				{
-					int num3 = i * 4;
+					int num3 = i * IntPtr.Size;
 					nint num4 = Marshal.ReadIntPtr(arrayBuffer, num3);
 					array[i] = ManagedTypeFromCFType(ref num4);
 				}

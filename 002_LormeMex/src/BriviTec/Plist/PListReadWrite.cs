@@ -142,7 +142,7 @@ namespace BriviTec.Plist
             {
                 return new NSNumber(Convert.ToDouble(value));
             }
-            if (value is Enum)
+            if (value is System.Enum)
             {
                 return new NSNumber(Convert.ToInt64(value));
             }

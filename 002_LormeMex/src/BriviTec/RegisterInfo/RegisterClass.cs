@@ -2,7 +2,6 @@ using BriviTec.Entity;
 using BriviTec.Enum;
 using BriviTec.KeygenKey;
 using BriviTec.Plist;
-using BriviTec.RegisterInfo.RegisterLicence;
 using BriviTec.SysLog;
 using BriviTec.Tool;
 using System;

@@ -12,7 +12,6 @@ using System.Diagnostics;
 using System.Xml.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Google.ProtocolBuffers.DescriptorProtos;
 using ICSharpCode.SharpZipLib.GZip;
 using System.Security.Principal;
 using BriviTec.SysLog;
@@ -22,9 +21,6 @@ using System.Runtime.CompilerServices;
 using System.Drawing.Imaging;
 using Microsoft.VisualBasic.Devices;
 using System.Xml.XPath;
-using Google.ProtocolBuffers;
-using VelraLix.Constant;
-using VisioForge.Tools;
 
 namespace BriviTec.Tool
 {

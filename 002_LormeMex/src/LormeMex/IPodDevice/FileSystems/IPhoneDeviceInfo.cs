@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LormeMex.Parsers.Artwork;
 using System.Drawing.Imaging;
 using BriviTec.SysLog;
-using LormeMex.IPodDevice.Metadata;
 
 namespace LormeMex.IPodDevice.FileSystems
 {

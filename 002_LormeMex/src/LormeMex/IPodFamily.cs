@@ -1,0 +1,58 @@
+namespace LormeMex
+{
+    /// <summary>
+    /// 设备型号系列
+    /// </summary>
+    public enum IPodFamily
+    {
+        Unknown,
+        iPod_Gen1_Gen2,
+        iPod_Gen3,
+        iPod_Gen4,
+        iPod_Gen4_2,
+        iPod_Gen5,
+        iPod_Mini,
+        iPod_Classic,
+        iPod_Nano_Gen1,
+        iPod_Nano_Gen2,
+        iPod_Nano_Gen3,
+        iPod_Nano_Gen4,
+        iPod_Nano_Gen5,
+        iPod_Nano_Gen6,
+        iPod_Nano_Gen7,
+        iPod_Shuffle_Gen1,
+        iPod_Shuffle_Gen2,
+        iPod_Shuffle_Gen3,
+        iPod_Shuffle_Gen4,
+        iPod_Touch_1,
+        iPod_Touch_1G,
+        iPod_Touch_2,
+        iPod_Touch_2G,
+        iPod_Touch_3,
+        iPod_Touch_3G,
+        iPod_Touch_4,
+        iPod_Touch_5,
+        iPhone,
+        iPhone_1,
+        iPhone_3G,
+        iPhone_3GS,
+        iPhone_4,
+        iPhone_4S,
+        iPhone_5,
+        iPhone_5C,
+        iPhone_5S,
+        iPhone_6,
+        iPhone_6_Plus,
+        iPhone_6S,
+        iPhone_6S_Plus,
+        iPad_1,
+        iPad_2,
+        The_New_iPad,
+        iPad_4,
+        iPad_Air,
+        iPad_Air2,
+        iPad_mini,
+        iPad_mini_2,
+        iPad_mini_3
+    }
+}
