@@ -91,6 +91,72 @@ namespace MacIosService.Tests
         }
     }
 
+    /// <summary>
+    /// One Agent connection with one plugged-in device: its CreateService port, and the per-job
+    /// services opened through it. Dispose unplugs the device.
+    /// </summary>
+    public class DeviceSession : IDisposable
+    {
+        public readonly AgentClient Agent;
+        /// <summary>The Agent's lasting connection to the device's CreateService.</summary>
+        public readonly AgentClient Device;
+        public readonly string Udid;
+        public readonly string DeviceFolder;
+        public readonly int Port;
+        private readonly ServiceFixture _service;
+
+        public DeviceSession(ServiceFixture service, string udid, string name = "Test Phone")
+        {
+            _service = service;
+            Udid = udid;
+            Agent = new AgentClient(service.Port);
+            DeviceFolder = service.PlugIn(udid, name);
+            Agent.ReadUntil("IpodAdd", "start");
+            Port = int.Parse((string)Agent.ReadUntil("IpodAdd", "ok")["CreateService"]);
+            Device = new AgentClient(Port);
+            Device.Read();
+        }
+
+        /// <summary>Opens MacIosService.&lt;serviceName&gt; and sends it one request.</summary>
+        public AgentClient Request(string serviceName, Dictionary<string, object> request)
+        {
+            Device.Send(new Dictionary<string, object> { { "Command", "CreateService" }, { "Udid", Udid }, { "ServiceName", serviceName } });
+            int port = int.Parse((string)Device.Read()["port"]);
+            var client = new AgentClient(port);
+            Assert.Equal("CreateSerivce", client.Read()["Command"]);
+            request["Udid"] = Udid;
+            client.Send(request);
+            return client;
+        }
+
+        /// <summary>Sends one request and returns every reply up to the final one (state ok/off/fail, or one without state).</summary>
+        public List<Dictionary<string, object>> Call(string serviceName, Dictionary<string, object> request)
+        {
+            var replies = new List<Dictionary<string, object>>();
+            using (var client = Request(serviceName, request))
+            {
+                while (true)
+                {
+                    var reply = client.Read();
+                    replies.Add(reply);
+                    object state = AgentClient.Get(reply, "state");
+                    if (state == null || "ok".Equals(state) || "off".Equals(state) || "fail".Equals(state))
+                    {
+                        return replies;
+                    }
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            Device.Dispose();
+            _service.Unplug(Udid);
+            Agent.ReadUntil("IpodDelete");
+            Agent.Dispose();
+        }
+    }
+
     [CollectionDefinition("Service")]
     public class ServiceCollection : ICollectionFixture<ServiceFixture>
     {

@@ -4,16 +4,8 @@ using System.IO;
 using System.Linq;
 using LormeMex.Entity;
 using LormeMex.IPodDevice;
-using LormeMex.IPodDevice.DataSetProvider;
 using LormeMex.IPodDevice.FileSystems;
-using LormeMex.IPodDevice.MediaLibrary;
-using LormeMex.IPodDevice.MediaLibrary.Provider;
-using LormeMex.IPodDevice.SystemSync;
-using LormeMex.IPodDevice.UpdaterSync;
 using LormeMex.Parsers.Information;
-using LormeMex.Parsers.Information.Factory;
-using LormeMex.Parsers.Information.Interface;
-using LormeMex.Parsers.Information.Service;
 using BriviTec.SysLog;
 using IPhoneConnector;
 
@@ -162,8 +154,8 @@ namespace MacIosService
 
                                 Dictionary<object, object> objValue = new Dictionary<object, object>();
                                 objValue.Add("Command", "ExportFolder");
-                                object[] pathlist1 = msg["File"] as object[];
-                                object[] pathlist2 = msg["Folder"] as object[];
+                                object[] pathlist1 = (msg["File"] as List<object>)?.ToArray();
+                                object[] pathlist2 = (msg["Folder"] as List<object>)?.ToArray();
                                 string destination = msg["destination"].ToString();
 
                                 long Allfilelength = 0;

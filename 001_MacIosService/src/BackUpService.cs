@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BriviTec.Common;
 using LormeMex.Parsers.Backup;
 using BriviTec.SysLog;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using BriviTec.SysLog;
+using VelraLixEncryptor;
 
 namespace MacIosService
 {

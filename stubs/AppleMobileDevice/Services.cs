@@ -33,8 +33,48 @@ namespace IPhoneConnector
                 case "com.apple.afc2":
                     string root = Path.Combine(device.Folder, "root");
                     return Directory.Exists(root) ? new AfcService(root) : null;
+                case "com.apple.mobile.house_arrest":
+                    return new HouseArrestService(Path.Combine(device.Folder, "Applications"));
                 default:
                     return null;
+            }
+        }
+
+        /// <summary>
+        /// house_arrest: VendDocuments / VendContainer {Identifier} turns the connection into AFC on the app's
+        /// container, the folder Applications/&lt;Identifier&gt; of the device.
+        /// </summary>
+        internal sealed class HouseArrestService : PlistService
+        {
+            private readonly string applications;
+
+            public HouseArrestService(string applications)
+            {
+                this.applications = applications;
+            }
+
+            protected override void Handle(NSObject message)
+            {
+                NSDictionary request = message as NSDictionary;
+                string command = request?.ObjectForKey("Command")?.ToString();
+                string identifier = request?.ObjectForKey("Identifier")?.ToString();
+                NSDictionary reply = new NSDictionary();
+                string container = string.IsNullOrEmpty(identifier) || identifier.IndexOfAny(new[] { '/', '\\' }) >= 0
+                    ? null : Path.Combine(applications, identifier);
+                if (command != "VendDocuments" && command != "VendContainer")
+                {
+                    reply.Add("Error", "UnknownCommand");
+                }
+                else if (container == null || !Directory.Exists(container))
+                {
+                    reply.Add("Error", "ApplicationLookupFailed");
+                }
+                else
+                {
+                    Connection.Service = new AfcService(container) { Connection = Connection };
+                    reply.Add("Status", "Complete");
+                }
+                Send(reply);
             }
         }
 
@@ -262,13 +302,13 @@ namespace IPhoneConnector
             return c.ToHost.Read(buffer, 0, Math.Min(length, buffer.Length), ReceiveTimeoutMs);
         }
 
-        public static int AMDServiceConnectionSend(int connection, byte[] data, int length) { return ServiceSend(connection, data, length); }
-        public static int AMDServiceConnectionSend(long connection, byte[] data, int length) { return ServiceSend(connection, data, length); }
-        public static int AMDServiceConnectionSend(long connection, byte[] data, long length) { return ServiceSend(connection, data, length); }
+        public static int AMDServiceConnectionSend(int connection, byte[] data, int length) => ServiceSend(connection, data, length);
+        public static int AMDServiceConnectionSend(long connection, byte[] data, int length) => ServiceSend(connection, data, length);
+        public static int AMDServiceConnectionSend(long connection, byte[] data, long length) => ServiceSend(connection, data, length);
 
         /// <summary>Blocks until bytes arrive; 0 when the device side has closed, -1 on error or timeout.</summary>
-        public static int AMDServiceConnectionReceive(int connection, byte[] buffer, int length) { return ServiceReceive(connection, buffer, length); }
-        public static int AMDServiceConnectionReceive(long connection, byte[] buffer, int length) { return ServiceReceive(connection, buffer, length); }
+        public static int AMDServiceConnectionReceive(int connection, byte[] buffer, int length) => ServiceReceive(connection, buffer, length);
+        public static int AMDServiceConnectionReceive(long connection, byte[] buffer, int length) => ServiceReceive(connection, buffer, length);
 
         public static int AMDServiceConnectionInvalidate(IntPtr connection)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using BriviTec.SysLog;
 using IPhoneConnector.Exceptions;
 
@@ -13,6 +14,7 @@ namespace IPhoneConnector
     {
         private IntPtr _deviceHandle;
         private IntPtr _afcHandle = IntPtr.Zero;
+        private IntPtr _appAfcHandle = IntPtr.Zero;
         private readonly FileSystemAccess _access;
         private readonly bool _supportWifi;
 
@@ -83,6 +85,258 @@ namespace IPhoneConnector
             {
                 return AppleMobileDeviceAPI.AMDeviceGetInterfaceType(_deviceHandle) == 2 ? ConnetTypeEnum.WifiConnect : ConnetTypeEnum.UsbConnect;
             }
+        }
+        #endregion
+
+        #region 文件 (AFC)
+        /// <summary>
+        /// 当前的 AFC 连接：打开了应用文档时为应用的连接
+        /// </summary>
+        internal IntPtr AFCHandle
+        {
+            get { return _appAfcHandle != IntPtr.Zero ? _appAfcHandle : _afcHandle; }
+        }
+
+        public bool ItemExists(string path)
+        {
+            return ReadFileInfo(path) != null;
+        }
+
+        public void CreateDirectory(string path)
+        {
+            AppleMobileDeviceAPI.AFCDirectoryCreate(AFCHandle, path);
+        }
+
+        /// <summary>
+        /// 文件或文件夹的信息，不存在时为 null
+        /// </summary>
+        public IPhoneFileInfo GetFileInfo(string path)
+        {
+            Dictionary<string, string> values = ReadFileInfo(path);
+            if (values == null)
+            {
+                return null;
+            }
+            IPhoneFileInfo info = new IPhoneFileInfo();
+            info.Path = path;
+            info.Name = path.TrimEnd('/').Substring(path.TrimEnd('/').LastIndexOf('/') + 1);
+            info.Type = values.ContainsKey("st_ifmt") && values["st_ifmt"] == "S_IFDIR" ? FileType.Folder : FileType.File;
+            info.Size = values.ContainsKey("st_size") ? long.Parse(values["st_size"]) : 0;
+            info.FileSize = info.Size.ToString();
+            info.LastEdited = values.ContainsKey("st_mtime") ? long.Parse(values["st_mtime"]) : 0;
+            info.BirthTime = values.ContainsKey("st_birthtime") ? long.Parse(values["st_birthtime"]) : 0;
+            return info;
+        }
+
+        /// <summary>
+        /// 列出文件夹下的文件和(或)文件夹
+        /// </summary>
+        public List<IPhoneFileInfo> GetItemsInDirectory(string path, DirectoryItems items)
+        {
+            List<IPhoneFileInfo> result = new List<IPhoneFileInfo>();
+            IntPtr dir = IntPtr.Zero;
+            if (AppleMobileDeviceAPI.AFCDirectoryOpen(AFCHandle, path, ref dir) != 0)
+            {
+                return result;
+            }
+            try
+            {
+                IntPtr entry = IntPtr.Zero;
+                while (AppleMobileDeviceAPI.AFCDirectoryRead(AFCHandle, dir, ref entry) == 0 && entry != IntPtr.Zero)
+                {
+                    string name = PtrToUtf8(entry);
+                    if (name == "." || name == "..")
+                    {
+                        continue;
+                    }
+                    IPhoneFileInfo info = GetFileInfo(FullPath(path, name));
+                    if (info != null && (items == DirectoryItems.All
+                        || (items == DirectoryItems.Files && info.Type == FileType.File)
+                        || (items == DirectoryItems.Folders && info.Type == FileType.Folder)))
+                    {
+                        result.Add(info);
+                    }
+                }
+            }
+            finally
+            {
+                AppleMobileDeviceAPI.AFCDirectoryClose(AFCHandle, dir);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// 删除文件，或连同内容删除文件夹
+        /// </summary>
+        public void DeleteFolder(string path)
+        {
+            IPhoneFileInfo info = GetFileInfo(path);
+            if (info == null)
+            {
+                return;
+            }
+            if (info.Type == FileType.Folder)
+            {
+                foreach (IPhoneFileInfo item in GetItemsInDirectory(path, DirectoryItems.All))
+                {
+                    DeleteFolder(item.Path);
+                }
+            }
+            AppleMobileDeviceAPI.AFCRemovePath(AFCHandle, path);
+        }
+
+        public bool RenamePath(string oldPath, string newPath)
+        {
+            return AppleMobileDeviceAPI.AFCRenamePath(AFCHandle, oldPath, newPath) == 0;
+        }
+
+        public string FullPath(string path1, string path2)
+        {
+            return path1.TrimEnd('/') + "/" + path2.TrimStart('/');
+        }
+
+        private Dictionary<string, string> ReadFileInfo(string path)
+        {
+            IntPtr info = IntPtr.Zero;
+            if (AFCHandle == IntPtr.Zero || AppleMobileDeviceAPI.AFCFileInfoOpen(AFCHandle, path, ref info) != 0)
+            {
+                return null;
+            }
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            IntPtr key = IntPtr.Zero;
+            IntPtr value = IntPtr.Zero;
+            while (AppleMobileDeviceAPI.AFCKeyValueRead(info, ref key, ref value) == 0 && key != IntPtr.Zero)
+            {
+                values[PtrToUtf8(key)] = PtrToUtf8(value);
+            }
+            AppleMobileDeviceAPI.AFCKeyValueClose(info);
+            return values;
+        }
+
+        private static string PtrToUtf8(IntPtr ptr)
+        {
+            int length = 0;
+            while (Marshal.ReadByte(ptr, length) != 0)
+            {
+                length++;
+            }
+            byte[] bytes = new byte[length];
+            Marshal.Copy(ptr, bytes, 0, length);
+            return System.Text.Encoding.UTF8.GetString(bytes);
+        }
+        #endregion
+
+        #region 服务
+        /// <summary>
+        /// 修改设备名称
+        /// </summary>
+        public bool SetDeviceNameMethod(string name)
+        {
+            if (AppleMobileDeviceAPI.AMDeviceStartSession(_deviceHandle) != 0)
+            {
+                return false;
+            }
+            IntPtr keyRef = IPhoneConnectionListener.CFTypeFromManagedType("DeviceName");
+            IntPtr valueRef = IPhoneConnectionListener.CFTypeFromManagedType(name);
+            int ret = AppleMobileDeviceAPI.AMDeviceSetValue(_deviceHandle, IntPtr.Zero, keyRef, valueRef);
+            AppleMobileDeviceAPI.CFRelease(keyRef);
+            AppleMobileDeviceAPI.CFRelease(valueRef);
+            AppleMobileDeviceAPI.AMDeviceStopSession(_deviceHandle);
+            return ret == 0;
+        }
+
+        /// <summary>
+        /// 打开应用的文档目录（house_arrest）；之后的文件操作都在该应用的目录中，直到 CloseAppConnection
+        /// </summary>
+        public bool AppConnection(string appKey)
+        {
+            CloseAppConnection();
+            long connection = 0;
+            if (!StartService("com.apple.mobile.house_arrest", ref connection))
+            {
+                return false;
+            }
+            Dictionary<string, object> request = new Dictionary<string, object>();
+            request.Add("Command", "VendDocuments");
+            request.Add("Identifier", appKey);
+            Dictionary<string, object> reply = null;
+            if (SendPlist(connection, request))
+            {
+                reply = ReceivePlist(connection) as Dictionary<string, object>;
+            }
+            if (reply == null || !reply.ContainsKey("Status") || reply["Status"].ToString() != "Complete"
+                || AppleMobileDeviceAPI.AFCConnectionOpen(new IntPtr(connection), 0, ref _appAfcHandle) != 0)
+            {
+                _appAfcHandle = IntPtr.Zero;
+                AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr(connection));
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// 关闭应用文档目录，回到媒体分区
+        /// </summary>
+        public void CloseAppConnection()
+        {
+            if (_appAfcHandle != IntPtr.Zero)
+            {
+                AppleMobileDeviceAPI.AFCConnectionClose(_appAfcHandle);
+                _appAfcHandle = IntPtr.Zero;
+            }
+        }
+
+        private bool StartService(string name, ref long connection)
+        {
+            if (AppleMobileDeviceAPI.AMDeviceStartSession(_deviceHandle) != 0)
+            {
+                return false;
+            }
+            int ret = AppleMobileDeviceAPI.AMDeviceSecureStartService(_deviceHandle, name, 0, ref connection);
+            AppleMobileDeviceAPI.AMDeviceStopSession(_deviceHandle);
+            return ret == 0;
+        }
+
+        /// <summary>
+        /// 发送一个 plist 消息：4 字节大端长度 + XML
+        /// </summary>
+        private static bool SendPlist(long connection, object message)
+        {
+            byte[] body = System.Text.Encoding.UTF8.GetBytes(BriviTec.Plist.PListReadWrite.writeXml(message));
+            byte[] head = BitConverter.GetBytes(body.Length);
+            Array.Reverse(head);
+            return AppleMobileDeviceAPI.AMDServiceConnectionSend(connection, head, 4) == 4
+                && AppleMobileDeviceAPI.AMDServiceConnectionSend(connection, body, body.Length) == body.Length;
+        }
+
+        private static object ReceivePlist(long connection)
+        {
+            byte[] head = ReceiveExact(connection, 4);
+            if (head == null)
+            {
+                return null;
+            }
+            Array.Reverse(head);
+            byte[] body = ReceiveExact(connection, BitConverter.ToInt32(head, 0));
+            return body == null ? null : BriviTec.Plist.PListReadWrite.readPlist(body);
+        }
+
+        private static byte[] ReceiveExact(long connection, int length)
+        {
+            byte[] result = new byte[length];
+            int done = 0;
+            while (done < length)
+            {
+                byte[] buffer = new byte[length - done];
+                int n = AppleMobileDeviceAPI.AMDServiceConnectionReceive(connection, buffer, buffer.Length);
+                if (n <= 0)
+                {
+                    return null;
+                }
+                Array.Copy(buffer, 0, result, done, n);
+                done += n;
+            }
+            return result;
         }
         #endregion
 

@@ -26,4 +26,24 @@ namespace IPhoneConnector
         File,
         Folder
     }
+
+    /// <summary>
+    /// 列目录时要列出的项目
+    /// </summary>
+    public enum DirectoryItems
+    {
+        All,
+        Files,
+        Folders
+    }
+
+    /// <summary>
+    /// 设备文件的打开方式：Read 只读，WriteNew 新建(覆盖)，WriteCreate 读写(覆盖)
+    /// </summary>
+    public enum OpenMode
+    {
+        Read = 1,
+        WriteNew = 3,
+        WriteCreate = 4
+    }
 }
