@@ -166,7 +166,7 @@ namespace MacIosService
                                     foreach (Object o in fileexportname)
                                     {
 
-                                        Dictionary<Object, Object> delValue = o as Dictionary<Object, Object>;
+                                        Dictionary<String, Object> delValue = o as Dictionary<String, Object>;
                                         if (delValue.ContainsKey("AppKey") && delValue.ContainsKey("Title"))
                                         {
                                             string appKey = delValue["AppKey"].ToString();

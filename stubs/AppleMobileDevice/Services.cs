@@ -33,6 +33,10 @@ namespace IPhoneConnector
                 case "com.apple.afc2":
                     string root = Path.Combine(device.Folder, "root");
                     return Directory.Exists(root) ? new AfcService(root) : null;
+                case "com.apple.mobile.installation_proxy":
+                    return new InstallationProxyService(device.Folder);
+                case "com.apple.springboardservices":
+                    return new SpringBoardService(device.Folder);
                 case "com.apple.mobile.house_arrest":
                     return new HouseArrestService(Path.Combine(device.Folder, "Applications"));
                 default:

@@ -15,6 +15,7 @@ namespace IPhoneConnector
         private IntPtr _deviceHandle;
         private IntPtr _afcHandle = IntPtr.Zero;
         private IntPtr _appAfcHandle = IntPtr.Zero;
+        private long _springBoardConnection;
         private readonly FileSystemAccess _access;
         private readonly bool _supportWifi;
 
@@ -286,7 +287,41 @@ namespace IPhoneConnector
             }
         }
 
-        private bool StartService(string name, ref long connection)
+        /// <summary>
+        /// 打开 SpringBoard 服务（读取应用图标）
+        /// </summary>
+        public bool InitAppIconSpringBoard()
+        {
+            CloseAppIconconnect();
+            return StartService("com.apple.springboardservices", ref _springBoardConnection);
+        }
+
+        /// <summary>
+        /// 应用图标 PNG 数据，取不到时为 null
+        /// </summary>
+        public byte[] GetAppIconDatas(string appKey)
+        {
+            Dictionary<string, object> request = new Dictionary<string, object>();
+            request.Add("command", "getIconPNGData");
+            request.Add("bundleId", appKey);
+            if (_springBoardConnection == 0 || !SendPlist(_springBoardConnection, request))
+            {
+                return null;
+            }
+            Dictionary<string, object> reply = ReceivePlist(_springBoardConnection) as Dictionary<string, object>;
+            return reply != null && reply.ContainsKey("pngData") ? reply["pngData"] as byte[] : null;
+        }
+
+        public void CloseAppIconconnect()
+        {
+            if (_springBoardConnection != 0)
+            {
+                AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr(_springBoardConnection));
+                _springBoardConnection = 0;
+            }
+        }
+
+        internal bool StartService(string name, ref long connection)
         {
             if (AppleMobileDeviceAPI.AMDeviceStartSession(_deviceHandle) != 0)
             {
@@ -300,7 +335,7 @@ namespace IPhoneConnector
         /// <summary>
         /// 发送一个 plist 消息：4 字节大端长度 + XML
         /// </summary>
-        private static bool SendPlist(long connection, object message)
+        internal static bool SendPlist(long connection, object message)
         {
             byte[] body = System.Text.Encoding.UTF8.GetBytes(BriviTec.Plist.PListReadWrite.writeXml(message));
             byte[] head = BitConverter.GetBytes(body.Length);
@@ -309,7 +344,7 @@ namespace IPhoneConnector
                 && AppleMobileDeviceAPI.AMDServiceConnectionSend(connection, body, body.Length) == body.Length;
         }
 
-        private static object ReceivePlist(long connection)
+        internal static object ReceivePlist(long connection)
         {
             byte[] head = ReceiveExact(connection, 4);
             if (head == null)

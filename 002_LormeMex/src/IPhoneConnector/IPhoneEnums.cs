@@ -46,4 +46,15 @@ namespace IPhoneConnector
         WriteNew = 3,
         WriteCreate = 4
     }
+
+    /// <summary>
+    /// 应用归档类型：应用与数据、仅应用、仅数据、iTunes 方式(仅应用)
+    /// </summary>
+    public enum ArchiveTypeEnum
+    {
+        All,
+        ApplicationOnly,
+        DocumentsOnly,
+        FromiTunes
+    }
 }
