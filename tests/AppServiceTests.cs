@@ -108,5 +108,27 @@ namespace MacIosService.Tests
                 Assert.Equal(new[] { "com.example.new" }, Apps(session).Select(a => (string)a["AppKey"]).ToArray());
             }
         }
-    }
+            [Fact]
+        public void AppInfoToolsReadsHomeScreenNamesAndIcons()
+        {
+            using (var session = new DeviceSession(_service, "00008030-APPINFO00001"))
+            {
+                string container = Path.Combine(session.DeviceFolder, "Applications", "com.example.maps");
+                Directory.CreateDirectory(Path.Combine(container, "Maps.app"));
+                File.WriteAllBytes(Path.Combine(container, "Maps.app", "Icon.png"), new byte[] { 1, 2, 3 });
+                PListReadWrite.writeXml(new Dictionary<string, object> { { "CFBundleDisplayName", "Maps" } }, Path.Combine(container, "Info.plist"));
+                var lockdown = (Dictionary<string, object>)PListReadWrite.readPlist(Path.Combine(session.DeviceFolder, "lockdown.plist"));
+                var tools = new DorlaNo.Parsers.Application.AppInfoTools(LormeMex.CPod.CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]));
+
+                Assert.False(tools.CheckInstalliBooksApp());
+                Assert.Equal("Maps", tools.GetAppDisplayName("com.example.maps"));
+                Assert.Equal(new byte[] { 1, 2, 3 }, tools.ReadImportAppIconData("com.example.maps"));
+                Assert.Null(tools.ReadImportAppIconData("com.example.none"));
+
+                Directory.CreateDirectory(Path.Combine(session.DeviceFolder, "Applications", "com.apple.iBooks"));
+                tools.GetDeskTopAppNames(true);
+                Assert.True(tools.CheckInstalliBooksApp());
+            }
+        }
+}
 }

@@ -224,7 +224,10 @@ namespace IPhoneConnector
             }
         }
 
-        /// <summary>springboardservices: getIconPNGData {bundleId} gives the app bundle's icon file.</summary>
+        /// <summary>
+        /// springboardservices: getIconPNGData {bundleId} gives the app bundle's icon file; getIconState gives one
+        /// home-screen page with every installed app.
+        /// </summary>
         internal sealed class SpringBoardService : PlistService
         {
             private readonly string applications;
@@ -237,6 +240,20 @@ namespace IPhoneConnector
             protected override void Handle(NSObject message)
             {
                 NSDictionary request = message as NSDictionary;
+                if (request?.ObjectForKey("command")?.ToString() == "getIconState")
+                {
+                    List<NSObject> page = new List<NSObject>();
+                    foreach (string container in Directory.Exists(applications) ? Directory.GetDirectories(applications) : new string[0])
+                    {
+                        NSDictionary info = ReadAppInfo(container);
+                        NSDictionary icon = new NSDictionary();
+                        icon.Add("bundleIdentifier", Path.GetFileName(container));
+                        icon.Add("displayName", info?.ObjectForKey("CFBundleDisplayName")?.ToString() ?? Path.GetFileName(container));
+                        page.Add(icon);
+                    }
+                    Send(new NSArray(new NSArray(), new NSArray(page.ToArray())));
+                    return;
+                }
                 NSDictionary reply = new NSDictionary();
                 string identifier = request?.ObjectForKey("bundleId")?.ToString();
                 if (request?.ObjectForKey("command")?.ToString() == "getIconPNGData" && !string.IsNullOrEmpty(identifier)

@@ -312,6 +312,47 @@ namespace IPhoneConnector
             return reply != null && reply.ContainsKey("pngData") ? reply["pngData"] as byte[] : null;
         }
 
+        /// <summary>
+        /// 主屏幕上的应用：应用标识与显示名称（含文件夹中的应用）
+        /// </summary>
+        public Dictionary<string, string> GetAppKeyAndDisplayName()
+        {
+            Dictionary<string, string> names = new Dictionary<string, string>();
+            Dictionary<string, object> request = new Dictionary<string, object>();
+            request.Add("command", "getIconState");
+            request.Add("formatVersion", "2");
+            if (_springBoardConnection != 0 && SendPlist(_springBoardConnection, request))
+            {
+                AddIconNames(ReceivePlist(_springBoardConnection), names);
+            }
+            return names;
+        }
+
+        private static void AddIconNames(object icons, Dictionary<string, string> names)
+        {
+            Dictionary<string, object> icon = icons as Dictionary<string, object>;
+            if (icon == null)
+            {
+                List<object> list = icons as List<object>;
+                if (list != null)
+                {
+                    foreach (object item in list)
+                    {
+                        AddIconNames(item, names);
+                    }
+                }
+                return;
+            }
+            if (icon.ContainsKey("bundleIdentifier") && icon.ContainsKey("displayName"))
+            {
+                names[icon["bundleIdentifier"].ToString()] = icon["displayName"].ToString();
+            }
+            if (icon.ContainsKey("iconLists"))
+            {
+                AddIconNames(icon["iconLists"], names);
+            }
+        }
+
         public void CloseAppIconconnect()
         {
             if (_springBoardConnection != 0)
