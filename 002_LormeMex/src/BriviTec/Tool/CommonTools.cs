@@ -828,8 +828,8 @@ namespace BriviTec.Tool
                 return Value;
             }
             int returnSize = 0;
-            // SoftData values get a larger buffer of 1000 characters; all other keys get 250. Only
-            // a new builder's text is returned, so the result is always empty.
+            // SoftData values get a larger buffer of 1000 characters; all other keys get 250. As
+            // with GetPrivateProfileString, a longer value is cut to one less than the buffer.
             if (keyStr.Equals(RegKeyEnum.SoftData.ToString()))
             {
                 returnSize = 1000;
@@ -839,7 +839,24 @@ namespace BriviTec.Tool
                 returnSize = 250;
             }
 
-            return new StringBuilder(returnSize).ToString();
+            // Section and key names match without regard to case; the value is the text after the
+            // first "=", trimmed.
+            string section = null;
+            foreach (string line in File.ReadAllLines(filePath))
+            {
+                string item = line.Trim();
+                if (item.StartsWith("[") && item.EndsWith("]"))
+                {
+                    section = item.Substring(1, item.Length - 2).Trim();
+                }
+                else if (item.IndexOf('=') > 0 && string.Equals(section, Section, StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(item.Substring(0, item.IndexOf('=')).Trim(), keyStr, StringComparison.OrdinalIgnoreCase))
+                {
+                    Value = item.Substring(item.IndexOf('=') + 1).Trim();
+                    return Value.Length < returnSize ? Value : Value.Substring(0, returnSize - 1);
+                }
+            }
+            return Value;
         }
 
         /// <summary>
