@@ -37,10 +37,55 @@ namespace IPhoneConnector
                     return new InstallationProxyService(device.Folder);
                 case "com.apple.springboardservices":
                     return new SpringBoardService(device.Folder);
+                case "com.apple.mobile.diagnostics_relay":
+                    return new DiagnosticsRelayService(Path.Combine(device.Folder, "diagnostics.plist"));
                 case "com.apple.mobile.house_arrest":
                     return new HouseArrestService(Path.Combine(device.Folder, "Applications"));
                 default:
                     return null;
+            }
+        }
+
+        /// <summary>
+        /// diagnostics_relay: GasGauge and MobileGestalt {MobileGestaltKeys} answer from the device's
+        /// diagnostics.plist (sections GasGauge and MobileGestalt).
+        /// </summary>
+        internal sealed class DiagnosticsRelayService : PlistService
+        {
+            private readonly string diagnostics;
+
+            public DiagnosticsRelayService(string diagnostics)
+            {
+                this.diagnostics = diagnostics;
+            }
+
+            protected override void Handle(NSObject message)
+            {
+                NSDictionary request = message as NSDictionary;
+                string name = request?.ObjectForKey("Request")?.ToString();
+                NSDictionary stored = File.Exists(diagnostics) ? PropertyListParser.Parse(diagnostics) as NSDictionary : null;
+                NSDictionary section = name == null ? null : stored?.ObjectForKey(name) as NSDictionary;
+                NSDictionary reply = new NSDictionary();
+                if (section == null)
+                {
+                    reply.Add("Status", "Failure");
+                    Send(reply);
+                    return;
+                }
+                NSArray keys = request.ObjectForKey("MobileGestaltKeys") as NSArray;
+                NSDictionary values = new NSDictionary();
+                foreach (KeyValuePair<string, NSObject> item in section)
+                {
+                    if (keys == null || keys.Contains(new NSString(item.Key)))
+                    {
+                        values.Add(item.Key, item.Value);
+                    }
+                }
+                NSDictionary result = new NSDictionary();
+                result.Add(name, values);
+                reply.Add("Diagnostics", result);
+                reply.Add("Status", "Success");
+                Send(reply);
             }
         }
 

@@ -526,6 +526,32 @@ namespace IPhoneConnector
         }
 
         /// <summary>
+        /// 设备的全部 lockdown 值（不含嵌套的字典、数组）
+        /// </summary>
+        public Dictionary<string, object> GetDeviceDetailedDatas()
+        {
+            Dictionary<string, object> datas = new Dictionary<string, object>();
+            if (AppleMobileDeviceAPI.AMDeviceStartSession(_deviceHandle) != 0)
+            {
+                return datas;
+            }
+            try
+            {
+                Dictionary<string, string> values = new Dictionary<string, string>();
+                AddValues(values, CopyValue(null, null));
+                foreach (KeyValuePair<string, string> item in values)
+                {
+                    datas.Add(item.Key, item.Value);
+                }
+            }
+            finally
+            {
+                AppleMobileDeviceAPI.AMDeviceStopSession(_deviceHandle);
+            }
+            return datas;
+        }
+
+        /// <summary>
         /// 读取 lockdown 值；domain、key 为 null 时读取整个域
         /// </summary>
         private object CopyValue(string domain, string key)
