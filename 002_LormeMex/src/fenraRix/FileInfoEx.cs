@@ -1,4 +1,4 @@
-namespace fenraRix
+namespace Data.Model
 {
     using Google.ProtocolBuffers;
     using Google.ProtocolBuffers.Collections;
@@ -172,7 +172,7 @@ namespace fenraRix
         {
             // Reading SerializedSize here fills the memoized size before writing; the value itself
             // is not used.
-            int num = base.SerializedSize;
+            int num = this.SerializedSize;
             if (this.HasKeybagID)
             {
                 output.WriteInt32(1, this.KeybagID);
