@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LormeMex.Parsers.Information.Factory;
 using LormeMex.Parsers.Information.Interface;
 using LormeMex.Parsers.Information.Service;
-using IPhoneConnector.Messages;
 using LormeMex.Parsers.Information.Model;
 
 namespace MacIosService

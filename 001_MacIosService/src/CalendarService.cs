@@ -3,7 +3,6 @@ using LormeMex.Parsers.Information.Factory;
 using LormeMex.Parsers.Information.Interface;
 using LormeMex.Parsers.Information.Model;
 using LormeMex.Parsers.Information.Service;
-using IPhoneConnector.Messages;
 using System;
 using System.Collections.Generic;
 

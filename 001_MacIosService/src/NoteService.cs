@@ -5,11 +5,6 @@ using LormeMex.Parsers.Information.Factory;
 using System.Collections.Generic;
 using LormeMex.Parsers.Information.Service;
 using BriviTec.SysLog;
-using LormeMex.Parsers.Information.Protocols.Service;
-using LormeMex.Parsers.Information.Protocols.Structs.Service;
-using LormeMex.Parsers.Information.Protocols.Enums;
-using LormeMex.Parsers.Information.Protocols.Framework;
-using LormeMex.Parsers.Information.Protocols.Structs.Framework;
 using LormeMex.Parsers.Information.Model;
 using System.Windows.Forms;
 namespace MacIosService
@@ -97,7 +92,7 @@ namespace MacIosService
                                             objValue1.Add("Udid", device.DeviceInfo.SerialNumberForHashing);
                                             SendData(objValue1);
                                         };
-                                        object[] addTracks = dictResult["AddTracks"] as object[];
+                                        List<object> addTracks = dictResult["AddTracks"] as List<object>;
                                         List<LormeMex.Parsers.Information.Model.Note> Notelists = new List<LormeMex.Parsers.Information.Model.Note>();
                                         this.GetNotesFromDicts(addTracks, Notelists);
                                         if (Notelists.Count > 0)
@@ -120,7 +115,7 @@ namespace MacIosService
                                     #region 同步曲目
                                     if (dictResult.ContainsKey("EditTracks"))
                                     {
-                                        object[] editTracks = dictResult["EditTracks"] as object[];
+                                        List<object> editTracks = dictResult["EditTracks"] as List<object>;
                                         List<LormeMex.Parsers.Information.Model.Note> Notelists = new List<LormeMex.Parsers.Information.Model.Note>();
                                         this.GetNotesFromDicts(editTracks, Notelists);
                                         if (Notelists.Count > 0)
@@ -139,7 +134,7 @@ namespace MacIosService
                                     #region 删除曲目
                                     if (dictResult.ContainsKey("DeleteTracks"))
                                     {
-                                        object[] deleteTracks = dictResult["DeleteTracks"] as object[];
+                                        List<object> deleteTracks = dictResult["DeleteTracks"] as List<object>;
 
                                         List<LormeMex.Parsers.Information.Model.Note> Notelists = new List<LormeMex.Parsers.Information.Model.Note>();
                                         this.GetNotesFromDicts(deleteTracks, Notelists);
@@ -181,12 +176,12 @@ namespace MacIosService
             }
         }
 
-        public void GetNotesFromDicts(object[] dicts,List<LormeMex.Parsers.Information.Model.Note> notes)
+        public void GetNotesFromDicts(List<object> dicts,List<LormeMex.Parsers.Information.Model.Note> notes)
         {
             foreach (object di in dicts)
             {
                 LormeMex.Parsers.Information.Model.Note note = new LormeMex.Parsers.Information.Model.Note();
-                Dictionary<object, object> temobj = di as Dictionary<object, object>;
+                Dictionary<string, object> temobj = di as Dictionary<string, object>;
                 if (temobj.ContainsKey("Author"))
                 {
                     note.Author = temobj["Author"].ToString();
@@ -203,16 +198,16 @@ namespace MacIosService
                 {
                     note.ContentType = temobj["ContentType"].ToString();
                 }
-                if (temobj.ContainsKey("DateAdded"))
+                if (temobj.ContainsKey("DateCreated"))
                 {
-                    object objss = temobj["DateAdded"];
+                    object objss = temobj["DateCreated"];
                   
                         note.DateCreated = (DateTime)objss;
                   
                 }
-                if (temobj.ContainsKey("DateLastModified"))
+                if (temobj.ContainsKey("DateModified"))
                 {
-                    object obsj = temobj["DateLastModified"];
+                    object obsj = temobj["DateModified"];
                
                         note.DateModified = (DateTime)obsj;
                    

@@ -35,6 +35,8 @@ namespace IPhoneConnector
                     return Directory.Exists(root) ? new AfcService(root) : null;
                 case "com.apple.mobile.house_arrest":
                     return new HouseArrestService(Path.Combine(device.Folder, "Applications"));
+                case "com.apple.mobilesync":
+                    return new MobileSyncService(device.Folder);
                 default:
                     return null;
             }

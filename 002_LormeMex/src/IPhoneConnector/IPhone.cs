@@ -515,5 +515,42 @@ namespace IPhoneConnector
             }
         }
         #endregion
+
+        #region 同步
+        /// <summary>
+        /// 打开同步服务 com.apple.mobilesync；打开失败时为 null
+        /// </summary>
+        public MobileSyncService CreateMobileSync()
+        {
+            MobileSyncService mobileSync = new MobileSyncService(this);
+            mobileSync.StartMobileSyncService();
+            if (!mobileSync.MobileSyncStatus)
+            {
+                LogMessager.WriteInfo("Start service failed: com.apple.mobilesync");
+                return null;
+            }
+            return mobileSync;
+        }
+
+        /// <summary>
+        /// lockdown 值的 plist XML 文本；key 为 null 时为整个域，读不到时为 null
+        /// </summary>
+        public string CopyValueForStr(string key, string domain)
+        {
+            if (AppleMobileDeviceAPI.AMDeviceStartSession(_deviceHandle) != 0)
+            {
+                return null;
+            }
+            try
+            {
+                object value = CopyValue(domain, key);
+                return value == null ? null : IPhoneConnectionListener.CreatePlistString(value);
+            }
+            finally
+            {
+                AppleMobileDeviceAPI.AMDeviceStopSession(_deviceHandle);
+            }
+        }
+        #endregion
     }
 }

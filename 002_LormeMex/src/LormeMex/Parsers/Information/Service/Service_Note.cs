@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MobileDevice;
 using System.Windows.Forms;
 using LormeMex.Parsers.Information.Interface;
 using LormeMex.Parsers.Information.Model;
