@@ -41,6 +41,8 @@ namespace IPhoneConnector
                     return new DiagnosticsRelayService(Path.Combine(device.Folder, "diagnostics.plist"));
                 case "com.apple.mobile.house_arrest":
                     return new HouseArrestService(Path.Combine(device.Folder, "Applications"));
+                case "com.apple.mobilesync":
+                    return new MobileSyncService(device.Folder);
                 default:
                     return null;
             }
