@@ -81,7 +81,7 @@ namespace MacIosService
                             result["pathList"] = new List<object>();
                             result["DBId"] = new List<object>();
 
-                            Dictionary<object, object>  newValueSource=dicValue["source"] as Dictionary<object, object>;
+                            Dictionary<string, object>  newValueSource=dicValue["source"] as Dictionary<string, object>;
                             string destination= dicValue["destination"].ToString();
 
                             // Each progress callback sends its own message with state "FileCopy"
@@ -100,7 +100,7 @@ namespace MacIosService
 
                             foreach (var res in newValueSource)
                             {
-                                Dictionary<object, object> reValue = res.Value as Dictionary<object, object>;
+                                Dictionary<string, object> reValue = res.Value as Dictionary<string, object>;
                                
                                 // The target name is the source dictionary key plus the extension
                                 // of the first value's device path. For example, key "Memo" and

@@ -61,5 +61,113 @@ namespace LormeMex
         {
             iPhoneObject.OnDisconnect();
         }
+
+        #region 媒体
+        private LormeMex.Parsers.iTunesDB.TrackList _tracks;
+        private LormeMex.Parsers.iTunesDB.PlaylistList _playlists;
+        private DevicePurchase _purchase;
+        private IPodSession _session;
+
+        /// <summary>
+        /// 媒体库中的媒体（不含 /Purchases 下购买的媒体）；首次使用时读取媒体库
+        /// </summary>
+        public LormeMex.Parsers.iTunesDB.TrackList Tracks
+        {
+            get
+            {
+                if (_tracks == null)
+                {
+                    RefreshMusic();
+                }
+                return _tracks;
+            }
+        }
+
+        public LormeMex.Parsers.iTunesDB.PlaylistList Playlists
+        {
+            get
+            {
+                if (_playlists == null)
+                {
+                    RefreshMusic();
+                }
+                return _playlists;
+            }
+        }
+
+        /// <summary>
+        /// 购买的媒体
+        /// </summary>
+        public DevicePurchase Purchase
+        {
+            get
+            {
+                if (_purchase == null)
+                {
+                    RefreshMusic();
+                }
+                return _purchase;
+            }
+        }
+
+        public IPodSession Session
+        {
+            get
+            {
+                if (_session == null)
+                {
+                    _session = new IPodSession(this);
+                }
+                return _session;
+            }
+        }
+
+        public string DriveLetter
+        {
+            get { return FileSystem.DriveLetter; }
+        }
+
+        /// <summary>
+        /// 重新读取设备的媒体库 (iTunes_Control/iTunes/MediaLibrary.sqlitedb)；设备上没有媒体库时为空
+        /// </summary>
+        public void RefreshMusic()
+        {
+            var library = new System.Collections.Generic.List<LormeMex.Parsers.iTunesDB.Track>();
+            var purchases = new System.Collections.Generic.List<LormeMex.Parsers.iTunesDB.Track>();
+            var playlists = new LormeMex.Parsers.iTunesDB.PlaylistList();
+            if (FileSystem.FileExists(FileSystem.ITunesFolderPath + "/MediaLibrary.sqlitedb"))
+            {
+                var sqlite = new LormeMex.ParsesSqlite.MediaLibrarySqlite(this);
+                try
+                {
+                    sqlite.QueryMediaLibrary();
+                }
+                finally
+                {
+                    sqlite.Close();
+                }
+                foreach (var track in sqlite.Tracks)
+                {
+                    if (track.FilePath != null && track.FilePath.StartsWith("/Purchases/"))
+                    {
+                        track.IsPurchaseFile = true;
+                        purchases.Add(track);
+                    }
+                    else
+                    {
+                        library.Add(track);
+                    }
+                }
+                playlists = sqlite.Playlists;
+            }
+            else
+            {
+                BriviTec.SysLog.LogMessager.WriteInfo("The device has no media library.");
+            }
+            _tracks = new LormeMex.Parsers.iTunesDB.TrackList(library);
+            _purchase = new DevicePurchase(purchases);
+            _playlists = playlists;
+        }
+        #endregion
     }
 }

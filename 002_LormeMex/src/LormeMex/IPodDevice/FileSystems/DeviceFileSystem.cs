@@ -157,5 +157,28 @@ namespace LormeMex.IPodDevice.FileSystems
                 }
             }
         }
+
+        #region 媒体
+        /// <summary>
+        /// 设备上 iTunes 媒体库所在的目录
+        /// </summary>
+        public string ITunesFolderPath
+        {
+            get { return "/iTunes_Control/iTunes"; }
+        }
+
+        /// <summary>
+        /// 从设备拷贝文件到电脑，写成加密副本 localPath + ".velralix"（密钥为客户端下发的导出公钥）
+        /// </summary>
+        public void CopyFileFromDeviceWithEncrypt(string devicePath, string localPath, int modelType)
+        {
+            using (IPhoneFile source = new IPhoneFile(_iphone, devicePath, OpenMode.Read))
+            using (FileStream dest = File.Create(localPath + ".velralix"))
+            using (Stream encrypted = VelraLixEncryptor.DMEncryDataInitializer.getInstence().CreateEncryptStream(dest, modelType))
+            {
+                Copy(source, encrypted, GetFileLength(devicePath));
+            }
+        }
+        #endregion
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using LormeMex.Controls;
 using LormeMex.Databinding;
-using LormeMex.Helpers;
 
 namespace LormeMex.Parsers.iTunesDB
 {

@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using LormeMex.ParsesSqlite;
+
+namespace LormeMex.Parsers.iTunesDB
+{
+    /// <summary>
+    /// 设备上的一个播放列表及其媒体；种类标志取自媒体库中的播放列表记录
+    /// </summary>
+    public class Playlist
+    {
+        private readonly PlaylistFromSqlite _row;
+        private readonly List<Track> _tracks;
+
+        public Playlist(PlaylistFromSqlite row, bool isShow, List<Track> tracks)
+        {
+            _row = row;
+            IsShow = isShow;
+            _tracks = tracks;
+        }
+
+        public long Id
+        {
+            get { return _row.DBID; }
+        }
+
+        public string Name
+        {
+            get { return _row.Name; }
+        }
+
+        public bool IsShow { get; private set; }
+
+        public bool IsMaster
+        {
+            get { return _row.IsMaster; }
+        }
+
+        public bool IsSmartPlaylist
+        {
+            get { return _row.IsSmartPlaylist; }
+        }
+
+        public bool IsUserDefinedPlaylist
+        {
+            get { return _row.IsUserDefinedPlaylist; }
+        }
+
+        public bool IsAudiobookPlaylist
+        {
+            get { return _row.IsAudiobookPlaylist; }
+        }
+
+        public bool IsiTunesUPlaylist
+        {
+            get { return _row.IsiTunesUPlaylist; }
+        }
+
+        public bool IsPodcastPlaylist
+        {
+            get { return _row.IsPodcastPlaylist; }
+        }
+
+        public bool IsVoiceMemoPlaylist
+        {
+            get { return _row.IsVoiceMemoPlaylist; }
+        }
+
+        public IEnumerable<Track> Tracks
+        {
+            get { return _tracks; }
+        }
+    }
+}
