@@ -168,7 +168,7 @@ namespace MacIosService
                             {
                                 // Voice memos are left out of the track list; "GetVoiceMemos"
                                 // reports them separately.
-                                if (_sourceTracks[i].MediaType != MediaType.Memo)
+                                if (_sourceTracks[i].MediaType != MediaType.VoiceMemo)
                                 {
                                     Dictionary<object, object> dictrack = new Dictionary<object, object>();
                                     // If _NewfileSize is null this line throws, although the later
@@ -416,7 +416,7 @@ namespace MacIosService
                                     // Playlist members are sent only if they are visible and not
                                     // voice memos, unlike "GetTracks", which also sends hidden
                                     // tracks.
-                                    if (track.MediaType != MediaType.Memo && track.IsShow)
+                                    if (track.MediaType != MediaType.VoiceMemo && track.IsShow)
                                     {
                                         Dictionary<object, object> dictrack = new Dictionary<object, object>();
                                         dictrack.Add("FileIsExist", track._NewfileSize.NewByteCount > 0);
@@ -1550,7 +1550,7 @@ namespace MacIosService
                             List<Track> tracks = new List<Track>();
                             // Voice memos are deleted through the recordings database first, then
                             // passed to DeleteTrack as minimal Memo tracks.
-                            if (nodes == Nodes.Voice)
+                            if (nodes == Nodes.Category_VoiceMemos)
                             {
                                 Dictionary<int, string> keyvlaue = new Dictionary<int, string>();
                                 for (int i = 0; i < dbidlist.Length; i++)
@@ -1558,7 +1558,7 @@ namespace MacIosService
                                     tracks.Add(new Track()
                                     {
                                         DBId = long.Parse(dbidlist[i]),
-                                        MediaType = MediaType.Memo
+                                        MediaType = MediaType.VoiceMemo
                                     });
                                     // Needs "Pathlist" with at least as many entries as ids, in
                                     // the same order. Ids are parsed as int here, so values above
@@ -2022,7 +2022,7 @@ namespace MacIosService
             if (trackRepositroy.SourceTracks != null)
             {
                 // Only library ringtones whose file exists are used to look up DBIds.
-                tracks = trackRepositroy.SourceTracks.FindAll(p => p.MediaType == MediaType.Ringtte && p.FileIsExist).ToList();
+                tracks = trackRepositroy.SourceTracks.FindAll(p => p.MediaType == MediaType.Ringtone && p.FileIsExist).ToList();
             }
             List<Track> temptracks = new List<Track>();
 
@@ -2125,7 +2125,7 @@ namespace MacIosService
                             }
                             catch { }
                         }
-                        track.MediaType = MediaType.Ringtte;
+                        track.MediaType = MediaType.Ringtone;
 
                         // Device separators are normalised to "/" before the existence check.
                         string fileaddress = device.DriveLetter + track.FilePath.Replace("\\", "/");
@@ -2616,93 +2616,93 @@ namespace MacIosService
         {
             if (s == "Category_Playlist")
             {
-                return Nodes.Playlist;
+                return Nodes.Category_Playlist;
             }
             else if (s == "Category_AllMedia")
             {
-                return Nodes.AllMedia;
+                return Nodes.Category_AllMedia;
             }
             else if (s == "Category_iBooks")
             {
-                return Nodes.iBooks;
+                return Nodes.Category_iBooks;
             }
             else if (s == "Category_Movies")
             {
-                return Nodes.Movies;
+                return Nodes.Category_Movies;
             }
             else if (s == "Category_Music")
             {
-                return Nodes.Music;
+                return Nodes.Category_Music;
             }
             else if (s == "Category_MusicVideo")
             {
-                return Nodes.MusicVideo;
+                return Nodes.Category_MusicVideo;
             }
             else if (s == "Category_HomeVideo")
             {
-                return Nodes.HomeVideo;
+                return Nodes.Category_HomeVideo;
             }
             else if (s == "Category_PodCasts")
             {
-                return Nodes.PodCast;
+                return Nodes.Category_PodCasts;
             }
             else if (s == "Category_Ringtone")
             {
-                return Nodes.Ringtone;
+                return Nodes.Category_Ringtone;
             }
             else if (s == "Category_TVShow")
             {
-                return Nodes.TVShow;
+                return Nodes.Category_TVShow;
             }
             else if (s == "Category_VoiceMemos")
             {
-                return Nodes.Voice;
+                return Nodes.Category_VoiceMemos;
             }
             else if (s == "Category_Audiobook")
             {
-                return Nodes.AudioBook;
+                return Nodes.Category_Audiobook;
             }
             else if (s == "Category_FileSystem")
             {
-                return Nodes.FileSystem;
+                return Nodes.Category_FileSystem;
             }
             else if (s == "Category_Applications")
             {
-                return Nodes.Applications;
+                return Nodes.Category_Applications;
             }
             else if (s == "Category_iTunesLib")
             {
-                return Nodes.iTunesLib;
+                return Nodes.Category_iTunesLib;
             }
             else if (s == "Category_iTunesU")
             {
-                return Nodes.iTunesU;
+                return Nodes.Category_iTunesU;
             }
             else if (s == "Category_Storage")
             {
-                return Nodes.Storage;
+                return Nodes.Category_Storage;
             }
             else if (s == "Category_Photos")
             {
-                return Nodes.Photos;
+                return Nodes.Category_Photos;
             }
             else if (s == "Category_Bookmark")
             {
-                return Nodes.Bookmark;
+                return Nodes.Category_Bookmark;
             }
             else if (s == "Category_Note")
             {
-                return Nodes.Note;
+                return Nodes.Category_Note;
             }
             else if (s == "Category_Contact")
             {
-                return Nodes.Contact;
+                return Nodes.Category_Contact;
             }
             else if (s == "Category_Calendar")
             {
-                return Nodes.Calendar;
+                return Nodes.Category_Calendar;
             }
-            return Nodes.Calendar;
+            return Nodes.Category_Calendar;
         }
 
         /// <summary>
@@ -2728,27 +2728,27 @@ namespace MacIosService
         private int GetModleType(Nodes node)
         {
             int result = 0;
-            if (node == Nodes.Movies)
+            if (node == Nodes.Category_Movies)
             {
                 result = 2;
             }
-            else if (node == Nodes.Music)
+            else if (node == Nodes.Category_Music)
             {
                 result = 1;
             }
-            else if (node == Nodes.PodCast)
+            else if (node == Nodes.Category_PodCasts)
             {
                 result = 5;
             }
-            else if (node == Nodes.iTunesU)
+            else if (node == Nodes.Category_iTunesU)
             {
                 result = 6;
             }
-            else if (node == Nodes.Ringtone)
+            else if (node == Nodes.Category_Ringtone)
             {
                 result = 9;
             }
-            else if(node==Nodes.AudioBook)
+            else if(node==Nodes.Category_Audiobook)
             {
                 result = 8;
             }

@@ -10,7 +10,6 @@ using LormeMex.Parsers;
 using LormeMex.Parsers.iTunesDB;
 using System.Windows.Forms;
 using LormeMex.CommonEnum;
-using LormeMex.Parsers.Localization;
 using LormeMex.Transfer.MediaOperate;
 using LormeMex.Transfer.MediaTrans;
 using LormeMex.Converter.ConvertTools;
@@ -92,7 +91,7 @@ namespace MacIosService
                                 // Recordings are skipped in the listing, but the index i still
                                 // counts them. GetPhotoThumbnail is therefore always given the
                                 // index into _sourceTracks, not into childrenList.
-                                if (_sourceTracks[i].MediaType == MediaType.Recording)
+                                if (_sourceTracks[i].MediaType == MediaType.VoiceMemo)
                                     continue;
 
                                 Dictionary<object, object> childrenObject = new Dictionary<object, object>();
@@ -636,7 +635,7 @@ namespace MacIosService
                             }
                             Nodes node = ToNodes(msgObject["nodes"].ToString());
                             List<Track> deleteTracks = new List<Track>();
-                            if (node == Nodes.VoiceMemosNodeEx)
+                            if (node == Nodes.Category_VoiceMemos)
                             {
                                 Dictionary<int, string> recordings = new Dictionary<int, string>();
                                 for (int j = 0; j < dbidlist.Length; j++)
@@ -644,7 +643,7 @@ namespace MacIosService
                                     deleteTracks.Add(new Track()
                                     {
                                         DBId = long.Parse(dbidlist[j]),
-                                        MediaType = MediaType.Recording
+                                        MediaType = MediaType.VoiceMemo
                                     });
                                     recordings.Add(int.Parse(dbidlist[j]), Pathlist[j]);
                                 }
@@ -1199,94 +1198,94 @@ namespace MacIosService
             // space does not match and falls through to CalendarNode.
             if (s == " Category_Playlist")
             {
-                return Nodes.PlaylistNode;
+                return Nodes.Category_Playlist;
             }
             if (s == "Category_AllMedia")
             {
-                return Nodes.AllMediaNode;
+                return Nodes.Category_AllMedia;
             }
             if (s == "Category_iBooks")
             {
-                return Nodes.iBooksNode;
+                return Nodes.Category_iBooks;
             }
             if (s == "Category_Movies")
             {
-                return Nodes.MoviesNode;
+                return Nodes.Category_Movies;
             }
             if (s == "Category_Music")
             {
-                return Nodes.MusicNode;
+                return Nodes.Category_Music;
             }
             if (s == "Category_MusicVideo")
             {
-                return Nodes.MusicVideoNode;
+                return Nodes.Category_MusicVideo;
             }
             if (s == "Category_HomeVideo")
             {
-                return Nodes.HomeVideoNode;
+                return Nodes.Category_HomeVideo;
             }
             if (s == "Category_PodCasts")
             {
-                return Nodes.PodCastsNode;
+                return Nodes.Category_PodCasts;
             }
             if (s == "Category_Ringtone")
             {
-                return Nodes.RingtoneNode;
+                return Nodes.Category_Ringtone;
             }
             if (s == "Category_TVShow")
             {
-                return Nodes.TVShowNode;
+                return Nodes.Category_TVShow;
             }
             if (s == "Category_VoiceMemos")
             {
-                return Nodes.VoiceMemosNodeEx;
+                return Nodes.Category_VoiceMemos;
             }
             if (s == "Category_Audiobook")
             {
-                return Nodes.AudiobookNode;
+                return Nodes.Category_Audiobook;
             }
             if (s == "Category_FileSystem")
             {
-                return Nodes.FileSystemNode;
+                return Nodes.Category_FileSystem;
             }
             if (s == "Category_Applications")
             {
-                return Nodes.ApplicationsNode;
+                return Nodes.Category_Applications;
             }
             if (s == "Category_iTunesLib")
             {
-                return Nodes.iTunesLibraryNode;
+                return Nodes.Category_iTunesLib;
             }
             if (s == "Category_iTunesU")
             {
-                return Nodes.iTunesUNode;
+                return Nodes.Category_iTunesU;
             }
             if (s == "Category_Storage")
             {
-                return Nodes.StorageCategoryNode;
+                return Nodes.Category_Storage;
             }
             if (s == "Category_Photos")
             {
-                return Nodes.PhotosNode;
+                return Nodes.Category_Photos;
             }
             if (s == "Category_Bookmark")
             {
-                return Nodes.BookmarkNode;
+                return Nodes.Category_Bookmark;
             }
             if (s == "Category_Note")
             {
-                return Nodes.NoteNode;
+                return Nodes.Category_Note;
             }
             if (s == "Category_Contact")
             {
-                return Nodes.ContactNode;
+                return Nodes.Category_Contact;
             }
             else if (s == "Category_Calendar")
             {
-                return Nodes.CalendarNode;
+                return Nodes.Category_Calendar;
             }
 
-                return Nodes.CalendarNode;
+                return Nodes.Category_Calendar;
             
             
         }

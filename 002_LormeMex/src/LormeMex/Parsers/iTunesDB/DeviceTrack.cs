@@ -82,6 +82,11 @@ namespace LormeMex.Parsers.iTunesDB
         public string FilePath { get; set; }
 
         /// <summary>
+        /// 电脑上的源文件（导入的媒体）
+        /// </summary>
+        public string SrcFilePath { get; set; }
+
+        /// <summary>
         /// 文件类型说明（如 "MPEG audio file"）
         /// </summary>
         public string FileType { get; set; }
