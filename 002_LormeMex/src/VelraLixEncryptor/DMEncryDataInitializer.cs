@@ -92,7 +92,8 @@ namespace VelraLixEncryptor
             if (der[pos] == 0x30)
             {
                 // SubjectPublicKeyInfo：跳过算法标识，进入 BIT STRING 中的 RSAPublicKey
-                pos += ReadHeader(der, ref pos, 0x30);
+                int algorithmLength = ReadHeader(der, ref pos, 0x30);
+                pos += algorithmLength;
                 ReadHeader(der, ref pos, 0x03);
                 pos++;
                 ReadHeader(der, ref pos, 0x30);

@@ -172,11 +172,20 @@ namespace LormeMex.IPodDevice.FileSystems
         /// </summary>
         public void CopyFileFromDeviceWithEncrypt(string devicePath, string localPath, int modelType)
         {
-            using (IPhoneFile source = new IPhoneFile(_iphone, devicePath, OpenMode.Read))
-            using (FileStream dest = File.Create(localPath + ".velralix"))
-            using (Stream encrypted = VelraLixEncryptor.DMEncryDataInitializer.getInstence().CreateEncryptStream(dest, modelType))
+            try
             {
-                Copy(source, encrypted, GetFileLength(devicePath));
+                using (IPhoneFile source = new IPhoneFile(_iphone, devicePath, OpenMode.Read))
+                using (FileStream dest = File.Create(localPath + ".velralix"))
+                using (Stream encrypted = VelraLixEncryptor.DMEncryDataInitializer.getInstence().CreateEncryptStream(dest, modelType))
+                {
+                    Copy(source, encrypted, GetFileLength(devicePath));
+                }
+            }
+            catch
+            {
+                // 不留下不完整的加密副本
+                File.Delete(localPath + ".velralix");
+                throw;
             }
         }
         #endregion

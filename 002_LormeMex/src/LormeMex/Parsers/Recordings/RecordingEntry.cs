@@ -8,8 +8,8 @@ namespace LormeMex.Parsers.Recordings
         /// <summary>
         /// 录音的记录号 (Z_PK)，也用作删除时的编号
         /// </summary>
-        public int Pid;
-        public int Z_PK;
+        public long Pid;
+        public long Z_PK;
         /// <summary>
         /// 标题：自定义标签，没有时为文件名
         /// </summary>
@@ -28,9 +28,9 @@ namespace LormeMex.Parsers.Recordings
         /// </summary>
         public string Time;
         /// <summary>
-        /// 时长（秒）
+        /// 时长（毫秒）
         /// </summary>
-        public double Timelength;
+        public long Timelength;
         /// <summary>
         /// 文件大小（字节数文本）
         /// </summary>

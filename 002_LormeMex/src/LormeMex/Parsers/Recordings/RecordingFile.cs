@@ -70,20 +70,20 @@ namespace LormeMex.Parsers.Recordings
         {
             List<RecordingEntry> result = new List<RecordingEntry>();
             using (SqliteConnection connection = Open())
-            using (SqliteCommand cmd = new SqliteCommand("select Z_PK, ZDATE, ZDURATION, ZCUSTOMLABEL, ZPATH, ZUNIQUEID from ZRECORDING order by ZDATE", connection))
+            using (SqliteCommand cmd = new SqliteCommand("select Z_PK, cast(ZDATE as real), ZDURATION, ZCUSTOMLABEL, ZPATH, ZUNIQUEID from ZRECORDING order by ZDATE", connection))
             using (SqliteDataReader reader = cmd.ExecuteReader())
             {
                 while (reader.Read())
                 {
                     string fileName = reader.IsDBNull(4) ? "" : Path.GetFileName(reader.GetString(4).Replace('\\', '/'));
                     RecordingEntry entry = new RecordingEntry();
-                    entry.Z_PK = Convert.ToInt32(reader.GetValue(0));
+                    entry.Z_PK = Convert.ToInt64(reader.GetValue(0));
                     entry.Pid = entry.Z_PK;
                     entry.Path = RecordingFolder + "/" + fileName;
                     double date = reader.IsDBNull(1) ? 0 : Convert.ToDouble(reader.GetValue(1));
                     entry.Recorded = (long)date;
                     entry.Time = Helpers.GetDateTimeFromTimeStamp2001((uint)date).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
-                    entry.Timelength = reader.IsDBNull(2) ? 0 : Convert.ToDouble(reader.GetValue(2));
+                    entry.Timelength = reader.IsDBNull(2) ? 0 : (long)Math.Round(Convert.ToDouble(reader.GetValue(2)) * 1000);
                     entry.Name = reader.IsDBNull(3) || reader.GetString(3).Length == 0 ? Path.GetFileNameWithoutExtension(fileName) : reader.GetString(3);
                     entry.Recordingkey = reader.IsDBNull(5) ? null : reader.GetString(5);
                     bool exists = fileName.Length > 0 && _iPod.FileSystem.FileExists(entry.Path);

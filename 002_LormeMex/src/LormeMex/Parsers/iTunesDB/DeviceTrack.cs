@@ -62,7 +62,7 @@ namespace LormeMex.Parsers.iTunesDB
 
         public uint SampleRate { get; set; }
 
-        public int AudioChannels { get; set; }
+        public uint AudioChannels { get; set; }
 
         public uint BookmarkTime { get; set; }
 

@@ -112,7 +112,10 @@ namespace LormeMex.Parsers.PlayCounts.Sqlite
                     }
                     }
 
-                _iPod.FileSystem.CopyFileFromDevice(_iPod.FileSystem.ITunesFolderPath + @"\MediaLibrary.sqlitedb-shm", _localLibrarySHMFile);
+                if (_iPod.FileSystem.FileExists(_iPod.FileSystem.ITunesFolderPath + @"\MediaLibrary.sqlitedb-shm"))
+                {
+                    _iPod.FileSystem.CopyFileFromDevice(_iPod.FileSystem.ITunesFolderPath + @"\MediaLibrary.sqlitedb-shm", _localLibrarySHMFile);
+                }
 
                 if (File.Exists(_localLibrarySHMFile) && (new FileInfo(_localLibrarySHMFile)).Length == lSrclFileShmSize)
                     break;
@@ -133,7 +136,10 @@ namespace LormeMex.Parsers.PlayCounts.Sqlite
                     }
                 }
 
-                _iPod.FileSystem.CopyFileFromDevice(_iPod.FileSystem.ITunesFolderPath + @"\MediaLibrary.sqlitedb-wal", _localLibraryWALFile);
+                if (_iPod.FileSystem.FileExists(_iPod.FileSystem.ITunesFolderPath + @"\MediaLibrary.sqlitedb-wal"))
+                {
+                    _iPod.FileSystem.CopyFileFromDevice(_iPod.FileSystem.ITunesFolderPath + @"\MediaLibrary.sqlitedb-wal", _localLibraryWALFile);
+                }
 
                 if (File.Exists(_localLibraryWALFile) && (new FileInfo(_localLibraryWALFile)).Length == lSrclFileWalSize)
                     break;
