@@ -172,20 +172,22 @@ namespace LormeMex.IPodDevice.FileSystems
         /// </summary>
         public void CopyFileFromDeviceWithEncrypt(string devicePath, string localPath, int modelType)
         {
-            try
+            using (IPhoneFile source = new IPhoneFile(_iphone, devicePath, OpenMode.Read))
             {
-                using (IPhoneFile source = new IPhoneFile(_iphone, devicePath, OpenMode.Read))
-                using (FileStream dest = File.Create(localPath + ".velralix"))
-                using (Stream encrypted = VelraLixEncryptor.DMEncryDataInitializer.getInstence().CreateEncryptStream(dest, modelType))
+                try
                 {
-                    Copy(source, encrypted, GetFileLength(devicePath));
+                    using (FileStream dest = File.Create(localPath + ".velralix"))
+                    using (Stream encrypted = VelraLixEncryptor.DMEncryDataInitializer.getInstence().CreateEncryptStream(dest, modelType))
+                    {
+                        Copy(source, encrypted, GetFileLength(devicePath));
+                    }
                 }
-            }
-            catch
-            {
-                // 不留下不完整的加密副本
-                File.Delete(localPath + ".velralix");
-                throw;
+                catch
+                {
+                    // 不留下不完整的加密副本
+                    File.Delete(localPath + ".velralix");
+                    throw;
+                }
             }
         }
         #endregion
