@@ -1,31 +1,32 @@
 namespace LormeMex.CommonEnum
 {
     /// <summary>
-    /// 客户端的分类节点
+    /// 客户端的分类节点；名称即客户端发送的分类字符串
     /// </summary>
     public enum Nodes
     {
+        Category_Playlist,
         Category_AllMedia,
-        Category_Music,
+        Category_iBooks,
         Category_Movies,
+        Category_Music,
         Category_MusicVideo,
         Category_HomeVideo,
-        Category_TVShow,
         Category_PodCasts,
-        Category_iTunesU,
-        Category_Audiobook,
         Category_Ringtone,
+        Category_TVShow,
         Category_VoiceMemos,
-        Category_iBooks,
-        Category_Playlist,
-        Category_Photos,
-        Category_Applications,
+        Category_Audiobook,
         Category_FileSystem,
-        Category_Storage,
+        Category_Applications,
         Category_iTunesLib,
+        Category_iTunesU,
+        Category_Storage,
+        Category_Photos,
+        Category_Bookmark,
+        Category_Note,
         Category_Contact,
         Category_Calendar,
-        Category_Note,
-        Category_Bookmark
+        Category_Voicemail
     }
 }

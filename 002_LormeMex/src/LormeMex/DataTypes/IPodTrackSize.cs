@@ -1,35 +1,60 @@
 using System;
-using System.Globalization;
 
 namespace LormeMex.DataTypes
 {
     /// <summary>
-    /// 文件大小：字节数、MB 数与显示文字
+    /// 媒体文件的大小
     /// </summary>
     public class IPodTrackSize
     {
+        private readonly long _byteCount;
+
         public IPodTrackSize(long byteCount)
         {
-            NewByteCount = byteCount;
-            TrackSizeMB = Math.Round(byteCount / 1048576.0, 2);
-            string[] units = { "B", "KB", "MB", "GB", "TB" };
-            double size = byteCount;
-            int unit = 0;
-            while (size >= 1024 && unit < units.Length - 1)
-            {
-                size /= 1024;
-                unit++;
-            }
-            ReviseSize = size.ToString(unit == 0 ? "0" : "0.00", CultureInfo.InvariantCulture) + " " + units[unit];
+            _byteCount = byteCount;
         }
 
-        public long NewByteCount { get; private set; }
+        /// <summary>
+        /// 数据库中的 32 位大小（超过 4G 的部分被截去）
+        /// </summary>
+        public uint ByteCount
+        {
+            get { return (uint)_byteCount; }
+        }
 
         /// <summary>
-        /// 显示用的大小，如 "1.50 MB"
+        /// 完整的字节数
         /// </summary>
-        public string ReviseSize { get; private set; }
+        public long NewByteCount
+        {
+            get { return _byteCount; }
+        }
 
-        public double TrackSizeMB { get; private set; }
+        /// <summary>
+        /// 便于阅读的大小，如 "3.52 MB"
+        /// </summary>
+        public string ReviseSize
+        {
+            get
+            {
+                string[] units = { "B", "KB", "MB", "GB", "TB" };
+                double size = _byteCount;
+                int unit = 0;
+                while (size >= 1024 && unit < units.Length - 1)
+                {
+                    size /= 1024;
+                    unit++;
+                }
+                return unit == 0 ? _byteCount + " B" : size.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " " + units[unit];
+            }
+        }
+
+        /// <summary>
+        /// 以 MB 计的大小（两位小数）
+        /// </summary>
+        public double TrackSizeMB
+        {
+            get { return Math.Round(_byteCount / 1048576.0, 2); }
+        }
     }
 }
