@@ -1,14 +1,4 @@
-using GarbeVex.Call;
-using GarbeVex.Contact;
-using GarbeVex.NotesSQL;
-using GarbeVex.PhotoLibrarysqlite;
-using GarbeVex.SMS;
-using GarbeVex.SMS.SMSDB;
-using GarbeVex.Twitter;
-using VelraLixDataEntity.History.SMS;
-using VelraLixRecovery.Interface;
 using BriviTec;
-using BriviTec.BinaryPlist;
 using BriviTec.SysLog;
 using Mono.Data.Sqlite;
 using System;

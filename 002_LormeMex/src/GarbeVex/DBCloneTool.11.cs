@@ -4,8 +4,6 @@ using System.Data.Common;
 using Mono.Data.Sqlite;
 
 using BriviTec.SysLog;
-using BriviTec.BasicTool;
-using BriviTec.Keyboard;
 
 namespace GarbeVex
 {

@@ -1,9 +1,9 @@
 using BriviTec;
 using BriviTec.Plist;
 using BriviTec.SysLog;
-using BriviTec.Taobao;
 using BriviTec.Tool;
 using Mono.Data.Sqlite;
+using LormeMex.Parsers.Backup;
 using System;
 using System.Collections.Generic;
 using System.Linq;

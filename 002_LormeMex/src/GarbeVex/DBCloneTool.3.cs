@@ -1,10 +1,7 @@
 using Mono.Data.Sqlite;
-using BriviTec.ZipUtils;
 using BriviTec.SysLog;
-using BriviTec.Constants;
 using System.Drawing;
 using System.Collections.Concurrent;
-using BriviTec.SQLite;
 
 namespace GarbeVex
 {

@@ -1,6 +1,4 @@
-using BriviTec.DataAccess;
 using BriviTec.SysLog;
-using MediaDevice;
 using Mono.Data.Sqlite;
 using System;
 using System.Diagnostics;

@@ -5,10 +5,10 @@ namespace GarbeVex
     using System.IO;
     using System.Linq;
     using Mono.Data.Sqlite;
+    using LormeMex.Parsers.Backup;
 
 
     using BriviTec.SysLog;
-    using BriviTec.ConstData;
     using System.Data;
 
     public partial class DBCloneTool

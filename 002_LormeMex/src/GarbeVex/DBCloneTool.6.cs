@@ -2,13 +2,6 @@ using System;
 using System.Linq;
 using Mono.Data.Sqlite;
 using ICSharpCode.SharpZipLib.Zip;
-using VelraLixModel.DataModel;
-using VelraLixIOS;
-using VelraLixIOS.BackupProcess.BackupData;
-using VelraLixIOS.ByData;
-using VelraLixIOS.DTData;
-using VelraLixAndroid.BackupRestore_Clone;
-using VelraLixAndroid.DataConnExtension;
 using FMLog = BriviTec.SysLog;
 
 namespace GarbeVex

@@ -4,7 +4,6 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
-using iTunesLib;
 using Mono.Data.Sqlite;
 using BriviTec.SysLog;
 

@@ -3,16 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Mono.Data.Sqlite;
+using LormeMex.Parsers.Backup;
 using System.IO;
 using BriviTec.Plist;
 using BriviTec;
 using BriviTec.SysLog;
 using VelraLixModel;
-using VelraLixModel.Model.DB;
-using VelraLixModel.Model.Clone.icloud;
 using System.Windows.Forms;
 using GarbeVex;
-using VelraLixReader;
 
 namespace GarbeVex
 {

@@ -34,6 +34,14 @@ namespace BriviTec.SysLog
             Write(message, LogMessageType.Debug);
         }
 
+        /// <summary>
+        /// 写日志；有参数时以其格式化 message
+        /// </summary>
+        public static void Write(string message, LogMessageType type, params string[] args)
+        {
+            Write(args != null && args.Length > 0 ? String.Format(message, args) : message, type);
+        }
+
         public static void Write(string message, LogMessageType type)
         {
             try

@@ -1,6 +1,6 @@
 using System;
 
-namespace GarbeVex
+namespace LormeMex.Parsers.Backup
 {
     /// <summary>
     /// Plain field holder for one manifest file entry. Nothing here validates or links the fields,
@@ -89,5 +89,23 @@ namespace GarbeVex
         public byte PropertyCount;
 
         public uint UserId;
+
+        /// <summary>
+        /// 加密备份中文件的密钥字段（未加密的备份中为空，即 AlwaysBytes）
+        /// </summary>
+        public byte[] Encryption_Key
+        {
+            get { return AlwaysBytes; }
+            set { AlwaysBytes = value; }
+        }
+
+        /// <summary>
+        /// 文件的数据保护等级（即 flag 字节）
+        /// </summary>
+        public byte ProtectionClass
+        {
+            get { return flag; }
+            set { flag = value; }
+        }
     }
 }
