@@ -432,6 +432,15 @@ namespace IPhoneConnector
         }
 
         /// <summary>
+        /// 启动设备的 file_relay 服务，启动失败时为 null
+        /// </summary>
+        public FileRelayService CreateFileRelay()
+        {
+            FileRelayService service = new FileRelayService(this);
+            return service.FileRelayStatus ? service : null;
+        }
+
+        /// <summary>
         /// 重新读取设备信息
         /// </summary>
         public void RefreshProperty()

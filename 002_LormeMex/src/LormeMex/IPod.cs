@@ -15,6 +15,7 @@ namespace LormeMex
             iPhoneObject = iphone;
             _deviceInfo = new IPhoneDeviceInfo(iphone);
             FileSystem = new DeviceFileSystem(iphone);
+            Session = new IPodSession(_deviceInfo.SerialNumberForHashing);
             if (iphone.JailbreakIPhone != null)
             {
                 JailbreakFileSystem = new DeviceFileSystem(iphone.JailbreakIPhone);
@@ -34,6 +35,16 @@ namespace LormeMex
         /// 越狱设备的根目录文件系统，未越狱为 null
         /// </summary>
         public DeviceFileSystem JailbreakFileSystem { get; private set; }
+
+        /// <summary>
+        /// 设备会话（临时文件夹）
+        /// </summary>
+        public IPodSession Session { get; private set; }
+
+        /// <summary>
+        /// 从设备取到本机的媒体库数据库（MediaLibrary.sqlitedb）路径
+        /// </summary>
+        public string MediaDBPath { get; set; }
 
         public bool IsJailbreaked
         {

@@ -34,6 +34,14 @@ namespace LormeMex.IPodDevice.FileSystems
         }
 
         /// <summary>
+        /// 设备上 iTunes 媒体库文件夹
+        /// </summary>
+        public string ITunesFolderPath
+        {
+            get { return "/iTunes_Control/iTunes"; }
+        }
+
+        /// <summary>
         /// 提供文件访问的设备对象
         /// </summary>
         public object GetProvider()
@@ -139,6 +147,18 @@ namespace LormeMex.IPodDevice.FileSystems
             using (IPhoneFile dest = new IPhoneFile(_iphone, devicePath, OpenMode.WriteNew))
             {
                 Copy(source, dest, source.Length);
+            }
+        }
+
+        /// <summary>
+        /// 在设备上拷贝文件
+        /// </summary>
+        public void CopyFile(string sourcePath, string destPath)
+        {
+            using (IPhoneFile source = new IPhoneFile(_iphone, sourcePath, OpenMode.Read))
+            using (IPhoneFile dest = new IPhoneFile(_iphone, destPath, OpenMode.WriteNew))
+            {
+                Copy(source, dest, GetFileLength(sourcePath));
             }
         }
 

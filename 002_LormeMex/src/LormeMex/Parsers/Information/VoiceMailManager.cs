@@ -1,5 +1,4 @@
 using LormeMex.Parsers.Backup;
-using LormeMex.Parsers.DataModel;
 using LormeMex.Parsers.Information.Interface;
 using LormeMex.Parsers.Information.Model;
 using BriviTec.Tool;
@@ -257,7 +256,7 @@ namespace LormeMex.Parsers.Information
                                 // Matching by suffix means a RemoteUid of "5" also matches
                                 // "15.amr".
                                 MBFileRecord record = _fileRecords.Find((f) => { return f.Path.EndsWith(model.RemoteUid + ".amr"); });
-                                if (!string.IsNullOrEmpty(record.key))
+                                if (record != null && !string.IsNullOrEmpty(record.key))
                                 {
                                     string fullPath = System.IO.Path.Combine(_backupPath, record.key);
                                     if (System.IO.File.Exists(fullPath))

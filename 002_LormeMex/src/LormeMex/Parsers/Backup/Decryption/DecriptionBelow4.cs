@@ -2,6 +2,7 @@ using System;
 using System.Security.Cryptography;
 using System.IO;
 using LormeMex.Parsers.iCloud.Decryption;
+using IPhoneConnector;
 using System.Collections.Generic;
 
 namespace LormeMex.Parsers.Backup.Decryption

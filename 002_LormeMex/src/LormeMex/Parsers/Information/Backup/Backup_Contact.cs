@@ -6,7 +6,6 @@ using LormeMex.CommonEnum;
 using LormeMex.Parsers.Information.Model;
 using BriviTec.SysLog;
 using Mono.Data.Sqlite;
-using SQLite_WinRT;
 
 namespace LormeMex.Parsers.Information.Backup
 {

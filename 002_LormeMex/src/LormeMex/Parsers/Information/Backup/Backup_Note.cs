@@ -3,7 +3,6 @@ using System.Linq;
 using LormeMex.Parsers.Information.Interface;
 using LormeMex.Parsers.Information.Model;
 using Mono.Data.Sqlite;
-using SQLite_WinRT;
 
 namespace LormeMex.Parsers.Information.Backup
 {

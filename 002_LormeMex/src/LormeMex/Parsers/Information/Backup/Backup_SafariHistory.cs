@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BriviTec.Base;
 using BriviTec.SysLog;
 using LormeMex.Parsers.Information.Interface;
 using LormeMex.Parsers.Information.Model;
 using Mono.Data.Sqlite;
-using SQLite_WinRT;
 using BriviTec.Plist;
 
 namespace LormeMex.Parsers.Information.Backup

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BriviTec.Base;
 using LormeMex.Parsers.Information.Interface;
 using LormeMex.Parsers.Information.Model;
 using Mono.Data.Sqlite;
-using SQLite_WinRT;
 
 namespace LormeMex.Parsers.Information.Backup
 {
