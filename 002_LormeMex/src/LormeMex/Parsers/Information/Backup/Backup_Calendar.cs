@@ -96,10 +96,9 @@ namespace LormeMex.Parsers.Information.Backup
                                         calendarEvent.StartTime = Convert.ToDouble(reader["start_date"]);
                                     if (reader["end_date"] != null && !string.IsNullOrEmpty(reader["end_date"].ToString()))
                                         calendarEvent.EndTime = Convert.ToDouble(reader["end_date"]);
-                                    // An all_day value of 0 sets AllDay to true and any other or
-                                    // missing value sets it to false, so this flag is the reverse
-                                    // of the stored column.
-                                    if (reader["all_day"] != null && !string.IsNullOrEmpty(reader["all_day"].ToString()) && Convert.ToInt32(reader["all_day"]) == 0)
+                                    // A non-zero all_day value sets AllDay to true; 0 or a missing
+                                    // value sets it to false.
+                                    if (reader["all_day"] != null && !string.IsNullOrEmpty(reader["all_day"].ToString()) && Convert.ToInt32(reader["all_day"]) != 0)
                                         calendarEvent.AllDay = true;
                                     else
                                         calendarEvent.AllDay = false;
@@ -149,7 +148,7 @@ namespace LormeMex.Parsers.Information.Backup
                                     if (reader["end_date"] != null && !string.IsNullOrEmpty(reader["end_date"].ToString()))
                                         calendarEvent.EndTime = Convert.ToDouble(reader["end_date"]);
                                     // As in QueryData4, a stored value of 0 gives AllDay true.
-                                    if (reader["all_day"] != null && !string.IsNullOrEmpty(reader["all_day"].ToString()) && Convert.ToInt32(reader["all_day"]) == 0)
+                                    if (reader["all_day"] != null && !string.IsNullOrEmpty(reader["all_day"].ToString()) && Convert.ToInt32(reader["all_day"]) != 0)
                                         calendarEvent.AllDay = true;
                                     else
                                         calendarEvent.AllDay = false;
