@@ -15,6 +15,7 @@ namespace IPhoneConnector
         private IntPtr _deviceHandle;
         private IntPtr _afcHandle = IntPtr.Zero;
         private IntPtr _appAfcHandle = IntPtr.Zero;
+        private long _springBoardConnection;
         private readonly FileSystemAccess _access;
         private readonly bool _supportWifi;
 
@@ -286,7 +287,82 @@ namespace IPhoneConnector
             }
         }
 
-        private bool StartService(string name, ref long connection)
+        /// <summary>
+        /// 打开 SpringBoard 服务（读取应用图标）
+        /// </summary>
+        public bool InitAppIconSpringBoard()
+        {
+            CloseAppIconconnect();
+            return StartService("com.apple.springboardservices", ref _springBoardConnection);
+        }
+
+        /// <summary>
+        /// 应用图标 PNG 数据，取不到时为 null
+        /// </summary>
+        public byte[] GetAppIconDatas(string appKey)
+        {
+            Dictionary<string, object> request = new Dictionary<string, object>();
+            request.Add("command", "getIconPNGData");
+            request.Add("bundleId", appKey);
+            if (_springBoardConnection == 0 || !SendPlist(_springBoardConnection, request))
+            {
+                return null;
+            }
+            Dictionary<string, object> reply = ReceivePlist(_springBoardConnection) as Dictionary<string, object>;
+            return reply != null && reply.ContainsKey("pngData") ? reply["pngData"] as byte[] : null;
+        }
+
+        /// <summary>
+        /// 主屏幕上的应用：应用标识与显示名称（含文件夹中的应用）
+        /// </summary>
+        public Dictionary<string, string> GetAppKeyAndDisplayName()
+        {
+            Dictionary<string, string> names = new Dictionary<string, string>();
+            Dictionary<string, object> request = new Dictionary<string, object>();
+            request.Add("command", "getIconState");
+            request.Add("formatVersion", "2");
+            if (_springBoardConnection != 0 && SendPlist(_springBoardConnection, request))
+            {
+                AddIconNames(ReceivePlist(_springBoardConnection), names);
+            }
+            return names;
+        }
+
+        private static void AddIconNames(object icons, Dictionary<string, string> names)
+        {
+            Dictionary<string, object> icon = icons as Dictionary<string, object>;
+            if (icon == null)
+            {
+                List<object> list = icons as List<object>;
+                if (list != null)
+                {
+                    foreach (object item in list)
+                    {
+                        AddIconNames(item, names);
+                    }
+                }
+                return;
+            }
+            if (icon.ContainsKey("bundleIdentifier") && icon.ContainsKey("displayName"))
+            {
+                names[icon["bundleIdentifier"].ToString()] = icon["displayName"].ToString();
+            }
+            if (icon.ContainsKey("iconLists"))
+            {
+                AddIconNames(icon["iconLists"], names);
+            }
+        }
+
+        public void CloseAppIconconnect()
+        {
+            if (_springBoardConnection != 0)
+            {
+                AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr(_springBoardConnection));
+                _springBoardConnection = 0;
+            }
+        }
+
+        internal bool StartService(string name, ref long connection)
         {
             if (AppleMobileDeviceAPI.AMDeviceStartSession(_deviceHandle) != 0)
             {
@@ -300,7 +376,7 @@ namespace IPhoneConnector
         /// <summary>
         /// 发送一个 plist 消息：4 字节大端长度 + XML
         /// </summary>
-        private static bool SendPlist(long connection, object message)
+        internal static bool SendPlist(long connection, object message)
         {
             byte[] body = System.Text.Encoding.UTF8.GetBytes(BriviTec.Plist.PListReadWrite.writeXml(message));
             byte[] head = BitConverter.GetBytes(body.Length);
@@ -309,7 +385,7 @@ namespace IPhoneConnector
                 && AppleMobileDeviceAPI.AMDServiceConnectionSend(connection, body, body.Length) == body.Length;
         }
 
-        private static object ReceivePlist(long connection)
+        internal static object ReceivePlist(long connection)
         {
             byte[] head = ReceiveExact(connection, 4);
             if (head == null)
@@ -459,6 +535,32 @@ namespace IPhoneConnector
         }
 
         /// <summary>
+        /// 设备的全部 lockdown 值（不含嵌套的字典、数组）
+        /// </summary>
+        public Dictionary<string, object> GetDeviceDetailedDatas()
+        {
+            Dictionary<string, object> datas = new Dictionary<string, object>();
+            if (AppleMobileDeviceAPI.AMDeviceStartSession(_deviceHandle) != 0)
+            {
+                return datas;
+            }
+            try
+            {
+                Dictionary<string, string> values = new Dictionary<string, string>();
+                AddValues(values, CopyValue(null, null));
+                foreach (KeyValuePair<string, string> item in values)
+                {
+                    datas.Add(item.Key, item.Value);
+                }
+            }
+            finally
+            {
+                AppleMobileDeviceAPI.AMDeviceStopSession(_deviceHandle);
+            }
+            return datas;
+        }
+
+        /// <summary>
         /// 读取 lockdown 值；domain、key 为 null 时读取整个域
         /// </summary>
         private object CopyValue(string domain, string key)
@@ -521,6 +623,43 @@ namespace IPhoneConnector
             if (JailbreakIPhone != null)
             {
                 JailbreakIPhone.OnDisconnect();
+            }
+        }
+        #endregion
+
+        #region 同步
+        /// <summary>
+        /// 打开同步服务 com.apple.mobilesync；打开失败时为 null
+        /// </summary>
+        public MobileSyncService CreateMobileSync()
+        {
+            MobileSyncService mobileSync = new MobileSyncService(this);
+            mobileSync.StartMobileSyncService();
+            if (!mobileSync.MobileSyncStatus)
+            {
+                LogMessager.WriteInfo("Start service failed: com.apple.mobilesync");
+                return null;
+            }
+            return mobileSync;
+        }
+
+        /// <summary>
+        /// lockdown 值的 plist XML 文本；key 为 null 时为整个域，读不到时为 null
+        /// </summary>
+        public string CopyValueForStr(string key, string domain)
+        {
+            if (AppleMobileDeviceAPI.AMDeviceStartSession(_deviceHandle) != 0)
+            {
+                return null;
+            }
+            try
+            {
+                object value = CopyValue(domain, key);
+                return value == null ? null : IPhoneConnectionListener.CreatePlistString(value);
+            }
+            finally
+            {
+                AppleMobileDeviceAPI.AMDeviceStopSession(_deviceHandle);
             }
         }
         #endregion

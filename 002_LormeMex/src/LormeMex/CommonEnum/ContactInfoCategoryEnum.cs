@@ -1,7 +1,7 @@
 namespace LormeMex.CommonEnum
 {
     /// <summary>
-    /// 联系人条目的类别；名称经 ToString() 传给 Agent 并按名称解析回来
+    /// 联系人条目的类别；名称原样在协议中传送（ToString 与按名称解析），不可更改
     /// </summary>
     public enum ContactInfoCategoryEnum
     {

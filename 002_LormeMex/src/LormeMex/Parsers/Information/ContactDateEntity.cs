@@ -1,10 +1,11 @@
-using System;
 using LormeMex.CommonEnum;
+using System;
 
 namespace LormeMex.Parsers.Information
 {
     /// <summary>
-    /// One date of a contact (anniversary and the like); Value stays null until one is read.
+    /// One date of a contact (anniversary and the like). It is always in the Contact_Date
+    /// category; Value stays null until a date is set.
     /// </summary>
     public class ContactDateEntity
     {

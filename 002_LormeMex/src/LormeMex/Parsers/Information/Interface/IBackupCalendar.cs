@@ -1,17 +1,9 @@
-using System.Collections.Generic;
-using LormeMex.Parsers.Information.Model;
-
 namespace LormeMex.Parsers.Information.Interface
 {
     /// <summary>
-    /// 从备份的日历数据库读取日程；iosVersion 决定表结构
+    /// InformationFactory 的返回类型；没有经由它的调用
     /// </summary>
     public interface IBackupCalendar
     {
-        string iosVersion { get; set; }
-
-        List<CalendarEvent> QueryCalendar();
-
-        string databasePath { get; set; }
     }
 }

@@ -1,15 +1,9 @@
-using System.Collections.Generic;
-using LormeMex.Parsers.Information.Model;
-
 namespace LormeMex.Parsers.Information.Interface
 {
     /// <summary>
-    /// 从备份的备忘录数据库读取备忘录
+    /// InformationFactory 的返回类型；没有经由它的调用
     /// </summary>
     public interface IBackupNote
     {
-        List<Note> QueryNotes();
-
-        string databasePath { get; set; }
     }
 }

@@ -1,15 +1,9 @@
-using System.Collections.Generic;
-using LormeMex.Parsers.Information.Model;
-
 namespace LormeMex.Parsers.Information.Interface
 {
     /// <summary>
-    /// 从备份读取 Safari 浏览记录（数据库或 History.plist）
+    /// InformationFactory 的返回类型；没有经由它的调用
     /// </summary>
     public interface IBackupSafariHistory
     {
-        List<SafariHistory> QuerySafariHistory(bool fromDatabase);
-
-        string databasePath { get; set; }
     }
 }
