@@ -4,6 +4,7 @@ using System.Linq;
 using BriviTec.Plist;
 using LormeMex.Parsers.Information;
 using LormeMex.Parsers.Information.Backup;
+using LormeMex.Parsers.Information.Factory;
 using Xunit;
 
 namespace MacIosService.Tests
@@ -36,11 +37,9 @@ namespace MacIosService.Tests
             backup.AddDatabase("HomeDomain", "Library/AddressBook/AddressBookImages.sqlitedb", TestBackup.AddressBookImagesSchema +
                 "insert into ABFullSizeImage(record_id, crop_x, crop_y, crop_width, data) values(1, 0, 0, 10, x'FFD8FFE0');");
 
-            var reader = new Backup_Contact
-            {
-                databasePath = backup.PathOf("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb"),
-                ImageDataPath = backup.PathOf("HomeDomain", "Library/AddressBook/AddressBookImages.sqlitedb")
-            };
+            var reader = (Backup_Contact)InformationFactory.CreateBackupContact();
+            reader.databasePath = backup.PathOf("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb");
+            reader.ImageDataPath = backup.PathOf("HomeDomain", "Library/AddressBook/AddressBookImages.sqlitedb");
             ContactEntity ada = reader.QueryContacts().Single();
 
             Assert.Equal("Ada", ada.FirstName);
@@ -60,7 +59,9 @@ namespace MacIosService.Tests
                 "insert into ZNOTE values(1, 'me', 'Shopping', 400000000, 400000500);" +
                 "insert into ZNOTEBODY values(1, 1, 'milk, bread');");
 
-            var note = new Backup_Note { databasePath = db }.QueryNotes().Single();
+            var reader = (Backup_Note)InformationFactory.CreateBackupNote();
+            reader.databasePath = db;
+            var note = reader.QueryNotes().Single();
 
             Assert.Equal(new[] { "me", "Shopping", "milk, bread" }, new[] { note.Author, note.Subject, note.Content });
             Assert.Equal(400000000, note.CreatedDate);
@@ -78,7 +79,10 @@ namespace MacIosService.Tests
                 "CREATE TABLE ABPersonFullTextSearch_content (docid INTEGER PRIMARY KEY, c0First TEXT, c1Last TEXT, c2Middle TEXT, c15Phone TEXT);" +
                 "insert into ABPersonFullTextSearch_content values(1, 'Ada', 'Lovelace', null, '+15550001 15550001');");
 
-            var list = new Backup_CallHistory { databasePath = calls, contactDataPath = contacts }.QueryCallHistory("7");
+            var reader = (Backup_CallHistory)InformationFactory.CreateBackupCallHistory();
+            reader.databasePath = calls;
+            reader.contactDataPath = contacts;
+            var list = reader.QueryCallHistory("7");
 
             Assert.Equal(new[] { "Ada Lovelace +15550001 65", "+15550777 +15550777 0" }, list.Select(c => c.Name + " " + c.Address + " " + c.Duration));
             Assert.Equal(1400000000, list[0].Date);
@@ -95,7 +99,10 @@ namespace MacIosService.Tests
                 "insert into CalendarItem(summary, start_date, end_date, all_day, entity_type, location_id) values('Holiday', 400086400, 400172800, 1, 2, null);" +
                 "insert into CalendarItem(summary, all_day, entity_type) values('Call mum', 0, 3);");
 
-            var events = new Backup_Calendar { databasePath = db, iosVersion = "7.1" }.QueryCalendar();
+            var reader = (Backup_Calendar)InformationFactory.CreateBackupCalendar();
+            reader.databasePath = db;
+            reader.iosVersion = "7.1";
+            var events = reader.QueryCalendar();
 
             Assert.Equal(new[] { "Standup Office False False", "Holiday  True False", "Call mum  False True" },
                 events.Select(e => e.Summary + " " + e.Location + " " + e.AllDay + " " + e.IsReminder));
@@ -111,7 +118,9 @@ namespace MacIosService.Tests
                 "insert into bookmarks(parent, type, title, url, num_children, hidden, order_index) values(0, 1, 'Work', null, 1, 0, 1);" +
                 "insert into bookmarks(parent, type, title, url, num_children, hidden, order_index) values(2, 0, 'Docs', 'https://example.org/docs', 0, 0, 0);");
 
-            var bookmarks = new Backup_Bookmark { databasePath = db }.QueryBookmarks();
+            var reader = (Backup_Bookmark)InformationFactory.CreateBackupBookmark();
+            reader.databasePath = db;
+            var bookmarks = reader.QueryBookmarks();
 
             Assert.Equal(new[] { "2 0 Work True ", "3 2 Docs False https://example.org/docs" },
                 bookmarks.Select(b => b.ID + " " + b.Parent + " " + b.Name + " " + b.IsFolder + " " + b.Url));
@@ -130,8 +139,11 @@ namespace MacIosService.Tests
             PListReadWrite.writeBinary(new Dictionary<string, object> { { "WebHistoryDates", new List<object> {
                 new Dictionary<string, object> { { "", "https://example.com/" }, { "title", "Old" }, { "visitCount", 2 }, { "lastVisitedDate", "300000000.0" } } } } }, plist);
 
-            var fromDb = new Backup_SafariHistory { databasePath = db }.QuerySafariHistory(true).Single();
-            var fromPlist = new Backup_SafariHistory { databasePath = plist }.QuerySafariHistory(false).Single();
+            var reader = (Backup_SafariHistory)InformationFactory.CreateBackupSafariHistory();
+            reader.databasePath = db;
+            var fromDb = reader.QuerySafariHistory(true).Single();
+            reader.databasePath = plist;
+            var fromPlist = reader.QuerySafariHistory(false).Single();
 
             Assert.Equal("https://example.org/ Example 3 400000000.5", fromDb.Url + " " + fromDb.Title + " " + fromDb.VisitCount + " " + fromDb.LastVisitDate);
             Assert.Equal("https://example.com/ Old 2 300000000", fromPlist.Url + " " + fromPlist.Title + " " + fromPlist.VisitCount + " " + fromPlist.LastVisitDate);
@@ -169,7 +181,9 @@ namespace MacIosService.Tests
         {
             var backup = VoicemailBackup(true);
 
-            var mails = new VoiceMailManager { BackupDevicePath = backup.Folder }.GetVoicemail(1);
+            var manager = (VoiceMailManager)InformationFactory.CreateVoiceMail();
+            manager.BackupDevicePath = backup.Folder;
+            var mails = manager.GetVoicemail(1);
 
             Assert.Equal(new[] { "+15550001 11 5", "+15550002 12 0" }, mails.Select(m => m.Sender + " " + m.RemoteUid + " " + m.FileSize));
             Assert.Equal(backup.PathOf("HomeDomain", "Library/Voicemail/11.amr"), mails[0].FilePath);
