@@ -3,23 +3,23 @@ using BriviTec.Tool;
 namespace LormeMex
 {
     /// <summary>
-    /// 设备本次连接的工作数据：电脑上的临时目录
+    /// 已加载设备的会话：本机临时文件夹等
     /// </summary>
     public class IPodSession
     {
-        private readonly IPod _iPod;
+        private readonly string _serialNumber;
 
-        public IPodSession(IPod iPod)
+        public IPodSession(string serialNumber)
         {
-            _iPod = iPod;
+            _serialNumber = serialNumber;
         }
 
         /// <summary>
-        /// 拷到电脑上的设备数据库等临时文件的目录（按设备序列号分开）
+        /// 本设备的临时文件夹（Sessions\&lt;序列号&gt;，不存在时创建）
         /// </summary>
         public string TempFilesPath
         {
-            get { return CommonTools.GetProgramTempPath(_iPod.DeviceInfo.SerialNumber); }
+            get { return CommonTools.GetProgramTempPath(_serialNumber); }
         }
     }
 }

@@ -34,6 +34,14 @@ namespace LormeMex.IPodDevice.FileSystems
         }
 
         /// <summary>
+        /// 设备上 iTunes 媒体库文件夹
+        /// </summary>
+        public string ITunesFolderPath
+        {
+            get { return "/iTunes_Control/iTunes"; }
+        }
+
+        /// <summary>
         /// 提供文件访问的设备对象
         /// </summary>
         public object GetProvider()
@@ -142,6 +150,18 @@ namespace LormeMex.IPodDevice.FileSystems
             }
         }
 
+        /// <summary>
+        /// 在设备上拷贝文件
+        /// </summary>
+        public void CopyFile(string sourcePath, string destPath)
+        {
+            using (IPhoneFile source = new IPhoneFile(_iphone, sourcePath, OpenMode.Read))
+            using (IPhoneFile dest = new IPhoneFile(_iphone, destPath, OpenMode.WriteNew))
+            {
+                Copy(source, dest, GetFileLength(sourcePath));
+            }
+        }
+
         private void Copy(Stream source, Stream dest, long fileLength)
         {
             byte[] buffer = new byte[CopyBufferSize];
@@ -159,14 +179,6 @@ namespace LormeMex.IPodDevice.FileSystems
         }
 
         #region 媒体
-        /// <summary>
-        /// 设备上 iTunes 媒体库所在的目录
-        /// </summary>
-        public string ITunesFolderPath
-        {
-            get { return "/iTunes_Control/iTunes"; }
-        }
-
         /// <summary>
         /// 从设备拷贝文件到电脑，写成加密副本 localPath + ".velralix"（密钥为客户端下发的导出公钥）
         /// </summary>
