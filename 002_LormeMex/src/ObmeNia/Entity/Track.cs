@@ -1,6 +1,7 @@
 using ObmeNia.LibraryWriteData;
 using ObmeNia.Util;
 using BriviTec;
+using BriviTec.Plist;
 using BriviTec.SysLog;
 using BriviTec.Tool;
 using System;

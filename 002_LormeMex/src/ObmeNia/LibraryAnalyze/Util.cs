@@ -68,7 +68,7 @@ namespace ObmeNia.LibraryAnalyze {
         public static byte[] GetBytes(int num, int len)
         {
             byte[] b = new byte[len];
-            Array.Copy(BitConverter.GetBytes(num).Reverse().ToArray(), 4 - len, b, 0, len);
+            Array.Copy(Enumerable.Reverse(BitConverter.GetBytes(num)).ToArray(), 4 - len, b, 0, len);
             return b;
         }
 
@@ -80,7 +80,7 @@ namespace ObmeNia.LibraryAnalyze {
             // Need to reverse because .NET is little endian but iTunesDB is big endian
             unsafe
             {
-                byte[] reversed = reader.ReadBytes(4).Reverse().ToArray();
+                byte[] reversed = Enumerable.Reverse(reader.ReadBytes(4)).ToArray();
                 fixed (byte* pValue = reversed)
                 {
                     return *(int*)pValue;
@@ -97,7 +97,7 @@ namespace ObmeNia.LibraryAnalyze {
             // Need to reverse because .NET is little endian but iTunesDB is big endian
             unsafe
             {
-                byte[] reversed = data.Reverse().ToArray();
+                byte[] reversed = Enumerable.Reverse(data).ToArray();
                 fixed (byte* pValue = reversed)
                 {
                     return *(int*)pValue;
@@ -114,7 +114,7 @@ namespace ObmeNia.LibraryAnalyze {
             // Need to reverse because .NET is little endian but iTunesDB is big endian
             unsafe
             {
-                byte[] reversed = reader.ReadBytes(2).Reverse().ToArray();
+                byte[] reversed = Enumerable.Reverse(reader.ReadBytes(2)).ToArray();
                 fixed (byte* pValue = reversed)
                 {
                     return *(Int16*)pValue;

@@ -5,15 +5,14 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using ObmeNia.LibraryAnalyze;
-using ObmeNia.LibraryParsingHelper;
 using ObmeNia.Model.TableDicrible;
 using System.Security.Cryptography;
 using iTunesLib;
 using Microsoft.Win32;
 using System.Threading;
-using ObmeNia.LibraryPlistWriter;
 using ObmeNia.Util;
 using BriviTec.SysLog;
+using BriviTec.Plist;
 
 namespace ObmeNia.LibraryWriteData
 {
