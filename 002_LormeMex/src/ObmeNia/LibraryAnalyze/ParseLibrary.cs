@@ -945,9 +945,9 @@ namespace ObmeNia.LibraryAnalyze
                     }
                     try
                     {
-                        // The key comes from the itt field, not from the parameter of the same
-                        // name. The segment ends at the first hpim after categoryPreHpimPos.
-                        nexttotal = (from ir in diagnostics where ir.Type == "hpim" && ir.Key == ((int)this.itt).ToString() select ir).First().Origin;
+                        // The key comes from the itt parameter. The segment ends at the first hpim
+                        // after categoryPreHpimPos.
+                        nexttotal = (from ir in diagnostics where ir.Type == "hpim" && ir.Key == ((int)itt).ToString() select ir).First().Origin;
                         trackhpim = (from ir in diagnostics where ir.Type == "hpim" && ir.Origin > categoryPreHpimPos select ir).First().Origin;
                     }
                     catch
@@ -1121,8 +1121,8 @@ namespace ObmeNia.LibraryAnalyze
                 }
                 try
                 {
-                    dhpimtotlen1 = Util.GetBytes(ba, 4);
-                    dhpimnumhpim1 = Util.GetBytes(ao, 4);
+                    dhpimtotlen1 = Util.GetBytes(si, 4);
+                    dhpimnumhpim1 = Util.GetBytes(io, 4);
                     for (var i = 0; i < dhpimtotlen1.Length; i++)
                     {
                         hptmlist[(Int32)(playlisthpim - qian.Length - hpim.Length + 8 + i)] = dhpimtotlen1[i];
@@ -1135,8 +1135,8 @@ namespace ObmeNia.LibraryAnalyze
                 catch
                 {
                 }
-                dhpimtotlen1 = Util.GetBytes(si, 4);
-                dhpimnumhpim1 = Util.GetBytes(io, 4);
+                dhpimtotlen1 = Util.GetBytes(ba, 4);
+                dhpimnumhpim1 = Util.GetBytes(ao, 4);
                 for (var i = 0; i < dhpimtotlen1.Length; i++)
                 {
                     htimhtm[(Int32)(nexttotal - qian.Length - hpim.Length - hptmlist.Length + 8 + i)] = dhpimtotlen1[i];
