@@ -97,15 +97,15 @@ namespace ObmeNia.LibraryWriteData
         private static void ClearAllMemoryObject()
         {
             GC.WaitForPendingFinalizers();
-            if (Playlists != null)
+            if (Playlists != null && System.Runtime.InteropServices.Marshal.IsComObject(Playlists))
             {
                 System.Runtime.InteropServices.Marshal.FinalReleaseComObject(Playlists);
             }
-            if (mainLibrary != null)
+            if (mainLibrary != null && System.Runtime.InteropServices.Marshal.IsComObject(mainLibrary))
             {
                 System.Runtime.InteropServices.Marshal.FinalReleaseComObject(mainLibrary);
             }
-            if (itunesapp != null)
+            if (itunesapp != null && System.Runtime.InteropServices.Marshal.IsComObject(itunesapp))
             {
                 System.Runtime.InteropServices.Marshal.FinalReleaseComObject(itunesapp);
             }
@@ -118,7 +118,7 @@ namespace ObmeNia.LibraryWriteData
         private static void ClearMemoryObject(object obj)
         {
             GC.WaitForPendingFinalizers();
-            if (obj != null)
+            if (obj != null && System.Runtime.InteropServices.Marshal.IsComObject(obj))
             {
                 System.Runtime.InteropServices.Marshal.FinalReleaseComObject(obj);
             }

@@ -136,8 +136,7 @@ namespace ObmeNia.iTunesLibCom
         {
             if (itApp == null)
             {
-                var iTunesCOMFromCLSID = System.Type.GetTypeFromCLSID(new Guid("DC0C2640-1415-4644-875C-6F4D769839BA"));
-                itApp = (iTunesLib.iTunesApp)System.Activator.CreateInstance(iTunesCOMFromCLSID);
+                itApp = new iTunesLib.iTunesApp();
             }
 
             //获取存储目录
