@@ -37,6 +37,18 @@ namespace MacIosService.Tests
             return path;
         }
 
+        /// <summary>
+        /// With a connection held and no iTunes process, each import restarts iTunes, scanning
+        /// every process by name, which fails when one of them ends meanwhile. Dropping the
+        /// connection first makes the import connect afresh instead.
+        /// </summary>
+        private static iTunesAppClass Connection()
+        {
+            iTunesAppClass app = iTunesAppClass.getInstence();
+            app.ReleaseCom();
+            return app;
+        }
+
         private static IITFileOrCDTrack LibraryTrack(string path)
         {
             return new iTunesApp().LibraryPlaylist.Tracks.Cast<IITFileOrCDTrack>().Single(t => t.Location == path);
@@ -52,7 +64,7 @@ namespace MacIosService.Tests
                 new UnitFileEntity { FileaPth = song, Md5Code = Md5(song), PlayedCount = 4, Rating = 60, PlayedDate = new DateTime(2015, 3, 4, 5, 6, 7), DiscribleFile = new ImportFileDiscrible { TrackID = 11 } },
                 new UnitFileEntity { FileaPth = tune, Md5Code = Md5(tune), PlayedCount = 1, Rating = 20, DiscribleFile = new ImportFileDiscrible { TrackID = 12 } }
             };
-            iTunesAppClass app = iTunesAppClass.getInstence();
+            iTunesAppClass app = Connection();
             int successCount = 0;
             List<UnitFileEntity> success;
 
@@ -74,6 +86,7 @@ namespace MacIosService.Tests
             var events = new List<string>();
             app.ProssgerMessagePlaylistEvent += (message, total, current) => events.Add(message);
             int playlistCount = 0;
+            app.ReleaseCom();
 
             Assert.True(app.ImportPlaylistToLibaray(playlists, files.Select(f => f.DiscribleFile).ToList(), ref playlistCount));
 
@@ -92,7 +105,7 @@ namespace MacIosService.Tests
             int successCount = 5;
             List<UnitFileEntity> success;
 
-            iTunesAppClass.getInstence().ImportFilesToLibrary(new List<UnitFileEntity> { file }, true, ref successCount, out success, DateTime.Now);
+            Connection().ImportFilesToLibrary(new List<UnitFileEntity> { file }, true, ref successCount, out success, DateTime.Now);
 
             Assert.Equal(6, successCount);
             Assert.Equal(live, file.DiscribleFile.MatchediTunesTrackPath);
