@@ -72,7 +72,9 @@ namespace MacIosService.Tests
             string path = Path.Combine(device, "lockdown.plist");
             var values = (Dictionary<string, object>)PListReadWrite.readPlist(path);
             values[key] = value;
-            PListReadWrite.writeXml(values, path);
+            // Written aside and swapped in, as a device changes its state at once.
+            PListReadWrite.writeXml(values, path + ".new");
+            File.Replace(path + ".new", path, null);
         }
 
         public void Unplug(string udid)
