@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Management;
-using log4net;
 using iTunesLib;
 using LormeMex.Parsers.iTunesDB;
 
