@@ -16,5 +16,17 @@ namespace LormeMex
         {
             return Base2001.AddSeconds(timeStamp);
         }
+
+        #region 照片
+        private static readonly DateTime Base1904 = new DateTime(1904, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        /// <summary>
+        /// 时间转为 1904-01-01 (UTC) 起的秒数，再加上设备与 UTC 的时差（秒，负的时差按 uint 回绕相加）
+        /// </summary>
+        public static uint GetTimeStampFromDate(DateTime date, uint timeZoneOffset)
+        {
+            return unchecked((uint)(date.ToUniversalTime() - Base1904).TotalSeconds + timeZoneOffset);
+        }
+        #endregion
     }
 }

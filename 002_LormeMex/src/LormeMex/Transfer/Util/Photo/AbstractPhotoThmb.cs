@@ -1,11 +1,4 @@
 using LormeMex.Parsers.Photo;
-using LormeMex.Transfer.IO;
-using LormeMex.Transfer.IO.Backup.PhotoExport;
-using LormeMex.Transfer.Util.PhotoFileReader.SignalPhoto;
-using LormeMex.Transfer.Util.PhotoFileReader.SignalResizePhoto;
-using LormeMex.Transfer.Util.phtotoFileReader;
-using BriviTec.DataGropher;
-using BriviTec.DataGropher.DataEncrypt;
 using BriviTec.Plist;
 using BriviTec.SysLog;
 using ICSharpCode.SharpZipLib.Zip;
@@ -15,10 +8,8 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using CBXShell;
 using System.Drawing;
 using BriviTec;
-using BriviTec.Image;
 
 namespace LormeMex.Transfer.Util.Photo
 {
@@ -264,7 +255,7 @@ namespace LormeMex.Transfer.Util.Photo
         public byte[] ReverseByte(int Values, int length)
         {
             byte[] ArrayByte = new byte[length];
-            Array.Copy(BitConverter.GetBytes((ulong)Values).Reverse().ToArray(), length, ArrayByte, 0, length);
+            Array.Copy(Enumerable.Reverse(BitConverter.GetBytes((ulong)Values)).ToArray(), length, ArrayByte, 0, length);
             return ArrayByte;
         }
 
