@@ -12,14 +12,9 @@ using LormeMex.Parsers.iTunesCDB.Sync;
 using LormeMex.Transfer.MediaTrans;
 using LormeMex.Transfer.MediaOperate;
 using VelraLixEncryptor;
-using LormeMex.Parsers.CSV;
-using LormeMex.Transfer.Csv2Itunes;
-using LormeMex.Controller.CsvManager;
 using LormeMex.CommonEnum;
 
 using BriviTec.SysLog;
-using LormeMex.Parsers.bplist;
-using LormeMex.Data;
 namespace MacIosService
 {
     /// <summary>
@@ -389,7 +384,7 @@ namespace MacIosService
                             // The import singleton is shared, so tracks left from an earlier
                             // import are cleared before this request's tracks are added.
                             prePhotoData.PrepareTracks.Clear();
-                            prePhotoData.InitPrepareData(device, Nodes.Photos);
+                            prePhotoData.InitPrepareData(device, Nodes.Category_Photos);
                             foreach (var s in filelist)
                             {
                                 Dictionary<object, object> filedic = s as Dictionary<object, object>;
@@ -411,20 +406,20 @@ namespace MacIosService
                             {
                                 if (prePhotoData.PreparePlaylist)
                                 {
-                                    myProgress = new AirSync(device, SyncCtrType.Add2Back, Nodes.Photos, prePhotoData.PreparePlaylists);
+                                    myProgress = new AirSync(device, SyncCtrType.Add2Back, Nodes.Category_Photos, prePhotoData.PreparePlaylists);
                                 }
                                 else
                                 {
-                                    myProgress = new AirSync(device, SyncCtrType.Add2Back, Nodes.Photos, prePhotoData.PrepareTracks);
+                                    myProgress = new AirSync(device, SyncCtrType.Add2Back, Nodes.Category_Photos, prePhotoData.PrepareTracks);
                                 }
                             }
                             else if (prePhotoData.PreparePlaylist)
                             {
-                                myProgress = new FileImporter(device, SyncCtrType.Add2Back, Nodes.Photos, prePhotoData.PreparePlaylists);
+                                myProgress = new FileImporter(device, SyncCtrType.Add2Back, Nodes.Category_Photos, prePhotoData.PreparePlaylists);
                             }
                             else
                             {
-                                myProgress = new FileImporter(device, SyncCtrType.Add2Back, Nodes.Photos, prePhotoData.PrepareTracks);
+                                myProgress = new FileImporter(device, SyncCtrType.Add2Back, Nodes.Category_Photos, prePhotoData.PrepareTracks);
                             }
 
 
