@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using BriviTec.SysLog;
+using SysLog = BriviTec.SysLog;
 using IPhoneConnector;
 using System.IO;
 using System.Drawing;
