@@ -46,7 +46,7 @@ namespace LormeMex.Converter.FFMPEGEncoderAsync
         /// <summary>
         /// Any quality other than Low takes the high-quality path. bitrate and size are used only
         /// for video, startSec and length only for ringtones. Ringtones ignore the format and
-        /// always encode with libvo_aacenc.
+        /// always encode with the aac encoder.
         /// </summary>
         public static string CreateParams(string bitrate, string size, double startSec, double length, QualityTypeEnum qualitytype, MediaFormatEnum convertmediatype, bool isRingtone)
         {
@@ -55,28 +55,28 @@ namespace LormeMex.Converter.FFMPEGEncoderAsync
                 switch (convertmediatype)
                 {
                     case MediaFormatEnum.H264:
-                        if (qualitytype != QualityTypeEnum.Low)
+                        if (qualitytype != QualityTypeEnum.LowQuality)
                         {
                             return H264HighQuality(bitrate, size);
                         }
                         return H264LowQuality(bitrate, size);
 
                     case MediaFormatEnum.MPEG4:
-                        if (qualitytype != QualityTypeEnum.Low)
+                        if (qualitytype != QualityTypeEnum.LowQuality)
                         {
                             return MPEG4HighQuality(bitrate, size);
                         }
                         return MPEG4LowQuality(bitrate, size);
 
                     case MediaFormatEnum.MP:
-                        if (qualitytype != QualityTypeEnum.Low)
+                        if (qualitytype != QualityTypeEnum.LowQuality)
                         {
                             return MPHighQuality();
                         }
                         return MPLowQuality();
 
                     case MediaFormatEnum.AAC:
-                        if (qualitytype != QualityTypeEnum.Low)
+                        if (qualitytype != QualityTypeEnum.LowQuality)
                         {
                             return AACHighQuality();
                         }
@@ -89,7 +89,7 @@ namespace LormeMex.Converter.FFMPEGEncoderAsync
             // 40 gives 128k for Low and 256k otherwise.
             if (length >= 40.0)
             {
-                if (qualitytype == QualityTypeEnum.Low)
+                if (qualitytype == QualityTypeEnum.LowQuality)
                 {
                     return RingtoneLowQuality(startSec, length);
                 }
@@ -104,12 +104,12 @@ namespace LormeMex.Converter.FFMPEGEncoderAsync
         /// </summary>
         private static string H264HighQuality(string bitrate, string size)
         {
-            return string.Format("-y -vcodec libx264 -r 30000/1001 -q 3 -b:v {0} -ab {1} -s {2} -acodec libvo_aacenc ", bitrate, LQAudioBitrate, size);
+            return string.Format("-y -vcodec libx264 -r 30000/1001 -q 3 -b:v {0} -ab {1} -s {2} -acodec aac ", bitrate, LQAudioBitrate, size);
         }
 
         private static string H264LowQuality(string bitrate, string size)
         {
-            return string.Format("-y -vcodec libx264 -r 30000/1001 -q 5 -b:v {0} -ab {1} -ar {2} -s {3} -acodec libvo_aacenc ", bitrate, LQAudioBitrate, LQAudioSamplingFrequency, size);
+            return string.Format("-y -vcodec libx264 -r 30000/1001 -q 5 -b:v {0} -ab {1} -ar {2} -s {3} -acodec aac ", bitrate, LQAudioBitrate, LQAudioSamplingFrequency, size);
         }
 
         /// <summary>
@@ -118,12 +118,12 @@ namespace LormeMex.Converter.FFMPEGEncoderAsync
         /// </summary>
         private static string MPEG4HighQuality(string bitrate, string size)
         {
-            return string.Format("-y -vcodec mpeg4 -r 30000/1001 -q 2 -b:v {0} -ab {1} -s {2} -acodec libvo_aacenc ", bitrate, LQAudioBitrate, size);
+            return string.Format("-y -vcodec mpeg4 -r 30000/1001 -q 2 -b:v {0} -ab {1} -s {2} -acodec aac ", bitrate, LQAudioBitrate, size);
         }
 
         private static string MPEG4LowQuality(string bitrate, string size)
         {
-            return string.Format("-y -vcodec mpeg4 -r 30000/1001 -q 4 -b:v {0} -ab {1} -ar {2} -s {3} -acodec libvo_aacenc ", bitrate, LQAudioBitrate, LQAudioSamplingFrequency, size);
+            return string.Format("-y -vcodec mpeg4 -r 30000/1001 -q 4 -b:v {0} -ab {1} -ar {2} -s {3} -acodec aac ", bitrate, LQAudioBitrate, LQAudioSamplingFrequency, size);
         }
 
         private static string MPHighQuality()
@@ -142,17 +142,17 @@ namespace LormeMex.Converter.FFMPEGEncoderAsync
         /// </summary>
         private static string RingtoneHighQuality(double startSec, double length)
         {
-            return string.Format(CultureInfo.InvariantCulture, "-y -vn -ab {0} -ss {1} -t {2} -acodec libvo_aacenc ", HQAudioBitrate, startSec, length);
+            return string.Format(CultureInfo.InvariantCulture, "-y -vn -ab {0} -ss {1} -t {2} -acodec aac ", HQAudioBitrate, startSec, length);
         }
 
         private static string RingtoneLLowQuality(double startSec, double length)
         {
-            return string.Format(CultureInfo.InvariantCulture, "-y -vn -ab {0} -ar {1} -ss {2} -t {3} -acodec libvo_aacenc ", LLQAudioBitrate, LQAudioSamplingFrequency, startSec, length);
+            return string.Format(CultureInfo.InvariantCulture, "-y -vn -ab {0} -ar {1} -ss {2} -t {3} -acodec aac ", LLQAudioBitrate, LQAudioSamplingFrequency, startSec, length);
         }
 
         private static string RingtoneLowQuality(double startSec, double length)
         {
-            return string.Format(CultureInfo.InvariantCulture, "-y -vn -ab {0} -ar {1} -ss {2} -t {3} -acodec libvo_aacenc ", LQAudioBitrate, LQAudioSamplingFrequency, startSec, length);
+            return string.Format(CultureInfo.InvariantCulture, "-y -vn -ab {0} -ar {1} -ss {2} -t {3} -acodec aac ", LQAudioBitrate, LQAudioSamplingFrequency, startSec, length);
         }
     }
 }

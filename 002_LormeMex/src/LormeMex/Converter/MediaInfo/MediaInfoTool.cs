@@ -2,6 +2,7 @@ using System;
 using System.Text.RegularExpressions;
 using LormeMex.Converter.MediaEntity;
 using BriviTec.SysLog;
+using BriviTec.MediaInfo;
 
 namespace LormeMex.Converter.MediaInfo
 {
