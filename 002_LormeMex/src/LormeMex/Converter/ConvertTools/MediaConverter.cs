@@ -496,12 +496,9 @@ namespace LormeMex.Converter.ConvertTools
                     EncodePopupEvent("MSG_Convert_Driver_OutofSpace", ErrorLevelEnum.Confrim, new object[] {d.Name});
                 }
                 BriviTec.SysLog.LogMessager.WriteDebug(string.Format("{0} freespace size not Enough", d.Name));
-                // Waits for the UI's answer to the out-of-space prompt before re-checking.
-                _EventSemaphore.WaitOne();
-                if (IsChangeCachePath == false)
-                {
-                    break;
-                }
+                // Nothing here answers the out-of-space prompt (no caller sets _EventSemaphore), so
+                // the current cache path is kept.
+                break;
             }
             // Clears the answer so the next file's prompt waits for a new one.
             IsChangeCachePath = null;

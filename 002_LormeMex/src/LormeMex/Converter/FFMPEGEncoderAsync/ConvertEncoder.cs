@@ -82,7 +82,7 @@ namespace LormeMex.Converter.FFMPEGEncoderAsync
                     media.VideoFormat = MediaFormatEnum.MPEG4;
                 }
                 var details = video.Groups[2].Value;
-                var size = Regex.Match(details, @"\b(\d+)x(\d+)\b");
+                var size = Regex.Match(details, @", (\d+)x(\d+)");
                 if (size.Success)
                 {
                     media.Width = int.Parse(size.Groups[1].Value);
