@@ -70,9 +70,11 @@ namespace MacIosService.Tests
 
         /// <summary>
         /// Converts what is queued, as the services do after PrepareImport has loaded the device; gives the
-        /// summary (successes, failures, cancelled) and the names of the files announced.
+        /// summary (successes, failures, cancelled), the names of the files announced and the percentages
+        /// reported for each file.
         /// </summary>
-        private static object[] ConvertQueued(MediaConverter converter, string folder, bool isRingtone, List<string> announced)
+        private static object[] ConvertQueued(MediaConverter converter, string folder, bool isRingtone, List<string> announced,
+            List<double> progress = null)
         {
             object[] summary = null;
             var done = new ManualResetEvent(false);
@@ -82,8 +84,16 @@ namespace MacIosService.Tests
                 done.Set();
             };
             MediaConverter.EncodeProgressMessageHandler message = fileName => announced.Add(fileName);
+            MediaConverter.EncodeProgressHandler percent = (fileName, itemTime, itemTotal, time, total, single, all) =>
+            {
+                if (progress != null)
+                {
+                    progress.Add(single);
+                }
+            };
             converter.AllEncodeFinishedEvent += finished;
             converter.EncodeProgressMessageEvent += message;
+            converter.EncodeProgressEvent += percent;
             try
             {
                 converter.ConvertMedia(folder, isRingtone);
@@ -94,6 +104,7 @@ namespace MacIosService.Tests
             {
                 converter.AllEncodeFinishedEvent -= finished;
                 converter.EncodeProgressMessageEvent -= message;
+                converter.EncodeProgressEvent -= percent;
             }
         }
 
@@ -145,10 +156,14 @@ namespace MacIosService.Tests
                 converter.ConvertArtwork.Clear();
                 Assert.True(converter.CreateConvertInfo(clip, true, true, true, true));
                 var announced = new List<string>();
-                object[] summary = ConvertQueued(converter, folder, false, announced);
+                var progress = new List<double>();
+                object[] summary = ConvertQueued(converter, folder, false, announced, progress);
 
                 Assert.Equal(new object[] { 1, 0, 0 }, summary);
                 Assert.Equal(new[] { "clip.mp4" }, announced);
+                // The queue's start reports 0; ffmpeg's status lines report the encode's own progress.
+                Assert.Equal(0, progress.First());
+                Assert.Contains(progress, p => p > 0 && p <= 100);
                 string output = converter.OutputPathList.Single();
                 Assert.Equal(Path.Combine(folder, "ConvertCache", "clip.mp4"), output);
                 string streams = Probe(output, "stream=codec_name,width,height");
