@@ -43,6 +43,8 @@ namespace IPhoneConnector
                     return new HouseArrestService(Path.Combine(device.Folder, "Applications"));
                 case "com.apple.mobilesync":
                     return new MobileSyncService(device.Folder);
+                case "com.apple.atc":
+                    return new AirTrafficService(device.Folder);
                 default:
                     return null;
             }
@@ -50,7 +52,7 @@ namespace IPhoneConnector
 
         /// <summary>
         /// diagnostics_relay: GasGauge and MobileGestalt {MobileGestaltKeys} answer from the device's
-        /// diagnostics.plist (sections GasGauge and MobileGestalt).
+        /// diagnostics.plist (sections GasGauge and MobileGestalt); Restart is accepted.
         /// </summary>
         internal sealed class DiagnosticsRelayService : PlistService
         {
@@ -68,6 +70,13 @@ namespace IPhoneConnector
                 NSDictionary stored = File.Exists(diagnostics) ? PropertyListParser.Parse(diagnostics) as NSDictionary : null;
                 NSDictionary section = name == null ? null : stored?.ObjectForKey(name) as NSDictionary;
                 NSDictionary reply = new NSDictionary();
+                if (name == "Restart")
+                {
+                    // The device's state is its folder: nothing to reload but the answer.
+                    reply.Add("Status", "Success");
+                    Send(reply);
+                    return;
+                }
                 if (section == null)
                 {
                     reply.Add("Status", "Failure");

@@ -663,5 +663,61 @@ namespace IPhoneConnector
             }
         }
         #endregion
+
+        #region 同步传输
+        private long _restartConnection;
+
+        /// <summary>
+        /// 打开设备上的文件以读取
+        /// </summary>
+        public IPhoneFile GetIPhoneFile(string path)
+        {
+            return new IPhoneFile(this, path, OpenMode.Read);
+        }
+
+        /// <summary>
+        /// 书籍内容文件夹中的 .opf 文件路径；没有时为空
+        /// </summary>
+        public string GetBookOPFfilePath(string folderPath)
+        {
+            foreach (IPhoneFileInfo item in GetItemsInDirectory(folderPath, DirectoryItems.Files))
+            {
+                if (item.Name.EndsWith(".opf", StringComparison.OrdinalIgnoreCase))
+                {
+                    return item.Path;
+                }
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// 通过 diagnostics_relay 让设备重新启动，以重新载入写入的数据；waitForDisconnect 为设备是否等连接断开后再重启
+        /// </summary>
+        public bool InitRestartDeviceSpringBoard(bool waitForDisconnect)
+        {
+            CloseRestartDeviceconnect();
+            if (!StartService("com.apple.mobile.diagnostics_relay", ref _restartConnection))
+            {
+                LogMessager.WriteInfo("Start service failed: com.apple.mobile.diagnostics_relay");
+                return false;
+            }
+            Dictionary<string, object> request = new Dictionary<string, object>();
+            request.Add("Request", "Restart");
+            request.Add("WaitForDisconnect", waitForDisconnect);
+            Dictionary<string, object> reply = SendPlist(_restartConnection, request) ? ReceivePlist(_restartConnection) as Dictionary<string, object> : null;
+            bool success = reply != null && reply.ContainsKey("Status") && reply["Status"].ToString() == "Success";
+            LogMessager.WriteInfo("Restart device: " + success);
+            return success;
+        }
+
+        public void CloseRestartDeviceconnect()
+        {
+            if (_restartConnection != 0)
+            {
+                AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr(_restartConnection));
+                _restartConnection = 0;
+            }
+        }
+        #endregion
     }
 }

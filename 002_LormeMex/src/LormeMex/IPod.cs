@@ -132,7 +132,7 @@ namespace LormeMex
         {
             var library = new System.Collections.Generic.List<LormeMex.Parsers.iTunesDB.Track>();
             var purchases = new System.Collections.Generic.List<LormeMex.Parsers.iTunesDB.Track>();
-            var playlists = new LormeMex.Parsers.iTunesDB.PlaylistList();
+            var playlists = new LormeMex.Parsers.iTunesDB.PlaylistList(Session);
             if (FileSystem.FileExists(FileSystem.ITunesFolderPath + "/MediaLibrary.sqlitedb"))
             {
                 var sqlite = new LormeMex.ParsesSqlite.MediaLibrarySqlite(this);
@@ -165,6 +165,58 @@ namespace LormeMex
             _tracks = new LormeMex.Parsers.iTunesDB.TrackList(library);
             _purchase = new DevicePurchase(purchases);
             _playlists = playlists;
+        }
+        #endregion
+
+        #region 同步传输
+        /// <summary>
+        /// 开始一次修改设备媒体库的会话：清空会话中删除的媒体与播放列表
+        /// </summary>
+        public void StartSync()
+        {
+            BriviTec.SysLog.LogMessager.WriteInfo("Start sync session.");
+            Session.DeletedTracks = new System.Collections.Generic.List<LormeMex.Parsers.iTunesDB.Track>();
+            Session.DeletedPlaylists.Clear();
+        }
+
+        /// <summary>
+        /// 结束会话：会话中的修改已交给同步（或已写到设备）
+        /// </summary>
+        public void EndSync()
+        {
+            Session.DeletedTracks = new System.Collections.Generic.List<LormeMex.Parsers.iTunesDB.Track>();
+            Session.DeletedPlaylists.Clear();
+            BriviTec.SysLog.LogMessager.WriteInfo("End sync session.");
+        }
+
+        /// <summary>
+        /// 不经 AirTraffic 同步的设备：把内存中的媒体库（删除、修改的信息、播放列表）直接写回设备的媒体库
+        /// </summary>
+        public void SaveChanges()
+        {
+            MediaDBPath = null;
+            new LormeMex.Util.ExtractDeviceDBFiles(this, LormeMex.Util.ExtractType.MediaLibrary).StartExtract();
+            if (string.IsNullOrEmpty(MediaDBPath))
+            {
+                BriviTec.SysLog.LogMessager.WriteInfo("Save changes: the device has no media library.");
+                return;
+            }
+            System.Collections.Generic.List<LormeMex.Parsers.iTunesDB.Track> tracks = new System.Collections.Generic.List<LormeMex.Parsers.iTunesDB.Track>(Tracks.BindingList);
+            tracks.AddRange(Purchase.PurchasesTracks);
+            tracks.RemoveAll(t => Session.DeletedTracks.Contains(t));
+            new LormeMex.ParsesSqlite.MediaLibraryWriter(MediaDBPath).Write(tracks, Playlists);
+            string devicePath = FileSystem.ITunesFolderPath + "/MediaLibrary.sqlitedb";
+            FileSystem.CopyFileToDevice(MediaDBPath, devicePath);
+            FileSystem.DeleteFile(devicePath + "-wal");
+            FileSystem.DeleteFile(devicePath + "-shm");
+            foreach (LormeMex.Parsers.iTunesDB.Track track in tracks)
+            {
+                track.IsUpdate = false;
+            }
+            foreach (LormeMex.Parsers.iTunesDB.Playlist playlist in Playlists)
+            {
+                playlist.IsDirty = false;
+            }
         }
         #endregion
     }

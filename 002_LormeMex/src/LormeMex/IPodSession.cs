@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using BriviTec.Tool;
+using LormeMex.Parsers.iTunesDB;
 
 namespace LormeMex
 {
@@ -21,5 +23,15 @@ namespace LormeMex
         {
             get { return CommonTools.GetProgramTempPath(_serialNumber); }
         }
+
+        /// <summary>
+        /// 本次同步会话中删除的媒体
+        /// </summary>
+        public List<Track> DeletedTracks { get; set; } = new List<Track>();
+
+        /// <summary>
+        /// 本次同步会话中删除的播放列表
+        /// </summary>
+        public List<Playlist> DeletedPlaylists { get; private set; } = new List<Playlist>();
     }
 }

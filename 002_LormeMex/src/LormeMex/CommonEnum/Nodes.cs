@@ -27,6 +27,8 @@ namespace LormeMex.CommonEnum
         Category_Note,
         Category_Contact,
         Category_Calendar,
-        Category_Voicemail
+        Category_Voicemail,
+        App,
+        ConstantSms
     }
 }

@@ -21,11 +21,12 @@ namespace LormeMex.ParsesSqlite
         private const string ArtworkFolder = "/iTunes_Control/iTunes/Artwork/Originals/";
 
         private readonly List<Track> _tracks = new List<Track>();
-        private readonly PlaylistList _playlists = new PlaylistList();
+        private readonly PlaylistList _playlists;
 
         public MediaLibrarySqlite(IPod pod)
             : base(pod)
         {
+            _playlists = new PlaylistList(pod.Session);
         }
 
         public List<Track> Tracks

@@ -6,5 +6,7 @@ namespace LormeMex.Parsers.iTunesCDB
     internal class AlbumEntry : Entry
     {
         public long ArtistId { get; set; }
+
+        public long RepresentativePid { get; set; }
     }
 }

@@ -41,6 +41,24 @@ namespace LormeMex.Parsers.iTunesCDB
             set;
         }
 
+        public bool IsDirty
+        {
+            get;
+            set;
+        }
+
+        public long ArtworkCacheId
+        {
+            get;
+            set;
+        }
+
+        public long ArtworkPid
+        {
+            get;
+            set;
+        }
+
         public string Value
         {
             get;

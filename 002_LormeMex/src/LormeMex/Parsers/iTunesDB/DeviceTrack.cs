@@ -30,6 +30,20 @@ namespace LormeMex.Parsers.iTunesDB
 
         public string PersistentID { get; set; }
 
+        /// <summary>
+        /// 媒体库中的艺术家、专辑艺术家与专辑编号
+        /// </summary>
+        public long Item_artist_pid { get; set; }
+
+        public long Album_artist_pid { get; set; }
+
+        public long Album_pid { get; set; }
+
+        /// <summary>
+        /// 封面缓存编号
+        /// </summary>
+        public long Artworkcacheid { get; set; }
+
         public MediaType MediaType { get; set; }
 
         public string Title { get; set; }

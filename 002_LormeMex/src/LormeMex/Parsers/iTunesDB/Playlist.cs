@@ -26,6 +26,20 @@ namespace LormeMex.Parsers.iTunesDB
         public string Name
         {
             get { return _row.Name; }
+            set
+            {
+                _row.Name = value;
+                _row.IsDirty = true;
+            }
+        }
+
+        /// <summary>
+        /// 有未同步到设备的修改（新建、改名、增减媒体）
+        /// </summary>
+        public bool IsDirty
+        {
+            get { return _row.IsDirty; }
+            set { _row.IsDirty = value; }
         }
 
         public bool IsShow { get; private set; }
@@ -68,6 +82,37 @@ namespace LormeMex.Parsers.iTunesDB
         public IEnumerable<Track> Tracks
         {
             get { return _tracks; }
+        }
+
+        /// <summary>
+        /// 加入一个媒体（已在列表中的不重复加入）
+        /// </summary>
+        public void AddTrack(Track track)
+        {
+            if (_tracks.Exists(t => t.DBId == track.DBId))
+            {
+                return;
+            }
+            _tracks.Add(track);
+            _row.TrackItems.Add(track.DBId);
+            if (!track.PlaylistPids.Contains(Id))
+            {
+                track.PlaylistPids.Add(Id);
+            }
+            _row.IsDirty = true;
+        }
+
+        /// <summary>
+        /// 移除一个媒体
+        /// </summary>
+        public void RemoveTrack(Track track)
+        {
+            if (_tracks.RemoveAll(t => t.DBId == track.DBId) > 0)
+            {
+                _row.TrackItems.RemoveAll(id => id == track.DBId);
+                track.PlaylistPids.Remove(Id);
+                _row.IsDirty = true;
+            }
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace LormeMex.Parsers.iTunesDB
@@ -30,6 +31,32 @@ namespace LormeMex.Parsers.iTunesDB
         public IEnumerable<Track> BindingList
         {
             get { return _tracks; }
+        }
+
+        /// <summary>
+        /// 按媒体库编号查找，没有时为 null
+        /// </summary>
+        public Track FindByDBId(long dbId)
+        {
+            return _tracks.Find(t => t.DBId == dbId);
+        }
+
+        public Track Find(Predicate<Track> match)
+        {
+            return _tracks.Find(match);
+        }
+
+        public List<Track> FindAll(Predicate<Track> match)
+        {
+            return _tracks.FindAll(match);
+        }
+
+        /// <summary>
+        /// 从列表中移除（设备上的删除由同步完成）
+        /// </summary>
+        public bool Remove(Track track)
+        {
+            return _tracks.Remove(track);
         }
     }
 }

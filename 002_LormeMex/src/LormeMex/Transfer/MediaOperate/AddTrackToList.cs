@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LormeMex.CPod;
 using LormeMex.Parsers.iTunesDB;
-using VelraLixNet.Win32Controls.CheckedTreeControl;
 using BriviTec.SysLog;
 
 namespace LormeMex.Transfer.MediaOperate

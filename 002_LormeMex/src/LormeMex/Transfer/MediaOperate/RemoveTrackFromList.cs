@@ -70,7 +70,7 @@ namespace LormeMex.Transfer.MediaOperate
                         string title = track.Title;
                         playlist.RemoveTrack(track);
                         // The event carries track.Id, not DBId.
-                        base.OnRemoveCollectionEvent(track.Id);
+                        base.OnRemoveCollectionEvent(track.DBId);
                         this.OnProcedureMessageEvent("MSG_Deleting", null);
                     }
                 }

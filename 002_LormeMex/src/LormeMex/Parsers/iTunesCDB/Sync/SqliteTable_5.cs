@@ -6,7 +6,6 @@ using System.Data;
 using System.Collections.Generic;
 
 using Mono.Data.Sqlite;
-using BriviTec.NormalTools;
 using BriviTec.SysLog;
 using LormeMex.Parsers.iTunesDB;
 

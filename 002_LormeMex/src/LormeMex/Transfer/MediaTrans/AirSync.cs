@@ -1,0 +1,834 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using BriviTec.Plist;
+using BriviTec.RegisterInfo;
+using BriviTec.SysLog;
+using IPhoneConnector;
+using LormeMex.CommonEnum;
+using LormeMex.IPodDevice.FileSystems;
+using LormeMex.Parsers.iTunesCDB.Sync;
+using LormeMex.Parsers.iTunesDB;
+using LormeMex.Util;
+
+namespace LormeMex.Transfer.MediaTrans
+{
+    /// <summary>
+    /// iOS 5 起的同步，经设备的 AirTraffic 服务（com.apple.atc）：
+    /// 电脑把同步计划（媒体库的操作，及书籍时的书籍列表）经 AFC 写到设备，附上 Cig 库算出的签名，
+    /// 再通知设备执行；设备要的媒体文件随后经 AFC 传过去。
+    /// 消息为 {Command, Params}：HostInfo → SyncAllowed；RequestingSync → ReadyForSync（各类数据的锚点与本次的 Grappa）；
+    /// MetadataSyncFinished → AssetManifest（要的文件，每个传完发 FileComplete）… → SyncFinished 或 SyncFailed。
+    /// 短信数据库（越狱设备）则直接经根目录的文件系统传送
+    /// </summary>
+    public class AirSync : AbstractProgress
+    {
+        public delegate void SyncFinishedHandler(IPod ipod);
+
+        /// <summary>
+        /// 同步会话结束（成功或失败）
+        /// </summary>
+        public event SyncFinishedHandler SyncFinishedEvent;
+
+        public event InputPassCodeMessageHandler InputPassCodeMessageEvent;
+
+        /// <summary>
+        /// 设备允许同步，没有要求输入密码
+        /// </summary>
+        public Action YesPwd;
+
+        private const string AirTrafficService = "com.apple.atc";
+        private const string MediaDataclass = "Media";
+        private const string BookDataclass = "Book";
+        private const string MediaSyncFolder = "/iTunes_Control/Sync/Media";
+        private const string BookSyncPlist = "/Books/Sync/Books.plist";
+        private const string MusicFolder = "/iTunes_Control/Music";
+        private const string MessageDBPath = "/private/var/mobile/Library/SMS/sms.db";
+
+        /// <summary>
+        /// SyncFailed 的错误码：设备已用密码锁定，须先解锁
+        /// </summary>
+        private const long DeviceLockedError = 12;
+
+        private readonly IPod _pod;
+        private readonly SyncCtrType _syncType;
+        private readonly string _nodeName;
+        private readonly List<Track> _tracks = new List<Track>();
+        private readonly List<NewTrack> _newTracks = new List<NewTrack>();
+        private readonly long _playlistId;
+        private readonly string _filePath;
+        private readonly bool _isRefreshMusic;
+        private List<Track> _updateTracks = new List<Track>();
+        private readonly List<Track> _addTracks = new List<Track>();
+        private readonly List<Playlist> _playlists = new List<Playlist>();
+        private List<object> _operations = new List<object>();
+        private Dictionary<string, object> _books;
+        private bool _isPrepared;
+        private long _connection;
+
+        /// <summary>
+        /// 修改媒体的信息；isRefreshMusic 为 true 时同步后重新读取设备的媒体库，UpdsteTracks 为读到的媒体
+        /// </summary>
+        public AirSync(IPod ipod, List<Track> tracks, SyncCtrType syncType, string nodeName, bool isRefreshMusic)
+            : this(ipod, tracks, syncType, nodeName)
+        {
+            _isRefreshMusic = isRefreshMusic;
+        }
+
+        /// <summary>
+        /// 对给出的媒体同步（如删除）
+        /// </summary>
+        public AirSync(IPod ipod, List<Track> tracks, SyncCtrType syncType, string nodeName)
+        {
+            _pod = ipod;
+            _syncType = syncType;
+            _nodeName = nodeName;
+            if (tracks != null)
+            {
+                _tracks.AddRange(tracks);
+            }
+        }
+
+        /// <summary>
+        /// 同步本次会话中的修改（如播放列表）
+        /// </summary>
+        public AirSync(IPod ipod, SyncCtrType syncType, Nodes node)
+            : this(ipod, null, syncType, node.ToString())
+        {
+        }
+
+        public AirSync(IPod ipod, SyncCtrType syncType, Nodes node, List<NewTrack> newTracks)
+            : this(ipod, null, syncType, node.ToString())
+        {
+            if (newTracks != null)
+            {
+                _newTracks.AddRange(newTracks);
+            }
+        }
+
+        /// <summary>
+        /// 导入新的媒体；playlistId 不为 0 时同时加入该播放列表
+        /// </summary>
+        public AirSync(IPod ipod, SyncCtrType syncType, Nodes node, List<NewTrack> newTracks, long playlistId)
+            : this(ipod, syncType, node, newTracks)
+        {
+            _playlistId = playlistId;
+        }
+
+        /// <summary>
+        /// 文件同步：filePath 为电脑上要写到设备的文件
+        /// </summary>
+        public AirSync(IPod ipod, SyncCtrType syncType, Nodes node, List<NewTrack> newTracks, string filePath)
+            : this(ipod, syncType, node, newTracks)
+        {
+            _filePath = filePath;
+        }
+
+        /// <summary>
+        /// 已修改信息的媒体
+        /// </summary>
+        public List<Track> UpdsteTracks
+        {
+            get { return _updateTracks; }
+        }
+
+        /// <summary>
+        /// 导入的媒体
+        /// </summary>
+        public List<Track> AddTracks
+        {
+            get { return _addTracks; }
+        }
+
+        #region 准备
+        /// <summary>
+        /// 取得同步签名库，并做出同步计划
+        /// </summary>
+        public bool PrepareData()
+        {
+            OnFileProgressMessageEvent("ImportSync_id_1");
+            if (!CheckCig())
+            {
+                Finish();
+                return false;
+            }
+            try
+            {
+                switch (_syncType)
+                {
+                    case SyncCtrType.SyncAll:
+                    case SyncCtrType.EmptyAndSyncFileToPC:
+                        break;
+                    case SyncCtrType.SyncFileToIpod:
+                        if (!File.Exists(_filePath))
+                        {
+                            throw new FileNotFoundException("File not exist:" + _filePath);
+                        }
+                        break;
+                    default:
+                        CreateSyncPlan();
+                        break;
+                }
+                _isPrepared = true;
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo(String.Format("AirSync prepare data error. ex Message:{0},StackTrace:{1}", ex.Message, ex.StackTrace));
+                OnFileErrorMessageEvent("ImportSync_Prepare_Failed");
+                Finish();
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 同步签名库 Cig.dll 在程序目录中；没有时从服务器下载
+        /// </summary>
+        private bool CheckCig()
+        {
+            string cigPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Cig.dll");
+            if (File.Exists(cigPath))
+            {
+                return true;
+            }
+            try
+            {
+                using (WebClient client = new WebClient())
+                {
+                    client.DownloadFile(SoftwareInfo.DefCigPath + "Cig.dll", cigPath);
+                }
+                SoftwareInfo.IsDownloadCig = true;
+            }
+            catch (WebException ex)
+            {
+                LogMessager.WriteInfo("Download Cig failed:" + ex.Message);
+                OnSyncCigErrorMsgEvent(SyncCigError.SyncCigError_Download_Failed);
+                return false;
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("Download Cig exception:" + ex.Message);
+                OnSyncCigErrorMsgEvent(SyncCigError.SyncCigError_Download_Exception);
+                return false;
+            }
+            return true;
+        }
+
+        private void CreateSyncPlan()
+        {
+            List<Track> updates = new List<Track>();
+            List<Track> deletes = new List<Track>();
+            switch (_syncType)
+            {
+                case SyncCtrType.Update:
+                    updates.AddRange(_tracks);
+                    break;
+                case SyncCtrType.Add:
+                    _addTracks.AddRange(CreateTracks());
+                    break;
+                case SyncCtrType.DelFile:
+                    deletes.AddRange(_tracks);
+                    break;
+                case SyncCtrType.Playlists:
+                    deletes.AddRange(_pod.Session.DeletedTracks);
+                    break;
+                case SyncCtrType.All:
+                    updates.AddRange(_pod.Tracks.FindAll(t => t.IsUpdate));
+                    deletes.AddRange(_tracks);
+                    deletes.AddRange(_pod.Session.DeletedTracks);
+                    _addTracks.AddRange(CreateTracks());
+                    break;
+            }
+            if (_nodeName == Nodes.Category_VoiceMemos.ToString())
+            {
+                // 录音以录音库中的编号给出，只有媒体库中同编号的录音才从媒体库删除
+                deletes = deletes.FindAll(t => _pod.Tracks.Find(d => d.DBId == t.DBId && d.MediaType == MediaType.VoiceMemo) != null);
+            }
+            if (_syncType == SyncCtrType.Playlists || _syncType == SyncCtrType.All || _playlistId != 0)
+            {
+                _playlists.AddRange(_pod.Playlists.FindAll(p => p.IsDirty));
+                Playlist target = _pod.Playlists.GetPlaylistById(_playlistId);
+                if (_playlistId != 0 && target != null)
+                {
+                    foreach (Track track in _addTracks)
+                    {
+                        target.AddTrack(track);
+                    }
+                    if (!_playlists.Contains(target))
+                    {
+                        _playlists.Add(target);
+                    }
+                }
+            }
+            _updateTracks = updates;
+
+            SqliteTable_5 table = OpenDeviceLibrary(updates.Count > 0 || _addTracks.Count > 0 || _playlists.Count > 0);
+            try
+            {
+                if (table != null)
+                {
+                    List<Track> dirtyTracks = new List<Track>(updates);
+                    dirtyTracks.AddRange(_addTracks);
+                    table.DirtyTracks = dirtyTracks;
+                    table.GetInfoFromDirtyTracks();
+                }
+                foreach (Track track in updates)
+                {
+                    _operations.Add(TrackOperation("update_track", track));
+                }
+                foreach (Track track in _addTracks)
+                {
+                    Dictionary<string, object> operation = TrackOperation("insert_track", track);
+                    Dictionary<string, object> location = new Dictionary<string, object>();
+                    location.Add("kind", Path.GetExtension(track.FilePath).TrimStart('.').ToUpperInvariant() + " file");
+                    operation.Add("location", location);
+                    _operations.Add(operation);
+                }
+                List<long> deleted = new List<long>();
+                foreach (Track track in deletes)
+                {
+                    if (!deleted.Contains(track.DBId))
+                    {
+                        deleted.Add(track.DBId);
+                        _operations.Add(PidOperation("delete_track", track.DBId));
+                    }
+                }
+                foreach (Playlist playlist in _playlists)
+                {
+                    bool exist = table != null && table.IsExistPlaylist(playlist);
+                    Dictionary<string, object> operation = PidOperation(exist ? "update_playlist" : "insert_playlist", playlist.Id);
+                    Dictionary<string, object> values = new Dictionary<string, object>();
+                    values.Add("name", playlist.Name);
+                    operation.Add("playlist", values);
+                    List<object> items = new List<object>();
+                    foreach (Track track in playlist.Tracks)
+                    {
+                        items.Add(track.DBId);
+                    }
+                    operation.Add("playlist_items", items);
+                    _operations.Add(operation);
+                }
+                if (_syncType == SyncCtrType.Playlists || _syncType == SyncCtrType.All)
+                {
+                    foreach (Playlist playlist in _pod.Session.DeletedPlaylists)
+                    {
+                        _operations.Add(PidOperation("delete_playlist", playlist.Id));
+                    }
+                }
+            }
+            finally
+            {
+                if (table != null)
+                {
+                    table.CloseDB();
+                }
+            }
+            CreateBookPlist();
+        }
+
+        /// <summary>
+        /// 取设备的媒体库到本机，给新的、改过的媒体分配艺术家、专辑编号；设备上没有媒体库时为 null
+        /// </summary>
+        private SqliteTable_5 OpenDeviceLibrary(bool isNeed)
+        {
+            if (!isNeed)
+            {
+                return null;
+            }
+            _pod.MediaDBPath = null;
+            new ExtractDeviceDBFiles(_pod, ExtractType.MediaLibrary).StartExtract();
+            if (string.IsNullOrEmpty(_pod.MediaDBPath))
+            {
+                return null;
+            }
+            SqliteTable_5 table = new SqliteTable_5(_pod);
+            table.TargetDB = _pod.MediaDBPath;
+            if (_addTracks.Count > 0 && table.OpenDataBase())
+            {
+                // 新媒体的编号接在设备上最大的编号之后（GetMaxTrackDBID 会关闭数据库）
+                long nextId = Math.Max(table.GetMaxTrackDBID() + 1, _addTracks[0].DBId);
+                foreach (Track track in _addTracks)
+                {
+                    track.DBId = nextId++;
+                    track.PersistentID = track.DBId.ToString();
+                }
+            }
+            return table.OpenDataBase() ? table : null;
+        }
+
+        /// <summary>
+        /// 要导入的文件做成新的媒体：设备上的路径为 /iTunes_Control/Music/Fxx/ 下的随机文件名
+        /// </summary>
+        private List<Track> CreateTracks()
+        {
+            List<Track> tracks = new List<Track>();
+            Random random = new Random();
+            long nextId = 1;
+            foreach (Track track in _pod.Tracks.BindingList)
+            {
+                nextId = Math.Max(nextId, track.DBId + 1);
+            }
+            foreach (NewTrack newTrack in _newTracks)
+            {
+                Track track = new Track();
+                track.DBId = nextId++;
+                track.PersistentID = track.DBId.ToString();
+                track.Title = string.IsNullOrEmpty(newTrack.Title) ? Path.GetFileNameWithoutExtension(newTrack.FilePath) : newTrack.Title;
+                track.Artist = newTrack.Artist;
+                track.Album = newTrack.Album;
+                track.AlbumArtist = newTrack.AlbumArtist;
+                track.Genre = newTrack.Genre;
+                track.Composer = newTrack.Composer;
+                track.Comment = newTrack.Comments;
+                track.Year = newTrack.Year;
+                track.TrackNumber = newTrack.TrackNumber;
+                track.Length = new LormeMex.DataTypes.IPodTrackLength(newTrack.Length);
+                track.MediaType = newTrack.DBMediaType;
+                track.IsVideo = (newTrack.DBMediaType & MediaType.Video) != 0;
+                track.IsShow = true;
+                track.IsDirty = true;
+                track.SrcFilePath = newTrack.FilePath;
+                track.FileSize = new LormeMex.DataTypes.IPodTrackSize(new FileInfo(newTrack.FilePath).Length);
+                track.FilePath = string.Format("{0}/F{1:00}/{2}{3}", MusicFolder, random.Next(50), RandomName(random), Path.GetExtension(newTrack.FilePath).ToLowerInvariant());
+                tracks.Add(track);
+            }
+            return tracks;
+        }
+
+        private static string RandomName(Random random)
+        {
+            const string letters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+            StringBuilder name = new StringBuilder();
+            for (int i = 0; i < 4; i++)
+            {
+                name.Append(letters[random.Next(letters.Length)]);
+            }
+            return name.ToString();
+        }
+
+        private static Dictionary<string, object> PidOperation(string operationName, long pid)
+        {
+            Dictionary<string, object> operation = new Dictionary<string, object>();
+            operation.Add("operation", operationName);
+            operation.Add("pid", pid);
+            return operation;
+        }
+
+        private static Dictionary<string, object> TrackOperation(string operationName, Track track)
+        {
+            Dictionary<string, object> operation = PidOperation(operationName, track.DBId);
+            Dictionary<string, object> item = new Dictionary<string, object>();
+            item.Add("title", track.Title ?? "");
+            item.Add("artist", track.Artist ?? "");
+            item.Add("album", track.Album ?? "");
+            item.Add("album_artist", track.AlbumArtist ?? "");
+            item.Add("genre", track.Genre ?? "");
+            item.Add("composer", track.Composer ?? "");
+            item.Add("comment", track.Comment ?? "");
+            item.Add("year", (long)track.Year);
+            item.Add("item_artist_pid", track.Item_artist_pid);
+            item.Add("album_artist_pid", track.Album_artist_pid);
+            item.Add("album_pid", track.Album_pid);
+            if (operationName == "insert_track")
+            {
+                item.Add("media_type", (long)track.MediaType);
+                item.Add("track_number", (long)track.TrackNumber);
+                item.Add("total_time_ms", (long)track.Length.MilliSeconds);
+                item.Add("file_size", track.FileSize.NewByteCount);
+            }
+            operation.Add("item", item);
+            return operation;
+        }
+
+        /// <summary>
+        /// 书籍的同步列表：删除时去掉要删除的书，修改时写入修改后的信息
+        /// </summary>
+        private void CreateBookPlist()
+        {
+            if (_nodeName != Nodes.Category_iBooks.ToString())
+            {
+                return;
+            }
+            if (_syncType == SyncCtrType.DelFile)
+            {
+                _books = new SyncBookPlistBuilder(_pod, _tracks).LoadBookDataToDictionary();
+            }
+            else if (_syncType == SyncCtrType.Update)
+            {
+                _books = new SyncBookPlistBuilder(_pod).LoadBookDataToDictionary();
+                foreach (object item in (List<object>)_books["Books"])
+                {
+                    Dictionary<string, object> book = item as Dictionary<string, object>;
+                    string pid = book != null && book.ContainsKey("Persistent ID") && book["Persistent ID"] != null ? book["Persistent ID"].ToString() : null;
+                    Track track = pid == null ? null : _updateTracks.Find(t => t.DBId.ToString() == pid || t.PersistentID == pid);
+                    if (track != null)
+                    {
+                        book["Name"] = track.Title ?? "";
+                        book["Artist"] = track.Artist ?? "";
+                        book["Album"] = track.Album ?? "";
+                        book["Genre"] = track.Genre ?? "";
+                    }
+                }
+            }
+        }
+        #endregion
+
+        #region 传输
+        /// <summary>
+        /// 在工作线程上开始同步（须先 PrepareData）
+        /// </summary>
+        public void StartTransfer()
+        {
+            Thread thread = new Thread(RunSync);
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        /// <summary>
+        /// 准备数据并开始同步
+        /// </summary>
+        public override void startProgress()
+        {
+            if (_isPrepared || PrepareData())
+            {
+                StartTransfer();
+            }
+        }
+
+        private void RunSync()
+        {
+            try
+            {
+                switch (_syncType)
+                {
+                    case SyncCtrType.SyncFileToIpod:
+                        CopyFileToIpod();
+                        break;
+                    case SyncCtrType.EmptyAndSyncFileToPC:
+                        CopyFileToPC();
+                        break;
+                    default:
+                        SyncWithDevice();
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo(String.Format("AirSync error. ex Message:{0},StackTrace:{1}", ex.Message, ex.StackTrace));
+                OnFileErrorMessageEvent("ImportSync_Failed", ex.Message);
+            }
+            finally
+            {
+                if (_connection != 0)
+                {
+                    AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr(_connection));
+                    _connection = 0;
+                }
+                Finish();
+            }
+        }
+
+        private void SyncWithDevice()
+        {
+            bool hasMedia = _operations.Count > 0;
+            bool hasBooks = _books != null;
+            if (_syncType != SyncCtrType.SyncAll && !hasMedia && !hasBooks)
+            {
+                LogMessager.WriteInfo("AirSync: nothing to sync.");
+                OnFileProgressCompleteEvent("MSG_COM_Completed");
+                return;
+            }
+            if (!_pod.iPhoneObject.StartService(AirTrafficService, ref _connection))
+            {
+                throw new IOException("Start service failed: " + AirTrafficService);
+            }
+            string command;
+            SendMessage("HostInfo", CreateHostInfo());
+            Dictionary<string, object> parms = ReadMessage(out command);
+            if (command == "SyncFailed" && GetLong(parms, "ErrorCode") == DeviceLockedError && InputPassCodeMessageEvent != null)
+            {
+                InputPassCodeMessageEvent(_pod);
+                return;
+            }
+            CheckCommand(command, "SyncAllowed", parms);
+            if (_syncType == SyncCtrType.SyncAll)
+            {
+                if (YesPwd != null)
+                {
+                    YesPwd();
+                }
+                OnFileProgressCompleteEvent("MSG_COM_Completed");
+                return;
+            }
+
+            List<object> dataclasses = new List<object>();
+            if (hasMedia)
+            {
+                dataclasses.Add(MediaDataclass);
+            }
+            if (hasBooks)
+            {
+                dataclasses.Add(BookDataclass);
+            }
+            Dictionary<string, object> request = new Dictionary<string, object>();
+            request.Add("Dataclasses", dataclasses);
+            request.Add("HostInfo", CreateHostInfo());
+            SendMessage("RequestingSync", request);
+            OnFileProgressMessageEvent("ImportSync_id_2");
+            parms = ReadMessage(out command);
+            CheckCommand(command, "ReadyForSync", parms);
+            Dictionary<string, object> anchors = parms["DataclassAnchors"] as Dictionary<string, object>;
+            byte[] grappa = parms["Grappa"] as byte[];
+
+            Dictionary<string, object> newAnchors = new Dictionary<string, object>();
+            Dictionary<string, object> syncTypes = new Dictionary<string, object>();
+            foreach (string dataclass in dataclasses)
+            {
+                long anchor = GetLong(anchors, dataclass) + 1;
+                newAnchors.Add(dataclass, anchor);
+                syncTypes.Add(dataclass, 1L);
+                if (dataclass == MediaDataclass)
+                {
+                    Dictionary<string, object> plan = new Dictionary<string, object>();
+                    plan.Add("revision", anchor);
+                    plan.Add("timestamp", DateTime.Now);
+                    plan.Add("operations", _operations);
+                    WriteSyncPlan(string.Format("{0}/Sync_{1:D8}.plist", MediaSyncFolder, anchor), plan, grappa);
+                }
+                else
+                {
+                    WriteSyncPlan(BookSyncPlist, _books, grappa);
+                }
+            }
+            request = new Dictionary<string, object>();
+            request.Add("SyncTypes", syncTypes);
+            request.Add("DataclassAnchors", newAnchors);
+            SendMessage("MetadataSyncFinished", request);
+
+            while (true)
+            {
+                parms = ReadMessage(out command);
+                if (command == "AssetManifest")
+                {
+                    TransferAssets(parms);
+                }
+                else if (command == "SyncFinished")
+                {
+                    break;
+                }
+                else if (command != "Ping")
+                {
+                    CheckCommand(command, "SyncFinished", parms);
+                }
+            }
+            AfterSync();
+            OnFileProgressCompleteEvent("MSG_COM_Completed");
+        }
+
+        /// <summary>
+        /// 设备要的媒体文件经 AFC 传过去，每个传完通知设备
+        /// </summary>
+        private void TransferAssets(Dictionary<string, object> parms)
+        {
+            Dictionary<string, object> manifest = parms["AssetManifest"] as Dictionary<string, object>;
+            List<object> assets = manifest != null && manifest.ContainsKey(MediaDataclass) ? manifest[MediaDataclass] as List<object> : new List<object>();
+            OnTransferFileCountEvent(assets.Count);
+            OnStartProgressEvent();
+            OnFileProgressMessageEvent("ImportSync_id_20");
+            foreach (object asset in assets)
+            {
+                long pid = GetLong(asset as Dictionary<string, object>, "AssetID");
+                Track track = _addTracks.Find(t => t.DBId == pid);
+                Dictionary<string, object> reply = new Dictionary<string, object>();
+                reply.Add("AssetID", pid);
+                reply.Add("Dataclass", MediaDataclass);
+                if (track == null)
+                {
+                    SendMessage("FileError", reply);
+                    continue;
+                }
+                OnProgressFileNameEvent(Path.GetFileName(track.SrcFilePath));
+                _pod.FileSystem.CreateDirectory(track.FilePath.Substring(0, track.FilePath.LastIndexOf('/')));
+                _pod.FileSystem.CopyFileToDevice(track.SrcFilePath, track.FilePath);
+                track.FileIsExist = true;
+                reply.Add("AssetPath", track.FilePath);
+                SendMessage("FileComplete", reply);
+                OnFileTotalProgressMessageEvent("ImportSync_File_Completed", track.Title);
+                OnTrackCreateCompletedEvent(track);
+            }
+        }
+
+        /// <summary>
+        /// 同步后：修改已写到设备；需要时重新读取设备的媒体库
+        /// </summary>
+        private void AfterSync()
+        {
+            foreach (Track track in _updateTracks)
+            {
+                track.IsUpdate = false;
+            }
+            foreach (Track track in _addTracks)
+            {
+                track.IsDirty = false;
+            }
+            foreach (Playlist playlist in _playlists)
+            {
+                playlist.IsDirty = false;
+            }
+            if (_isRefreshMusic)
+            {
+                _pod.RefreshMusic();
+                List<Track> tracks = new List<Track>();
+                foreach (Track track in _updateTracks)
+                {
+                    Track refreshed = _pod.Tracks.FindByDBId(track.DBId);
+                    tracks.Add(refreshed ?? track);
+                }
+                _updateTracks = tracks;
+            }
+        }
+
+        /// <summary>
+        /// 同步计划写到设备，附上签名（.cig）
+        /// </summary>
+        private void WriteSyncPlan(string devicePath, object plan, byte[] grappa)
+        {
+            byte[] data = PListReadWrite.writeBinary(plan);
+            byte[] cig = CalculateCig(grappa, data);
+            string localPath = Path.Combine(_pod.Session.TempFilesPath, Path.GetFileName(devicePath));
+            File.WriteAllBytes(localPath, data);
+            File.WriteAllBytes(localPath + ".cig", cig);
+            _pod.FileSystem.CreateDirectory(devicePath.Substring(0, devicePath.LastIndexOf('/')));
+            _pod.FileSystem.CopyFileToDevice(localPath, devicePath);
+            _pod.FileSystem.CopyFileToDevice(localPath + ".cig", devicePath + ".cig");
+            File.Delete(localPath);
+            File.Delete(localPath + ".cig");
+        }
+
+        /// <summary>
+        /// 同步签名；iTunes 对应版本的偏移由隐藏的配置给出，读不到时为 0
+        /// </summary>
+        private static byte[] CalculateCig(byte[] grappa, byte[] data)
+        {
+            return Cig.CigCalculator.Calculate(grappa, data, SoftwareInfo.iTunesCigOffset);
+        }
+
+        private Dictionary<string, object> CreateHostInfo()
+        {
+            Dictionary<string, object> hostInfo = new Dictionary<string, object>();
+            using (MD5 md5 = MD5.Create())
+            {
+                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName));
+                hostInfo.Add("LibraryID", BitConverter.ToString(hash, 0, 8).Replace("-", ""));
+            }
+            hostInfo.Add("SyncHostName", Environment.MachineName);
+            hostInfo.Add("Version", IPhoneConnectionListener.GetiTunesVersion());
+            return hostInfo;
+        }
+
+        private void SendMessage(string command, Dictionary<string, object> parms)
+        {
+            Dictionary<string, object> message = new Dictionary<string, object>();
+            message.Add("Command", command);
+            message.Add("Params", parms);
+            if (!IPhone.SendPlist(_connection, message))
+            {
+                throw new IOException("Send message failed: " + command);
+            }
+        }
+
+        private Dictionary<string, object> ReadMessage(out string command)
+        {
+            Dictionary<string, object> message = IPhone.ReceivePlist(_connection) as Dictionary<string, object>;
+            if (message == null || !message.ContainsKey("Command"))
+            {
+                throw new IOException("The device closed the sync connection.");
+            }
+            command = message["Command"].ToString();
+            Dictionary<string, object> parms = message.ContainsKey("Params") ? message["Params"] as Dictionary<string, object> : null;
+            return parms ?? new Dictionary<string, object>();
+        }
+
+        /// <summary>
+        /// 设备的回复不是所等的消息时（如 SyncFailed）结束同步
+        /// </summary>
+        private static void CheckCommand(string command, string expected, Dictionary<string, object> parms)
+        {
+            if (command != expected)
+            {
+                string reason = parms.ContainsKey("ErrorDescription") ? parms["ErrorDescription"].ToString() : "";
+                throw new IOException(string.Format("{0} ({1}): {2}", command, GetLong(parms, "ErrorCode"), reason));
+            }
+        }
+
+        private static long GetLong(Dictionary<string, object> values, string key)
+        {
+            return values != null && values.ContainsKey(key) ? Convert.ToInt64(values[key]) : 0;
+        }
+        #endregion
+
+        #region 文件同步
+        /// <summary>
+        /// 文件在设备上的路径（设备根目录的文件系统中）
+        /// </summary>
+        private string GetDeviceFilePath()
+        {
+            if (_nodeName != Nodes.ConstantSms.ToString())
+            {
+                throw new NotSupportedException("No device file for " + _nodeName);
+            }
+            if (_pod.JailbreakFileSystem == null)
+            {
+                throw new IOException("The device's root file system is not open (the device is not jailbroken).");
+            }
+            return MessageDBPath;
+        }
+
+        private void CopyFileToIpod()
+        {
+            string devicePath = GetDeviceFilePath();
+            DeviceFileSystem fileSystem = _pod.JailbreakFileSystem;
+            OnTransferFileCountEvent(1);
+            OnStartProgressEvent();
+            OnProgressFileNameEvent(Path.GetFileName(_filePath));
+            fileSystem.CreateDirectory(devicePath.Substring(0, devicePath.LastIndexOf('/')));
+            fileSystem.CopyFileToDevice(_filePath, devicePath);
+            // 设备上旧的日志文件会盖过写入的数据库
+            fileSystem.DeleteFile(devicePath + "-wal");
+            fileSystem.DeleteFile(devicePath + "-shm");
+            OnFileTotalProgressMessageEvent("ImportSync_File_Completed", Path.GetFileName(_filePath));
+            OnFileProgressCompleteEvent("MSG_COM_Completed");
+        }
+
+        /// <summary>
+        /// 清空电脑上的副本，再从设备取回（会话临时文件夹中的同名文件）
+        /// </summary>
+        private void CopyFileToPC()
+        {
+            string devicePath = GetDeviceFilePath();
+            string localPath = Path.Combine(_pod.Session.TempFilesPath, Path.GetFileName(devicePath));
+            foreach (string path in new string[] { localPath, localPath + "-wal", localPath + "-shm" })
+            {
+                if (File.Exists(path))
+                {
+                    File.Delete(path);
+                }
+            }
+            _pod.JailbreakFileSystem.CopyFileFromDevice(devicePath, localPath);
+            OnFileProgressCompleteEvent("MSG_COM_Completed");
+        }
+        #endregion
+
+        private void Finish()
+        {
+            if (SyncFinishedEvent != null)
+            {
+                SyncFinishedEvent(_pod);
+            }
+        }
+    }
+}

@@ -1,0 +1,361 @@
+// Stand-in for Apple Mobile Device Support (iTunesMobileDevice, CoreFoundation, AirTrafficHost) and the
+// iPhones behind it. This part plays the device side of AirTraffic (com.apple.atc): messages are
+// { Command, Params } plists. HostInfo → SyncAllowed (or SyncFailed, ErrorCode 12, while the lockdown value
+// PasscodeLocked is true); RequestingSync → ReadyForSync with the data classes' anchors and the session's
+// Grappa bytes; MetadataSyncFinished → the device takes the sync plans the host wrote over AFC, checks their
+// signature (.cig: HMAC-SHA1 of the plan keyed by the Grappa bytes, as the Cig stand-in makes it) and applies
+// them, then asks for the new tracks' files (AssetManifest; each FileComplete names where the file was put)
+// and ends with SyncFinished, or SyncFailed. Data classes: "Media" (Media/iTunes_Control/Sync/Media/
+// Sync_<anchor>.plist: operations on Media/iTunes_Control/iTunes/MediaLibrary.sqlitedb, created with the plain
+// schema when missing) and "Book" (Media/Books/Sync/Books.plist: the books to keep in Books.plist and
+// Purchases.plist, with their names). The anchors are kept in the device folder's AirTraffic.plist.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using Claunia.PropertyList;
+using Mono.Data.Sqlite;
+
+namespace IPhoneConnector
+{
+    public static partial class AppleMobileDeviceAPI
+    {
+        internal sealed class AirTrafficService : PlistService
+        {
+            private const string LibrarySchema = @"
+create table item (item_pid INTEGER PRIMARY KEY, media_type INTEGER, track_number INTEGER, date_added INTEGER, in_my_library INTEGER,
+  base_location_id INTEGER, item_artist_pid INTEGER, album_pid INTEGER, album_artist_pid INTEGER, composer_pid INTEGER, genre_id INTEGER);
+create table item_extra (item_pid INTEGER PRIMARY KEY, title TEXT, location TEXT, file_size INTEGER, total_time_ms INTEGER, year INTEGER,
+  disc_count INTEGER, date_modified INTEGER, comment TEXT, description TEXT, location_kind_id INTEGER);
+create table base_location (base_location_id INTEGER PRIMARY KEY, path TEXT);
+create table item_artist (item_artist_pid INTEGER PRIMARY KEY, item_artist TEXT, sort_item_artist TEXT);
+create table album_artist (album_artist_pid INTEGER PRIMARY KEY, album_artist TEXT);
+create table album (album_pid INTEGER PRIMARY KEY, album TEXT, album_artist_pid INTEGER, representative_item_pid INTEGER);
+create table genre (genre_id INTEGER PRIMARY KEY, genre TEXT);
+create table composer (composer_pid INTEGER PRIMARY KEY, composer TEXT);
+create table location_kind (location_kind_id INTEGER PRIMARY KEY, kind TEXT);
+create table item_playback (item_pid INTEGER PRIMARY KEY, bit_rate INTEGER, sample_rate INTEGER, has_video INTEGER);
+create table item_stats (item_pid INTEGER PRIMARY KEY, play_count_user INTEGER, date_played INTEGER, user_rating INTEGER, bookmark_time_ms INTEGER);
+create table container (container_pid INTEGER PRIMARY KEY, name TEXT, distinguished_kind INTEGER, is_hidden INTEGER, smart_criteria BLOB);
+create table container_item (container_item_pid INTEGER PRIMARY KEY AUTOINCREMENT, container_pid INTEGER, item_pid INTEGER, position INTEGER);
+create table artwork_token (artwork_token TEXT, artwork_source_type INTEGER, artwork_type INTEGER, entity_pid INTEGER, entity_type INTEGER);
+create table artwork (artwork_token TEXT PRIMARY KEY, artwork_source_type INTEGER, relative_path TEXT, artwork_type INTEGER);
+create table db_info (db_pid INTEGER);
+";
+            private const long DeviceLocked = 12, SyncPlanError = 14;
+            private static readonly object LibraryLock = new object();
+            private readonly string folder, media;
+            private byte[] grappa;
+            private readonly List<long> pendingAssets = new List<long>();
+
+            public AirTrafficService(string deviceFolder)
+            {
+                folder = deviceFolder;
+                media = Path.Combine(deviceFolder, "Media");
+            }
+
+            private string LibraryPath => Path.Combine(media, "iTunes_Control", "iTunes", "MediaLibrary.sqlitedb");
+            private string AnchorsPath => Path.Combine(folder, "AirTraffic.plist");
+
+            protected override void Handle(NSObject message)
+            {
+                NSDictionary request = message as NSDictionary ?? new NSDictionary();
+                NSDictionary parms = request.ObjectForKey("Params") as NSDictionary ?? new NSDictionary();
+                switch (request.ObjectForKey("Command")?.ToString())
+                {
+                    case "HostInfo":
+                        if ((ReadLockdown(Connection.Device).ObjectForKey("PasscodeLocked") as NSNumber)?.ToBool() == true)
+                        {
+                            Fail(DeviceLocked, "The device is locked with a passcode.");
+                            break;
+                        }
+                        Reply("SyncAllowed", "DataclassAnchors", ReadAnchors());
+                        break;
+                    case "RequestingSync":
+                        grappa = new byte[16];
+                        using (RandomNumberGenerator random = RandomNumberGenerator.Create()) random.GetBytes(grappa);
+                        NSDictionary anchors = new NSDictionary(), stored = ReadAnchors();
+                        foreach (NSObject dataclass in parms.ObjectForKey("Dataclasses") as NSArray ?? new NSArray())
+                        {
+                            anchors[dataclass.ToString()] = stored.ObjectForKey(dataclass.ToString()) ?? new NSNumber(0);
+                        }
+                        NSDictionary ready = new NSDictionary();
+                        ready["DataclassAnchors"] = anchors;
+                        ready["Grappa"] = new NSData(grappa);
+                        Reply("ReadyForSync", ready);
+                        break;
+                    case "MetadataSyncFinished":
+                        MetadataSyncFinished(parms.ObjectForKey("DataclassAnchors") as NSDictionary ?? new NSDictionary());
+                        break;
+                    case "FileComplete":
+                    case "FileError":
+                        long pid = ((NSNumber)parms["AssetID"]).ToLong();
+                        if (parms.ObjectForKey("AssetPath") != null)
+                        {
+                            lock (LibraryLock) WithLibrary(db => SetLocation(db, pid, parms["AssetPath"].ToString()));
+                        }
+                        pendingAssets.Remove(pid);
+                        if (pendingAssets.Count == 0) Reply("SyncFinished", new NSDictionary());
+                        break;
+                }
+            }
+
+            private void MetadataSyncFinished(NSDictionary anchors)
+            {
+                try
+                {
+                    lock (LibraryLock)
+                    {
+                        NSDictionary stored = ReadAnchors();
+                        foreach (KeyValuePair<string, NSObject> anchor in anchors)
+                        {
+                            long revision = ((NSNumber)anchor.Value).ToLong();
+                            if (anchor.Key == "Media")
+                            {
+                                NSDictionary plan = ReadPlan(Path.Combine(media, "iTunes_Control", "Sync", "Media", string.Format("Sync_{0:D8}.plist", revision)));
+                                WithLibrary(db => ApplyMedia(db, plan["operations"] as NSArray ?? new NSArray()));
+                            }
+                            else if (anchor.Key == "Book")
+                            {
+                                ApplyBooks(ReadPlan(Path.Combine(media, "Books", "Sync", "Books.plist")));
+                            }
+                            stored[anchor.Key] = new NSNumber(revision);
+                        }
+                        File.WriteAllText(AnchorsPath, stored.ToXmlPropertyList());
+                    }
+                }
+                catch (Exception ex)
+                {
+                    pendingAssets.Clear();
+                    Fail(SyncPlanError, ex.Message);
+                    return;
+                }
+                if (pendingAssets.Count == 0)
+                {
+                    Reply("SyncFinished", new NSDictionary());
+                    return;
+                }
+                NSDictionary manifest = new NSDictionary();
+                manifest["Media"] = new NSArray(pendingAssets.Select(p => (NSObject)Dict("AssetID", new NSNumber(p))).ToArray());
+                Reply("AssetManifest", "AssetManifest", manifest);
+            }
+
+            /// <summary>The plan, once its signature is checked; plan and signature are then removed.</summary>
+            private NSDictionary ReadPlan(string path)
+            {
+                if (!File.Exists(path) || !File.Exists(path + ".cig")) throw new InvalidDataException("The sync plan is missing: " + Path.GetFileName(path));
+                byte[] data = File.ReadAllBytes(path);
+                byte[] cig;
+                using (HMACSHA1 hmac = new HMACSHA1(grappa ?? new byte[0])) cig = hmac.ComputeHash(data);
+                bool signed = cig.SequenceEqual(File.ReadAllBytes(path + ".cig"));
+                File.Delete(path);
+                File.Delete(path + ".cig");
+                if (!signed) throw new InvalidDataException("The sync plan's signature is wrong.");
+                return PropertyListParser.Parse(data) as NSDictionary ?? throw new InvalidDataException("The sync plan is not a dictionary.");
+            }
+
+            private void WithLibrary(Action<SqliteConnection> work)
+            {
+                bool create = !File.Exists(LibraryPath);
+                Directory.CreateDirectory(Path.GetDirectoryName(LibraryPath));
+                using (SqliteConnection db = new SqliteConnection("Data Source=" + LibraryPath + ";Version=3;"))
+                {
+                    db.Open();
+                    if (create) Exec(db, LibrarySchema);
+                    using (SqliteTransaction transaction = db.BeginTransaction())
+                    {
+                        work(db);
+                        transaction.Commit();
+                    }
+                }
+            }
+
+            private void ApplyMedia(SqliteConnection db, NSArray operations)
+            {
+                foreach (NSDictionary op in operations.OfType<NSDictionary>())
+                {
+                    long pid = ((NSNumber)op["pid"]).ToLong();
+                    NSDictionary item = op.ObjectForKey("item") as NSDictionary;
+                    switch (op["operation"].ToString())
+                    {
+                        case "insert_track":
+                            Exec(db, "insert into item (item_pid, media_type, track_number, date_added, in_my_library, base_location_id) values (@p, @type, @number, @now, 1, 0)",
+                                "@p", pid, "@type", Num(item, "media_type"), "@number", Num(item, "track_number"), "@now", (long)(DateTime.UtcNow - new DateTime(2001, 1, 1)).TotalSeconds);
+                            string kind = (op.ObjectForKey("location") as NSDictionary)?.ObjectForKey("kind")?.ToString() ?? "";
+                            Exec(db, "insert into item_extra (item_pid, file_size, total_time_ms, location_kind_id) values (@p, @size, @time, @kind)",
+                                "@p", pid, "@size", Num(item, "file_size"), "@time", Num(item, "total_time_ms"), "@kind", NameId(db, "location_kind", "location_kind_id", "kind", kind));
+                            Exec(db, "insert into item_playback (item_pid, bit_rate, sample_rate, has_video) values (@p, 0, 0, @video)", "@p", pid, "@video", (Num(item, "media_type") & 2) != 0 ? 1 : 0);
+                            Exec(db, "insert into item_stats (item_pid, play_count_user, date_played, user_rating, bookmark_time_ms) values (@p, 0, 0, 0, 0)", "@p", pid);
+                            UpdateItem(db, pid, item);
+                            pendingAssets.Add(pid);
+                            break;
+                        case "update_track":
+                            UpdateItem(db, pid, item);
+                            break;
+                        case "delete_track":
+                            object location = Scalar(db, "select b.path || '/' || e.location from item_extra as e left join item as i on i.item_pid = e.item_pid "
+                                + "left join base_location as b on b.base_location_id = i.base_location_id where e.item_pid = @p and e.location is not null", "@p", pid);
+                            string file = location is string ? Path.Combine(media, ((string)location).Trim('/')) : null;
+                            if (file != null && File.Exists(file)) File.Delete(file);
+                            foreach (string table in new[] { "item", "item_extra", "item_playback", "item_stats", "container_item" })
+                            {
+                                Exec(db, "delete from " + table + " where item_pid = @p", "@p", pid);
+                            }
+                            break;
+                        case "insert_playlist":
+                        case "update_playlist":
+                            string name = (op["playlist"] as NSDictionary)?.ObjectForKey("name")?.ToString() ?? "";
+                            if (Exec(db, "update container set name = @name where container_pid = @p", "@p", pid, "@name", name) == 0)
+                            {
+                                Exec(db, "insert into container (container_pid, name, distinguished_kind, is_hidden) values (@p, @name, 0, 0)", "@p", pid, "@name", name);
+                            }
+                            Exec(db, "delete from container_item where container_pid = @p", "@p", pid);
+                            long position = 0;
+                            foreach (NSNumber track in (op.ObjectForKey("playlist_items") as NSArray ?? new NSArray()).OfType<NSNumber>())
+                            {
+                                Exec(db, "insert into container_item (container_pid, item_pid, position) values (@p, @item, @pos)", "@p", pid, "@item", track.ToLong(), "@pos", position++);
+                            }
+                            break;
+                        case "delete_playlist":
+                            Exec(db, "delete from container_item where container_pid = @p", "@p", pid);
+                            Exec(db, "delete from container where container_pid = @p", "@p", pid);
+                            break;
+                        default:
+                            throw new InvalidDataException("Unknown sync operation: " + op["operation"]);
+                    }
+                }
+            }
+
+            /// <summary>The item's names: artist, album artist and album rows by the ids the host gave; genre and composer by name.</summary>
+            private static void UpdateItem(SqliteConnection db, long pid, NSDictionary item)
+            {
+                long artist = Row(db, "item_artist", "item_artist_pid", "item_artist", Num(item, "item_artist_pid"), Text(item, "artist"));
+                long albumArtist = Row(db, "album_artist", "album_artist_pid", "album_artist", Num(item, "album_artist_pid"), Text(item, "album_artist"));
+                long album = Row(db, "album", "album_pid", "album", Num(item, "album_pid"), Text(item, "album"));
+                if (album != 0)
+                {
+                    Exec(db, "update album set album_artist_pid = @aa, representative_item_pid = coalesce(representative_item_pid, @p) where album_pid = @a", "@aa", albumArtist, "@p", pid, "@a", album);
+                }
+                Exec(db, "update item set item_artist_pid = @artist, album_artist_pid = @aa, album_pid = @album, genre_id = @genre, composer_pid = @composer where item_pid = @p",
+                    "@artist", artist, "@aa", albumArtist, "@album", album, "@genre", NameId(db, "genre", "genre_id", "genre", Text(item, "genre")),
+                    "@composer", NameId(db, "composer", "composer_pid", "composer", Text(item, "composer")), "@p", pid);
+                Exec(db, "update item_extra set title = @title, year = @year, comment = @comment, date_modified = @now where item_pid = @p",
+                    "@title", Text(item, "title"), "@year", Num(item, "year"), "@comment", Text(item, "comment"),
+                    "@now", (long)(DateTime.UtcNow - new DateTime(2001, 1, 1)).TotalSeconds, "@p", pid);
+            }
+
+            private static void SetLocation(SqliteConnection db, long pid, string assetPath)
+            {
+                string dir = assetPath.Substring(0, assetPath.LastIndexOf('/')).Trim('/');
+                long baseId = NameId(db, "base_location", "base_location_id", "path", dir);
+                Exec(db, "update item set base_location_id = @b where item_pid = @p", "@b", baseId, "@p", pid);
+                Exec(db, "update item_extra set location = @l where item_pid = @p", "@l", assetPath.Substring(assetPath.LastIndexOf('/') + 1), "@p", pid);
+            }
+
+            /// <summary>A row with the given id; made when missing. No name: 0.</summary>
+            private static long Row(SqliteConnection db, string table, string idColumn, string nameColumn, long id, string name)
+            {
+                if (string.IsNullOrEmpty(name)) return 0;
+                if (id == 0) return NameId(db, table, idColumn, nameColumn, name);
+                if (Scalar(db, "select count(*) from " + table + " where " + idColumn + " = @id", "@id", id) is long n && n == 0)
+                {
+                    Exec(db, "insert into " + table + " (" + idColumn + ", " + nameColumn + ") values (@id, @name)", "@id", id, "@name", name);
+                }
+                return id;
+            }
+
+            private static long NameId(SqliteConnection db, string table, string idColumn, string nameColumn, string name)
+            {
+                if (string.IsNullOrEmpty(name)) return 0;
+                object id = Scalar(db, "select " + idColumn + " from " + table + " where " + nameColumn + " = @name", "@name", name);
+                if (id != null) return (long)id;
+                Exec(db, "insert into " + table + " (" + nameColumn + ") values (@name)", "@name", name);
+                return (long)Scalar(db, "select last_insert_rowid()");
+            }
+
+            /// <summary>Books.plist and Purchases.plist keep the books the plan lists, with its names; the files of the others go.</summary>
+            private void ApplyBooks(NSDictionary plan)
+            {
+                Dictionary<string, NSDictionary> keep = new Dictionary<string, NSDictionary>();
+                foreach (NSDictionary book in (plan.ObjectForKey("Books") as NSArray ?? new NSArray()).OfType<NSDictionary>())
+                {
+                    keep[book.ObjectForKey("Persistent ID")?.ToString() ?? ""] = book;
+                }
+                foreach (string list in new[] { Path.Combine(media, "Books", "Books.plist"), Path.Combine(media, "Books", "Purchases", "Purchases.plist") })
+                {
+                    NSDictionary root = File.Exists(list) ? PropertyListParser.Parse(list) as NSDictionary : null;
+                    if (!(root?.ObjectForKey("Books") is NSArray books)) continue;
+                    List<NSObject> kept = new List<NSObject>();
+                    foreach (NSDictionary book in books.OfType<NSDictionary>())
+                    {
+                        NSDictionary synced;
+                        if (keep.TryGetValue(book.ObjectForKey("Persistent ID")?.ToString() ?? "", out synced))
+                        {
+                            foreach (string key in new[] { "Name", "Artist", "Album", "Genre" })
+                            {
+                                if (synced.ObjectForKey(key) != null) book[key] = synced[key];
+                            }
+                            kept.Add(book);
+                            continue;
+                        }
+                        string file = book.ObjectForKey("Path")?.ToString();
+                        string local = string.IsNullOrEmpty(file) || file.Contains("..") ? null : Path.Combine(Path.GetDirectoryName(list), file.TrimStart('/'));
+                        if (local != null && Directory.Exists(local)) Directory.Delete(local, true);
+                        else if (local != null && File.Exists(local)) File.Delete(local);
+                    }
+                    root["Books"] = new NSArray(kept.ToArray());
+                    File.WriteAllText(list, root.ToXmlPropertyList());
+                }
+            }
+
+            private NSDictionary ReadAnchors() => File.Exists(AnchorsPath) ? PropertyListParser.Parse(AnchorsPath) as NSDictionary ?? new NSDictionary() : new NSDictionary();
+
+            private void Fail(long code, string description)
+            {
+                NSDictionary parms = new NSDictionary();
+                parms["ErrorCode"] = new NSNumber(code);
+                parms["ErrorDescription"] = new NSString(description);
+                Reply("SyncFailed", parms);
+            }
+
+            private void Reply(string command, string key, NSObject value) => Reply(command, Dict(key, value));
+
+            private void Reply(string command, NSDictionary parms)
+            {
+                NSDictionary message = new NSDictionary();
+                message["Command"] = new NSString(command);
+                message["Params"] = parms;
+                Send(message);
+            }
+
+            private static NSDictionary Dict(string key, NSObject value)
+            {
+                NSDictionary dic = new NSDictionary();
+                dic[key] = value;
+                return dic;
+            }
+
+            private static long Num(NSDictionary item, string key) => (item?.ObjectForKey(key) as NSNumber)?.ToLong() ?? 0;
+
+            private static string Text(NSDictionary item, string key) => item?.ObjectForKey(key)?.ToString() ?? "";
+
+            private static int Exec(SqliteConnection db, string sql, params object[] parms)
+            {
+                using (SqliteCommand cmd = Command(db, sql, parms)) return cmd.ExecuteNonQuery();
+            }
+
+            private static object Scalar(SqliteConnection db, string sql, params object[] parms)
+            {
+                using (SqliteCommand cmd = Command(db, sql, parms)) return cmd.ExecuteScalar();
+            }
+
+            private static SqliteCommand Command(SqliteConnection db, string sql, object[] parms)
+            {
+                SqliteCommand cmd = new SqliteCommand(sql, db);
+                for (int i = 0; i + 1 < parms.Length; i += 2) cmd.Parameters.AddWithValue((string)parms[i], parms[i + 1]);
+                return cmd;
+            }
+        }
+    }
+}
