@@ -1,5 +1,5 @@
 using LormeMex;
-using LormeMex.Extension;
+using CommonEnum = LormeMex.CommonEnum;
 using LormeMex.Parsers.Information.Factory;
 using LormeMex.Parsers.Information.Interface;
 using LormeMex.Parsers.Information.Service;
@@ -10,7 +10,6 @@ using System.IO;
 using System.Threading;
 using System.Security.Cryptography;
 using LormeMex.Parsers.Information;
-using LormeMex.Data;
 using IPhoneConnector;
 
 namespace MacIosService
@@ -624,7 +623,7 @@ namespace MacIosService
                 {
                     GroupInfo obj = new GroupInfo();
 
-                    Dictionary<object, object> groupDic = list[n] as Dictionary<object, object>;
+                    Dictionary<string, object> groupDic = list[n] as Dictionary<string, object>;
 
 
 
@@ -641,7 +640,7 @@ namespace MacIosService
                     }
                     if (groupDic.ContainsKey("members"))
                     {
-                        object[] members = groupDic["members"] as object[];
+                        object[] members = (groupDic["members"] as List<object>).ToArray();
 
                         for (int A = 0; A < members.Length; A++)
                         {

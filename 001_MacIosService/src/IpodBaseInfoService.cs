@@ -4,8 +4,8 @@ using System.Net.Sockets;
 using System.Threading;
 using LormeMex;
 using LormeMex.Transfer.MediaTrans;
-using LormeMex.Transfer.MediaTrans.AbstractProgress;
-using LormeMex.Interface;
+using static LormeMex.Transfer.MediaTrans.AbstractProgress;
+using CommonEnum = LormeMex.CommonEnum;
 using IPhoneConnector;
 namespace MacIosService
 {
