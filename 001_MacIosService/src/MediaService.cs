@@ -713,7 +713,7 @@ namespace MacIosService
                             long playlistId = long.Parse(dic["PlayIdlist"].ToString());
                             // OperateEnum.Remove selects removal; the same constructor without it
                             // adds (see "AddTrackToPlaylist").
-                            PlaylistOperate procedure = new PlaylistOperate(device, tracklist, playlistId, OperateEnum.Remove);
+                            PlaylistOperate procedure = new PlaylistOperate(device, tracklist, playlistId, OperateEnum.RemoveTrackToPlaylist);
                             AbstractProcedure.ProductLimitShowHandle ProductLimitshow = delegate(IPod pod, string shareDialogName)
                             {
                             };//do nothing
@@ -1104,7 +1104,7 @@ namespace MacIosService
                             {
                                 for (int j = 0; j < device.Tracks.Count; j++)
                                 {
-                                    Dictionary<object, object> dic1 = dbidlist[i] as Dictionary<object, object>;
+                                    Dictionary<string, object> dic1 = dbidlist[i] as Dictionary<string, object>;
                                     if (long.Parse(dic1["DBId"].ToString()) == device.Tracks[j].DBId)
                                     {
                                         // Changes are applied to the device's track objects in

@@ -16,7 +16,6 @@ using LormeMex.Converter.ConvertTools;
 using LormeMex.Transfer.ResultData;
 using LormeMex.Parsers.Recordings;
 using VelraLix.Transfer.PrepareData;
-using VelraLix.Transfer.PrepareData.Model;
 using LormeMex.DataTypes;
 using LormeMex.IPodDevice.FileSystems;
 using BriviTec.Tool;
@@ -218,7 +217,7 @@ namespace MacIosService
                             {
                                 for (int j = 0; j < device.Tracks.Count; j++)
                                 {
-                                    Dictionary<object, object> trackobj = dbidlist[i] as Dictionary<object, object>;
+                                    Dictionary<string, object> trackobj = dbidlist[i] as Dictionary<string, object>;
                                     if (long.Parse(trackobj["DBId"].ToString()) == device.Tracks[j].DBId)
                                     {
                                         device.Tracks[j].IsUpdate = true;
@@ -284,7 +283,7 @@ namespace MacIosService
                             // closed in this branch.
                             if (trackList.Count > 0)
                             {
-                                AirSync _airsync = new AirSync(device, trackList, SyncCtrType.Type2,
+                                AirSync _airsync = new AirSync(device, trackList, SyncCtrType.Update,
                                                                node.ToString(), true);
                                 _airsync.SyncCigErrorMsgEvent += (int errorCode) =>
                                 {
@@ -482,7 +481,7 @@ namespace MacIosService
                             // The transfer works on the tracks prepared above in the shared
                             // PrepareImport instance. That is why the completion handler clears
                             // those lists.
-                            AirSync iProgress = new AirSync(device, SyncCtrType.Type1, node, _prepareImport.PrepareTracks, Playid);
+                            AirSync iProgress = new AirSync(device, SyncCtrType.Add, node, _prepareImport.PrepareTracks, Playid);
                             iProgress.SyncCigErrorMsgEvent += (int errorCode) =>
                                 {
                                     Dictionary<object, object> msgback = new Dictionary<object, object>();

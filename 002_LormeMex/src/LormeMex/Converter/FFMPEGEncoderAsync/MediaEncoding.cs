@@ -55,28 +55,28 @@ namespace LormeMex.Converter.FFMPEGEncoderAsync
                 switch (convertmediatype)
                 {
                     case MediaFormatEnum.H264:
-                        if (qualitytype != QualityTypeEnum.Low)
+                        if (qualitytype != QualityTypeEnum.LowQuality)
                         {
                             return H264HighQuality(bitrate, size);
                         }
                         return H264LowQuality(bitrate, size);
 
                     case MediaFormatEnum.MPEG4:
-                        if (qualitytype != QualityTypeEnum.Low)
+                        if (qualitytype != QualityTypeEnum.LowQuality)
                         {
                             return MPEG4HighQuality(bitrate, size);
                         }
                         return MPEG4LowQuality(bitrate, size);
 
                     case MediaFormatEnum.MP:
-                        if (qualitytype != QualityTypeEnum.Low)
+                        if (qualitytype != QualityTypeEnum.LowQuality)
                         {
                             return MPHighQuality();
                         }
                         return MPLowQuality();
 
                     case MediaFormatEnum.AAC:
-                        if (qualitytype != QualityTypeEnum.Low)
+                        if (qualitytype != QualityTypeEnum.LowQuality)
                         {
                             return AACHighQuality();
                         }
@@ -89,7 +89,7 @@ namespace LormeMex.Converter.FFMPEGEncoderAsync
             // 40 gives 128k for Low and 256k otherwise.
             if (length >= 40.0)
             {
-                if (qualitytype == QualityTypeEnum.Low)
+                if (qualitytype == QualityTypeEnum.LowQuality)
                 {
                     return RingtoneLowQuality(startSec, length);
                 }

@@ -203,5 +203,15 @@ namespace LormeMex.IPodDevice.FileSystems
             }
         }
         #endregion
+
+        #region 同步传输
+        /// <summary>
+        /// 设备的媒体控制文件夹
+        /// </summary>
+        public string IPodControlPath
+        {
+            get { return "/iTunes_Control"; }
+        }
+        #endregion
     }
 }
