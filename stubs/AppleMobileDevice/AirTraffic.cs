@@ -7,8 +7,11 @@
 // them, then asks for the new tracks' files (AssetManifest; each FileComplete names where the file was put)
 // and ends with SyncFinished, or SyncFailed. Data classes: "Media" (Media/iTunes_Control/Sync/Media/
 // Sync_<anchor>.plist: operations on Media/iTunes_Control/iTunes/MediaLibrary.sqlitedb, created with the plain
-// schema when missing) and "Book" (Media/Books/Sync/Books.plist: the books to keep in Books.plist and
-// Purchases.plist, with their names). The anchors are kept in the device folder's AirTraffic.plist.
+// schema when missing), "Book" (Media/Books/Sync/Books.plist: the books to keep in Books.plist and
+// Purchases.plist, with their names) and "Message", the messages database Library/SMS/sms.db of the device
+// folder (SyncTypes 1: the plan Media/iTunes_Control/Sync/Message/Sync_<anchor>.plist names the file put
+// beside it that replaces the database; 2: the device puts a copy of its database there for the host).
+// The anchors are kept in the device folder's AirTraffic.plist.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -86,7 +89,8 @@ create table db_info (db_pid INTEGER);
                         Reply("ReadyForSync", ready);
                         break;
                     case "MetadataSyncFinished":
-                        MetadataSyncFinished(parms.ObjectForKey("DataclassAnchors") as NSDictionary ?? new NSDictionary());
+                        MetadataSyncFinished(parms.ObjectForKey("DataclassAnchors") as NSDictionary ?? new NSDictionary(),
+                            parms.ObjectForKey("SyncTypes") as NSDictionary ?? new NSDictionary());
                         break;
                     case "FileComplete":
                     case "FileError":
@@ -101,7 +105,7 @@ create table db_info (db_pid INTEGER);
                 }
             }
 
-            private void MetadataSyncFinished(NSDictionary anchors)
+            private void MetadataSyncFinished(NSDictionary anchors, NSDictionary syncTypes)
             {
                 try
                 {
@@ -119,6 +123,10 @@ create table db_info (db_pid INTEGER);
                             else if (anchor.Key == "Book")
                             {
                                 ApplyBooks(ReadPlan(Path.Combine(media, "Books", "Sync", "Books.plist")));
+                            }
+                            else if (anchor.Key == "Message")
+                            {
+                                SyncMessages((syncTypes.ObjectForKey("Message") as NSNumber)?.ToLong() == 2, revision);
                             }
                             stored[anchor.Key] = new NSNumber(revision);
                         }
@@ -139,6 +147,30 @@ create table db_info (db_pid INTEGER);
                 NSDictionary manifest = new NSDictionary();
                 manifest["Media"] = new NSArray(pendingAssets.Select(p => (NSObject)Dict("AssetID", new NSNumber(p))).ToArray());
                 Reply("AssetManifest", "AssetManifest", manifest);
+            }
+
+            /// <summary>The messages database: replaced by the file the plan names, or copied out for the host.</summary>
+            private void SyncMessages(bool toHost, long revision)
+            {
+                string sync = Path.Combine(media, "iTunes_Control", "Sync", "Message");
+                string store = Path.Combine(folder, "Library", "SMS", "sms.db");
+                if (toHost)
+                {
+                    if (!File.Exists(store)) throw new FileNotFoundException("The device has no messages database.");
+                    Directory.CreateDirectory(sync);
+                    File.Copy(store, Path.Combine(sync, "sms.db"), true);
+                    return;
+                }
+                string file = ReadPlan(Path.Combine(sync, string.Format("Sync_{0:D8}.plist", revision))).ObjectForKey("file")?.ToString() ?? "";
+                string staged = Path.Combine(sync, Path.GetFileName(file));
+                if (file.Length == 0 || !File.Exists(staged)) throw new InvalidDataException("The messages database was not sent.");
+                Directory.CreateDirectory(Path.GetDirectoryName(store));
+                File.Copy(staged, store, true);
+                File.Delete(staged);
+                foreach (string journal in new[] { store + "-wal", store + "-shm" })
+                {
+                    if (File.Exists(journal)) File.Delete(journal);
+                }
             }
 
             /// <summary>The plan, once its signature is checked; plan and signature are then removed.</summary>

@@ -10,7 +10,6 @@ using BriviTec.RegisterInfo;
 using BriviTec.SysLog;
 using IPhoneConnector;
 using LormeMex.CommonEnum;
-using LormeMex.IPodDevice.FileSystems;
 using LormeMex.Parsers.iTunesCDB.Sync;
 using LormeMex.Parsers.iTunesDB;
 using LormeMex.Util;
@@ -23,7 +22,7 @@ namespace LormeMex.Transfer.MediaTrans
     /// 再通知设备执行；设备要的媒体文件随后经 AFC 传过去。
     /// 消息为 {Command, Params}：HostInfo → SyncAllowed；RequestingSync → ReadyForSync（各类数据的锚点与本次的 Grappa）；
     /// MetadataSyncFinished → AssetManifest（要的文件，每个传完发 FileComplete）… → SyncFinished 或 SyncFailed。
-    /// 短信数据库（越狱设备）则直接经根目录的文件系统传送
+    /// 短信数据库为 Message 类数据：写到设备时随同步计划放进设备的同步文件夹，取回时设备把它放在那里（SyncTypes 1 为写到设备，2 为取回）
     /// </summary>
     public class AirSync : AbstractProgress
     {
@@ -47,7 +46,9 @@ namespace LormeMex.Transfer.MediaTrans
         private const string MediaSyncFolder = "/iTunes_Control/Sync/Media";
         private const string BookSyncPlist = "/Books/Sync/Books.plist";
         private const string MusicFolder = "/iTunes_Control/Music";
-        private const string MessageDBPath = "/private/var/mobile/Library/SMS/sms.db";
+        private const string MessageDataclass = "Message";
+        private const string MessageSyncFolder = "/iTunes_Control/Sync/Message";
+        private const string MessageDBName = "sms.db";
 
         /// <summary>
         /// SyncFailed 的错误码：设备已用密码锁定，须先解锁
@@ -503,18 +504,7 @@ namespace LormeMex.Transfer.MediaTrans
         {
             try
             {
-                switch (_syncType)
-                {
-                    case SyncCtrType.SyncFileToIpod:
-                        CopyFileToIpod();
-                        break;
-                    case SyncCtrType.EmptyAndSyncFileToPC:
-                        CopyFileToPC();
-                        break;
-                    default:
-                        SyncWithDevice();
-                        break;
-                }
+                SyncWithDevice();
             }
             catch (Exception ex)
             {
@@ -536,7 +526,8 @@ namespace LormeMex.Transfer.MediaTrans
         {
             bool hasMedia = _operations.Count > 0;
             bool hasBooks = _books != null;
-            if (_syncType != SyncCtrType.SyncAll && !hasMedia && !hasBooks)
+            bool hasFile = _syncType == SyncCtrType.SyncFileToIpod || _syncType == SyncCtrType.EmptyAndSyncFileToPC;
+            if (_syncType != SyncCtrType.SyncAll && !hasMedia && !hasBooks && !hasFile)
             {
                 LogMessager.WriteInfo("AirSync: nothing to sync.");
                 OnFileProgressCompleteEvent("MSG_COM_Completed");
@@ -574,6 +565,10 @@ namespace LormeMex.Transfer.MediaTrans
             {
                 dataclasses.Add(BookDataclass);
             }
+            if (hasFile)
+            {
+                dataclasses.Add(GetFileDataclass());
+            }
             Dictionary<string, object> request = new Dictionary<string, object>();
             request.Add("Dataclasses", dataclasses);
             request.Add("HostInfo", CreateHostInfo());
@@ -590,8 +585,15 @@ namespace LormeMex.Transfer.MediaTrans
             {
                 long anchor = GetLong(anchors, dataclass) + 1;
                 newAnchors.Add(dataclass, anchor);
-                syncTypes.Add(dataclass, 1L);
-                if (dataclass == MediaDataclass)
+                syncTypes.Add(dataclass, _syncType == SyncCtrType.EmptyAndSyncFileToPC ? 2L : 1L);
+                if (dataclass == MessageDataclass)
+                {
+                    if (_syncType == SyncCtrType.SyncFileToIpod)
+                    {
+                        PushFile(anchor, grappa);
+                    }
+                }
+                else if (dataclass == MediaDataclass)
                 {
                     Dictionary<string, object> plan = new Dictionary<string, object>();
                     plan.Add("revision", anchor);
@@ -624,6 +626,10 @@ namespace LormeMex.Transfer.MediaTrans
                 {
                     CheckCommand(command, "SyncFinished", parms);
                 }
+            }
+            if (_syncType == SyncCtrType.EmptyAndSyncFileToPC)
+            {
+                PullFile();
             }
             AfterSync();
             OnFileProgressCompleteEvent("MSG_COM_Completed");
@@ -773,44 +779,41 @@ namespace LormeMex.Transfer.MediaTrans
 
         #region 文件同步
         /// <summary>
-        /// 文件在设备上的路径（设备根目录的文件系统中）
+        /// 文件同步的数据类别：短信数据库为 Message
         /// </summary>
-        private string GetDeviceFilePath()
+        private string GetFileDataclass()
         {
             if (_nodeName != Nodes.ConstantSms.ToString())
             {
-                throw new NotSupportedException("No device file for " + _nodeName);
+                throw new NotSupportedException("No file sync for " + _nodeName);
             }
-            if (_pod.JailbreakFileSystem == null)
-            {
-                throw new IOException("The device's root file system is not open (the device is not jailbroken).");
-            }
-            return MessageDBPath;
-        }
-
-        private void CopyFileToIpod()
-        {
-            string devicePath = GetDeviceFilePath();
-            DeviceFileSystem fileSystem = _pod.JailbreakFileSystem;
-            OnTransferFileCountEvent(1);
-            OnStartProgressEvent();
-            OnProgressFileNameEvent(Path.GetFileName(_filePath));
-            fileSystem.CreateDirectory(devicePath.Substring(0, devicePath.LastIndexOf('/')));
-            fileSystem.CopyFileToDevice(_filePath, devicePath);
-            // 设备上旧的日志文件会盖过写入的数据库
-            fileSystem.DeleteFile(devicePath + "-wal");
-            fileSystem.DeleteFile(devicePath + "-shm");
-            OnFileTotalProgressMessageEvent("ImportSync_File_Completed", Path.GetFileName(_filePath));
-            OnFileProgressCompleteEvent("MSG_COM_Completed");
+            return MessageDataclass;
         }
 
         /// <summary>
-        /// 清空电脑上的副本，再从设备取回（会话临时文件夹中的同名文件）
+        /// 电脑上的数据库经 AFC 放到设备的同步文件夹，同步计划（附签名）指明设备用它替换自己的数据库
         /// </summary>
-        private void CopyFileToPC()
+        private void PushFile(long anchor, byte[] grappa)
         {
-            string devicePath = GetDeviceFilePath();
-            string localPath = Path.Combine(_pod.Session.TempFilesPath, Path.GetFileName(devicePath));
+            OnTransferFileCountEvent(1);
+            OnStartProgressEvent();
+            OnProgressFileNameEvent(Path.GetFileName(_filePath));
+            _pod.FileSystem.CreateDirectory(MessageSyncFolder);
+            _pod.FileSystem.CopyFileToDevice(_filePath, MessageSyncFolder + "/" + MessageDBName);
+            Dictionary<string, object> plan = new Dictionary<string, object>();
+            plan.Add("revision", anchor);
+            plan.Add("file", MessageDBName);
+            WriteSyncPlan(string.Format("{0}/Sync_{1:D8}.plist", MessageSyncFolder, anchor), plan, grappa);
+            OnFileTotalProgressMessageEvent("ImportSync_File_Completed", Path.GetFileName(_filePath));
+        }
+
+        /// <summary>
+        /// 设备把它的数据库放到同步文件夹后，取到电脑（会话临时文件夹中，先清空旧的副本）
+        /// </summary>
+        private void PullFile()
+        {
+            string devicePath = MessageSyncFolder + "/" + MessageDBName;
+            string localPath = Path.Combine(_pod.Session.TempFilesPath, MessageDBName);
             foreach (string path in new string[] { localPath, localPath + "-wal", localPath + "-shm" })
             {
                 if (File.Exists(path))
@@ -818,8 +821,8 @@ namespace LormeMex.Transfer.MediaTrans
                     File.Delete(path);
                 }
             }
-            _pod.JailbreakFileSystem.CopyFileFromDevice(devicePath, localPath);
-            OnFileProgressCompleteEvent("MSG_COM_Completed");
+            _pod.FileSystem.CopyFileFromDevice(devicePath, localPath);
+            _pod.FileSystem.DeleteFile(devicePath);
         }
         #endregion
 
