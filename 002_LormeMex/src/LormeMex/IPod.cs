@@ -204,11 +204,15 @@ namespace LormeMex
             System.Collections.Generic.List<LormeMex.Parsers.iTunesDB.Track> tracks = new System.Collections.Generic.List<LormeMex.Parsers.iTunesDB.Track>(Tracks.BindingList);
             tracks.AddRange(Purchase.PurchasesTracks);
             tracks.RemoveAll(t => Session.DeletedTracks.Contains(t));
-            new LormeMex.ParsesSqlite.MediaLibraryWriter(MediaDBPath).Write(tracks, Playlists);
+            System.Collections.Generic.List<string> deletedFiles = new LormeMex.ParsesSqlite.MediaLibraryWriter(MediaDBPath).Write(tracks, Playlists);
             string devicePath = FileSystem.ITunesFolderPath + "/MediaLibrary.sqlitedb";
             FileSystem.CopyFileToDevice(MediaDBPath, devicePath);
             FileSystem.DeleteFile(devicePath + "-wal");
             FileSystem.DeleteFile(devicePath + "-shm");
+            foreach (string file in deletedFiles)
+            {
+                FileSystem.DeleteFile(file);
+            }
             foreach (LormeMex.Parsers.iTunesDB.Track track in tracks)
             {
                 track.IsUpdate = false;

@@ -6,7 +6,7 @@ namespace LormeMex.ParsesSqlite
 {
     /// <summary>
     /// 把内存中的媒体库写入 MediaLibrary.sqlitedb 的本地副本：不在列表中的媒体删除，
-    /// 改过的信息（IsUpdate）写入，播放列表按列表新建、改名、删除
+    /// 改过的信息（IsUpdate）写入，播放列表按列表新建、改名、删除；返回删除的媒体在设备上的文件
     /// </summary>
     public class MediaLibraryWriter
     {
@@ -18,8 +18,9 @@ namespace LormeMex.ParsesSqlite
             _dbPath = dbPath;
         }
 
-        public void Write(List<Track> tracks, PlaylistList playlists)
+        public List<string> Write(List<Track> tracks, PlaylistList playlists)
         {
+            List<string> deletedFiles = new List<string>();
             using (_connection = new SqliteConnection("Data Source=" + _dbPath + ";Version=3;"))
             {
                 _connection.Open();
@@ -34,6 +35,12 @@ namespace LormeMex.ParsesSqlite
                     {
                         if (!keep.Contains(pid))
                         {
+                            object location = Scalar("select b.path || '/' || e.location from item_extra as e inner join item as i on i.item_pid = e.item_pid "
+                                + "inner join base_location as b on b.base_location_id = i.base_location_id where e.item_pid = @pid", "@pid", pid);
+                            if (location is string)
+                            {
+                                deletedFiles.Add("/" + ((string)location).TrimStart('/'));
+                            }
                             foreach (string table in new string[] { "item", "item_extra", "item_playback", "item_stats", "container_item" })
                             {
                                 Execute("delete from " + table + " where item_pid = @pid", "@pid", pid);
@@ -75,6 +82,7 @@ namespace LormeMex.ParsesSqlite
                     transaction.Commit();
                 }
             }
+            return deletedFiles;
         }
 
         private void UpdateTrack(Track track)

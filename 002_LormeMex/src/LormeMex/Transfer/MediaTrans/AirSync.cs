@@ -270,10 +270,10 @@ namespace LormeMex.Transfer.MediaTrans
             SqliteTable_5 table = OpenDeviceLibrary(updates.Count > 0 || _addTracks.Count > 0 || _playlists.Count > 0);
             try
             {
-                if (table != null)
+                List<Track> dirtyTracks = new List<Track>(updates);
+                dirtyTracks.AddRange(_addTracks);
+                if (table != null && dirtyTracks.Count > 0)
                 {
-                    List<Track> dirtyTracks = new List<Track>(updates);
-                    dirtyTracks.AddRange(_addTracks);
                     table.DirtyTracks = dirtyTracks;
                     table.GetInfoFromDirtyTracks();
                 }
