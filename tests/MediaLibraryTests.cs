@@ -313,7 +313,7 @@ insert into ZRECORDING values (3, 1, 1, 400100000, 4, 'Gone', '/var/mobile/Media
         }
 
         /// <summary>"-----BEGIN PUBLIC KEY-----" (SubjectPublicKeyInfo) of an RSA key.</summary>
-        private static string PublicKeyPem(RSAParameters key)
+        internal static string PublicKeyPem(RSAParameters key)
         {
             byte[] rsaKey = Der(0x30, Der(0x02, Unsigned(key.Modulus)).Concat(Der(0x02, Unsigned(key.Exponent))).ToArray());
             byte[] algorithm = Der(0x30, new byte[] { 0x06, 0x09, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x01, 0x05, 0x00 });

@@ -249,7 +249,7 @@ namespace MacIosService
                             retdic.Add("SerialNumber", device.iPhoneObject.SerialNumber);
                             foreach (KeyValuePair<string, object> item in dic)
                             {
-                                retdic.Add(item.Key.ToString(), item.Value.ToString());
+                                retdic[item.Key.ToString()] = item.Value.ToString();
                             }
                             SendData(retdic);
                             Close();
