@@ -10,6 +10,7 @@ using BriviTec.RegisterInfo;
 using BriviTec.SysLog;
 using IPhoneConnector;
 using LormeMex.CommonEnum;
+using LormeMex.IPodDevice.FileSystems;
 using LormeMex.Parsers.iTunesCDB.Sync;
 using LormeMex.Parsers.iTunesDB;
 using LormeMex.Util;
@@ -34,6 +35,13 @@ namespace LormeMex.Transfer.MediaTrans
         public event SyncFinishedHandler SyncFinishedEvent;
 
         public event InputPassCodeMessageHandler InputPassCodeMessageEvent;
+
+        public delegate void ProgressValueHandler(long transVal, long totalsize);
+
+        /// <summary>
+        /// 文件传输的进度：已传的字节数与要传的总字节数
+        /// </summary>
+        public event ProgressValueHandler ProgressValueEvent;
 
         /// <summary>
         /// 设备允许同步，没有要求输入密码
@@ -91,6 +99,18 @@ namespace LormeMex.Transfer.MediaTrans
             if (tracks != null)
             {
                 _tracks.AddRange(tracks);
+            }
+        }
+
+        /// <summary>
+        /// 一次同步全部修改：删除的媒体、导入的文件，及本次会话中的播放列表与信息修改
+        /// </summary>
+        public AirSync(IPod ipod, List<Track> deleteTracks, List<NewTrack> newTracks, SyncCtrType syncType, string nodeName)
+            : this(ipod, deleteTracks, syncType, nodeName)
+        {
+            if (newTracks != null)
+            {
+                _newTracks.AddRange(newTracks);
             }
         }
 
@@ -170,6 +190,10 @@ namespace LormeMex.Transfer.MediaTrans
                             throw new FileNotFoundException("File not exist:" + _filePath);
                         }
                         break;
+                    case SyncCtrType.All:
+                        // 计划在 NewstartProgress 时做出：调用者此后还会把新媒体加进播放列表、把改过的媒体加进 AddTracks
+                        _addTracks.AddRange(CreateTracks());
+                        break;
                     default:
                         CreateSyncPlan();
                         break;
@@ -223,6 +247,7 @@ namespace LormeMex.Transfer.MediaTrans
         {
             List<Track> updates = new List<Track>();
             List<Track> deletes = new List<Track>();
+            List<Track> adds = new List<Track>();
             switch (_syncType)
             {
                 case SyncCtrType.Update:
@@ -230,6 +255,7 @@ namespace LormeMex.Transfer.MediaTrans
                     break;
                 case SyncCtrType.Add:
                     _addTracks.AddRange(CreateTracks());
+                    adds.AddRange(_addTracks);
                     break;
                 case SyncCtrType.DelFile:
                     deletes.AddRange(_tracks);
@@ -239,9 +265,10 @@ namespace LormeMex.Transfer.MediaTrans
                     break;
                 case SyncCtrType.All:
                     updates.AddRange(_pod.Tracks.FindAll(t => t.IsUpdate));
+                    updates.AddRange(_addTracks.FindAll(t => !t.IsDirty && t.IsUpdate && !updates.Contains(t)));
+                    adds.AddRange(_addTracks.FindAll(t => t.IsDirty));
                     deletes.AddRange(_tracks);
                     deletes.AddRange(_pod.Session.DeletedTracks);
-                    _addTracks.AddRange(CreateTracks());
                     break;
             }
             if (_nodeName == Nodes.Category_VoiceMemos.ToString())
@@ -255,7 +282,7 @@ namespace LormeMex.Transfer.MediaTrans
                 Playlist target = _pod.Playlists.GetPlaylistById(_playlistId);
                 if (_playlistId != 0 && target != null)
                 {
-                    foreach (Track track in _addTracks)
+                    foreach (Track track in adds)
                     {
                         target.AddTrack(track);
                     }
@@ -267,11 +294,11 @@ namespace LormeMex.Transfer.MediaTrans
             }
             _updateTracks = updates;
 
-            SqliteTable_5 table = OpenDeviceLibrary(updates.Count > 0 || _addTracks.Count > 0 || _playlists.Count > 0);
+            SqliteTable_5 table = OpenDeviceLibrary(updates.Count > 0 || adds.Count > 0 || _playlists.Count > 0, adds);
             try
             {
                 List<Track> dirtyTracks = new List<Track>(updates);
-                dirtyTracks.AddRange(_addTracks);
+                dirtyTracks.AddRange(adds);
                 if (table != null && dirtyTracks.Count > 0)
                 {
                     table.DirtyTracks = dirtyTracks;
@@ -281,7 +308,7 @@ namespace LormeMex.Transfer.MediaTrans
                 {
                     _operations.Add(TrackOperation("update_track", track));
                 }
-                foreach (Track track in _addTracks)
+                foreach (Track track in adds)
                 {
                     Dictionary<string, object> operation = TrackOperation("insert_track", track);
                     Dictionary<string, object> location = new Dictionary<string, object>();
@@ -334,7 +361,7 @@ namespace LormeMex.Transfer.MediaTrans
         /// <summary>
         /// 取设备的媒体库到本机，给新的、改过的媒体分配艺术家、专辑编号；设备上没有媒体库时为 null
         /// </summary>
-        private SqliteTable_5 OpenDeviceLibrary(bool isNeed)
+        private SqliteTable_5 OpenDeviceLibrary(bool isNeed, List<Track> adds)
         {
             if (!isNeed)
             {
@@ -348,11 +375,11 @@ namespace LormeMex.Transfer.MediaTrans
             }
             SqliteTable_5 table = new SqliteTable_5(_pod);
             table.TargetDB = _pod.MediaDBPath;
-            if (_addTracks.Count > 0 && table.OpenDataBase())
+            if (adds.Count > 0 && table.OpenDataBase())
             {
                 // 新媒体的编号接在设备上最大的编号之后（GetMaxTrackDBID 会关闭数据库）
-                long nextId = Math.Max(table.GetMaxTrackDBID() + 1, _addTracks[0].DBId);
-                foreach (Track track in _addTracks)
+                long nextId = Math.Max(table.GetMaxTrackDBID() + 1, adds[0].DBId);
+                foreach (Track track in adds)
                 {
                     track.DBId = nextId++;
                     track.PersistentID = track.DBId.ToString();
@@ -500,6 +527,29 @@ namespace LormeMex.Transfer.MediaTrans
             }
         }
 
+        /// <summary>
+        /// 做出同步计划并开始同步（须先 PrepareData）
+        /// </summary>
+        public void NewstartProgress()
+        {
+            if (!_isPrepared)
+            {
+                return;
+            }
+            try
+            {
+                CreateSyncPlan();
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo(String.Format("AirSync prepare data error. ex Message:{0},StackTrace:{1}", ex.Message, ex.StackTrace));
+                OnFileErrorMessageEvent("ImportSync_Prepare_Failed");
+                Finish();
+                return;
+            }
+            StartTransfer();
+        }
+
         private void RunSync()
         {
             try
@@ -645,27 +695,54 @@ namespace LormeMex.Transfer.MediaTrans
             OnTransferFileCountEvent(assets.Count);
             OnStartProgressEvent();
             OnFileProgressMessageEvent("ImportSync_id_20");
-            foreach (object asset in assets)
+            long totalSize = 0;
+            long doneSize = 0;
+            foreach (Track track in _addTracks.FindAll(t => t.IsDirty))
             {
-                long pid = GetLong(asset as Dictionary<string, object>, "AssetID");
-                Track track = _addTracks.Find(t => t.DBId == pid);
-                Dictionary<string, object> reply = new Dictionary<string, object>();
-                reply.Add("AssetID", pid);
-                reply.Add("Dataclass", MediaDataclass);
-                if (track == null)
-                {
-                    SendMessage("FileError", reply);
-                    continue;
-                }
-                OnProgressFileNameEvent(Path.GetFileName(track.SrcFilePath));
-                _pod.FileSystem.CreateDirectory(track.FilePath.Substring(0, track.FilePath.LastIndexOf('/')));
-                _pod.FileSystem.CopyFileToDevice(track.SrcFilePath, track.FilePath);
-                track.FileIsExist = true;
-                reply.Add("AssetPath", track.FilePath);
-                SendMessage("FileComplete", reply);
-                OnFileTotalProgressMessageEvent("ImportSync_File_Completed", track.Title);
-                OnTrackCreateCompletedEvent(track);
+                totalSize += track.FileSize.NewByteCount;
             }
+            FileCopyProgressHandler progress = (fileLength, bytesTransferred, byteCopy) =>
+            {
+                doneSize += byteCopy;
+                if (ProgressValueEvent != null)
+                {
+                    ProgressValueEvent(doneSize, totalSize);
+                }
+            };
+            _pod.FileSystem.FileCopyProgress += progress;
+            try
+            {
+                foreach (object asset in assets)
+                {
+                    TransferAsset(asset as Dictionary<string, object>);
+                }
+            }
+            finally
+            {
+                _pod.FileSystem.FileCopyProgress -= progress;
+            }
+        }
+
+        private void TransferAsset(Dictionary<string, object> asset)
+        {
+            long pid = GetLong(asset, "AssetID");
+            Track track = _addTracks.Find(t => t.DBId == pid);
+            Dictionary<string, object> reply = new Dictionary<string, object>();
+            reply.Add("AssetID", pid);
+            reply.Add("Dataclass", MediaDataclass);
+            if (track == null)
+            {
+                SendMessage("FileError", reply);
+                return;
+            }
+            OnProgressFileNameEvent(Path.GetFileName(track.SrcFilePath));
+            _pod.FileSystem.CreateDirectory(track.FilePath.Substring(0, track.FilePath.LastIndexOf('/')));
+            _pod.FileSystem.CopyFileToDevice(track.SrcFilePath, track.FilePath);
+            track.FileIsExist = true;
+            reply.Add("AssetPath", track.FilePath);
+            SendMessage("FileComplete", reply);
+            OnFileTotalProgressMessageEvent("ImportSync_File_Completed", track.Title);
+            OnTrackCreateCompletedEvent(track);
         }
 
         /// <summary>
@@ -684,6 +761,11 @@ namespace LormeMex.Transfer.MediaTrans
             foreach (Playlist playlist in _playlists)
             {
                 playlist.IsDirty = false;
+            }
+            if (_syncType == SyncCtrType.All)
+            {
+                // 会话中的删除已同步；All 不经 StartSync、EndSync
+                _pod.EndSync();
             }
             if (_isRefreshMusic)
             {
