@@ -800,7 +800,7 @@ namespace IPhoneConnector
 				if (type == typeof(int))
 				{
 					int value2 = int.Parse(inObject.ToString());
-					return AppleMobileDeviceAPI.CFNumberCreate_2(AppleMobileDeviceAPI.kCFAllocatorDefault, AppleMobileDeviceAPI.CFNumberType.kCFNumberFloat32Type, ref value2);
+					return AppleMobileDeviceAPI.CFNumberCreate_2(AppleMobileDeviceAPI.kCFAllocatorDefault, AppleMobileDeviceAPI.CFNumberType.kCFNumberSInt32Type, ref value2);
 				}
 				if (type == typeof(ulong))
 				{
