@@ -4,8 +4,8 @@ using System.Net.Sockets;
 using System.Threading;
 using LormeMex;
 using LormeMex.Transfer.MediaTrans;
-using LormeMex.Transfer.MediaTrans.AbstractProgress;
-using LormeMex.Interface;
+using static LormeMex.Transfer.MediaTrans.AbstractProgress;
+using CommonEnum = LormeMex.CommonEnum;
 using IPhoneConnector;
 namespace MacIosService
 {
@@ -249,7 +249,7 @@ namespace MacIosService
                             retdic.Add("SerialNumber", device.iPhoneObject.SerialNumber);
                             foreach (KeyValuePair<string, object> item in dic)
                             {
-                                retdic.Add(item.Key.ToString(), item.Value.ToString());
+                                retdic[item.Key.ToString()] = item.Value.ToString();
                             }
                             SendData(retdic);
                             Close();
