@@ -223,5 +223,12 @@ namespace LormeMex
             }
         }
         #endregion
+
+        #region 其他
+        /// <summary>
+        /// 需要重新绑定显示的媒体类型（按位，见 ReBindListValueTool）
+        /// </summary>
+        public uint ReBindListValue { get; set; }
+        #endregion
     }
 }
