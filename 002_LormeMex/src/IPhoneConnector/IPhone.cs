@@ -719,5 +719,29 @@ namespace IPhoneConnector
             }
         }
         #endregion
+
+        #region 其他
+        /// <summary>
+        /// 取主屏幕的图标布局（每页为若干行的数组），存为 saveFolder 下的 IconState.plist；返回其路径，取不到时为 null。
+        /// 需先 InitAppIconSpringBoard
+        /// </summary>
+        public string GetAppSpringboardIconState(string saveFolder)
+        {
+            Dictionary<string, object> request = new Dictionary<string, object>();
+            request.Add("command", "getIconState");
+            if (_springBoardConnection == 0 || !SendPlist(_springBoardConnection, request))
+            {
+                return null;
+            }
+            object iconState = ReceivePlist(_springBoardConnection);
+            if (iconState == null)
+            {
+                return null;
+            }
+            string path = System.IO.Path.Combine(saveFolder, "IconState.plist");
+            BriviTec.Plist.PListReadWrite.writeBinary(iconState, path);
+            return path;
+        }
+        #endregion
     }
 }
