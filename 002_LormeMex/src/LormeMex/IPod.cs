@@ -229,6 +229,34 @@ namespace LormeMex
         /// 需要重新绑定显示的媒体类型（按位，见 ReBindListValueTool）
         /// </summary>
         public uint ReBindListValue { get; set; }
+
+        private LormeMex.Parsers.iTunesDB.ITunesDB _iTunesDB;
+
+        /// <summary>
+        /// 设备的媒体数据库
+        /// </summary>
+        public LormeMex.Parsers.iTunesDB.ITunesDB ITunesDB
+        {
+            get
+            {
+                if (_iTunesDB == null)
+                {
+                    _iTunesDB = new LormeMex.Parsers.iTunesDB.ITunesDB(this);
+                }
+                return _iTunesDB;
+            }
+        }
+
+        /// <summary>
+        /// 设备信息没有读出时（数据库的签名需要设备的标识），不允许修改设备的数据库
+        /// </summary>
+        public void AssertIsWritable()
+        {
+            if (DeviceInfo.ReadException != null)
+            {
+                throw new LormeMex.Exceptions.OperationNotAllowedException("MSG_Device_Not_Writable", DeviceInfo.ReadException.Message);
+            }
+        }
         #endregion
     }
 }

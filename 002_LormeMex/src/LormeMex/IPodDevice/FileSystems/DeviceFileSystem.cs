@@ -213,5 +213,15 @@ namespace LormeMex.IPodDevice.FileSystems
             get { return "/iTunes_Control"; }
         }
         #endregion
+
+        #region 其他
+        /// <summary>
+        /// iPod shuffle 的播放数据库
+        /// </summary>
+        public string ITunesSDPath
+        {
+            get { return ITunesFolderPath + "/iTunesSD"; }
+        }
+        #endregion
     }
 }

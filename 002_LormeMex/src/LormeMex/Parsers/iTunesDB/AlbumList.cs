@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace LormeMex.Parsers.iTunesDB
 {
@@ -24,7 +25,7 @@ namespace LormeMex.Parsers.iTunesDB
 
         internal override int GetSectionSize()
         {
-            return _sectionSize;
+            return _headerSize + _items.Sum(i => i.GetSectionSize());
         }
 
         internal AlbumList(IPod iPod) : this()

@@ -161,5 +161,24 @@ namespace LormeMex.Parsers.iTunesDB
         /// 书籍的包校验值（Books.plist 的 Package Hash）
         /// </summary>
         public string PackageHash { get; set; }
+
+        #region 其他
+        /// <summary>
+        /// 播放的起始位置（毫秒）
+        /// </summary>
+        public uint StartTime { get; set; }
+
+        /// <summary>
+        /// 音量调整（-100 至 100）
+        /// </summary>
+        public int VolumeAdjustment { get; set; }
+
+        /// <summary>
+        /// 是否记住播放位置（1 为是）
+        /// </summary>
+        public byte RememberPlaybackPosition { get; set; }
+
+        public uint DiscNumber { get; set; }
+        #endregion
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using LormeMex.ParsesSqlite;
 
 namespace LormeMex.Parsers.iTunesDB
@@ -21,6 +22,7 @@ namespace LormeMex.Parsers.iTunesDB
         public long Id
         {
             get { return _row.DBID; }
+            set { _row.DBID = value; }
         }
 
         public string Name
@@ -72,6 +74,7 @@ namespace LormeMex.Parsers.iTunesDB
         public bool IsPodcastPlaylist
         {
             get { return _row.IsPodcastPlaylist; }
+            set { _row.DistinguishedKind = value ? 1 : 0; }
         }
 
         public bool IsVoiceMemoPlaylist
@@ -114,5 +117,61 @@ namespace LormeMex.Parsers.iTunesDB
                 _row.IsDirty = true;
             }
         }
+
+        #region 其他
+        /// <summary>
+        /// 新的空播放列表（不在设备的媒体库中）
+        /// </summary>
+        public Playlist(IPod iPod)
+            : this(new PlaylistFromSqlite(), true, new List<Track>())
+        {
+        }
+
+        public int TrackCount
+        {
+            get { return _tracks.Count; }
+        }
+
+        /// <summary>
+        /// 播放列表的项目。播客列表按节目（专辑）分组：每个节目先有一个分组项，其后是该节目的各集，各集的
+        /// PodcastGroupParentId 为分组项的 GroupId
+        /// </summary>
+        public List<PlaylistItem> Items()
+        {
+            List<PlaylistItem> items = new List<PlaylistItem>();
+            if (!IsPodcastPlaylist)
+            {
+                foreach (Track track in _tracks)
+                {
+                    items.Add(new PlaylistItem(track.DBId));
+                }
+                return items;
+            }
+            int groupId = 0;
+            foreach (IGrouping<string, Track> show in _tracks.GroupBy(t => t.Album ?? string.Empty))
+            {
+                groupId++;
+                items.Add(PlaylistItem.CreatePodcastGroup(groupId, show.First().Album_pid));
+                foreach (Track track in show)
+                {
+                    PlaylistItem episode = new PlaylistItem(track.DBId);
+                    episode.PodcastGroupParentId = groupId;
+                    items.Add(episode);
+                }
+            }
+            return items;
+        }
+
+        /// <summary>
+        /// 移除全部媒体
+        /// </summary>
+        public void RemoveAllItems()
+        {
+            foreach (Track track in _tracks.ToList())
+            {
+                RemoveTrack(track);
+            }
+        }
+        #endregion
     }
 }

@@ -66,5 +66,25 @@ namespace LormeMex.Parsers.iTunesDB
                 _session.DeletedTracks.AddRange(playlist.Tracks);
             }
         }
+
+        #region 其他
+        /// <summary>
+        /// 按名称查找，没有时为 null
+        /// </summary>
+        public Playlist GetPlaylistByName(string name)
+        {
+            return Find(p => p.Name == name);
+        }
+
+        /// <summary>
+        /// 以给定的编号新建一个空的播放列表
+        /// </summary>
+        public Playlist Add(long id, string name)
+        {
+            Playlist playlist = Add(name);
+            playlist.Id = id;
+            return playlist;
+        }
+        #endregion
     }
 }

@@ -58,5 +58,20 @@ namespace LormeMex.Parsers.iTunesDB
         {
             return _tracks.Remove(track);
         }
+
+        #region 其他
+        public IEnumerator<Track> GetEnumerator()
+        {
+            return _tracks.GetEnumerator();
+        }
+
+        /// <summary>
+        /// 媒体在列表中的位置，不在列表中为 -1
+        /// </summary>
+        public int GetTrackIndex(Track track)
+        {
+            return _tracks.IndexOf(track);
+        }
+        #endregion
     }
 }

@@ -23,7 +23,7 @@ namespace LormeMex.Parsers.iTunesSD
             string path = _iPod.FileSystem.ITunesSDPath;
             if (_iPod.FileSystem.FileExists(path))
             {
-                File.Copy(path, path + ".spbackup", true);
+                _iPod.FileSystem.CopyFile(path, path + ".spbackup");
             }
         }
 
@@ -33,7 +33,7 @@ namespace LormeMex.Parsers.iTunesSD
         /// </summary>
         public void Generate()
         {
-            var writer = new BinaryWriter(new FileStream(_iPod.FileSystem.ITunesSDPath, FileMode.Create, FileAccess.Write));
+            var writer = new BinaryWriter(new IPhoneConnector.IPhoneFile((IPhoneConnector.IPhone)_iPod.FileSystem.GetProvider(), _iPod.FileSystem.ITunesSDPath, IPhoneConnector.OpenMode.WriteNew));
             _header.Write(writer);
             writer.Flush();
             writer.Close();

@@ -149,13 +149,13 @@ namespace LormeMex.Parsers.iTunesSD.Shuffle3Gen
             string path = _iPod.FileSystem.ITunesSDPath;
             if (_iPod.FileSystem.FileExists(path))
             {
-                File.Copy(path, path + ".imbackup", true);
+                _iPod.FileSystem.CopyFile(path, path + ".imbackup");
             }
         }
 
         public void Generate()
         {
-            var writer = new BinaryWriter(new FileStream(_iPod.FileSystem.ITunesSDPath, FileMode.Create, FileAccess.Write));
+            var writer = new BinaryWriter(new IPhoneConnector.IPhoneFile((IPhoneConnector.IPhone)_iPod.FileSystem.GetProvider(), _iPod.FileSystem.ITunesSDPath, IPhoneConnector.OpenMode.WriteNew));
             writeSD(writer);
             writer.Flush();
             writer.Close();

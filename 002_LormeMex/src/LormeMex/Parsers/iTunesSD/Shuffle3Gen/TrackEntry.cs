@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using LormeMex.Helpers;
 using LormeMex.Parsers.iTunesDB;
 
 namespace LormeMex.Parsers.iTunesSD.Shuffle3Gen
@@ -22,7 +21,7 @@ namespace LormeMex.Parsers.iTunesSD.Shuffle3Gen
             _entrySize = 0x174;
             // The stored name is a leading slash plus FilePath, with backslashes turned into
             // forward slashes when written.
-            _fileName = "/" + track.FilePath;
+            _fileName = "/" + track.FilePath.TrimStart('/');
         }
 
         /// <summary>

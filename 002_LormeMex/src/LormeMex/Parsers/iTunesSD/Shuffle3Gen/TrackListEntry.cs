@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using LormeMex.Helpers;
 using LormeMex.Parsers.iTunesDB;
 
 namespace LormeMex.Parsers.iTunesSD.Shuffle3Gen
