@@ -1,7 +1,6 @@
 using LormeMex.Parsers.iTunesDB;
 using BriviTec.Plist;
 using IPhoneConnector;
-using Org.System.Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;
