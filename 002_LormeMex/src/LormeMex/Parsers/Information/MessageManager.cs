@@ -9,7 +9,6 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using BriviTec;
 using BriviTec.Tool;
-using BriviTec.DataBind;
 using BriviTec.Resource;
 using BriviTec.Plist;
 using BriviTec.SysLog;
