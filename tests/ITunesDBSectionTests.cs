@@ -91,5 +91,47 @@ namespace MacIosService.Tests
                 Assert.Equal(expected, rewritten);
             }
         }
+
+        private static byte[] TrackRecord(long dbId, uint length, params byte[][] mhods)
+        {
+            byte[] header = new byte[0x184];
+            Encoding.ASCII.GetBytes("mhit").CopyTo(header, 0);
+            BitConverter.GetBytes(0x184).CopyTo(header, 4);
+            BitConverter.GetBytes(0x184 + mhods.Sum(m => m.Length)).CopyTo(header, 8);
+            BitConverter.GetBytes(mhods.Length).CopyTo(header, 12);
+            BitConverter.GetBytes(length).CopyTo(header, 40);
+            BitConverter.GetBytes(44100 << 16).CopyTo(header, 60);
+            BitConverter.GetBytes(dbId).CopyTo(header, 112);
+            BitConverter.GetBytes(1).CopyTo(header, 0xD0);
+            header[300] = 0xAB;
+            return header.Concat(mhods.SelectMany(m => m)).ToArray();
+        }
+
+        [Fact]
+        public void TrackListIsReadAsTracksAndWrittenWithTheirChanges()
+        {
+            using (var session = new DeviceSession(_service, "00008030-ITUNESDB0002"))
+            {
+                IPod pod = DeviceConfigAndFlagsTests.Pod(session);
+                byte[] section = Container(1, "mhlt", 1, TrackRecord(0x1122334455L, 61000, Mhod(1, "Blue Song"), Mhod(2, ":iPod_Control:Music:F00:AAAA.mp3")));
+                var header = new ListContainerHeader();
+                header.Read(pod, new BinaryReader(new MemoryStream(section)));
+                var written = new MemoryStream();
+                header.Write(new BinaryWriter(written));
+                Assert.Equal(section, written.ToArray());
+
+                TrackList tracks = ((TrackListContainer)header.Child).GetTrackList();
+                Track song = tracks[0];
+                Assert.Equal(new object[] { "Blue Song", "/iPod_Control/Music/F00/AAAA.mp3", 0x1122334455L, 61000u, 44100u, MediaType.Audio },
+                    new object[] { song.Title, song.FilePath, song.DBId, song.Length.MilliSeconds, song.SampleRate, song.MediaType });
+
+                // An edited title is written back; the record's other header bytes stay.
+                song.Title = "Blue";
+                written = new MemoryStream();
+                header.Write(new BinaryWriter(written));
+                byte[] expected = Container(1, "mhlt", 1, TrackRecord(0x1122334455L, 61000, Mhod(1, "Blue"), Mhod(2, ":iPod_Control:Music:F00:AAAA.mp3")));
+                Assert.Equal(expected, written.ToArray());
+            }
+        }
     }
 }

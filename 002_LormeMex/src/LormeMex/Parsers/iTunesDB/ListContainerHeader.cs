@@ -4,7 +4,7 @@ namespace LormeMex.Parsers.iTunesDB
 {
     /// <summary>
     /// 数据库中的一个列表容器（mhsd）：头中有整节长度与类型，其后是该类型的列表。
-    /// 类型 4 为专辑列表，8 为艺术家列表；其他类型的内容原样保存
+    /// 类型 1 为媒体列表，4 为专辑列表，8 为艺术家列表；其他类型的内容原样保存
     /// </summary>
     internal class ListContainerHeader : BaseDatabaseElement
     {
@@ -48,6 +48,9 @@ namespace LormeMex.Parsers.iTunesDB
             ReadToHeaderEnd(reader);
             switch (_type)
             {
+                case 1:
+                    _child = new TrackListContainer(this);
+                    break;
                 case 4:
                     _child = new AlbumList(iPod);
                     break;
