@@ -45,6 +45,7 @@ namespace IPhoneConnector
                     return new MobileSyncService(device.Folder);
                 case "com.apple.atc":
                     return new AirTrafficService(device.Folder);
+                case "com.apple.mobilebackup2": return new MobileBackupService(device.Folder);
                 default:
                     return null;
             }

@@ -26,5 +26,27 @@ namespace LormeMex.Parsers.Backup
             }
             return _records.FindAll(r => r.Domain == domain && r.Path != null && r.Path.Contains(pathPart));
         }
+
+        /// <summary>
+        /// 短信数据库 HomeDomain Library/SMS/sms.db 的记录；没有时为 key 为空的记录
+        /// </summary>
+        public MBFileRecord GetSMSDataBasePath()
+        {
+            return GetHomeFile("Library/SMS/sms.db");
+        }
+
+        /// <summary>
+        /// 通讯录文件夹中数据库 dbFileName（如 AddressBook.sqlitedb）的记录；没有时为 key 为空的记录
+        /// </summary>
+        public MBFileRecord GetContactDataBaseFile(string dbFileName)
+        {
+            return GetHomeFile("Library/AddressBook/" + dbFileName);
+        }
+
+        private MBFileRecord GetHomeFile(string path)
+        {
+            MBFileRecord record = _records == null ? null : _records.Find(r => r.Domain == "HomeDomain" && r.Path == path);
+            return record ?? new MBFileRecord();
+        }
     }
 }
