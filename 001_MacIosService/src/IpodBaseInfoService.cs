@@ -263,7 +263,7 @@ namespace MacIosService
                             string version = device.DeviceInfo.Version;
                             if (!string.IsNullOrEmpty(version) && version.StartsWith("8.") && device.DeviceInfo.IsIosDevice)
                             {
-                                AirSync _airsync = new AirSync(device, SyncCtrType.SyncAll, CommonEnum.Nodes.App, null);
+                                AirSync _airsync = new AirSync(device, SyncCtrType.SyncAll, CommonEnum.Nodes.App, (List<NewTrack>)null);
                                 _airsync.YesPwd = () =>
                                 {
                                     retDic.Add("IsPwd", "false");

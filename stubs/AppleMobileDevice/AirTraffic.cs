@@ -11,7 +11,9 @@
 // Purchases.plist, with their names) and "Message", the messages database Library/SMS/sms.db of the device
 // folder (SyncTypes 1: the plan Media/iTunes_Control/Sync/Message/Sync_<anchor>.plist names the file put
 // beside it that replaces the database; 2: the device puts a copy of its database there for the host).
-// The anchors are kept in the device folder's AirTraffic.plist.
+// The anchors are kept in the device folder's AirTraffic.plist. "Photo" (Media/Photos/Sync/PhotosFolder.plist: the whole list
+// of the photos and albums synced to the device) is applied to Media/PhotoData/Photos.sqlite; the new photos' files are asked
+// for by their uuid (see the Photos region).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -94,13 +96,20 @@ create table db_info (db_pid INTEGER);
                         break;
                     case "FileComplete":
                     case "FileError":
-                        long pid = ((NSNumber)parms["AssetID"]).ToLong();
-                        if (parms.ObjectForKey("AssetPath") != null)
+                        if (parms.ObjectForKey("Dataclass")?.ToString() == PhotoDataclass)
                         {
-                            lock (LibraryLock) WithLibrary(db => SetLocation(db, pid, parms["AssetPath"].ToString()));
+                            lock (LibraryLock) PhotoAssetDone(parms);
                         }
-                        pendingAssets.Remove(pid);
-                        if (pendingAssets.Count == 0) Reply("SyncFinished", new NSDictionary());
+                        else
+                        {
+                            long pid = ((NSNumber)parms["AssetID"]).ToLong();
+                            if (parms.ObjectForKey("AssetPath") != null)
+                            {
+                                lock (LibraryLock) WithLibrary(db => SetLocation(db, pid, parms["AssetPath"].ToString()));
+                            }
+                            pendingAssets.Remove(pid);
+                        }
+                        if (pendingAssets.Count == 0 && pendingPhotos.Count == 0) Reply("SyncFinished", new NSDictionary());
                         break;
                 }
             }
@@ -124,6 +133,10 @@ create table db_info (db_pid INTEGER);
                             {
                                 ApplyBooks(ReadPlan(Path.Combine(media, "Books", "Sync", "Books.plist")));
                             }
+                            else if (anchor.Key == PhotoDataclass)
+                            {
+                                ApplyPhotos(ReadPlan(Path.Combine(media, "Photos", "Sync", "PhotosFolder.plist")));
+                            }
                             else if (anchor.Key == "Message")
                             {
                                 SyncMessages((syncTypes.ObjectForKey("Message") as NSNumber)?.ToLong() == 2, revision);
@@ -136,16 +149,18 @@ create table db_info (db_pid INTEGER);
                 catch (Exception ex)
                 {
                     pendingAssets.Clear();
+                    pendingPhotos.Clear();
                     Fail(SyncPlanError, ex.Message);
                     return;
                 }
-                if (pendingAssets.Count == 0)
+                if (pendingAssets.Count == 0 && pendingPhotos.Count == 0)
                 {
                     Reply("SyncFinished", new NSDictionary());
                     return;
                 }
                 NSDictionary manifest = new NSDictionary();
-                manifest["Media"] = new NSArray(pendingAssets.Select(p => (NSObject)Dict("AssetID", new NSNumber(p))).ToArray());
+                if (pendingAssets.Count > 0) manifest["Media"] = new NSArray(pendingAssets.Select(p => (NSObject)Dict("AssetID", new NSNumber(p))).ToArray());
+                if (pendingPhotos.Count > 0) manifest[PhotoDataclass] = new NSArray(pendingPhotos.Select(p => (NSObject)Dict("AssetID", new NSString(p))).ToArray());
                 Reply("AssetManifest", "AssetManifest", manifest);
             }
 
@@ -388,6 +403,223 @@ create table db_info (db_pid INTEGER);
                 for (int i = 0; i + 1 < parms.Length; i += 2) cmd.Parameters.AddWithValue((string)parms[i], parms[i + 1]);
                 return cmd;
             }
+
+            #region Photos
+            // The photo library: photos (ZGENERICASSET, with ZADDITIONALASSETATTRIBUTES), albums (ZGENERICALBUM) and the album-photo
+            // table Z_nASSETS (its name changes with the database version: the one with an ALBUMS and an ASSETS column), created
+            // with the plain schema when missing. Synced photos have ZSAVEDASSETTYPE 256 and their files in PhotoData/Sync/100SYNCF;
+            // synced albums have ZKIND 1550. A photo's file comes as the file itself or as an airlock file: the original, its
+            // thumbnails and a big-endian index ending in "imth", whose third number is the original's length.
+            private const string PhotoDataclass = "Photo";
+            private const string PhotoSchema = @"
+create table ZGENERICASSET (Z_PK INTEGER PRIMARY KEY, ZKIND INTEGER, ZKINDSUBTYPE INTEGER, ZSAVEDASSETTYPE INTEGER, ZHASADJUSTMENTS INTEGER,
+  ZADDITIONALATTRIBUTES INTEGER, ZDATECREATED TIMESTAMP, ZMODIFICATIONDATE TIMESTAMP, ZDURATION FLOAT, ZDIRECTORY VARCHAR, ZFILENAME VARCHAR,
+  ZUUID VARCHAR, ZAVALANCHEUUID VARCHAR);
+create table ZADDITIONALASSETATTRIBUTES (Z_PK INTEGER PRIMARY KEY, ZORIGINALFILENAME VARCHAR, ZORIGINALFILESIZE INTEGER);
+create table ZGENERICALBUM (Z_PK INTEGER PRIMARY KEY, ZKIND INTEGER, ZTITLE VARCHAR, ZUUID VARCHAR, Z_ENT INTEGER);
+create table Z_26ASSETS (Z_26ALBUMS INTEGER, Z_3ASSETS INTEGER, Z_FOK_3ASSETS INTEGER);
+create table Z_METADATA (Z_VERSION INTEGER PRIMARY KEY, Z_UUID VARCHAR);
+create table Z_PRIMARYKEY (Z_ENT INTEGER PRIMARY KEY, Z_NAME VARCHAR);
+";
+            private const string SyncedPhotoFolder = "PhotoData/Sync/100SYNCF";
+            /// <summary>Seconds from 1904 (the plan's dates) to 2001 (the database's).</summary>
+            private const long From1904To2001 = 3061152000L;
+            private readonly List<string> pendingPhotos = new List<string>();
+
+            private string PhotoLibraryPath => Path.Combine(media, "PhotoData", "Photos.sqlite");
+
+            /// <summary>
+            /// The plan lists every photo and album synced to the device. Synced photos and albums it doesn't list are removed
+            /// (the photos with their files); listed photos the device lacks are added and wait for their files; each listed
+            /// album holds the listed photos it names.
+            /// </summary>
+            private void ApplyPhotos(NSDictionary plan)
+            {
+                List<NSDictionary> updates = (plan.ObjectForKey("updates") as NSArray ?? new NSArray()).OfType<NSDictionary>().ToList();
+                List<NSDictionary> assets = updates.Where(u => Text(u, "itemType") == "Asset").ToList();
+                List<NSDictionary> albums = updates.Where(u => Text(u, "itemType") == "Album").ToList();
+                WithPhotoLibrary(db =>
+                {
+                    HashSet<string> listed = new HashSet<string>(assets.Select(a => Text(a, "uuid").ToUpperInvariant()));
+                    Dictionary<string, long> photos = new Dictionary<string, long>();
+                    foreach (object[] row in Rows(db, "select Z_PK, ZUUID, ZSAVEDASSETTYPE, ZDIRECTORY, ZFILENAME from ZGENERICASSET"))
+                    {
+                        string uuid = UuidText(row[1]);
+                        if (Convert.ToInt64(row[2] ?? 0L) == 256 && !listed.Contains(uuid))
+                        {
+                            DeletePhoto(db, (long)row[0], row[3] as string, row[4] as string);
+                        }
+                        else if (uuid.Length > 0)
+                        {
+                            photos[uuid] = (long)row[0];
+                        }
+                    }
+                    foreach (NSDictionary asset in assets.Where(a => !photos.ContainsKey(Text(a, "uuid").ToUpperInvariant())))
+                    {
+                        photos[Text(asset, "uuid").ToUpperInvariant()] = InsertPhoto(db, asset);
+                        pendingPhotos.Add(Text(asset, "uuid"));
+                    }
+
+                    string[] join = PhotoJoinTable(db);
+                    HashSet<string> listedAlbums = new HashSet<string>(albums.Select(a => Text(a, "uuid").ToUpperInvariant()).Where(u => u.Length > 0));
+                    foreach (object[] row in Rows(db, "select Z_PK, ZUUID from ZGENERICALBUM where ZKIND = 1550"))
+                    {
+                        if (!listedAlbums.Contains(UuidText(row[1])))
+                        {
+                            Exec(db, "delete from " + join[0] + " where " + join[1] + " = @a", "@a", row[0]);
+                            Exec(db, "delete from ZGENERICALBUM where Z_PK = @a", "@a", row[0]);
+                        }
+                    }
+                    foreach (NSDictionary album in albums)
+                    {
+                        long kind = Num(album, "subclass") == 5 ? 1552 : 1550;
+                        string uuid = Text(album, "uuid");
+                        object key = uuid.Length == 0 ? null : Rows(db, "select Z_PK, ZUUID from ZGENERICALBUM where ZKIND = @k", "@k", kind)
+                            .Where(r => UuidText(r[1]) == uuid.ToUpperInvariant()).Select(r => r[0]).FirstOrDefault();
+                        if (key == null)
+                        {
+                            Exec(db, "insert into ZGENERICALBUM (ZKIND, ZTITLE, ZUUID) values (@k, @t, @u)", "@k", kind, "@t", Text(album, "albumName"),
+                                "@u", uuid.Length > 0 ? uuid : Guid.NewGuid().ToString().ToUpperInvariant());
+                            key = Scalar(db, "select last_insert_rowid()");
+                        }
+                        else
+                        {
+                            Exec(db, "update ZGENERICALBUM set ZTITLE = @t where Z_PK = @a", "@t", Text(album, "albumName"), "@a", key);
+                        }
+                        Exec(db, "delete from " + join[0] + " where " + join[1] + " = @a", "@a", key);
+                        long position = 0;
+                        foreach (NSObject member in album.ObjectForKey("assetUUIDs") as NSArray ?? new NSArray())
+                        {
+                            long photo;
+                            if (!photos.TryGetValue(member.ToString().ToUpperInvariant(), out photo)) continue;
+                            position++;
+                            if (join[3] == null) Exec(db, "insert into " + join[0] + " (" + join[1] + ", " + join[2] + ") values (@a, @p)", "@a", key, "@p", photo);
+                            else Exec(db, "insert into " + join[0] + " (" + join[1] + ", " + join[2] + ", " + join[3] + ") values (@a, @p, @n)", "@a", key, "@p", photo, "@n", position);
+                        }
+                    }
+                });
+            }
+
+            /// <summary>A new synced photo, without its file yet.</summary>
+            private static long InsertPhoto(SqliteConnection db, NSDictionary asset)
+            {
+                long modified = Num(asset, "modificationDate") - From1904To2001;
+                long created = asset.ObjectForKey("exposureDate") != null ? Num(asset, "exposureDate") - From1904To2001 : modified;
+                Exec(db, "insert into ZADDITIONALASSETATTRIBUTES (ZORIGINALFILENAME, ZORIGINALFILESIZE) values (@n, 0)",
+                    "@n", asset.ObjectForKey("originalFileName")?.ToString());
+                object attributes = Scalar(db, "select last_insert_rowid()");
+                Exec(db, "insert into ZGENERICASSET (ZKIND, ZKINDSUBTYPE, ZSAVEDASSETTYPE, ZHASADJUSTMENTS, ZADDITIONALATTRIBUTES, ZDATECREATED, ZMODIFICATIONDATE, ZDURATION, ZUUID) "
+                    + "values (@kind, 0, 256, 0, @attr, @created, @modified, 0, @uuid)", "@kind", (asset.ObjectForKey("isVideo") as NSNumber)?.ToBool() == true ? 1 : 0,
+                    "@attr", attributes, "@created", created, "@modified", modified, "@uuid", Text(asset, "uuid"));
+                return (long)Scalar(db, "select last_insert_rowid()");
+            }
+
+            private void DeletePhoto(SqliteConnection db, long key, string directory, string fileName)
+            {
+                string file = directory == null || fileName == null ? null : Path.Combine(media, directory.Trim('/'), fileName);
+                if (file != null && File.Exists(file)) File.Delete(file);
+                string[] join = PhotoJoinTable(db);
+                Exec(db, "delete from " + join[0] + " where " + join[2] + " = @p", "@p", key);
+                Exec(db, "delete from ZADDITIONALASSETATTRIBUTES where Z_PK = (select ZADDITIONALATTRIBUTES from ZGENERICASSET where Z_PK = @p)", "@p", key);
+                Exec(db, "delete from ZGENERICASSET where Z_PK = @p", "@p", key);
+            }
+
+            /// <summary>A new photo's file arrived (it is put in the synced photos' folder), or could not be sent (the photo goes).</summary>
+            private void PhotoAssetDone(NSDictionary parms)
+            {
+                string uuid = Text(parms, "AssetID");
+                pendingPhotos.Remove(uuid);
+                string assetPath = parms.ObjectForKey("AssetPath")?.ToString();
+                WithPhotoLibrary(db =>
+                {
+                    object[] row = Rows(db, "select a.Z_PK, b.ZORIGINALFILENAME, a.ZUUID from ZGENERICASSET a left join ZADDITIONALASSETATTRIBUTES b on a.ZADDITIONALATTRIBUTES = b.Z_PK")
+                        .FirstOrDefault(r => UuidText(r[2]) == uuid.ToUpperInvariant());
+                    if (row == null) return;
+                    long key = (long)row[0];
+                    if (assetPath == null)
+                    {
+                        DeletePhoto(db, key, null, null);
+                        return;
+                    }
+                    string staged = Path.Combine(media, assetPath.Trim('/'));
+                    byte[] data = AirlockOriginal(File.ReadAllBytes(staged));
+                    File.Delete(staged);
+                    string extension = Path.GetExtension(row[1] as string ?? "");
+                    if (extension.Length == 0) extension = Path.GetExtension(staged) == ".that" ? ".JPG" : Path.GetExtension(staged);
+                    string fileName = string.Format("IMG_{0:D4}{1}", key, extension.ToUpperInvariant());
+                    Directory.CreateDirectory(Path.Combine(media, SyncedPhotoFolder));
+                    File.WriteAllBytes(Path.Combine(media, SyncedPhotoFolder, fileName), data);
+                    Exec(db, "update ZGENERICASSET set ZDIRECTORY = @d, ZFILENAME = @f where Z_PK = @p", "@d", SyncedPhotoFolder, "@f", fileName, "@p", key);
+                    Exec(db, "update ZADDITIONALASSETATTRIBUTES set ZORIGINALFILESIZE = @s where Z_PK = (select ZADDITIONALATTRIBUTES from ZGENERICASSET where Z_PK = @p)",
+                        "@s", (long)data.Length, "@p", key);
+                });
+            }
+
+            /// <summary>The original in an airlock file; any other file is the photo itself.</summary>
+            private static byte[] AirlockOriginal(byte[] data)
+            {
+                int n = data.Length;
+                if (n < 36 || System.Text.Encoding.ASCII.GetString(data, n - 4, 4) != "imth") return data;
+                int indexStart = n - (BigEndian(data, n - 12) - BigEndian(data, n - 32));
+                int length = indexStart >= 0 && indexStart + 12 <= n ? BigEndian(data, indexStart + 8) : -1;
+                if (length <= 0 || length > indexStart) throw new InvalidDataException("The airlock file's index is wrong.");
+                return data.Take(length).ToArray();
+            }
+
+            private static int BigEndian(byte[] data, int offset) => (data[offset] << 24) | (data[offset + 1] << 16) | (data[offset + 2] << 8) | data[offset + 3];
+
+            /// <summary>The album-photo table and its album, photo and order columns (no order column: null).</summary>
+            private static string[] PhotoJoinTable(SqliteConnection db)
+            {
+                foreach (object[] table in Rows(db, "select name from sqlite_master where type = 'table' and (name like 'Z__ASSETS' or name like 'Z___ASSETS')"))
+                {
+                    List<string> columns = Rows(db, "PRAGMA table_info('" + table[0] + "')").Select(c => c[1].ToString()).ToList();
+                    string album = columns.Find(c => c.Contains("ALBUMS")), photo = columns.Find(c => c.Contains("ASSETS") && !c.Contains("FOK"));
+                    if (album != null && photo != null) return new[] { table[0].ToString(), album, photo, columns.Find(c => c.Contains("FOK")) };
+                }
+                throw new InvalidDataException("The photo library has no album-photo table.");
+            }
+
+            /// <summary>A uuid as text, upper case; a 16-byte uuid is read as a Guid.</summary>
+            private static string UuidText(object value)
+            {
+                byte[] bytes = value as byte[];
+                if (bytes != null && bytes.Length == 16) return new Guid(bytes).ToString().ToUpperInvariant();
+                return value == null || value is DBNull ? "" : value.ToString().ToUpperInvariant();
+            }
+
+            private void WithPhotoLibrary(Action<SqliteConnection> work)
+            {
+                bool create = !File.Exists(PhotoLibraryPath);
+                Directory.CreateDirectory(Path.GetDirectoryName(PhotoLibraryPath));
+                using (SqliteConnection db = new SqliteConnection("Data Source=" + PhotoLibraryPath + ";Version=3;"))
+                {
+                    db.Open();
+                    if (create) Exec(db, PhotoSchema);
+                    using (SqliteTransaction transaction = db.BeginTransaction())
+                    {
+                        work(db);
+                        transaction.Commit();
+                    }
+                }
+            }
+
+            private static List<object[]> Rows(SqliteConnection db, string sql, params object[] parms)
+            {
+                List<object[]> rows = new List<object[]>();
+                using (SqliteCommand cmd = Command(db, sql, parms))
+                using (SqliteDataReader reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        object[] row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        rows.Add(row.Select(v => v is DBNull ? null : v).ToArray());
+                    }
+                }
+                return rows;
+            }
+            #endregion
         }
     }
 }

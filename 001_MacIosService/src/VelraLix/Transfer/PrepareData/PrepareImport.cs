@@ -147,6 +147,30 @@ namespace VelraLix.Transfer.PrepareData
             ConvertArtwork = new Dictionary<string, string>();
         }
 
+        #region 照片
+        /// <summary>
+        /// 有要导入播放列表的媒体
+        /// </summary>
+        public bool PreparePlaylist
+        {
+            get { return PreparePlaylists.Count > 0; }
+        }
+
+        /// <summary>
+        /// 要导入相册的一张照片：排入照片同步队列（PhotoOperateInfo），同步时放入该相册（albumKey 为 -1000 时新建相册）
+        /// </summary>
+        public NewTrack CreatePhotoTrack(string path, string albumTitle, int albumKey)
+        {
+            NewTrack track = new NewTrack();
+            track.FilePath = path;
+            track.Title = Path.GetFileNameWithoutExtension(path);
+            track.Album = albumTitle;
+            track.DBMediaType = MediaType.Photo;
+            LormeMex.Parsers.Photo.PhotoOperateInfo.getInstence().AddSyncPhotos(albumKey, albumTitle, new LormeMex.Parsers.Photo.PhotoModel() { PhotoPath = path, AlbumTitle = albumTitle });
+            return track;
+        }
+        #endregion
+
         /// <summary>
         /// 媒体在设备媒体库中的类型，由分类及文件格式决定
         /// </summary>

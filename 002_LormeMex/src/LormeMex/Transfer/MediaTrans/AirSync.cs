@@ -13,6 +13,8 @@ using LormeMex.CommonEnum;
 using LormeMex.IPodDevice.FileSystems;
 using LormeMex.Parsers.iTunesCDB.Sync;
 using LormeMex.Parsers.iTunesDB;
+using LormeMex.Parsers.Photo;
+using LormeMex.Transfer.Util.Photo;
 using LormeMex.Util;
 
 namespace LormeMex.Transfer.MediaTrans
@@ -192,7 +194,10 @@ namespace LormeMex.Transfer.MediaTrans
                         break;
                     case SyncCtrType.All:
                         // 计划在 NewstartProgress 时做出：调用者此后还会把新媒体加进播放列表、把改过的媒体加进 AddTracks
-                        _addTracks.AddRange(CreateTracks());
+                        if (!IsPhotoSync)
+                        {
+                            _addTracks.AddRange(CreateTracks());
+                        }
                         break;
                     default:
                         CreateSyncPlan();
@@ -245,6 +250,11 @@ namespace LormeMex.Transfer.MediaTrans
 
         private void CreateSyncPlan()
         {
+            if (IsPhotoSync)
+            {
+                CreatePhotoPlan();
+                return;
+            }
             List<Track> updates = new List<Track>();
             List<Track> deletes = new List<Track>();
             List<Track> adds = new List<Track>();
@@ -577,7 +587,7 @@ namespace LormeMex.Transfer.MediaTrans
             bool hasMedia = _operations.Count > 0;
             bool hasBooks = _books != null;
             bool hasFile = _syncType == SyncCtrType.SyncFileToIpod || _syncType == SyncCtrType.EmptyAndSyncFileToPC;
-            if (_syncType != SyncCtrType.SyncAll && !hasMedia && !hasBooks && !hasFile)
+            if (_syncType != SyncCtrType.SyncAll && !hasMedia && !hasBooks && !hasFile && _photoPlan == null)
             {
                 LogMessager.WriteInfo("AirSync: nothing to sync.");
                 OnFileProgressCompleteEvent("MSG_COM_Completed");
@@ -619,6 +629,10 @@ namespace LormeMex.Transfer.MediaTrans
             {
                 dataclasses.Add(GetFileDataclass());
             }
+            if (_photoPlan != null)
+            {
+                dataclasses.Add(PhotoDataclass);
+            }
             Dictionary<string, object> request = new Dictionary<string, object>();
             request.Add("Dataclasses", dataclasses);
             request.Add("HostInfo", CreateHostInfo());
@@ -651,6 +665,10 @@ namespace LormeMex.Transfer.MediaTrans
                     plan.Add("operations", _operations);
                     WriteSyncPlan(string.Format("{0}/Sync_{1:D8}.plist", MediaSyncFolder, anchor), plan, grappa);
                 }
+                else if (dataclass == PhotoDataclass)
+                {
+                    WriteSyncPlan(PhotoSyncPlist, _photoPlan, grappa);
+                }
                 else
                 {
                     WriteSyncPlan(BookSyncPlist, _books, grappa);
@@ -664,7 +682,11 @@ namespace LormeMex.Transfer.MediaTrans
             while (true)
             {
                 parms = ReadMessage(out command);
-                if (command == "AssetManifest")
+                if (command == "AssetManifest" && IsPhotoSync)
+                {
+                    TransferPhotoAssets(parms);
+                }
+                else if (command == "AssetManifest")
                 {
                     TransferAssets(parms);
                 }
@@ -908,8 +930,193 @@ namespace LormeMex.Transfer.MediaTrans
         }
         #endregion
 
+        #region 照片
+        private const string PhotoDataclass = "Photo";
+        private const string PhotoSyncPlist = "/Photos/Sync/PhotosFolder.plist";
+        private const string PhotoAssetFolder = "/Photos/Sync/Assets";
+
+        /// <summary>
+        /// 照片库的同步计划（SyncPhotoPlistBuilder 做出的 PhotosFolder.plist）
+        /// </summary>
+        private Dictionary<string, object> _photoPlan;
+
+        /// <summary>
+        /// 本次导入的照片，AssetId 为设备上的编号
+        /// </summary>
+        private readonly List<PhotoModel> _photos = new List<PhotoModel>();
+
+        /// <summary>
+        /// 导入相册的照片；各列表的照片一并导入
+        /// </summary>
+        public AirSync(IPod ipod, SyncCtrType syncType, Nodes node, Dictionary<string, List<NewTrack>> playlists)
+            : this(ipod, null, syncType, node.ToString())
+        {
+            if (playlists != null)
+            {
+                foreach (List<NewTrack> tracks in playlists.Values)
+                {
+                    _newTracks.AddRange(tracks);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 为 true 时停止传输照片
+        /// </summary>
+        public bool ThreadBreak { get; set; }
+
+        /// <summary>
+        /// 照片从另一台设备来时为那台设备；照片从电脑来时为 null
+        /// </summary>
+        public IPod sourcePod { get; set; }
+
+        /// <summary>
+        /// 照片从另一台设备（sourcePod）读取
+        /// </summary>
+        public bool IsToDevice
+        {
+            get { return sourcePod != null; }
+        }
+
+        private bool IsPhotoSync
+        {
+            get { return _nodeName == Nodes.Category_Photos.ToString(); }
+        }
+
+        /// <summary>
+        /// 照片的同步计划：设备照片库的完整列表，去掉排队删除的照片（PhotoOperateInfo），加上本次导入的照片。
+        /// 导入的照片在照片队列中（所在的相册）；没有排队的放入队列当前的相册
+        /// </summary>
+        private void CreatePhotoPlan()
+        {
+            PhotoOperateInfo info = PhotoOperateInfo.getInstence();
+            foreach (PhotoSyncModel album in info.SyncPhotoList)
+            {
+                album.PhotoLists.RemoveAll(p => !_newTracks.Exists(t => t.FilePath == p.PhotoPath));
+            }
+            info.SyncPhotoList.RemoveAll(a => a.PhotoLists.Count == 0);
+            foreach (NewTrack track in _newTracks)
+            {
+                if (!info.SyncPhotoList.Exists(a => a.PhotoLists.Exists(p => p.PhotoPath == track.FilePath)))
+                {
+                    info.AddSyncPhotos(info.AlbumKey, info.AlbumName, new PhotoModel() { PhotoPath = track.FilePath, AlbumTitle = info.AlbumName });
+                }
+            }
+            foreach (PhotoSyncModel album in info.SyncPhotoList)
+            {
+                _photos.AddRange(album.PhotoLists);
+            }
+            string localPath = Path.Combine(_pod.Session.TempFilesPath, Path.GetFileName(PhotoSyncPlist));
+            if (!new SyncPhotoPlistBuilder(_pod, _photos.Count > 0).CreatePlistHeadAndContent(localPath))
+            {
+                throw new InvalidDataException("The photo sync plist was not made.");
+            }
+            _photoPlan = PListReadWrite.readPlist(localPath) as Dictionary<string, object>;
+            File.Delete(localPath);
+        }
+
+        /// <summary>
+        /// 设备要的照片经 AFC 传过去，每张传完通知设备
+        /// </summary>
+        private void TransferPhotoAssets(Dictionary<string, object> parms)
+        {
+            Dictionary<string, object> manifest = parms["AssetManifest"] as Dictionary<string, object>;
+            List<object> assets = manifest != null && manifest.ContainsKey(PhotoDataclass) ? manifest[PhotoDataclass] as List<object> : new List<object>();
+            OnTransferFileCountEvent(assets.Count);
+            OnStartProgressEvent();
+            OnFileProgressMessageEvent("ImportSync_id_20");
+            foreach (object asset in assets)
+            {
+                TransferPhotoAsset(asset as Dictionary<string, object>);
+            }
+        }
+
+        /// <summary>
+        /// 电脑上已做好缩略图的照片写成 airlock 文件（照片与缩略图），其他的照片原样写到设备
+        /// </summary>
+        private void TransferPhotoAsset(Dictionary<string, object> asset)
+        {
+            string assetId = asset["AssetID"].ToString();
+            PhotoModel photo = _photos.Find(p => p.AssetId == assetId);
+            Dictionary<string, object> reply = new Dictionary<string, object>();
+            reply.Add("AssetID", assetId);
+            reply.Add("Dataclass", PhotoDataclass);
+            if (photo == null || ThreadBreak)
+            {
+                SendMessage("FileError", reply);
+                return;
+            }
+            OnProgressFileNameEvent(Path.GetFileName(photo.PhotoPath));
+            _pod.FileSystem.CreateDirectory(PhotoAssetFolder);
+            string devicePath = PhotoAssetFolder + "/" + assetId;
+            AbstractPhotoThmb airlock = CreateAirlock(photo);
+            bool written = File.Exists(photo.PhotoPath);
+            if (written && airlock != null)
+            {
+                devicePath += ".that";
+                written = airlock.CreateSyncImage(devicePath);
+            }
+            else if (written)
+            {
+                devicePath += Path.GetExtension(photo.PhotoPath);
+                _pod.FileSystem.CopyFileToDevice(photo.PhotoPath, devicePath);
+            }
+            if (!written)
+            {
+                LogMessager.WriteInfo("Photo not written to the device: " + photo.PhotoPath);
+                SendMessage("FileError", reply);
+                OnFileErrorMessageEvent("MSG_COM_File_Not_Exist", photo.PhotoPath);
+                return;
+            }
+            reply.Add("AssetPath", devicePath);
+            SendMessage("FileComplete", reply);
+            OnFileTotalProgressMessageEvent("ImportSync_File_Completed", Path.GetFileName(photo.PhotoPath));
+            OnTrackCreateCompletedEvent(photo);
+        }
+
+        /// <summary>
+        /// 照片的缩略图由电脑做好（PhotoImageSyncPathHelper）时的 airlock 文件：iPad 1 与其他 iPad 的格式不同，iPhone、iPod 为两张缩略图的格式
+        /// </summary>
+        private AbstractPhotoThmb CreateAirlock(PhotoModel photo)
+        {
+            PhotoImageSyncPathHelper helper = PhotoImageSyncPathHelper.getInstence();
+            if (helper.Paths == null || helper.getImagePaths(photo.PhotoPath)[0] == null)
+            {
+                return null;
+            }
+            AbstractPhotoThmb airlock = new PhotoSpecialAirlock(photo.PhotoPath, _pod, photo.AssetId, this);
+            if (airlock.CheckDeviceType() != DeviceType.iPad)
+            {
+                return airlock;
+            }
+            if (_pod.DeviceInfo.Family == IPodFamily.iPad_1)
+            {
+                return new PhotoSpecialAirlock_ipad1(photo.PhotoPath, _pod, photo.AssetId, this);
+            }
+            return new PhotoSpecialAirlock_ipad2(photo.PhotoPath, _pod, photo.AssetId, this);
+        }
+
+        /// <summary>
+        /// 同步结束：本次的照片从照片队列中去掉
+        /// </summary>
+        private void ReleasePhotos()
+        {
+            if (_photos.Count == 0)
+            {
+                return;
+            }
+            PhotoOperateInfo info = PhotoOperateInfo.getInstence();
+            foreach (PhotoSyncModel album in info.SyncPhotoList)
+            {
+                album.PhotoLists.RemoveAll(p => _photos.Contains(p));
+            }
+            info.SyncPhotoList.RemoveAll(a => a.PhotoLists.Count == 0);
+        }
+        #endregion
+
         private void Finish()
         {
+            ReleasePhotos();
             if (SyncFinishedEvent != null)
             {
                 SyncFinishedEvent(_pod);

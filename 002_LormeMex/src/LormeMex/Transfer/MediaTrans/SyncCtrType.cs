@@ -36,6 +36,10 @@ namespace LormeMex.Transfer.MediaTrans
         /// <summary>
         /// 清空电脑上的副本，再从设备取回文件
         /// </summary>
-        EmptyAndSyncFileToPC
+        EmptyAndSyncFileToPC,
+        /// <summary>
+        /// 导入电脑上的照片（加在设备照片的后面）
+        /// </summary>
+        Add2Back
     }
 }

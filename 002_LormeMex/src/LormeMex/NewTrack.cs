@@ -1,4 +1,6 @@
-namespace LormeMex.Parsers.iTunesDB
+using LormeMex.Parsers.iTunesDB;
+
+namespace LormeMex
 {
     /// <summary>
     /// 准备导入设备的一个电脑上的媒体文件及其信息
