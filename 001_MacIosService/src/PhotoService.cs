@@ -387,7 +387,7 @@ namespace MacIosService
                             prePhotoData.InitPrepareData(device, Nodes.Category_Photos);
                             foreach (var s in filelist)
                             {
-                                Dictionary<object, object> filedic = s as Dictionary<object, object>;
+                                Dictionary<string, object> filedic = s as Dictionary<string, object>;
                                 var sourcepath = filedic["path"].ToString();
 
                                 var albumtitle = filedic["albumName"].ToString();
@@ -595,12 +595,12 @@ namespace MacIosService
                             // dbidlist maps an album key to an object[] of photo keys. Every key
                             // is parsed with int.Parse, so a key that is not a number ends the
                             // request through the outer catch.
-                            Dictionary<object, object> dic = nmsg["dbidlist"] as Dictionary<object, object>;
+                            Dictionary<string, object> dic = nmsg["dbidlist"] as Dictionary<string, object>;
 
                             foreach (var d in dic)
                             {
                                 int albumKey = int.Parse(d.Key.ToString());
-                                object[] delelist = d.Value as object[];
+                                object[] delelist = (d.Value as List<object>).ToArray();
                                 // Albums with no photo keys are left out, so DeletePhotos only
                                 // receives albums that have something to delete.
                                 if (delelist.Length == 0)
