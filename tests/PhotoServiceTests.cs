@@ -213,7 +213,10 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
             }
         }
 
-        /// <summary>A picture whose thumbnails the client made (AllMedia's PhotosAddPaths) goes as an airlock file; the device keeps the original.</summary>
+        /// <summary>
+        /// A picture whose thumbnails the client made (AllMedia's PhotosAddPaths) goes as an airlock file: the device keeps the
+        /// original, and the thumbnails as the photo's.
+        /// </summary>
         [Fact]
         public void AddPhotoWithClientThumbnailsSendsAnAirlockFile()
         {
@@ -242,6 +245,9 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
                 var added = Photos(Album(session, "CustomerAlbum", "Trip")).Single(p => "sea.jpg".Equals(p["originalfilename"]));
                 Assert.Equal("sea picture", File.ReadAllText(MediaDevice.DevicePath(session, (string)added["FilePath"])));
                 Assert.Equal(11L, added["FileSize"]);
+                var list = new List<object> { new Dictionary<string, object> { { "FilePath", added["FilePath"] }, { "Thumbnail", added["ThumbnailImageDirectory"] }, { "PhotoKey", added["Key"] } } };
+                var reply = Call(session, new Dictionary<string, object> { { "Command", "GetThumbnail" }, { "PhotoPath", pc }, { "ThumbnailList", list } }, "OK").Last();
+                Assert.Equal(new byte[] { 1, 1, 1, 2, 2 }, File.ReadAllBytes((string)((Dictionary<string, object>)reply["ThumbnailList"])[(string)added["FilePath"]]));
             }
         }
 

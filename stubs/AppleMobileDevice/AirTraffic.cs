@@ -409,7 +409,8 @@ create table db_info (db_pid INTEGER);
             // table Z_nASSETS (its name changes with the database version: the one with an ALBUMS and an ASSETS column), created
             // with the plain schema when missing. Synced photos have ZSAVEDASSETTYPE 256 and their files in PhotoData/Sync/100SYNCF;
             // synced albums have ZKIND 1550. A photo's file comes as the file itself or as an airlock file: the original, its
-            // thumbnails and a big-endian index ending in "imth", whose third number is the original's length.
+            // thumbnails and a big-endian index ending in "imth", whose third number is the original's length; the thumbnails
+            // are kept as the photo's PhotoData/Thumbnails/V2/<photo path>/Thumbs.ithmb.
             private const string PhotoDataclass = "Photo";
             private const string PhotoSchema = @"
 create table ZGENERICASSET (Z_PK INTEGER PRIMARY KEY, ZKIND INTEGER, ZKINDSUBTYPE INTEGER, ZSAVEDASSETTYPE INTEGER, ZHASADJUSTMENTS INTEGER,
@@ -542,27 +543,36 @@ create table Z_PRIMARYKEY (Z_ENT INTEGER PRIMARY KEY, Z_NAME VARCHAR);
                         return;
                     }
                     string staged = Path.Combine(media, assetPath.Trim('/'));
-                    byte[] data = AirlockOriginal(File.ReadAllBytes(staged));
+                    byte[] thumbnails;
+                    byte[] data = AirlockOriginal(File.ReadAllBytes(staged), out thumbnails);
                     File.Delete(staged);
                     string extension = Path.GetExtension(row[1] as string ?? "");
                     if (extension.Length == 0) extension = Path.GetExtension(staged) == ".that" ? ".JPG" : Path.GetExtension(staged);
                     string fileName = string.Format("IMG_{0:D4}{1}", key, extension.ToUpperInvariant());
                     Directory.CreateDirectory(Path.Combine(media, SyncedPhotoFolder));
                     File.WriteAllBytes(Path.Combine(media, SyncedPhotoFolder, fileName), data);
+                    if (thumbnails != null)
+                    {
+                        string folder = Path.Combine(media, "PhotoData", "Thumbnails", "V2", SyncedPhotoFolder, fileName);
+                        Directory.CreateDirectory(folder);
+                        File.WriteAllBytes(Path.Combine(folder, "Thumbs.ithmb"), thumbnails);
+                    }
                     Exec(db, "update ZGENERICASSET set ZDIRECTORY = @d, ZFILENAME = @f where Z_PK = @p", "@d", SyncedPhotoFolder, "@f", fileName, "@p", key);
                     Exec(db, "update ZADDITIONALASSETATTRIBUTES set ZORIGINALFILESIZE = @s where Z_PK = (select ZADDITIONALATTRIBUTES from ZGENERICASSET where Z_PK = @p)",
                         "@s", (long)data.Length, "@p", key);
                 });
             }
 
-            /// <summary>The original in an airlock file; any other file is the photo itself.</summary>
-            private static byte[] AirlockOriginal(byte[] data)
+            /// <summary>The original and the thumbnails in an airlock file; any other file is the photo itself (no thumbnails).</summary>
+            private static byte[] AirlockOriginal(byte[] data, out byte[] thumbnails)
             {
                 int n = data.Length;
+                thumbnails = null;
                 if (n < 36 || System.Text.Encoding.ASCII.GetString(data, n - 4, 4) != "imth") return data;
                 int indexStart = n - (BigEndian(data, n - 12) - BigEndian(data, n - 32));
                 int length = indexStart >= 0 && indexStart + 12 <= n ? BigEndian(data, indexStart + 8) : -1;
                 if (length <= 0 || length > indexStart) throw new InvalidDataException("The airlock file's index is wrong.");
+                thumbnails = data.Skip(length).Take(indexStart - length).ToArray();
                 return data.Take(length).ToArray();
             }
 
