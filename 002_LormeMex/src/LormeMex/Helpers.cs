@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 
 namespace LormeMex
 {
@@ -26,6 +27,39 @@ namespace LormeMex
         public static uint GetTimeStampFromDate(DateTime date, uint timeZoneOffset)
         {
             return unchecked((uint)(date.ToUniversalTime() - Base1904).TotalSeconds + timeZoneOffset);
+        }
+        #endregion
+
+        #region 导入
+        /// <summary>
+        /// 标签文本：空为 ""；UTF-8 的字节被当作 Latin-1 读出的文本（如 "Ã©"）还原为原文，去掉结尾的 \0
+        /// </summary>
+        public static string CheckEncode(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return "";
+            }
+            bool wide = false;
+            foreach (char c in text)
+            {
+                if (c > 0xFF)
+                {
+                    return text.TrimEnd('\0');
+                }
+                wide |= c >= 0x80;
+            }
+            if (wide)
+            {
+                try
+                {
+                    text = new UTF8Encoding(false, true).GetString(Encoding.GetEncoding(28591).GetBytes(text));
+                }
+                catch (DecoderFallbackException)
+                {
+                }
+            }
+            return text.TrimEnd('\0');
         }
         #endregion
     }

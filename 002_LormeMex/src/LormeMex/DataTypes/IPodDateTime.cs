@@ -27,5 +27,17 @@ namespace LormeMex.DataTypes
         {
             get { return _dateTime; }
         }
+
+        /// <summary>
+        /// 2001-01-01 (UTC) 起的秒数；更早的时间为 0
+        /// </summary>
+        public uint TimeStamp
+        {
+            get
+            {
+                double seconds = (_dateTime.ToUniversalTime() - Base2001).TotalSeconds;
+                return seconds <= 0 ? 0 : (uint)Math.Min(seconds, uint.MaxValue);
+            }
+        }
     }
 }

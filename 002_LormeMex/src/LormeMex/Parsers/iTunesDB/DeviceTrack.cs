@@ -16,6 +16,7 @@ namespace LormeMex.Parsers.iTunesDB
             DateAdded = IPodDateTime.FromTimeStamp2001(0);
             DateLastModified = IPodDateTime.FromTimeStamp2001(0);
             DateLastPlayed = IPodDateTime.FromTimeStamp2001(0);
+            Rating = new IPodRating(0);
         }
 
         /// <summary>
@@ -72,6 +73,18 @@ namespace LormeMex.Parsers.iTunesDB
 
         public uint TotalDiscCount { get; set; }
 
+        public uint DiscNumber { get; set; }
+
+        /// <summary>
+        /// 专辑的曲目数
+        /// </summary>
+        public uint AlbumTrackCount { get; set; }
+
+        /// <summary>
+        /// 评分
+        /// </summary>
+        public IPodRating Rating { get; set; }
+
         public uint Bitrate { get; set; }
 
         public uint SampleRate { get; set; }
@@ -99,6 +112,11 @@ namespace LormeMex.Parsers.iTunesDB
         /// 电脑上的源文件（导入的媒体）
         /// </summary>
         public string SrcFilePath { get; set; }
+
+        /// <summary>
+        /// 电脑上用户选的原文件（转换后导入时 SrcFilePath 为转换出的文件）
+        /// </summary>
+        public string LocalPath { get; set; }
 
         /// <summary>
         /// 文件类型说明（如 "MPEG audio file"）

@@ -11,7 +11,6 @@ using System.Text;
 using LormeMex.Parsers.iTunesDB;
 using LormeMex.Util;
 using BriviTec.MediaInfo;
-using LormeMex.Util.File;
 using LormeMex.Parsers;
 
 using Microsoft.Win32;
