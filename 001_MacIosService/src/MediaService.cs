@@ -1344,7 +1344,7 @@ namespace MacIosService
                             // The shared importer is re-initialised for this device and category
                             // before paths are queued.
                             prepareImporter.InitPrepareData(device, nodes);
-                            object[] pathlist = dic["path"] as object[];
+                            object[] pathlist = (dic["path"] as List<object>).ToArray();
                             string[] pathlist1 = new string[pathlist.Length];
                             for (int i = 0; i < pathlist.Length; i++)
                             {
@@ -1367,7 +1367,7 @@ namespace MacIosService
                                 }
                                 else
                                 {
-                                    object[] artPathlist = dic["ArtWorkpath"] as object[];
+                                    object[] artPathlist = (dic["ArtWorkpath"] as List<object>).ToArray();
                                     string[] artPathlist1 = new string[artPathlist.Length];
                                     for (int i = 0; i < artPathlist.Length; i++)
                                     {

@@ -439,7 +439,7 @@ namespace MacIosService
                             }
                             PrepareImport _prepareImport = PrepareImport.getInstence();
                             _prepareImport.InitPrepareData(device, node);
-                            object[] pathlist = msgObject["path"] as object[];
+                            object[] pathlist = (msgObject["path"] as List<object>).ToArray();
                             string[] _pathList = new string[pathlist.Length];
                             for (int i = 0; i < pathlist.Length; i++)
                             {
@@ -467,7 +467,7 @@ namespace MacIosService
                                 }
                                 else
                                 {
-                                    object[] artworkpathlist = msgObject["ArtWorkpath"] as object[];
+                                    object[] artworkpathlist = (msgObject["ArtWorkpath"] as List<object>).ToArray();
                                     string[] _artworkpathList = new string[artworkpathlist.Length];
                                     for (int i = 0; i < artworkpathlist.Length; i++)
                                     {

@@ -829,8 +829,8 @@ namespace IPhoneConnector
 				}
 				if (type == typeof(double))
 				{
-					double value8 = short.Parse(inObject.ToString());
-					return AppleMobileDeviceAPI.CFNumberCreate_5(AppleMobileDeviceAPI.kCFAllocatorDefault, AppleMobileDeviceAPI.CFNumberType.kCFNumberSInt64Type, ref value8);
+					double value8 = (double)inObject;
+					return AppleMobileDeviceAPI.CFNumberCreate_5(AppleMobileDeviceAPI.kCFAllocatorDefault, AppleMobileDeviceAPI.CFNumberType.kCFNumberFloat64Type, ref value8);
 				}
 				if (type == typeof(bool))
 				{

@@ -1,15 +1,21 @@
 using System.Collections.Generic;
 using System.IO;
+using BriviTec.SysLog;
 using BriviTec.Tool;
 using LormeMex;
 using LormeMex.CommonEnum;
 using LormeMex.Converter.ConvertTools;
+using LormeMex.Converter.MediaEntity;
 using LormeMex.Parsers.iTunesDB;
+using LormeMex.Transfer.Entity;
+using LormeMex.Transfer.ResultData;
+using LormeMex.Transfer.Util;
 
 namespace VelraLix.Transfer.PrepareData
 {
     /// <summary>
-    /// 导入前的准备：电脑上的文件按分类分成可直接导入的（PrepareTracks）、要先转换的（ConvertTracks）与应用（TransApps）
+    /// 导入前的准备：电脑上的文件读出标签，按分类分成可直接导入的（PrepareTracks）、要先转换的（ConvertTracks）与应用（TransApps）；
+    /// 分类不支持、也不能转换的文件跳过
     /// </summary>
     public class PrepareImport
     {
@@ -57,7 +63,7 @@ namespace VelraLix.Transfer.PrepareData
         public List<string> TransApps { get; private set; }
 
         /// <summary>
-        /// 转换出的媒体及其封面
+        /// 转换出的媒体及其封面（导入转换出的媒体时作为封面）
         /// </summary>
         public Dictionary<string, string> ConvertArtwork { get; set; }
 
@@ -70,54 +76,81 @@ namespace VelraLix.Transfer.PrepareData
         public bool SupportAudioConvert { get; private set; }
 
         /// <summary>
-        /// 为设备的一个分类准备：清空上次的内容，读取分类支持的文件与设备的播放能力
+        /// 为设备的一个分类准备：清空上次的内容，读取分类支持的文件与设备的播放能力（转换前须载入）
         /// </summary>
         public void InitPrepareData(IPod pod, Nodes node)
         {
             OnDispose();
             _pod = pod;
             _node = node;
+            MediaConverter converter = MediaConverter.getInstence();
+            converter.LoadDeviceSupportEntity(pod);
+            converter.ReInit();
+            DeviceEntity device = new DeviceEntity(pod.DeviceInfo.Family);
             bool supportVideo, supportAudio;
-            _supportFiles = CommonTools.GetSupportFile(node.ToString(), out supportVideo, out supportAudio, true);
+            _supportFiles = CommonTools.GetSupportFile(node.ToString(), out supportVideo, out supportAudio, device.IsSupportH264 || device.IsSupportMPEG4);
             SupportVideo = supportVideo;
             SupportAudio = supportAudio;
             SupportVideoConvert = supportVideo;
             SupportAudioConvert = supportAudio;
-            MediaConverter converter = MediaConverter.getInstence();
-            converter.LoadDeviceSupportEntity(pod);
-            converter.ReInit();
         }
 
         public void PrepareImportTracks(string[] paths)
         {
-            PrepareImportTracks(paths, null);
+            PrepareImportTracks(paths, null, null);
+        }
+
+        public void PrepareImportTracks(string[] paths, string[] artworkPaths)
+        {
+            PrepareImportTracks(paths, artworkPaths, null);
         }
 
         /// <summary>
-        /// 分拣文件：分类不支持的格式、设备放不了的媒体要先转换
+        /// 分拣文件：artworkPaths 为各文件的封面（可为空），mediaTypes 为各文件在媒体库中的类型（为 null 时由分类与文件决定）
         /// </summary>
-        public void PrepareImportTracks(string[] paths, string[] artworkPaths)
+        public void PrepareImportTracks(string[] paths, string[] artworkPaths, List<MediaType> mediaTypes)
         {
-            foreach (string path in paths)
+            for (int i = 0; i < paths.Length; i++)
             {
+                string path = paths[i];
                 string extension = Path.GetExtension(path).ToLowerInvariant();
-                if (extension == ".ipa")
+                bool supported = _supportFiles.Contains("*" + extension + ";");
+                if (!File.Exists(path))
+                {
+                    Skip(path, "file not found");
+                    continue;
+                }
+                if (extension == ".ipa" && supported)
                 {
                     TransApps.Add(path);
                     continue;
                 }
-                NewTrack track = new NewTrack();
-                track.FilePath = path;
-                track.Title = Path.GetFileNameWithoutExtension(path);
-                track.DBMediaType = GetMediaType(extension);
-                bool supported = _supportFiles.Contains("*" + extension + ";");
-                if (supported && MediaConverter.getInstence().CheckDeviceConvert(_pod, path, SupportVideoConvert, SupportAudioConvert, SupportVideo, SupportAudio) != 0)
+                NewTrack track = CreateTrack(path, mediaTypes != null && i < mediaTypes.Count ? mediaTypes[i] : 0);
+                string artwork = artworkPaths != null && i < artworkPaths.Length ? artworkPaths[i] : null;
+                if (string.IsNullOrEmpty(artwork) || !File.Exists(artwork))
                 {
-                    PrepareTracks.Add(track);
+                    ConvertArtwork.TryGetValue(path, out artwork);
+                }
+                track.ArtworkFile = artwork ?? "";
+                if (supported)
+                {
+                    if (MediaConverter.getInstence().CheckDeviceConvert(_pod, path, SupportVideoConvert, SupportAudioConvert, SupportVideo, SupportAudio) == 0)
+                    {
+                        ConvertTracks.Add(track);
+                    }
+                    else
+                    {
+                        PrepareTracks.Add(track);
+                    }
+                }
+                else if (track.Length > 0 && (track.IsVideo == true ? SupportVideoConvert : SupportAudioConvert))
+                {
+                    // 分类不支持的格式，但是媒体：转换成设备的格式再导入
+                    ConvertTracks.Add(track);
                 }
                 else
                 {
-                    ConvertTracks.Add(track);
+                    Skip(path, "not supported by " + _node);
                 }
             }
         }
@@ -148,36 +181,52 @@ namespace VelraLix.Transfer.PrepareData
         }
 
         /// <summary>
-        /// 媒体在设备媒体库中的类型，由分类及文件格式决定
+        /// 文件的标签与类型：给出类型时用它，否则由分类决定；读不了标签时只有文件名
         /// </summary>
-        private MediaType GetMediaType(string extension)
+        private NewTrack CreateTrack(string path, MediaType mediaType)
         {
-            bool isVideo = extension == ".mp4" || extension == ".m4v" || extension == ".mov";
-            switch (_node)
+            TrackImportEntity entity = new TrackImportEntity();
+            entity.FilePath = path;
+            entity.MediaTypeInt = (int)mediaType;
+            entity.IsContainMediaType = mediaType != 0;
+            Nodes node = _node;
+            NewTrack track = null;
+            try
             {
-                case Nodes.Category_Movies:
-                    return MediaType.Video;
-                case Nodes.Category_MusicVideo:
-                    return MediaType.MusicVideo;
-                case Nodes.Category_TVShow:
-                    return MediaType.TVShow;
-                case Nodes.Category_HomeVideo:
-                    return MediaType.HomeVideo;
-                case Nodes.Category_PodCasts:
-                    return isVideo ? MediaType.VideoPodcast : MediaType.Podcast;
-                case Nodes.Category_Ringtone:
-                    return MediaType.Ringtone;
-                case Nodes.Category_Audiobook:
-                    return MediaType.Audiobook;
-                case Nodes.Category_iTunesU:
-                    return isVideo ? MediaType.iTunesUVideo : MediaType.iTunesU;
-                case Nodes.Category_VoiceMemos:
-                    return MediaType.VoiceMemo;
-                case Nodes.Category_iBooks:
-                    return extension == ".pdf" ? MediaType.PDFBooks : MediaType.Books;
-                default:
-                    return isVideo ? MediaType.Video : MediaType.Audio;
+                track = UtilTools.AnalyCreateTrack(entity, ref node);
             }
+            catch (System.Exception ex)
+            {
+                LogMessager.WriteInfo(string.Format("Read the tags of {0} error: {1}", path, ex.Message));
+            }
+            if (track == null)
+            {
+                track = UtilTools.CreateBlankTrack(ref entity, ref node);
+            }
+            track.FilePath = path;
+            if (mediaType == 0)
+            {
+                // 书籍、家庭视频、照片的类型由分类决定
+                switch (_node)
+                {
+                    case Nodes.Category_iBooks:
+                        track.DBMediaType = Path.GetExtension(path).ToLowerInvariant() == ".pdf" ? MediaType.PDFBooks : MediaType.Books;
+                        break;
+                    case Nodes.Category_HomeVideo:
+                        track.DBMediaType = MediaType.HomeVideo;
+                        break;
+                    case Nodes.Category_Photos:
+                        track.DBMediaType = MediaType.Photo;
+                        break;
+                }
+            }
+            return track;
+        }
+
+        private static void Skip(string path, string reason)
+        {
+            LogMessager.WriteInfo(string.Format("Skip import of {0}: {1}", path, reason));
+            ResultDataManager.getInstence().AddSkipToCollection(Path.GetFileName(path), reason);
         }
     }
 }
