@@ -4,13 +4,15 @@
 // PasscodeLocked is true); RequestingSync → ReadyForSync with the data classes' anchors and the session's
 // Grappa bytes; MetadataSyncFinished → the device takes the sync plans the host wrote over AFC, checks their
 // signature (.cig: HMAC-SHA1 of the plan keyed by the Grappa bytes, as the Cig stand-in makes it) and applies
-// them, then asks for the new tracks' files (AssetManifest; each FileComplete names where the file was put)
-// and ends with SyncFinished, or SyncFailed. Data classes: "Media" (Media/iTunes_Control/Sync/Media/
+// them, then asks for the new tracks' files (AssetManifest; each FileComplete names where the file was put; a
+// new track's artwork image is put by the host under Media/iTunes_Control/iTunes/Artwork/Originals and named in
+// the plan) and ends with SyncFinished, or SyncFailed. Data classes: "Media" (Media/iTunes_Control/Sync/Media/
 // Sync_<anchor>.plist: operations on Media/iTunes_Control/iTunes/MediaLibrary.sqlitedb, created with the plain
 // schema when missing), "Book" (Media/Books/Sync/Books.plist: the books to keep in Books.plist and
-// Purchases.plist, with their names) and "Message", the messages database Library/SMS/sms.db of the device
-// folder (SyncTypes 1: the plan Media/iTunes_Control/Sync/Message/Sync_<anchor>.plist names the file put
-// beside it that replaces the database; 2: the device puts a copy of its database there for the host).
+// Purchases.plist, with their names; books not on the device yet join Books.plist) and "Message", the messages
+// database Library/SMS/sms.db of the device folder (SyncTypes 1: the plan
+// Media/iTunes_Control/Sync/Message/Sync_<anchor>.plist names the file put beside it that replaces the
+// database; 2: the device puts a copy of its database there for the host).
 // The anchors are kept in the device folder's AirTraffic.plist.
 using System;
 using System.Collections.Generic;
@@ -215,9 +217,19 @@ create table db_info (db_pid INTEGER);
                             Exec(db, "insert into item (item_pid, media_type, track_number, date_added, in_my_library, base_location_id) values (@p, @type, @number, @now, 1, 0)",
                                 "@p", pid, "@type", Num(item, "media_type"), "@number", Num(item, "track_number"), "@now", (long)(DateTime.UtcNow - new DateTime(2001, 1, 1)).TotalSeconds);
                             string kind = (op.ObjectForKey("location") as NSDictionary)?.ObjectForKey("kind")?.ToString() ?? "";
-                            Exec(db, "insert into item_extra (item_pid, file_size, total_time_ms, location_kind_id) values (@p, @size, @time, @kind)",
-                                "@p", pid, "@size", Num(item, "file_size"), "@time", Num(item, "total_time_ms"), "@kind", NameId(db, "location_kind", "location_kind_id", "kind", kind));
-                            Exec(db, "insert into item_playback (item_pid, bit_rate, sample_rate, has_video) values (@p, 0, 0, @video)", "@p", pid, "@video", (Num(item, "media_type") & 2) != 0 ? 1 : 0);
+                            Exec(db, "insert into item_extra (item_pid, file_size, total_time_ms, disc_count, location_kind_id) values (@p, @size, @time, @discs, @kind)",
+                                "@p", pid, "@size", Num(item, "file_size"), "@time", Num(item, "total_time_ms"), "@discs", Num(item, "disc_count"),
+                                "@kind", NameId(db, "location_kind", "location_kind_id", "kind", kind));
+                            Exec(db, "insert into item_playback (item_pid, bit_rate, sample_rate, has_video) values (@p, @rate, @sample, @video)",
+                                "@p", pid, "@rate", Num(item, "bit_rate"), "@sample", Num(item, "sample_rate"), "@video", (Num(item, "media_type") & 2) != 0 ? 1 : 0);
+                            if (op.ObjectForKey("artwork") is NSDictionary artwork)
+                            {
+                                // The image was put under iTunes_Control/iTunes/Artwork/Originals by the host; the item gets it as its artwork.
+                                Exec(db, "insert or ignore into artwork (artwork_token, artwork_source_type, relative_path, artwork_type) values (@t, 1, @path, 1)",
+                                    "@t", Text(artwork, "artwork_token"), "@path", Text(artwork, "relative_path"));
+                                Exec(db, "insert into artwork_token (artwork_token, artwork_source_type, artwork_type, entity_pid, entity_type) values (@t, 1, 1, @p, 0)",
+                                    "@t", Text(artwork, "artwork_token"), "@p", pid);
+                            }
                             Exec(db, "insert into item_stats (item_pid, play_count_user, date_played, user_rating, bookmark_time_ms) values (@p, 0, 0, 0, 0)", "@p", pid);
                             UpdateItem(db, pid, item);
                             pendingAssets.Add(pid);
@@ -310,6 +322,7 @@ create table db_info (db_pid INTEGER);
             private void ApplyBooks(NSDictionary plan)
             {
                 Dictionary<string, NSDictionary> keep = new Dictionary<string, NSDictionary>();
+                HashSet<string> onDevice = new HashSet<string>();
                 foreach (NSDictionary book in (plan.ObjectForKey("Books") as NSArray ?? new NSArray()).OfType<NSDictionary>())
                 {
                     keep[book.ObjectForKey("Persistent ID")?.ToString() ?? ""] = book;
@@ -338,7 +351,18 @@ create table db_info (db_pid INTEGER);
                     }
                     root["Books"] = new NSArray(kept.ToArray());
                     File.WriteAllText(list, root.ToXmlPropertyList());
+                    foreach (NSDictionary book in kept.OfType<NSDictionary>()) onDevice.Add(book.ObjectForKey("Persistent ID")?.ToString() ?? "");
                 }
+                List<NSDictionary> added = keep.Where(k => !onDevice.Contains(k.Key)).Select(k => k.Value).ToList();
+                if (added.Count == 0) return;
+                // Books the plan lists that the device doesn't have yet are new: they join Books.plist (their files come as assets).
+                string shelf = Path.Combine(media, "Books", "Books.plist");
+                NSDictionary shelfRoot = File.Exists(shelf) ? PropertyListParser.Parse(shelf) as NSDictionary ?? new NSDictionary() : new NSDictionary();
+                List<NSObject> all = new List<NSObject>((shelfRoot.ObjectForKey("Books") as NSArray ?? new NSArray()).OfType<NSObject>());
+                all.AddRange(added);
+                shelfRoot["Books"] = new NSArray(all.ToArray());
+                Directory.CreateDirectory(Path.GetDirectoryName(shelf));
+                File.WriteAllText(shelf, shelfRoot.ToXmlPropertyList());
             }
 
             private NSDictionary ReadAnchors() => File.Exists(AnchorsPath) ? PropertyListParser.Parse(AnchorsPath) as NSDictionary ?? new NSDictionary() : new NSDictionary();

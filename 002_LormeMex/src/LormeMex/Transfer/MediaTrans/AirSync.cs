@@ -314,6 +314,7 @@ namespace LormeMex.Transfer.MediaTrans
                     Dictionary<string, object> location = new Dictionary<string, object>();
                     location.Add("kind", Path.GetExtension(track.FilePath).TrimStart('.').ToUpperInvariant() + " file");
                     operation.Add("location", location);
+                    AddImportValues(operation, track);
                     _operations.Add(operation);
                 }
                 List<long> deleted = new List<long>();
@@ -422,6 +423,7 @@ namespace LormeMex.Transfer.MediaTrans
                 track.SrcFilePath = newTrack.FilePath;
                 track.FileSize = new LormeMex.DataTypes.IPodTrackSize(new FileInfo(newTrack.FilePath).Length);
                 track.FilePath = string.Format("{0}/F{1:00}/{2}{3}", MusicFolder, random.Next(50), RandomName(random), Path.GetExtension(newTrack.FilePath).ToLowerInvariant());
+                SetImportDetails(track, newTrack);
                 tracks.Add(track);
             }
             return tracks;
@@ -484,6 +486,10 @@ namespace LormeMex.Transfer.MediaTrans
             if (_syncType == SyncCtrType.DelFile)
             {
                 _books = new SyncBookPlistBuilder(_pod, _tracks).LoadBookDataToDictionary();
+            }
+            else if (_syncType == SyncCtrType.Add)
+            {
+                _books = CreateImportBookPlist();
             }
             else if (_syncType == SyncCtrType.Update)
             {
@@ -856,6 +862,121 @@ namespace LormeMex.Transfer.MediaTrans
         private static long GetLong(Dictionary<string, object> values, string key)
         {
             return values != null && values.ContainsKey(key) ? Convert.ToInt64(values[key]) : 0;
+        }
+        #endregion
+
+        #region 导入
+        private const string BooksFolder = "/Books";
+        private const string ArtworkFolder = "/iTunes_Control/iTunes/Artwork/Originals";
+
+        /// <summary>
+        /// 导入的媒体在设备上的其他信息：封面、音频参数、碟号；书籍放在 /Books 下
+        /// </summary>
+        private static void SetImportDetails(Track track, NewTrack newTrack)
+        {
+            track.ArtworkPath = newTrack.ArtworkFile;
+            track.Bitrate = newTrack.Bitrate;
+            track.SampleRate = (uint)Math.Max(newTrack.SampleRate, 0);
+            track.AudioChannels = (uint)Math.Max(newTrack.AudioChannels, 0);
+            track.DiscNumber = newTrack.DiscNumber;
+            track.TotalDiscCount = newTrack.TotalDiscCount;
+            track.AlbumTrackCount = newTrack.AlbumTrackCount;
+            if (newTrack.IsVideo.HasValue && newTrack.DBMediaType != MediaType.Books && newTrack.DBMediaType != MediaType.PDFBooks)
+            {
+                track.IsVideo |= newTrack.IsVideo.Value;
+            }
+            if (track.MediaType == MediaType.Books || track.MediaType == MediaType.PDFBooks)
+            {
+                track.FilePath = BooksFolder + track.FilePath.Substring(track.FilePath.LastIndexOf('/'));
+            }
+        }
+
+        /// <summary>
+        /// 新媒体的插入操作附上音频参数与封面：封面图片经 AFC 放到设备的封面目录（文件名为内容的 SHA-1）
+        /// </summary>
+        private void AddImportValues(Dictionary<string, object> operation, Track track)
+        {
+            Dictionary<string, object> item = (Dictionary<string, object>)operation["item"];
+            item.Add("bit_rate", (long)track.Bitrate);
+            item.Add("sample_rate", (long)track.SampleRate);
+            item.Add("disc_count", (long)track.TotalDiscCount);
+            if (string.IsNullOrEmpty(track.ArtworkPath) || !File.Exists(track.ArtworkPath))
+            {
+                return;
+            }
+            string hash;
+            using (SHA1 sha1 = SHA1.Create())
+            {
+                hash = BitConverter.ToString(sha1.ComputeHash(File.ReadAllBytes(track.ArtworkPath))).Replace("-", "").ToLowerInvariant();
+            }
+            string relativePath = hash.Substring(0, 2) + "/" + hash.Substring(2) + Path.GetExtension(track.ArtworkPath).ToLowerInvariant();
+            _pod.FileSystem.CreateDirectory(ArtworkFolder + "/" + hash.Substring(0, 2));
+            _pod.FileSystem.CopyFileToDevice(track.ArtworkPath, ArtworkFolder + "/" + relativePath);
+            Dictionary<string, object> artwork = new Dictionary<string, object>();
+            artwork.Add("artwork_token", hash);
+            artwork.Add("relative_path", relativePath);
+            operation.Add("artwork", artwork);
+        }
+
+        /// <summary>
+        /// 导入书籍时的书籍列表：设备上的书加上新书（路径相对于 /Books）
+        /// </summary>
+        private Dictionary<string, object> CreateImportBookPlist()
+        {
+            Dictionary<string, object> books = new SyncBookPlistBuilder(_pod).LoadBookDataToDictionary();
+            List<object> items = (List<object>)books["Books"];
+            foreach (Track track in _addTracks.FindAll(t => t.IsDirty))
+            {
+                bool isPdf = track.MediaType == MediaType.PDFBooks;
+                Dictionary<string, object> book = new Dictionary<string, object>();
+                book.Add("Name", track.Title ?? "");
+                book.Add("Artist", track.Artist ?? "");
+                book.Add("Album", track.Album ?? "");
+                book.Add("Genre", track.Genre ?? "");
+                book.Add("Persistent ID", track.DBId.ToString());
+                book.Add("Path", track.FilePath.Substring(BooksFolder.Length + 1));
+                book.Add("Extension", isPdf ? "pdf" : "epub");
+                book.Add("Kind", isPdf ? "unknown" : "ebook");
+                book.Add("MIME Type", isPdf ? "application/pdf" : "application/epub+zip");
+                book.Add("Package Hash", BriviTec.Tool.CommonTools.GetFileMd5(File.ReadAllBytes(track.SrcFilePath)));
+                items.Add(book);
+            }
+            return books;
+        }
+
+        /// <summary>
+        /// 本次导入完成后接着导入转换出的媒体（在 FileProgressCompleteEvent 中调用；没有时直接完成）：
+        /// 本次同步结束后以同一对象再同步一次，事件照旧，AddTracks 中包括两次导入的媒体
+        /// </summary>
+        public void ImportConvertedTracks(List<NewTrack> newTracks)
+        {
+            List<NewTrack> tracks = new List<NewTrack>(newTracks);
+            SyncFinishedHandler next = null;
+            next = ipod =>
+            {
+                SyncFinishedEvent -= next;
+                List<Track> imported = new List<Track>(_addTracks);
+                _addTracks.Clear();
+                _newTracks.Clear();
+                _newTracks.AddRange(tracks);
+                _operations = new List<object>();
+                _playlists.Clear();
+                _books = null;
+                try
+                {
+                    CreateSyncPlan();
+                }
+                catch (Exception ex)
+                {
+                    LogMessager.WriteInfo(String.Format("AirSync prepare data error. ex Message:{0},StackTrace:{1}", ex.Message, ex.StackTrace));
+                    _addTracks.InsertRange(0, imported);
+                    OnFileErrorMessageEvent("ImportSync_Prepare_Failed");
+                    return;
+                }
+                _addTracks.InsertRange(0, imported);
+                StartTransfer();
+            };
+            SyncFinishedEvent += next;
         }
         #endregion
 
