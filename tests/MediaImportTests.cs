@@ -21,7 +21,7 @@ namespace MacIosService.Tests
             _service = service;
         }
 
-        private static string TempFolder()
+        internal static string TempFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "maciosservice-import-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -29,7 +29,7 @@ namespace MacIosService.Tests
         }
 
         /// <summary>A file made by ffmpeg from its lavfi test sources, with the given extra arguments (tags, codecs).</summary>
-        private static string MakeMedia(string folder, string name, string arguments)
+        internal static string MakeMedia(string folder, string name, string arguments)
         {
             string path = Path.Combine(folder, name);
             var info = new ProcessStartInfo("ffmpeg", "-nostdin -hide_banner -loglevel error -y " + arguments + " \"" + path + "\"")
@@ -43,13 +43,17 @@ namespace MacIosService.Tests
             return path;
         }
 
-        private static List<Dictionary<string, object>> AddTracks(DeviceSession session, string service, string nodes, params string[] paths)
+        internal static Dictionary<string, object> AddRequest(string nodes, params string[] paths)
         {
-            return session.Call(service, new Dictionary<string, object> {
-                { "Command", "AddTracks" }, { "nodes", nodes }, { "path", paths.Cast<object>().ToList() } });
+            return new Dictionary<string, object> { { "Command", "AddTracks" }, { "nodes", nodes }, { "path", paths.Cast<object>().ToList() } };
         }
 
-        private static List<string> States(List<Dictionary<string, object>> replies)
+        private static List<Dictionary<string, object>> AddTracks(DeviceSession session, string service, string nodes, params string[] paths)
+        {
+            return session.Call(service, AddRequest(nodes, paths));
+        }
+
+        internal static List<string> States(List<Dictionary<string, object>> replies)
         {
             return replies.Select(r => (string)AgentClient.Get(r, "state")).ToList();
         }
@@ -98,6 +102,141 @@ namespace MacIosService.Tests
                 Assert.Equal(File.ReadAllBytes(cover), File.ReadAllBytes(Path.Combine(artworkFolder, name)));
                 Directory.Delete(folder, true);
                 Directory.Delete(artworkFolder, true);
+            }
+        }
+
+        [Fact]
+        public void AddTracksSkipsAFileThatIsNoMedia()
+        {
+            using (var session = new DeviceSession(_service, "00008030-IMPORTSKIP01"))
+            {
+                MediaDevice.MakeLibrary(session);
+                string folder = TempFolder();
+                string text = Path.Combine(folder, "notes.txt");
+                File.WriteAllText(text, "not a song");
+
+                var replies = AddTracks(session, "MediaService", "Category_Music", text);
+                Assert.Equal("ok", replies.Last()["state"]);
+                Assert.Empty((List<object>)replies.Last()["Trackslist"]);
+                Assert.DoesNotContain(replies, r => "EncodeProgress".Equals(AgentClient.Get(r, "state")));
+                Assert.Equal(new long[] { 101, 102, 201 }, MediaDevice.Tracks(session).Keys.OrderBy(k => k));
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The conversion on import, through the program started as its own process: the services look for ffmpeg beside
+    /// the program, which a test host is not.
+    /// </summary>
+    public class MediaImportConversionTests
+    {
+        [Fact]
+        public void AddTracksConvertsWhatTheDeviceCannotPlayAndImportsIt()
+        {
+            using (var session = new ProgramWithDevice("00008030-IMPORTCONV01"))
+            {
+                string folder = MediaImportTests.TempFolder();
+                string song = MediaImportTests.MakeMedia(folder, "plain.mp3", "-f lavfi -i sine=duration=1 -c:a libmp3lame -metadata title=Plain");
+                string wave = MediaImportTests.MakeMedia(folder, "tone.wav", "-f lavfi -i sine=frequency=880:duration=2");
+
+                var replies = session.Call("MediaService", MediaImportTests.AddRequest("Category_Music", song, wave));
+                var states = MediaImportTests.States(replies);
+                Assert.Equal("ok", states.Last());
+                // The playable file goes first, then the wave is converted and imported by the same sync.
+                Assert.Equal(2L, Convert.ToInt64(replies.First(r => "TransferFileCount".Equals(AgentClient.Get(r, "state")))["TransCount"]));
+                Assert.Contains(replies, r => "EncodeProgressMessage".Equals(AgentClient.Get(r, "state")) && "tone.wav".Equals(r["msg"]));
+                Assert.Contains(replies, r => "EncodeProgress".Equals(AgentClient.Get(r, "state")) && ((string)r["msg"]).StartsWith("Converting tone.wav"));
+                Assert.True(states.IndexOf("TransferComplete") > states.IndexOf("FrackCreateCompleted"));
+                Assert.Contains(replies, r => "FrackCreateCompleted".Equals(AgentClient.Get(r, "state")) && "tone".Equals(r["Title"]));
+                var imported = ((List<object>)replies.Last()["Trackslist"]).Cast<Dictionary<string, object>>().Select(t => (string)t["Title"]);
+                Assert.Equal(new[] { "Plain", "tone" }, imported);
+
+                var tracks = session.Tracks();
+                var tone = tracks.Single(t => "tone".Equals(t["Title"]));
+                Assert.EndsWith(".m4a", (string)tone["FilePath"]);
+                Assert.True(File.Exists(Path.Combine(session.DeviceFolder, "Media", ((string)tone["FilePath"]).TrimStart('/'))));
+                Assert.Contains(tracks, t => "Plain".Equals(t["Title"]));
+
+                // A second conversion in a row answers for itself only.
+                var again = session.Call("MediaService", MediaImportTests.AddRequest("Category_Music", MediaImportTests.MakeMedia(folder, "other.flac", "-f lavfi -i sine=duration=1")));
+                Assert.Equal("ok", again.Last()["state"]);
+                Assert.Single(again, r => "TransferComplete".Equals(AgentClient.Get(r, "state")));
+                Assert.Contains(session.Tracks(), t => "other".Equals(t["Title"]));
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>The program (the test build's MacIosService.exe under mono) with one device plugged in.</summary>
+        private sealed class ProgramWithDevice : IDisposable
+        {
+            public readonly string DeviceFolder;
+            private readonly string _udid, _devices;
+            private readonly Process _program;
+            private readonly AgentClient _agent, _device;
+
+            public ProgramWithDevice(string udid)
+            {
+                _udid = udid;
+                _devices = MediaImportTests.TempFolder();
+                Process.Start(new ProcessStartInfo("bash", string.Format("\"{0}\" \"{1}\" {2} \"Import Phone\"",
+                    Path.Combine(ServiceFixture.RepoRoot(), "stubs", "AppleMobileDevice", "new-device.sh"), _devices, udid)) { UseShellExecute = false }).WaitForExit();
+                DeviceFolder = Path.Combine(_devices, udid);
+                int port = new Random().Next(40000, 50000);
+                var info = new ProcessStartInfo("mono", string.Format("\"{0}\" {1}", new Uri(typeof(Program).Assembly.CodeBase).LocalPath, port)) { UseShellExecute = false };
+                info.EnvironmentVariables["MOBILEDEVICE_DEVICES"] = _devices;
+                _program = Process.Start(info);
+                for (int i = 0; _agent == null; i++)
+                {
+                    try
+                    {
+                        _agent = new AgentClient(port);
+                    }
+                    catch (System.Net.Sockets.SocketException)
+                    {
+                        Assert.True(i < 100, "the program listens");
+                        System.Threading.Thread.Sleep(100);
+                    }
+                }
+                _device = new AgentClient(int.Parse((string)_agent.ReadUntil("IpodAdd", "ok")["CreateService"]));
+                _device.Read();
+            }
+
+            /// <summary>One request to a new service of the device; every reply up to the final one.</summary>
+            public List<Dictionary<string, object>> Call(string serviceName, Dictionary<string, object> request)
+            {
+                _device.Send(new Dictionary<string, object> { { "Command", "CreateService" }, { "Udid", _udid }, { "ServiceName", serviceName } });
+                var replies = new List<Dictionary<string, object>>();
+                using (var client = new AgentClient(int.Parse((string)_device.Read()["port"])))
+                {
+                    client.Read();
+                    request["Udid"] = _udid;
+                    client.Send(request);
+                    while (true)
+                    {
+                        replies.Add(client.Read());
+                        object state = AgentClient.Get(replies.Last(), "state");
+                        if (state == null || "ok".Equals(state) || "off".Equals(state))
+                        {
+                            return replies;
+                        }
+                    }
+                }
+            }
+
+            public List<Dictionary<string, object>> Tracks()
+            {
+                return ((List<object>)Call("MediaService", new Dictionary<string, object> { { "Command", "GetTracks" }, { "ArtworkPath", "" } }).Last()["Trackslist"])
+                    .Cast<Dictionary<string, object>>().ToList();
+            }
+
+            public void Dispose()
+            {
+                _device.Dispose();
+                _agent.Dispose();
+                _program.Kill();
+                _program.WaitForExit();
+                Directory.Delete(_devices, true);
             }
         }
     }

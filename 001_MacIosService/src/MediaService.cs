@@ -1517,6 +1517,9 @@ namespace MacIosService
                                 {
                                     //convert
                                     ConvertMediaFiles(false, "AddTracks");
+                                    // The converted files (now in PrepareTracks) are imported by the same sync, which comes back here when done.
+                                    instence.ConvertTracks.Clear();
+                                    iProgress.ImportConvertedTracks(instence.PrepareTracks);
                                 }
                                 else
                                 {
@@ -2332,18 +2335,21 @@ namespace MacIosService
                             SendData(objValue);
                         };
 
+                        ManualResetEvent encoded = new ManualResetEvent(false);
                         converter.AllEncodeFinishedEvent += (messID, parms) =>
                         {                           
                             MediaConverter cvter = MediaConverter.getInstence();
-                            // When outputs exist, the importer is reset but keeps the converted
-                            // artwork, and no completion is sent here. Completion is sent only
-                            // when nothing was produced.
+                            // When outputs exist, the importer is reset and given the converted
+                            // files with their artwork, to be imported next. Either way the result
+                            // is sent as TransferComplete.
                             if (cvter.OutputPathList != null && cvter.OutputPathList.Count > 0)
                             {
                                 PrepareImport prepare = PrepareImport.getInstence();
                                 prepare.OnDispose();
+                                prepare.ConvertArtwork = new Dictionary<string, string>(cvter.ConvertArtwork);
+                                prepare.PrepareImportTracks(cvter.OutputPathList.ToArray());
                                 cvter.ReInit();
-                                prepare.ConvertArtwork = prepareImport.ConvertArtwork;
+                                TransferComplete(messID, parms, cmdname);
                             }
                             else
                             {
@@ -2351,6 +2357,7 @@ namespace MacIosService
                                 cvter.ReInit();
                                 TransferComplete(messID, parms, cmdname);                             
                             }
+                            encoded.Set();
                         };
                         // Converted files go into a "Convert" folder under the device's temp path,
                         // created if missing.
@@ -2364,6 +2371,7 @@ namespace MacIosService
                         {
                             converter.CleanConvertThumbnail();
                             converter.ConvertMedia(programTempPath, isRingtone);                            
+                            encoded.WaitOne();
                         }
                         catch (Exception err)
                         {

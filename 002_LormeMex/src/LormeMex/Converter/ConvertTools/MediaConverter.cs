@@ -1004,6 +1004,13 @@ namespace LormeMex.Converter.ConvertTools
             IsChangeCachePath = null;
             ConvertCancel = false;
             IsRingtone = false;
+            // The callers subscribe anew for each batch; handlers of an earlier batch (another request) must not run.
+            AllEncodeFinishedEvent = null;
+            EncodeFinishedEvent = null;
+            EncodePopupEvent = null;
+            EncodeProgressEvent = null;
+            EncodeProgressMessageEvent = null;
+            EncodeTotalProgressEvent = null;
         }
 
         /// <summary>

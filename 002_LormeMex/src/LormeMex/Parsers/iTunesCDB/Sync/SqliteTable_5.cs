@@ -87,7 +87,7 @@ namespace LormeMex.Parsers.iTunesCDB.Sync{
                     {
                         foreach (var track in tracks)
                         {
-                            if (_artists.Find(a => a.Value == track.Artist) == null)
+                            if (track.Artist != null && _artists.Find(a => a.Value == track.Artist) == null)
                             {
                                 Entry newEntry = new Entry
                                                      {
@@ -113,7 +113,7 @@ namespace LormeMex.Parsers.iTunesCDB.Sync{
                         {
                             // Album artists are seeded from track.Artist, the same name used for
                             // item artists.
-                            if (_albumArtists.Find(a => a.Value == track.Artist) == null)
+                            if (track.Artist != null && _albumArtists.Find(a => a.Value == track.Artist) == null)
                             {
                                 Entry newEntry = new Entry
                                                      {
@@ -137,7 +137,7 @@ namespace LormeMex.Parsers.iTunesCDB.Sync{
                     {
                         foreach (var track in tracks)
                         {
-                            if (_albums.Find(a => a.Value == track.Album) == null)
+                            if (track.Album != null && _albums.Find(a => a.Value == track.Album) == null)
                             {
                                 AlbumEntry newEntry = new AlbumEntry
                                                           {
