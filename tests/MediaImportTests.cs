@@ -106,6 +106,48 @@ namespace MacIosService.Tests
         }
 
         [Fact]
+        public void iBookAddTracksImportsEpubAndPdf()
+        {
+            using (var session = new DeviceSession(_service, "00008030-IMPORTBOOK01"))
+            {
+                MediaDevice.MakeLibrary(session);
+                string folder = TempFolder();
+                string epub = Path.Combine(folder, "Whale Tale.epub");
+                using (var zip = System.IO.Compression.ZipFile.Open(epub, System.IO.Compression.ZipArchiveMode.Create))
+                {
+                    foreach (var entry in new Dictionary<string, string> { { "mimetype", "application/epub+zip" },
+                        { "META-INF/container.xml", "<container><rootfiles><rootfile full-path=\"content.opf\"/></rootfiles></container>" },
+                        { "content.opf", "<package/>" } })
+                    {
+                        using (var writer = new StreamWriter(zip.CreateEntry(entry.Key).Open()))
+                        {
+                            writer.Write(entry.Value);
+                        }
+                    }
+                }
+                string pdf = Path.Combine(folder, "Manual.pdf");
+                File.WriteAllText(pdf, "%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n2 0 obj<</Type/Pages/Kids[]/Count 0>>endobj\ntrailer<</Root 1 0 R>>\n%%EOF\n");
+
+                var replies = AddTracks(session, "iBookService", "Category_iBooks", epub, pdf);
+                Assert.Equal("ok", replies.Last()["state"]);
+                Assert.Equal(2, replies.Count(r => "FrackCreateCompleted".Equals(AgentClient.Get(r, "state"))));
+
+                var books = ((List<object>)session.Call("iBookService", new Dictionary<string, object> {
+                    { "Command", "GetTracks" }, { "ArtworkPath", folder } }).Last()["Trackslist"]).Cast<Dictionary<string, object>>().ToList();
+                var whale = books.Single(b => "Whale Tale".Equals(b["Title"]));
+                var manual = books.Single(b => "Manual".Equals(b["Title"]));
+                Assert.Equal("Books", whale["MediaTypeName"]);
+                Assert.Equal("PDFBooks", manual["MediaTypeName"]);
+                Assert.Equal(File.ReadAllBytes(epub), File.ReadAllBytes(MediaDevice.DevicePath(session, (string)whale["FilePath"])));
+                Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(MediaDevice.DevicePath(session, (string)manual["FilePath"])));
+                Assert.Equal(new FileInfo(pdf).Length, Convert.ToInt64(manual["BookSize"]));
+                // The book already there stays.
+                Assert.Contains(books, b => "Moby".Equals(b["Title"]));
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void AddTracksSkipsAFileThatIsNoMedia()
         {
             using (var session = new DeviceSession(_service, "00008030-IMPORTSKIP01"))
