@@ -148,6 +148,44 @@ namespace MacIosService.Tests
         }
 
         [Fact]
+        public void BelowiOS5FileImporterWritesTheTracksIntoTheLibrary()
+        {
+            using (var session = new DeviceSession(_service, "00008030-IMPORTIOS401"))
+            {
+                MediaDevice.MakeLibrary(session);
+                ServiceFixture.SetLockdownValue(session.DeviceFolder, "ProductVersion", "4.3.5");
+                session.Call("IpodBaseInfoService", new Dictionary<string, object> { { "Command", "RefreshBaseInfo" } });
+                string folder = TempFolder();
+                string song = MakeMedia(folder, "old.mp3", "-f lavfi -i sine=duration=1 -c:a libmp3lame -metadata title=\"Old Song\" -metadata artist=\"The Band\"");
+                var lockdown = (Dictionary<string, object>)BriviTec.Plist.PListReadWrite.readPlist(Path.Combine(session.DeviceFolder, "lockdown.plist"));
+                LormeMex.IPod pod = LormeMex.CPod.CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]);
+
+                var prepare = VelraLix.Transfer.PrepareData.PrepareImport.getInstence();
+                prepare.InitPrepareData(pod, LormeMex.CommonEnum.Nodes.Category_Music);
+                prepare.PrepareImportPlaylist(new Dictionary<string, List<string>> { { "1", new List<string> { song } } });
+                var importer = new LormeMex.Transfer.MediaTrans.FileImporter(pod, LormeMex.Transfer.MediaTrans.SyncCtrType.Add,
+                    LormeMex.CommonEnum.Nodes.Category_Music, prepare.PreparePlaylists);
+                var done = new System.Threading.ManualResetEvent(false);
+                var events = new List<string>();
+                importer.ProgressFileNameEvent += name => events.Add("file " + name);
+                importer.TrackCreateCompletedEvent += track => events.Add("created " + ((LormeMex.Parsers.iTunesDB.Track)track).Title);
+                importer.FileErrorMessageEvent += (id, parms) => { events.Add("error " + id); done.Set(); };
+                importer.FileProgressCompleteEvent += (id, parms) => done.Set();
+                importer.startProgress();
+                Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
+                Assert.Equal(new[] { "file old.mp3", "created Old Song" }, events);
+
+                var track = MediaDevice.Tracks(session).Values.Single(t => "Old Song".Equals(t["Title"]));
+                Assert.Equal("The Band", track["Artist"]);
+                Assert.Equal(File.ReadAllBytes(song), File.ReadAllBytes(MediaDevice.DevicePath(session, (string)track["FilePath"])));
+                Assert.Equal(new[] { 101L, (long)track["DBId"] }, MediaDevice.TrackIds(MediaDevice.Playlists(session)[1]));
+                // Written into the library by the program, not through AirTraffic.
+                Assert.False(Directory.Exists(MediaDevice.DevicePath(session, "/iTunes_Control/Sync")));
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void AddTracksSkipsAFileThatIsNoMedia()
         {
             using (var session = new DeviceSession(_service, "00008030-IMPORTSKIP01"))

@@ -5,7 +5,7 @@ using Mono.Data.Sqlite;
 namespace LormeMex.ParsesSqlite
 {
     /// <summary>
-    /// 把内存中的媒体库写入 MediaLibrary.sqlitedb 的本地副本：不在列表中的媒体删除，
+    /// 把内存中的媒体库写入 MediaLibrary.sqlitedb 的本地副本：不在列表中的媒体删除，新导入的（IsDirty，库中还没有）插入，
     /// 改过的信息（IsUpdate）写入，播放列表按列表新建、改名、删除；返回删除的媒体在设备上的文件
     /// </summary>
     public class MediaLibraryWriter
@@ -47,6 +47,11 @@ namespace LormeMex.ParsesSqlite
                             }
                         }
                     }
+                    List<long> stored = ReadIds("select item_pid from item");
+                    foreach (Track track in tracks.FindAll(t => t.IsDirty && !stored.Contains(t.DBId)))
+                    {
+                        InsertTrack(track);
+                    }
                     foreach (Track track in tracks.FindAll(t => t.IsUpdate))
                     {
                         UpdateTrack(track);
@@ -83,6 +88,25 @@ namespace LormeMex.ParsesSqlite
                 }
             }
             return deletedFiles;
+        }
+
+        /// <summary>
+        /// 新媒体的各行：位置（目录与文件名）、大小、时长、类型与播放参数；名称由 UpdateTrack 写入
+        /// </summary>
+        private void InsertTrack(Track track)
+        {
+            string folder = track.FilePath.Substring(0, track.FilePath.LastIndexOf('/')).Trim('/');
+            long now = (long)(System.DateTime.UtcNow - new System.DateTime(2001, 1, 1)).TotalSeconds;
+            Execute("insert into item (item_pid, media_type, track_number, date_added, in_my_library, base_location_id) values (@pid, @type, @number, @now, 1, @base)",
+                "@pid", track.DBId, "@type", (long)track.MediaType, "@number", (long)track.TrackNumber, "@now", now,
+                "@base", NameId("base_location", "base_location_id", "path", folder));
+            Execute("insert into item_extra (item_pid, location, file_size, total_time_ms, disc_count, location_kind_id) values (@pid, @location, @size, @time, @discs, @kind)",
+                "@pid", track.DBId, "@location", track.FilePath.Substring(track.FilePath.LastIndexOf('/') + 1), "@size", track.FileSize.NewByteCount,
+                "@time", (long)track.Length.MilliSeconds, "@discs", (long)track.TotalDiscCount, "@kind", NameId("location_kind", "location_kind_id", "kind", track.FileType));
+            Execute("insert into item_playback (item_pid, bit_rate, sample_rate, has_video) values (@pid, @rate, @sample, @video)",
+                "@pid", track.DBId, "@rate", (long)track.Bitrate, "@sample", (long)track.SampleRate, "@video", track.IsVideo ? 1 : 0);
+            Execute("insert into item_stats (item_pid, play_count_user, date_played, user_rating, bookmark_time_ms) values (@pid, 0, 0, 0, 0)", "@pid", track.DBId);
+            UpdateTrack(track);
         }
 
         private void UpdateTrack(Track track)

@@ -52,6 +52,14 @@ namespace LormeMex.Parsers.iTunesDB
         }
 
         /// <summary>
+        /// 加入新的媒体（写到设备由导入完成）
+        /// </summary>
+        public void Add(Track track)
+        {
+            _tracks.Add(track);
+        }
+
+        /// <summary>
         /// 从列表中移除（设备上的删除由同步完成）
         /// </summary>
         public bool Remove(Track track)

@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using BriviTec.SysLog;
+using LormeMex.CommonEnum;
+using LormeMex.DataTypes;
+using LormeMex.Parsers.iTunesDB;
+
+namespace LormeMex.Transfer.MediaTrans
+{
+    /// <summary>
+    /// 不经 AirTraffic 的导入（iOS 5 以前的设备）：文件经 AFC 放到 /iTunes_Control/Music/Fxx，
+    /// 新媒体加入内存中的媒体库（及播放列表）后，整个媒体库由 IPod.SaveChanges 写回设备
+    /// </summary>
+    public class FileImporter : AbstractProgress
+    {
+        private const string MusicFolder = "/iTunes_Control/Music";
+
+        private readonly IPod _pod;
+        private readonly Nodes _node;
+        private readonly List<NewTrack> _newTracks = new List<NewTrack>();
+        private readonly Dictionary<string, List<NewTrack>> _playlists = new Dictionary<string, List<NewTrack>>();
+
+        public FileImporter(IPod ipod, SyncCtrType syncType, Nodes node, List<NewTrack> newTracks)
+        {
+            _pod = ipod;
+            _node = node;
+            _newTracks.AddRange(newTracks);
+        }
+
+        /// <summary>
+        /// 导入到播放列表：键为播放列表编号，或新播放列表的名称
+        /// </summary>
+        public FileImporter(IPod ipod, SyncCtrType syncType, Nodes node, Dictionary<string, List<NewTrack>> playlists)
+        {
+            _pod = ipod;
+            _node = node;
+            foreach (KeyValuePair<string, List<NewTrack>> playlist in playlists)
+            {
+                _playlists.Add(playlist.Key, playlist.Value);
+                _newTracks.AddRange(playlist.Value.FindAll(t => !_newTracks.Contains(t)));
+            }
+        }
+
+        /// <summary>
+        /// 在工作线程上导入
+        /// </summary>
+        public override void startProgress()
+        {
+            Thread thread = new Thread(Import);
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        private void Import()
+        {
+            try
+            {
+                if (_node == Nodes.Category_Photos)
+                {
+                    throw new NotSupportedException("Photos are not media library items.");
+                }
+                OnFileProgressMessageEvent("ImportSync_id_1");
+                List<Track> tracks = CreateTracks();
+                OnTransferFileCountEvent(tracks.Count);
+                OnStartProgressEvent();
+                OnFileProgressMessageEvent("ImportSync_id_20");
+                foreach (Track track in tracks)
+                {
+                    OnProgressFileNameEvent(Path.GetFileName(track.SrcFilePath));
+                    _pod.FileSystem.CreateDirectory(track.FilePath.Substring(0, track.FilePath.LastIndexOf('/')));
+                    _pod.FileSystem.CopyFileToDevice(track.SrcFilePath, track.FilePath);
+                    track.FileIsExist = true;
+                    _pod.Tracks.Add(track);
+                    OnFileTotalProgressMessageEvent("ImportSync_File_Completed", track.Title);
+                }
+                foreach (KeyValuePair<string, List<NewTrack>> item in _playlists)
+                {
+                    long id;
+                    Playlist playlist = long.TryParse(item.Key, out id) ? _pod.Playlists.GetPlaylistById(id) : _pod.Playlists.Add(item.Key);
+                    if (playlist == null)
+                    {
+                        continue;
+                    }
+                    foreach (NewTrack newTrack in item.Value)
+                    {
+                        playlist.AddTrack(tracks[_newTracks.IndexOf(newTrack)]);
+                    }
+                }
+                OnFileProgressMessageEvent("MSG_COM_Update_DataBase");
+                _pod.SaveChanges();
+                foreach (Track track in tracks)
+                {
+                    track.IsDirty = false;
+                    OnTrackCreateCompletedEvent(track);
+                }
+                OnFileProgressCompleteEvent("MSG_COM_Completed");
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo(String.Format("FileImporter error. ex Message:{0},StackTrace:{1}", ex.Message, ex.StackTrace));
+                OnFileErrorMessageEvent("ImportSync_Failed", ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// 要导入的文件做成新的媒体：编号接在设备上最大的编号之后，设备上的路径为 Fxx 下的随机文件名
+        /// </summary>
+        private List<Track> CreateTracks()
+        {
+            long nextId = 1;
+            foreach (Track track in _pod.Tracks.BindingList)
+            {
+                nextId = Math.Max(nextId, track.DBId + 1);
+            }
+            foreach (Track track in _pod.Purchase.PurchasesTracks)
+            {
+                nextId = Math.Max(nextId, track.DBId + 1);
+            }
+            Random random = new Random();
+            List<Track> tracks = new List<Track>();
+            foreach (NewTrack newTrack in _newTracks)
+            {
+                Track track = new Track();
+                track.DBId = nextId++;
+                track.PersistentID = track.DBId.ToString();
+                track.Title = string.IsNullOrEmpty(newTrack.Title) ? Path.GetFileNameWithoutExtension(newTrack.FilePath) : newTrack.Title;
+                track.Artist = newTrack.Artist;
+                track.Album = newTrack.Album;
+                track.AlbumArtist = newTrack.AlbumArtist;
+                track.Genre = newTrack.Genre;
+                track.Composer = newTrack.Composer;
+                track.Comment = newTrack.Comments;
+                track.Year = newTrack.Year;
+                track.TrackNumber = newTrack.TrackNumber;
+                track.TotalDiscCount = newTrack.TotalDiscCount;
+                track.Bitrate = newTrack.Bitrate;
+                track.SampleRate = (uint)Math.Max(newTrack.SampleRate, 0);
+                track.Length = new IPodTrackLength(newTrack.Length);
+                track.MediaType = newTrack.DBMediaType;
+                track.IsVideo = newTrack.IsVideo == true;
+                track.IsShow = true;
+                track.IsDirty = true;
+                track.SrcFilePath = newTrack.FilePath;
+                track.FileSize = new IPodTrackSize(new FileInfo(newTrack.FilePath).Length);
+                track._NewfileSize = track.FileSize;
+                string extension = Path.GetExtension(newTrack.FilePath).ToLowerInvariant();
+                track.FileType = extension.TrimStart('.').ToUpperInvariant() + " file";
+                track.FilePath = string.Format("{0}/F{1:00}/{2}{3}", MusicFolder, random.Next(50), Path.GetRandomFileName().Substring(0, 4).ToUpperInvariant(), extension);
+                tracks.Add(track);
+            }
+            return tracks;
+        }
+    }
+}
