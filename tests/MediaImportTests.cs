@@ -100,6 +100,14 @@ namespace MacIosService.Tests
                     { "Command", "GetTracksArtwork" }, { "dbid", new List<object> { track["DBId"].ToString() } }, { "ArtworkPath", artworkFolder } }).Last();
                 string name = (string)((Dictionary<string, object>)artwork["ArtworkList"])[track["DBId"].ToString()];
                 Assert.Equal(File.ReadAllBytes(cover), File.ReadAllBytes(Path.Combine(artworkFolder, name)));
+
+                // With a playlist id the new track goes into that playlist too.
+                string other = MakeMedia(folder, "other.mp3", "-f lavfi -i sine=duration=1 -c:a libmp3lame -metadata title=\"Road Song\"");
+                var request = AddRequest("Category_Music", other);
+                request["Playid"] = 1L;
+                Assert.Equal("ok", session.Call("MediaService", request).Last()["state"]);
+                long roadSong = MediaDevice.Tracks(session).Values.Where(t => "Road Song".Equals(t["Title"])).Select(t => (long)t["DBId"]).Single();
+                Assert.Equal(new[] { 101L, roadSong }, MediaDevice.TrackIds(MediaDevice.Playlists(session)[1]));
                 Directory.Delete(folder, true);
                 Directory.Delete(artworkFolder, true);
             }
