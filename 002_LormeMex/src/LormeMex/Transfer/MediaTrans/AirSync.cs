@@ -870,7 +870,7 @@ namespace LormeMex.Transfer.MediaTrans
         private const string ArtworkFolder = "/iTunes_Control/iTunes/Artwork/Originals";
 
         /// <summary>
-        /// 导入的媒体在设备上的其他信息：封面、音频参数、碟号；书籍放在 /Books 下
+        /// 导入的媒体在设备上的其他信息：封面、音频参数、碟数；书籍放在 /Books 下
         /// </summary>
         private static void SetImportDetails(Track track, NewTrack newTrack)
         {
@@ -878,13 +878,8 @@ namespace LormeMex.Transfer.MediaTrans
             track.Bitrate = newTrack.Bitrate;
             track.SampleRate = (uint)Math.Max(newTrack.SampleRate, 0);
             track.AudioChannels = (uint)Math.Max(newTrack.AudioChannels, 0);
-            track.DiscNumber = newTrack.DiscNumber;
             track.TotalDiscCount = newTrack.TotalDiscCount;
-            track.AlbumTrackCount = newTrack.AlbumTrackCount;
-            if (newTrack.IsVideo.HasValue && newTrack.DBMediaType != MediaType.Books && newTrack.DBMediaType != MediaType.PDFBooks)
-            {
-                track.IsVideo |= newTrack.IsVideo.Value;
-            }
+            track.IsVideo |= newTrack.IsVideo == true;
             if (track.MediaType == MediaType.Books || track.MediaType == MediaType.PDFBooks)
             {
                 track.FilePath = BooksFolder + track.FilePath.Substring(track.FilePath.LastIndexOf('/'));
