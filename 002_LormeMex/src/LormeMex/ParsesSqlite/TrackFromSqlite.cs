@@ -1,17 +1,20 @@
+using LormeMex.DataTypes;
+
 namespace LormeMex.ParsesSqlite
 {
-    using LormeMex.DataTypes;
-
     /// <summary>
-    /// 媒体库数据库中的一个媒体记录
+    /// 从媒体库数据库读出的一行媒体：所在目录（Path）与文件名（Location）、标签、播放统计
     /// </summary>
     public class TrackFromSqlite
     {
         /// <summary>
-        /// 文件所在的文件夹（base_location）与文件名（location）
+        /// 文件所在的目录（base_location）
         /// </summary>
         public string Path { get; set; }
 
+        /// <summary>
+        /// 文件名
+        /// </summary>
         public string Location { get; set; }
 
         public string Title { get; set; }
@@ -22,14 +25,14 @@ namespace LormeMex.ParsesSqlite
 
         public string AlbumArtist { get; set; }
 
-        public string Composer { get; set; }
-
         public string Genre { get; set; }
+
+        public string Composer { get; set; }
 
         public string Comment { get; set; }
 
         /// <summary>
-        /// 文件类型说明（location_kind）
+        /// 文件类型说明（location_kind，如 "MPEG audio file"）
         /// </summary>
         public string Kind { get; set; }
 
@@ -51,13 +54,13 @@ namespace LormeMex.ParsesSqlite
 
         public uint PlayCountUser { get; set; }
 
-        public uint UserRating { get; set; }
+        public int UserRating { get; set; }
 
         public IPodDateTime DatePlayed { get; set; }
 
         /// <summary>
         /// media_type 值
         /// </summary>
-        public int Mediakind { get; set; }
+        public long Mediakind { get; set; }
     }
 }
