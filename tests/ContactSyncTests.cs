@@ -3,19 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BriviTec.Plist;
-using LormeMex.CPod;
-using LormeMex.CommonEnum;
-using LormeMex.Parsers.Information;
-using LormeMex.Parsers.Information.Factory;
-using LormeMex.Parsers.Information.Service;
 using Xunit;
 
 namespace MacIosService.Tests
 {
-    /// <summary>
-    /// ContactsService is still left out of the build (its SyncSms needs AirSync), so the contact
-    /// jobs are driven through InformationFactory's reader on the running program's device.
-    /// </summary>
     [Collection("Service")]
     public class ContactSyncTests
     {
@@ -24,6 +15,7 @@ namespace MacIosService.Tests
         private const string PhoneEntity = "com.apple.contacts.Phone Number";
         private const string GroupEntity = "com.apple.contacts.Group";
         private static readonly DateTime Birthday = new DateTime(1990, 7, 8, 0, 0, 0, DateTimeKind.Utc);
+        private static readonly byte[] Photo = { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
         private readonly ServiceFixture _service;
 
         public ContactSyncTests(ServiceFixture service)
@@ -31,11 +23,11 @@ namespace MacIosService.Tests
             _service = service;
         }
 
-        /// <summary>Anna "1" with phone "2" and mail "3"; Carl "4" with address "6"; group "5" of both.</summary>
+        /// <summary>Anna "1" (photo) with phone "2" and mail "3"; Carl "4" with address "6"; group "5" of both.</summary>
         private static void SeedAnnaAndCarl(DeviceSession session)
         {
             SyncStore.Seed(session, Contacts, 7, new Dictionary<string, object> {
-                { "1", SyncStore.Rec(ContactEntity, "first name", "Anna", "last name", "Berg", "company name", "Acme", "birthday", Birthday) },
+                { "1", SyncStore.Rec(ContactEntity, "first name", "Anna", "last name", "Berg", "company name", "Acme", "birthday", Birthday, "image", Photo) },
                 { "2", SyncStore.Rec(PhoneEntity, "contact", new List<object> { "1" }, "type", "mobile", "value", "555-0101") },
                 { "3", SyncStore.Rec("com.apple.contacts.Email Address", "contact", new List<object> { "1" }, "type", "work", "value", "anna@acme.example") },
                 { "4", SyncStore.Rec(ContactEntity, "first name", "Carl") },
@@ -43,133 +35,135 @@ namespace MacIosService.Tests
                 { "6", SyncStore.Rec("com.apple.contacts.Street Address", "contact", new List<object> { "4" }, "type", "home", "street", "1 Main St", "city", "Springfield") } });
         }
 
-        private static Service_Contact ContactReader(DeviceSession session)
+        private static Dictionary<string, object> Command(string command, string listKey, params Dictionary<string, object>[] items)
         {
-            var lockdown = (Dictionary<string, object>)PListReadWrite.readPlist(Path.Combine(session.DeviceFolder, "lockdown.plist"));
-            var reader = (Service_Contact)InformationFactory.CreateServiceContact();
-            reader.devicePod = CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]);
-            return reader;
+            return new Dictionary<string, object> { { "Command", command }, { listKey, items.Cast<object>().ToList() } };
         }
 
-        private static List<Dictionary<string, object>> OfEntity(DeviceSession session, string entityName)
+        private static Dictionary<string, object> Group(params object[] fields)
         {
-            return SyncStore.Records(session, Contacts).Values.Cast<Dictionary<string, object>>().Where(r => entityName.Equals(r[SyncStore.EntityName])).ToList();
+            var group = new Dictionary<string, object>();
+            for (int i = 0; i + 1 < fields.Length; i += 2)
+            {
+                group[(string)fields[i]] = fields[i + 1];
+            }
+            return group;
+        }
+
+        private static List<Dictionary<string, object>> ListOf(Dictionary<string, object> reply, string key)
+        {
+            return ((List<object>)reply[key]).Cast<Dictionary<string, object>>().ToList();
+        }
+
+        private static List<string> KeysOf(DeviceSession session, string entityName)
+        {
+            return SyncStore.Records(session, Contacts).Where(r => entityName.Equals(((Dictionary<string, object>)r.Value)[SyncStore.EntityName]))
+                .Select(r => r.Key).OrderBy(k => k).ToList();
         }
 
         [Fact]
-        public void QueryContactsReadsContactsTheirEntriesAndGroups()
+        public void GetContactsListSendsContactsWithTheirEntriesGroupsAndPhotoFiles()
         {
             using (var session = new DeviceSession(_service, "00008030-CONTACT00001"))
             {
                 SeedAnnaAndCarl(session);
-                var reader = ContactReader(session);
+                string imgPath = Path.Combine(Path.GetTempPath(), "contact-photos-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(imgPath);
 
-                var contacts = reader.QueryContacts().OrderBy(c => c.Key).ToList();
+                var reply = session.Call("ContactsService", new Dictionary<string, object> { { "Command", "GetContactsList" }, { "ImgPath", imgPath } }).Last();
 
-                Assert.Equal(new[] { "Anna", "Carl" }, contacts.Select(c => c.FirstName));
-                Assert.Equal("Acme", contacts[0].CompanyName);
-                Assert.Equal(Birthday, contacts[0].Birthday.Value.ToUniversalTime());
-                var phone = contacts[0].PhoneNumberList.Single();
-                Assert.Equal("555-0101", phone.Value);
-                Assert.Equal(ContactInfoCategoryEnum.Contact_PhoneNumber, phone.ContactCategory);
-                Assert.Equal("1", phone.ContactKey);
-                Assert.Equal("anna@acme.example", contacts[0].EmailAddressList.Single().Value);
-                Assert.Equal("Springfield", contacts[1].AddressLit.Single().City);
-                Assert.Equal("Friends", reader.GroupList.Single().GroupName);
-                Assert.Equal(new List<object> { "1", "4" }, reader.GroupList.Single().members);
+                var contacts = ListOf(reply, "Contactslist").OrderBy(c => (string)c["Key"]).ToList();
+                Assert.Equal(new[] { "Anna", "Carl" }, contacts.Select(c => c["FirstName"]));
+                var anna = contacts[0];
+                Assert.Equal("Acme", anna["CompanyName"]);
+                Assert.Equal(Birthday, ((DateTime)anna["Birthday"]).ToUniversalTime());
+                var phone = ListOf(anna, "PhoneNumberList").Single();
+                Assert.Equal("555-0101", phone["Value"]);
+                Assert.Equal("2", phone["Key"]);
+                Assert.Equal("1", phone["ContactKey"]);
+                Assert.Equal("Contact_PhoneNumber", phone["ContactCategory"]);
+                Assert.Equal("anna@acme.example", ListOf(anna, "EmailAddressList").Single()["Value"]);
+                Assert.Equal(imgPath + "/1.png", anna["Image"]);
+                Assert.Equal(Photo, File.ReadAllBytes(Path.Combine(imgPath, "1.png")));
+                Assert.False(contacts[1].ContainsKey("Image"));
+                Assert.Equal("Springfield", ListOf(contacts[1], "AddressLit").Single()["City"]);
+                var group = ListOf(reply, "GroupList").Single();
+                Assert.Equal("Friends", group["GroupName"]);
+                Assert.Equal("5", group["GroupId"]);
+                Assert.Equal(new List<object> { "1", "4" }, group["members"]);
+                Assert.All(contacts, c => Assert.Equal("5", ((Dictionary<string, object>)c["GroupInfo"])["GroupId"]));
+                Directory.Delete(imgPath, true);
             }
         }
 
         [Fact]
-        public void InsertContactsStoresTheContactWithItsEntriesUnderTheDevicesKey()
+        public void GetContactsListListsAContactInTwoGroups()
+        {
+            using (var session = new DeviceSession(_service, "00008030-CONTACT00010"))
+            {
+                SyncStore.Seed(session, Contacts, 4, new Dictionary<string, object> {
+                    { "1", SyncStore.Rec(ContactEntity, "first name", "Anna") },
+                    { "2", SyncStore.Rec(GroupEntity, "name", "Friends", "members", new List<object> { "1" }) },
+                    { "3", SyncStore.Rec(GroupEntity, "name", "Work", "members", new List<object> { "1" }) } });
+
+                var reply = session.Call("ContactsService", new Dictionary<string, object> { { "Command", "GetContactsList" }, { "ImgPath", Path.GetTempPath() } }).Last();
+
+                var anna = ListOf(reply, "Contactslist").Single();
+                Assert.Equal("Anna", anna["FirstName"]);
+                Assert.Contains(((Dictionary<string, object>)anna["GroupInfo"])["GroupId"], new object[] { "2", "3" });
+                Assert.Equal(new[] { "2", "3" }, ListOf(reply, "GroupList").Select(g => (string)g["GroupId"]).OrderBy(k => k));
+            }
+        }
+
+        [Fact]
+        public void GetContactsListAnswersCloudOpenWhenContactsSyncWithICloud()
         {
             using (var session = new DeviceSession(_service, "00008030-CONTACT00002"))
             {
                 SeedAnnaAndCarl(session);
-                var reader = ContactReader(session);
-                var names = new List<string>();
-                reader.AddContactEvent += names.Add;
-                var dora = new LormeMex.Parsers.Information.ContactEntity { FirstName = "Dora", CID = "pc-7" };
-                dora.PhoneNumberList.Add(new ContactKeyValueEntity(PhoneEntity) { Type = "mobile", Value = "555-0202" });
+                string path = Path.Combine(session.DeviceFolder, "lockdown.plist");
+                var lockdown = (Dictionary<string, object>)PListReadWrite.readPlist(path);
+                ((Dictionary<string, object>)lockdown["Domains"])["com.apple.mobile.data_sync"] = new Dictionary<string, object> {
+                    { "Contacts", new Dictionary<string, object> { { "AccountNames", new List<object> { "iCloud" } } } } };
+                PListReadWrite.writeXml(lockdown, path);
 
-                var added = reader.InsertContacts(new List<LormeMex.Parsers.Information.ContactEntity> { dora }).Single();
-
-                Assert.Equal(new[] { "Dora" }, names);
-                Assert.Equal("pc-7", added.CID);
-                Assert.Equal("Dora", SyncStore.Record(session, Contacts, added.Key)["first name"]);
-                var phone = SyncStore.Record(session, Contacts, added.PhoneNumberList.Single().Key);
-                Assert.Equal("555-0202", phone["value"]);
-                Assert.Equal(new List<object> { added.Key }, phone["contact"]);
+                using (var client = session.Request("ContactsService", new Dictionary<string, object> { { "Command", "GetContactsList" }, { "ImgPath", Path.GetTempPath() } }))
+                {
+                    var reply = client.Read();
+                    Assert.Equal("cloudOpen", reply["state"]);
+                    Assert.False(reply.ContainsKey("Contactslist"));
+                }
             }
         }
 
         [Fact]
-        public void ModifyContactsReplacesTheEntriesAndRefusesAnUnknownKey()
+        public void AddGroupListStoresTheGroupUnderTheDevicesKey()
         {
             using (var session = new DeviceSession(_service, "00008030-CONTACT00003"))
             {
                 SeedAnnaAndCarl(session);
-                var reader = ContactReader(session);
-                var anna = new LormeMex.Parsers.Information.ContactEntity { Key = "1", FirstName = "Anna", LastName = "Lind" };
-                anna.PhoneNumberList.Add(new ContactKeyValueEntity(PhoneEntity) { Key = "2", Type = "mobile", Value = "555-0999" });
 
-                Assert.True(reader.ModifyContacts(new List<LormeMex.Parsers.Information.ContactEntity> { anna }));
-                Assert.False(reader.ModifyContacts(new List<LormeMex.Parsers.Information.ContactEntity> { new LormeMex.Parsers.Information.ContactEntity { Key = "42", FirstName = "Nobody" } }));
+                var reply = session.Call("ContactsService", Command("AddGroupList", "GroupList", Group("GroupName", "Work", "members", new List<object> { "1" }))).Last();
 
-                var record = SyncStore.Record(session, Contacts, "1");
-                Assert.Equal("Lind", record["last name"]);
-                Assert.False(record.ContainsKey("company name"));
-                var entries = SyncStore.Records(session, Contacts).Values.Cast<Dictionary<string, object>>()
-                    .Where(r => r.ContainsKey("contact") && new List<object> { "1" }.SequenceEqual((List<object>)r["contact"])).ToList();
-                Assert.Equal("555-0999", entries.Single()["value"]);
-                Assert.Equal(2, OfEntity(session, ContactEntity).Count);
-            }
-        }
-
-        [Fact]
-        public void DeleteContactsRemovesTheirEntriesAndGroupMemberships()
-        {
-            using (var session = new DeviceSession(_service, "00008030-CONTACT00004"))
-            {
-                SeedAnnaAndCarl(session);
-                var reader = ContactReader(session);
-
-                Assert.True(reader.DeleteContacts(new List<LormeMex.Parsers.Information.ContactEntity> { new LormeMex.Parsers.Information.ContactEntity { Key = "1" } }));
-
-                Assert.Equal(new[] { "4", "5", "6" }, SyncStore.Records(session, Contacts).Keys.OrderBy(k => k));
-                Assert.Equal(new List<object> { "4" }, SyncStore.Record(session, Contacts, "5")["members"]);
-            }
-        }
-
-        [Fact]
-        public void InsertGroupStoresTheGroupUnderTheDevicesKey()
-        {
-            using (var session = new DeviceSession(_service, "00008030-CONTACT00005"))
-            {
-                SeedAnnaAndCarl(session);
-                var work = new GroupInfo { GroupName = "Work" };
-                work.members.Add("1");
-
-                var added = ContactReader(session).InsertGroup(new List<GroupInfo> { work }).Single();
-
-                Assert.Equal("7", added.GroupId);
+                Assert.Equal("ok", reply["state"]);
                 var record = SyncStore.Record(session, Contacts, "7");
+                Assert.Equal(GroupEntity, record[SyncStore.EntityName]);
                 Assert.Equal("Work", record["name"]);
                 Assert.Equal(new List<object> { "1" }, record["members"]);
             }
         }
 
         [Fact]
-        public void UpdateGroupRenamesTheGroupAndSetsItsMembers()
+        public void UpdateGroupListRenamesTheGroupAndSetsItsMembers()
         {
-            using (var session = new DeviceSession(_service, "00008030-CONTACT00006"))
+            using (var session = new DeviceSession(_service, "00008030-CONTACT00004"))
             {
                 SeedAnnaAndCarl(session);
-                var friends = new GroupInfo { GroupId = "5", GroupName = "Best friends" };
-                friends.members.Add("4");
 
-                Assert.True(ContactReader(session).UpdateGroup(new List<GroupInfo> { friends }));
+                var reply = session.Call("ContactsService", Command("UpdateGroupList", "GroupList",
+                    Group("GroupId", "5", "GroupName", "Best friends", "members", new List<object> { "4" }))).Last();
 
+                Assert.Equal("ok", reply["state"]);
                 var record = SyncStore.Record(session, Contacts, "5");
                 Assert.Equal("Best friends", record["name"]);
                 Assert.Equal(new List<object> { "4" }, record["members"]);
@@ -177,16 +171,103 @@ namespace MacIosService.Tests
         }
 
         [Fact]
-        public void DeleteGroupKeepsItsMembers()
+        public void DeleteGroupListRemovesTheGroupAndKeepsItsMembers()
+        {
+            using (var session = new DeviceSession(_service, "00008030-CONTACT00005"))
+            {
+                SeedAnnaAndCarl(session);
+
+                var reply = session.Call("ContactsService", Command("DeleteGroupList", "GroupList", Group("GroupId", "5"))).Last();
+
+                Assert.Equal("ok", reply["state"]);
+                Assert.Empty(KeysOf(session, GroupEntity));
+                Assert.Equal(new[] { "1", "4" }, KeysOf(session, ContactEntity));
+            }
+        }
+
+        [Fact]
+        public void AddContactsListStoresTheContactWithItsEntriesAndPhotoAndSendsTheDevicesKeys()
+        {
+            using (var session = new DeviceSession(_service, "00008030-CONTACT00006"))
+            {
+                SeedAnnaAndCarl(session);
+                string photo = Path.Combine(Path.GetTempPath(), "contact-photo-" + Guid.NewGuid().ToString("N") + ".png");
+                File.WriteAllBytes(photo, Photo);
+
+                var replies = session.Call("ContactsService", Command("AddContactsList", "Contactslist", new Dictionary<string, object> {
+                    { "FirstName", "Dora" }, { "CID", "pc-7" }, { "Image", photo },
+                    { "PhoneNumberList", new List<object> { new Dictionary<string, object> { { "Type", "mobile" }, { "Value", "555-0202" } } } } }));
+                File.Delete(photo);
+
+                Assert.Equal("Dora", replies.Single(r => "progress".Equals(r["state"]))["msg"]);
+                var reply = replies.Last();
+                Assert.Equal("ok", reply["state"]);
+                var dora = ListOf(reply, "Contactslist").Single();
+                Assert.Equal("pc-7", dora["CID"]);
+                var stored = SyncStore.Record(session, Contacts, (string)dora["Key"]);
+                Assert.Equal("Dora", stored["first name"]);
+                Assert.Equal(Photo, stored["image"]);
+                var phone = ListOf(dora, "PhoneNumberList").Single();
+                Assert.Equal(dora["Key"], phone["ContactKey"]);
+                var phoneRecord = SyncStore.Record(session, Contacts, (string)phone["Key"]);
+                Assert.Equal("555-0202", phoneRecord["value"]);
+                Assert.Equal(new List<object> { dora["Key"] }, phoneRecord["contact"]);
+            }
+        }
+
+        [Fact]
+        public void EditContactsListRewritesTheContactAndLeavesAnUnknownKeyOutOfTheReply()
         {
             using (var session = new DeviceSession(_service, "00008030-CONTACT00007"))
             {
                 SeedAnnaAndCarl(session);
 
-                Assert.True(ContactReader(session).DeleteGroup(new List<GroupInfo> { new GroupInfo { GroupId = "5" } }));
+                var reply = session.Call("ContactsService", Command("EditContactsList", "Contactslist",
+                    new Dictionary<string, object> { { "Key", "1" }, { "FirstName", "Anna" }, { "LastName", "Lind" },
+                        { "PhoneNumberList", new List<object> { new Dictionary<string, object> { { "Key", "2" }, { "Type", "mobile" }, { "Value", "555-0999" } } } } },
+                    new Dictionary<string, object> { { "Key", "42" }, { "FirstName", "Nobody" } })).Last();
 
-                Assert.Empty(OfEntity(session, GroupEntity));
-                Assert.Equal(2, OfEntity(session, ContactEntity).Count);
+                Assert.Equal("ok", reply["state"]);
+                Assert.Equal(new List<object> { "1" }, reply["Contactslist"]);
+                var record = SyncStore.Record(session, Contacts, "1");
+                Assert.Equal("Lind", record["last name"]);
+                Assert.False(record.ContainsKey("company name"));
+                var entries = SyncStore.Records(session, Contacts).Values.Cast<Dictionary<string, object>>()
+                    .Where(r => r.ContainsKey("contact") && new List<object> { "1" }.SequenceEqual((List<object>)r["contact"])).ToList();
+                Assert.Equal("555-0999", entries.Single()["value"]);
+                Assert.Equal(new[] { "1", "4" }, KeysOf(session, ContactEntity));
+            }
+        }
+
+        [Fact]
+        public void DeleteContactsListRemovesTheContactItsEntriesAndGroupMembership()
+        {
+            using (var session = new DeviceSession(_service, "00008030-CONTACT00008"))
+            {
+                SeedAnnaAndCarl(session);
+
+                var reply = session.Call("ContactsService", Command("DeleteContactsList", "Contactslist", new Dictionary<string, object> { { "Key", "1" } })).Last();
+
+                Assert.Equal("ok", reply["state"]);
+                Assert.Equal(new List<object> { "1" }, reply["Contactslist"]);
+                Assert.Equal(new[] { "4", "5", "6" }, SyncStore.Records(session, Contacts).Keys.OrderBy(k => k));
+                Assert.Equal(new List<object> { "4" }, SyncStore.Record(session, Contacts, "5")["members"]);
+            }
+        }
+
+        [Fact]
+        public void AnEmptyContactListIsAnsweredWithAnErrorAndChangesNothing()
+        {
+            using (var session = new DeviceSession(_service, "00008030-CONTACT00009"))
+            {
+                SeedAnnaAndCarl(session);
+
+                foreach (string command in new[] { "AddContactsList", "EditContactsList", "DeleteContactsList" })
+                {
+                    Assert.Equal("err", session.Call("ContactsService", Command(command, "Contactslist")).Last()["Command"]);
+                }
+
+                Assert.Equal(6, SyncStore.Records(session, Contacts).Count);
             }
         }
     }

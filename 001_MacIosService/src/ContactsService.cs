@@ -220,7 +220,7 @@ namespace MacIosService
                                                             {
                                                                 Dictionary<object, object> tmpfenzhu = new Dictionary<object, object>();
                                                                 // GroupInfo holds a single group per contact.
-                                                                tmpContact.Add("GroupInfo", tmpfenzhu);
+                                                                tmpContact["GroupInfo"] = tmpfenzhu;
                                                                 if (!string.IsNullOrEmpty(Instance.GroupList[i].GroupName))
                                                                 {
                                                                     tmpfenzhu.Add("GroupName", Instance.GroupList[i].GroupName);
