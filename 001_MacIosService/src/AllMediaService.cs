@@ -7,7 +7,6 @@ using LormeMex.Parsers.iTunesDB;
 using LormeMex.Parsers.Photo;
 using LormeMex.Transfer.MediaTrans;
 using System.Threading;
-using LormeMex.Base;
 using Timer = System.Threading.Timer;
 
 using SysLog = BriviTec.SysLog;
@@ -196,7 +195,7 @@ namespace MacIosService
                                         var trackIds = playitem.Value as List<object>;
                                         for (int i = 0; i < trackIds.Count; i++)
                                         {
-                                            Track track = device.Tracks.GetTrack(long.Parse(trackIds[i].ToString()));
+                                            Track track = device.Tracks.FindByDBId(long.Parse(trackIds[i].ToString()));
                                             if (track != null)
                                                 playlist.RemoveTrack(track);
                                         }
@@ -217,7 +216,7 @@ namespace MacIosService
                                         var trackIds = playitem.Value as List<object>;
                                         for (int i = 0; i < trackIds.Count; i++)
                                         {
-                                            Track track = device.Tracks.GetTrack(long.Parse(trackIds[i].ToString()));
+                                            Track track = device.Tracks.FindByDBId(long.Parse(trackIds[i].ToString()));
                                             if (track != null)
                                                 playlist.AddTrack(track);
                                         }
@@ -251,7 +250,7 @@ namespace MacIosService
                                 var traks = reMessges["UpdteTracks"] as Dictionary<string, object>;
                                 foreach (var item in traks)
                                 {
-                                    Track track = device.Tracks.GetTrack(long.Parse(item.Key.ToString()));
+                                    Track track = device.Tracks.FindByDBId(long.Parse(item.Key.ToString()));
                                     if (track != null)
                                     {
                                         var obj = item.Value as Dictionary<string, object>;
@@ -345,7 +344,7 @@ namespace MacIosService
                                     {
                                         if (!String.IsNullOrEmpty(delTrackid))
                                         {
-                                            Track track = device.Tracks.GetTrack(long.Parse(delTrackid));
+                                            Track track = device.Tracks.FindByDBId(long.Parse(delTrackid));
                                             if (track != null)
                                             {
                                                 deltracks.Add(track);
@@ -368,7 +367,7 @@ namespace MacIosService
                                         long id = 0;
                                         long.TryParse(dbidStr, out id);
                                         nTrack.DBId = id;
-                                        Track track = device.Tracks.GetTrack(id);
+                                        Track track = device.Tracks.FindByDBId(id);
                                         if (track != null)
                                         {
                                             deltracks.Add(track);
@@ -430,7 +429,7 @@ namespace MacIosService
                                     long id = 0;
                                     long.TryParse(PersistentID, out id);
                                     nTrack.DBId = id;
-                                    Track track = device.Tracks.GetTrack(id);
+                                    Track track = device.Tracks.FindByDBId(id);
                                     if (track != null && id != 0)
                                     {
                                         deltracks.Add(track);
@@ -747,7 +746,7 @@ namespace MacIosService
                                                 }
                                                 else
                                                 {
-                                                    Track track = device.Tracks.GetTrack(id);
+                                                    Track track = device.Tracks.FindByDBId(id);
                                                     if (track != null)
                                                     {
                                                         playlist.AddTrack(track);
