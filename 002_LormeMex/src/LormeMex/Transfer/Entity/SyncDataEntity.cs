@@ -1,6 +1,5 @@
 using System;
 using LormeMex.Parsers.iTunesDB;
-using LormeMex.Parsers.iTunesDB.dbi;
 
 namespace LormeMex.Transfer.Entity
 {
