@@ -53,7 +53,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
         }
 
         /// <summary>The library, the photo files (their numbers as bytes) and the Live Photo's video.</summary>
-        private static void MakeLibrary(DeviceSession session)
+        internal static void MakeLibrary(DeviceSession session)
         {
             MediaDevice.Sqlite(MediaDevice.DevicePath(session, "/PhotoData/Photos.sqlite"), Library);
             foreach (string file in new[] { "IMG_0001.HEIC", "IMG_0003.JPG", "IMG_0004.GIF", "IMG_0005.PNG" })
@@ -66,7 +66,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
         }
 
         /// <summary>Sends one PhotoService request; the replies up to one whose state is among the last ones (or an err).</summary>
-        private static List<Dictionary<string, object>> Call(DeviceSession session, Dictionary<string, object> request, params string[] last)
+        internal static List<Dictionary<string, object>> Call(DeviceSession session, Dictionary<string, object> request, params string[] last)
         {
             var replies = new List<Dictionary<string, object>>();
             using (var client = session.Request("PhotoService", request))
@@ -84,29 +84,29 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
         }
 
         /// <summary>GetPhoto: the albums of each requested type, by type name.</summary>
-        private static Dictionary<string, List<Dictionary<string, object>>> Albums(DeviceSession session, string types)
+        internal static Dictionary<string, List<Dictionary<string, object>>> Albums(DeviceSession session, string types)
         {
             var reply = Call(session, new Dictionary<string, object> { { "Command", "GetPhoto" }, { "AlbumType", types } }, "OK").Last();
             Assert.Equal("OK", reply["state"]);
             return ((Dictionary<string, object>)reply["Albumlist"]).ToDictionary(t => t.Key, t => ((List<object>)t.Value).Cast<Dictionary<string, object>>().ToList());
         }
 
-        private static Dictionary<string, object> Album(DeviceSession session, string type, string title)
+        internal static Dictionary<string, object> Album(DeviceSession session, string type, string title)
         {
             return Albums(session, type)[type].SingleOrDefault(a => title.Equals(AgentClient.Get(a, "Title")));
         }
 
-        private static List<Dictionary<string, object>> Photos(Dictionary<string, object> album)
+        internal static List<Dictionary<string, object>> Photos(Dictionary<string, object> album)
         {
             return ((List<object>)album["Photolist"]).Cast<Dictionary<string, object>>().ToList();
         }
 
-        private static string[] Keys(Dictionary<string, object> album)
+        internal static string[] Keys(Dictionary<string, object> album)
         {
             return Photos(album).Select(p => (string)p["Key"]).ToArray();
         }
 
-        private static string NewPcFolder()
+        internal static string NewPcFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "maciosservice-pc-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);

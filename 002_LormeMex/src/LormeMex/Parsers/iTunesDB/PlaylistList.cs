@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using LormeMex.Exceptions;
 using LormeMex.ParsesSqlite;
 
@@ -25,12 +26,12 @@ namespace LormeMex.Parsers.iTunesDB
         }
 
         /// <summary>
-        /// 新建一个空的播放列表，编号接在已有的编号之后
+        /// 新建一个空的播放列表，编号接在已有的及本次会话中删除的编号之后（删除的编号同步时还要用）
         /// </summary>
         public Playlist Add(string name)
         {
             long id = 1;
-            foreach (Playlist item in this)
+            foreach (Playlist item in this.Concat(_session.DeletedPlaylists))
             {
                 if (item.Id >= id)
                 {

@@ -497,7 +497,7 @@ namespace LormeMex.Transfer.MediaTrans
             {
                 _books = new SyncBookPlistBuilder(_pod, _tracks).LoadBookDataToDictionary();
             }
-            else if (_syncType == SyncCtrType.Add)
+            else if (_syncType == SyncCtrType.Add || _syncType == SyncCtrType.All)
             {
                 _books = CreateImportBookPlist();
             }
@@ -936,11 +936,11 @@ namespace LormeMex.Transfer.MediaTrans
         }
 
         /// <summary>
-        /// 导入书籍时的书籍列表：设备上的书加上新书（路径相对于 /Books）
+        /// 导入书籍时的书籍列表：设备上的书（一次同步全部修改时去掉删除的书）加上新书（路径相对于 /Books）
         /// </summary>
         private Dictionary<string, object> CreateImportBookPlist()
         {
-            Dictionary<string, object> books = new SyncBookPlistBuilder(_pod).LoadBookDataToDictionary();
+            Dictionary<string, object> books = (_tracks.Count > 0 ? new SyncBookPlistBuilder(_pod, _tracks) : new SyncBookPlistBuilder(_pod)).LoadBookDataToDictionary();
             List<object> items = (List<object>)books["Books"];
             foreach (Track track in _addTracks.FindAll(t => t.IsDirty))
             {
