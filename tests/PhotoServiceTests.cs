@@ -66,7 +66,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
         }
 
         /// <summary>Sends one PhotoService request; the replies up to one whose state is among the last ones (or an err).</summary>
-        internal static List<Dictionary<string, object>> Call(DeviceSession session, Dictionary<string, object> request, params string[] last)
+        private static List<Dictionary<string, object>> Call(DeviceSession session, Dictionary<string, object> request, params string[] last)
         {
             var replies = new List<Dictionary<string, object>>();
             using (var client = session.Request("PhotoService", request))
