@@ -67,6 +67,14 @@ namespace MacIosService.Tests
             return target;
         }
 
+        /// <summary>A new empty folder on the PC side.</summary>
+        public static string NewPcFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "maciosservice-pc-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
         public static void SetLockdownValue(string device, string key, object value)
         {
             string path = Path.Combine(device, "lockdown.plist");
@@ -117,6 +125,16 @@ namespace MacIosService.Tests
             Port = int.Parse((string)Agent.ReadUntil("IpodAdd", "ok")["CreateService"]);
             Device = new AgentClient(Port);
             Device.Read();
+        }
+
+        /// <summary>The device library object the running service loaded for this device.</summary>
+        public LormeMex.IPod Pod
+        {
+            get
+            {
+                var lockdown = (Dictionary<string, object>)PListReadWrite.readPlist(Path.Combine(DeviceFolder, "lockdown.plist"));
+                return LormeMex.CPod.CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]);
+            }
         }
 
         /// <summary>Opens MacIosService.&lt;serviceName&gt; and sends it one request.</summary>

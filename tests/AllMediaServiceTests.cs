@@ -97,7 +97,7 @@ namespace MacIosService.Tests
             using (var session = new DeviceSession(_service, "00008030-ALLMEDIA0003"))
             {
                 PhotoServiceTests.MakeLibrary(session);
-                string pc = PhotoServiceTests.NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 string sea = Path.Combine(pc, "sea.jpg");
                 File.WriteAllBytes(sea, Encoding.ASCII.GetBytes("sea picture"));
                 var photos = new List<object> {

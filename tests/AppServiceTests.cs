@@ -117,8 +117,7 @@ namespace MacIosService.Tests
                 Directory.CreateDirectory(Path.Combine(container, "Maps.app"));
                 File.WriteAllBytes(Path.Combine(container, "Maps.app", "Icon.png"), new byte[] { 1, 2, 3 });
                 PListReadWrite.writeXml(new Dictionary<string, object> { { "CFBundleDisplayName", "Maps" } }, Path.Combine(container, "Info.plist"));
-                var lockdown = (Dictionary<string, object>)PListReadWrite.readPlist(Path.Combine(session.DeviceFolder, "lockdown.plist"));
-                var tools = new DorlaNo.Parsers.Application.AppInfoTools(LormeMex.CPod.CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]));
+                var tools = new DorlaNo.Parsers.Application.AppInfoTools(session.Pod);
 
                 Assert.False(tools.CheckInstalliBooksApp());
                 Assert.Equal("Maps", tools.GetAppDisplayName("com.example.maps"));

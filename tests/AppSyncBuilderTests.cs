@@ -41,7 +41,7 @@ namespace MacIosService.Tests
 
                 // The layout comes from the device when none is set.
                 builder.SbIconStatePath = "";
-                Assert.True(builder.CreateAppSyncPlist(DeviceConfigAndFlagsTests.Pod(session), apps, syncPath, iconPath));
+                Assert.True(builder.CreateAppSyncPlist(session.Pod, apps, syncPath, iconPath));
                 var record = (Dictionary<string, object>)Assert.Single((List<object>)PListReadWrite.readPlist(syncPath));
                 Assert.Equal(new object[] { "com.example.reader", "Reader", "Install", "1.2" },
                     new object[] { record["identifier"], record["name"], record["operation"], record["version"] });
@@ -53,12 +53,12 @@ namespace MacIosService.Tests
                 string layout = Path.Combine(pc, "layout.plist");
                 PListReadWrite.writeBinary(new List<object> { new List<object> { new List<object> { Icon("a", "A") } } }, layout);
                 builder.SbIconStatePath = layout;
-                Assert.True(builder.CreateAppSyncPlist(DeviceConfigAndFlagsTests.Pod(session), apps, syncPath, iconPath));
+                Assert.True(builder.CreateAppSyncPlist(session.Pod, apps, syncPath, iconPath));
                 var rows = (List<object>)((List<object>)PListReadWrite.readPlist(iconPath)).Single();
                 Assert.Equal(new object[] { "a", "com.example.reader" }, ((List<object>)rows.Single()).Select(i => ((Dictionary<string, object>)i)["displayIdentifier"]));
 
                 PListReadWrite.writeBinary(new List<object> { new List<object> { Enumerable.Range(0, 5).Select(i => (object)Icon("x" + i, "X")).ToList() } }, layout);
-                Assert.True(builder.CreateAppSyncPlist(DeviceConfigAndFlagsTests.Pod(session), apps, syncPath, iconPath));
+                Assert.True(builder.CreateAppSyncPlist(session.Pod, apps, syncPath, iconPath));
                 rows = (List<object>)((List<object>)PListReadWrite.readPlist(iconPath)).Single();
                 Assert.Equal(2, rows.Count);
                 Assert.Equal("Reader", ((Dictionary<string, object>)((List<object>)rows[1]).Single())["displayName"]);

@@ -20,12 +20,6 @@ namespace MacIosService.Tests
             _service = service;
         }
 
-        private static IPod LoadedIPod(DeviceSession session)
-        {
-            var lockdown = (Dictionary<string, object>)PListReadWrite.readPlist(Path.Combine(session.DeviceFolder, "lockdown.plist"));
-            return CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]);
-        }
-
         private static string ITunesFolder(DeviceSession session)
         {
             string folder = Path.Combine(session.DeviceFolder, "Media", "iTunes_Control", "iTunes");
@@ -43,7 +37,7 @@ namespace MacIosService.Tests
                 File.WriteAllText(Path.Combine(itunes, "iTunesCDB"), "cdb v1");
                 File.WriteAllText(Path.Combine(itunes, "ArtworkDB"), "");
                 File.WriteAllText(Path.Combine(itunes, "iTunes Library.itlp", "Library.itdb"), "itdb v1");
-                IPod ipod = LoadedIPod(session);
+                IPod ipod = session.Pod;
 
                 DBFileBackUp.getInstence().BackupDBFile(ipod);
 
@@ -75,7 +69,7 @@ namespace MacIosService.Tests
                     Directory.CreateDirectory(Path.Combine(itunes, "Backup", day));
                 }
 
-                DBFileBackUp.getInstence().BackupDBFile(LoadedIPod(session));
+                DBFileBackUp.getInstence().BackupDBFile(session.Pod);
 
                 Assert.Equal(new[] { "2020-01-01-original", "2021-02-01", "2021-03-01", DateTime.Now.ToString("yyyy-MM-dd") },
                     Directory.GetDirectories(Path.Combine(itunes, "Backup")).Select(Path.GetFileName).OrderBy(x => x));
@@ -90,7 +84,7 @@ namespace MacIosService.Tests
                 string itunes = ITunesFolder(session);
                 File.WriteAllText(Path.Combine(itunes, "MediaLibrary.sqlitedb"), "library");
                 File.WriteAllText(Path.Combine(itunes, "MediaLibrary.sqlitedb-wal"), "wal");
-                IPod ipod = LoadedIPod(session);
+                IPod ipod = session.Pod;
 
                 new ExtractDeviceDBFiles(ipod, ExtractType.MediaLibrary).StartExtract();
 

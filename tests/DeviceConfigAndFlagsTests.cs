@@ -25,18 +25,12 @@ namespace MacIosService.Tests
             _service = service;
         }
 
-        internal static IPod Pod(DeviceSession session)
-        {
-            var lockdown = (Dictionary<string, object>)PListReadWrite.readPlist(Path.Combine(session.DeviceFolder, "lockdown.plist"));
-            return CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]);
-        }
-
         [Fact]
         public void AppAndWifiSettingsAreSavedOnTheDeviceAndReadBack()
         {
             using (var session = new DeviceSession(_service, "00008030-CONFIG000001"))
             {
-                IPod pod = Pod(session);
+                IPod pod = session.Pod;
                 // No file on the device yet: the defaults.
                 var app = new AppConfigPlist(pod);
                 Assert.True(app.IsAppUpgrade);
@@ -59,7 +53,7 @@ namespace MacIosService.Tests
         {
             using (var session = new DeviceSession(_service, "00008030-REBIND000001"))
             {
-                IPod pod = Pod(session);
+                IPod pod = session.Pod;
                 ReBindListValueTool.ResetReBindListValue(pod, new[] { MediaType.Audio, MediaType.Ringtone });
                 Assert.Equal(0x163u, pod.ReBindListValue);
                 Assert.True(ReBindListValueTool.IsNeedReBindList(pod, "Category_Music"));

@@ -30,12 +30,6 @@ namespace MacIosService.Tests
             return session.Call("IpodBaseInfoService", new Dictionary<string, object> { { "Command", command } }).Last();
         }
 
-        private static IPod Pod(DeviceSession session)
-        {
-            var lockdown = (Dictionary<string, object>)PListReadWrite.readPlist(Path.Combine(session.DeviceFolder, "lockdown.plist"));
-            return CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]);
-        }
-
         [Fact]
         public void GetBaseInfoSendsTheDevicesValues()
         {
@@ -65,7 +59,7 @@ namespace MacIosService.Tests
             {
                 var info = Info(session, "GetDeviceDetailedDatas");
                 Assert.Equal(new object[] { "iPhone10,4", "Test Phone", "0" }, new[] { info["ProductType"], info["DeviceName"], info["PasswordProtected"] });
-                Assert.Equal(Pod(session).iPhoneObject.SerialNumber, info["SerialNumber"]);
+                Assert.Equal(session.Pod.iPhoneObject.SerialNumber, info["SerialNumber"]);
             }
         }
 
@@ -112,7 +106,7 @@ namespace MacIosService.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(store));
                 File.WriteAllText(store, "old messages");
                 File.WriteAllText(store + "-wal", "old journal");
-                string local = Path.Combine(Pod(session).Session.TempFilesPath, "sms.db");
+                string local = Path.Combine(session.Pod.Session.TempFilesPath, "sms.db");
                 File.WriteAllText(local, "stale copy");
                 string backup = Path.Combine(Path.GetTempPath(), "maciosservice-sms-" + session.Udid + ".db");
                 File.WriteAllText(backup, "restored messages");

@@ -16,13 +16,6 @@ namespace MacIosService.Tests
             _service = service;
         }
 
-        private static string NewPcFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "maciosservice-pc-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         private static List<object> Titles(Dictionary<string, object> reply)
         {
             return ((List<object>)reply["FlieList"]).Select(x => ((Dictionary<string, object>)x)["Title"]).ToList();
@@ -33,7 +26,7 @@ namespace MacIosService.Tests
         {
             using (var session = new DeviceSession(_service, "00008030-FILES00000001"))
             {
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 File.WriteAllText(Path.Combine(pc, "note.txt"), "hello phone");
                 Directory.CreateDirectory(Path.Combine(pc, "album"));
                 File.WriteAllBytes(Path.Combine(pc, "album", "a.bin"), new byte[700 * 1024]);
@@ -54,7 +47,7 @@ namespace MacIosService.Tests
                 Assert.Equal("11", note["ItemSize"]);
                 Assert.Equal(false, note["IsFolder"]);
 
-                string export = NewPcFolder();
+                string export = ServiceFixture.NewPcFolder();
                 var folderExport = session.Call("FileSystemService", new Dictionary<string, object> {
                     { "Command", "ExportFolder" }, { "destination", export },
                     { "File", new List<object> { "/general_storage/note.txt" } }, { "Folder", new List<object> { "/general_storage/album" } } });
@@ -93,7 +86,7 @@ namespace MacIosService.Tests
                 var list = session.Call("AllFileSystemService", new Dictionary<string, object> { { "Command", "GetUFilelist" } }).Last();
                 Assert.Contains("DCIM", Titles(list));
 
-                string export = NewPcFolder();
+                string export = ServiceFixture.NewPcFolder();
                 var replies = session.Call("AllFileSystemService", new Dictionary<string, object> {
                     { "Command", "ExportFolder" }, { "destination", export }, { "File", new List<object>() }, { "Folder", new List<object> { "/DCIM" } } });
                 Assert.Equal("ok", replies.Last()["state"]);
@@ -109,7 +102,7 @@ namespace MacIosService.Tests
                 string documents = Path.Combine(session.DeviceFolder, "Applications", "com.example.reader", "Documents");
                 Directory.CreateDirectory(documents);
                 File.WriteAllText(Path.Combine(documents, "book.pdf"), "pdf");
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 File.WriteAllText(Path.Combine(pc, "upload.txt"), "up");
 
                 var list = session.Call("AppDocumentsService", new Dictionary<string, object> {

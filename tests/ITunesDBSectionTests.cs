@@ -60,7 +60,7 @@ namespace MacIosService.Tests
         {
             using (var session = new DeviceSession(_service, "00008030-ITUNESDB0001"))
             {
-                IPod pod = DeviceConfigAndFlagsTests.Pod(session);
+                IPod pod = session.Pod;
                 byte[] albums = Container(4, "mhla", 2, Item("mhia", 0x58, 11, Mhod(200, "First")).Concat(Item("mhia", 0x58, 12, Mhod(200, "Second"))).ToArray());
                 byte[] artists = Container(8, "mhli", 1, Item("mhii", 0x50, 21, Mhod(300, "The Band")));
                 byte[] other = Container(3, null, 0, new byte[] { 1, 2, 3, 4, 5 });
@@ -112,7 +112,7 @@ namespace MacIosService.Tests
         {
             using (var session = new DeviceSession(_service, "00008030-ITUNESDB0002"))
             {
-                IPod pod = DeviceConfigAndFlagsTests.Pod(session);
+                IPod pod = session.Pod;
                 byte[] section = Container(1, "mhlt", 1, TrackRecord(0x1122334455L, 61000, Mhod(1, "Blue Song"), Mhod(2, ":iPod_Control:Music:F00:AAAA.mp3")));
                 var header = new ListContainerHeader();
                 header.Read(pod, new BinaryReader(new MemoryStream(section)));

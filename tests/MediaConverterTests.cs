@@ -62,12 +62,6 @@ namespace MacIosService.Tests
             return Run("ffprobe", "-v error -show_entries " + entries + " -of default=noprint_wrappers=1 \"" + path + "\"");
         }
 
-        private static IPod Pod(DeviceSession session)
-        {
-            var lockdown = (Dictionary<string, object>)PListReadWrite.readPlist(Path.Combine(session.DeviceFolder, "lockdown.plist"));
-            return LormeMex.CPod.CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]);
-        }
-
         /// <summary>
         /// Converts what is queued, as the services do after PrepareImport has loaded the device; gives the
         /// summary (successes, failures, cancelled), the names of the files announced and the percentages
@@ -138,7 +132,7 @@ namespace MacIosService.Tests
             {
                 string folder = TempFolder();
                 string clip = MakeMedia(folder, "clip.mp4", "-f lavfi -i testsrc=size=320x240:rate=25:duration=1 -f lavfi -i sine=duration=1 -shortest -c:v libx264 -c:a aac");
-                IPod pod = Pod(session);
+                IPod pod = session.Pod;
                 MediaConverter converter = MediaConverter.getInstence();
 
                 // The stand-in's iPhone (a family the table doesn't list) plays H.264 up to 1920x1080.
@@ -187,7 +181,7 @@ namespace MacIosService.Tests
             {
                 string folder = TempFolder();
                 string flac = MakeMedia(folder, "tone.flac", "-f lavfi -i sine=frequency=440:duration=1:sample_rate=48000");
-                IPod pod = Pod(session);
+                IPod pod = session.Pod;
 
                 new ConfigPlist(pod).CreateConfigFile(MediaFormatEnum.H264, false, MediaFormatEnum.MP, QualityTypeEnum.LowQuality);
                 Assert.True(File.Exists(Path.Combine(session.DeviceFolder, "Media", "iTunes_Control", "calriVioConfig", "calriVioConvertConfig.plist")));
@@ -221,7 +215,7 @@ namespace MacIosService.Tests
             {
                 string folder = TempFolder();
                 string song = MakeMedia(folder, "song.flac", "-f lavfi -i sine=frequency=440:duration=30:sample_rate=22050");
-                IPod pod = Pod(session);
+                IPod pod = session.Pod;
 
                 new RingtoneConfigPlist(pod).CreateConfigFile(2.5, RingtoneSizeEnum.Sec25, true);
                 var settings = new RingtoneConfigPlist(pod);
@@ -254,7 +248,7 @@ namespace MacIosService.Tests
                 string folder = TempFolder();
                 string text = Path.Combine(folder, "notes.txt");
                 File.WriteAllText(text, "not a song");
-                IPod pod = Pod(session);
+                IPod pod = session.Pod;
                 MediaConverter converter = MediaConverter.getInstence();
                 converter.LoadDeviceSupportEntity(pod);
                 converter.ReInit();

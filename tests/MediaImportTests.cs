@@ -165,8 +165,7 @@ namespace MacIosService.Tests
                 session.Call("IpodBaseInfoService", new Dictionary<string, object> { { "Command", "RefreshBaseInfo" } });
                 string folder = TempFolder();
                 string song = MakeMedia(folder, "old.mp3", "-f lavfi -i sine=duration=1 -c:a libmp3lame -metadata title=\"Old Song\" -metadata artist=\"The Band\"");
-                var lockdown = (Dictionary<string, object>)BriviTec.Plist.PListReadWrite.readPlist(Path.Combine(session.DeviceFolder, "lockdown.plist"));
-                LormeMex.IPod pod = LormeMex.CPod.CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]);
+                LormeMex.IPod pod = session.Pod;
 
                 var prepare = VelraLix.Transfer.PrepareData.PrepareImport.getInstence();
                 prepare.InitPrepareData(pod, LormeMex.CommonEnum.Nodes.Category_Music);

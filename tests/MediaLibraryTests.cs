@@ -25,26 +25,6 @@ namespace MacIosService.Tests
     [Collection("Service")]
     public class MediaLibraryTests
     {
-        private const string LibrarySchema = @"
-create table item (item_pid INTEGER PRIMARY KEY, media_type INTEGER, track_number INTEGER, date_added INTEGER, in_my_library INTEGER,
-  base_location_id INTEGER, item_artist_pid INTEGER, album_pid INTEGER, album_artist_pid INTEGER, composer_pid INTEGER, genre_id INTEGER);
-create table item_extra (item_pid INTEGER PRIMARY KEY, title TEXT, location TEXT, file_size INTEGER, total_time_ms INTEGER, year INTEGER,
-  disc_count INTEGER, date_modified INTEGER, comment TEXT, description TEXT, location_kind_id INTEGER);
-create table base_location (base_location_id INTEGER PRIMARY KEY, path TEXT);
-create table item_artist (item_artist_pid INTEGER PRIMARY KEY, item_artist TEXT, sort_item_artist TEXT);
-create table album_artist (album_artist_pid INTEGER PRIMARY KEY, album_artist TEXT);
-create table album (album_pid INTEGER PRIMARY KEY, album TEXT, album_artist_pid INTEGER, representative_item_pid INTEGER);
-create table genre (genre_id INTEGER PRIMARY KEY, genre TEXT);
-create table composer (composer_pid INTEGER PRIMARY KEY, composer TEXT);
-create table location_kind (location_kind_id INTEGER PRIMARY KEY, kind TEXT);
-create table item_playback (item_pid INTEGER PRIMARY KEY, bit_rate INTEGER, sample_rate INTEGER, has_video INTEGER);
-create table item_stats (item_pid INTEGER PRIMARY KEY, play_count_user INTEGER, date_played INTEGER, user_rating INTEGER, bookmark_time_ms INTEGER);
-create table container (container_pid INTEGER PRIMARY KEY, name TEXT, distinguished_kind INTEGER, is_hidden INTEGER, smart_criteria BLOB);
-create table container_item (container_item_pid INTEGER PRIMARY KEY AUTOINCREMENT, container_pid INTEGER, item_pid INTEGER, position INTEGER);
-create table artwork_token (artwork_token TEXT, artwork_source_type INTEGER, artwork_type INTEGER, entity_pid INTEGER, entity_type INTEGER);
-create table artwork (artwork_token TEXT PRIMARY KEY, artwork_source_type INTEGER, relative_path TEXT, artwork_type INTEGER);
-";
-
         private readonly ServiceFixture _service;
 
         public MediaLibraryTests(ServiceFixture service)
@@ -52,55 +32,21 @@ create table artwork (artwork_token TEXT PRIMARY KEY, artwork_source_type INTEGE
             _service = service;
         }
 
-        private static void Sqlite(string db, string sql)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(db));
-            var info = new ProcessStartInfo("sqlite3", "\"" + db + "\"") { UseShellExecute = false, RedirectStandardInput = true };
-            using (Process p = Process.Start(info))
-            {
-                p.StandardInput.Write(sql);
-                p.StandardInput.Close();
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-            }
-        }
-
-        private static void WriteDeviceFile(DeviceSession session, string devicePath, byte[] data)
-        {
-            string path = Path.Combine(session.DeviceFolder, "Media", devicePath.TrimStart('/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, data);
-        }
-
-        /// <summary>The device library object the running service loaded for this device.</summary>
-        private static IPod Pod(DeviceSession session)
-        {
-            var lockdown = (Dictionary<string, object>)PListReadWrite.readPlist(Path.Combine(session.DeviceFolder, "lockdown.plist"));
-            return CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]);
-        }
-
-        private static string NewPcFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "maciosservice-pc-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         [Fact]
         public void TracksOfTheMediaLibraryAndPurchasesAreRead()
         {
             using (var session = new DeviceSession(_service, "00008030-MEDIA0000001"))
             {
-                IPod pod = Pod(session);
+                IPod pod = session.Pod;
                 // A device without a media library has no tracks.
                 var repository = new TrackRepository();
                 repository.InitDeviceMediaData(pod);
                 Assert.Empty(repository.SourceTracks);
 
-                WriteDeviceFile(session, "/iTunes_Control/Music/F00/ABCD.mp3", new byte[3000]);
-                WriteDeviceFile(session, "/Purchases/buy.m4a", new byte[10]);
+                MediaDevice.WriteDeviceFile(session, "/iTunes_Control/Music/F00/ABCD.mp3", new byte[3000]);
+                MediaDevice.WriteDeviceFile(session, "/Purchases/buy.m4a", new byte[10]);
                 // No -wal/-shm beside the library: the copy goes on without them.
-                Sqlite(Path.Combine(session.DeviceFolder, "Media", "iTunes_Control", "iTunes", "MediaLibrary.sqlitedb"), LibrarySchema + @"
+                MediaDevice.Sqlite(Path.Combine(session.DeviceFolder, "Media", "iTunes_Control", "iTunes", "MediaLibrary.sqlitedb"), MediaDevice.Schema + @"
 insert into base_location values (1, 'iTunes_Control/Music/F00'), (2, 'Purchases');
 insert into item_artist values (1, 'The Band', 'Band');
 insert into album_artist values (1, 'Various');
@@ -164,9 +110,9 @@ insert into artwork values ('t1', 0, 'ab/cover1', 1);
                 var none = session.Call("VoiceMemosService", new Dictionary<string, object> { { "Command", "GetVoiceMemos" } }).Last();
                 Assert.Equal("off", none["state"]);
 
-                WriteDeviceFile(session, "/Recordings/20130909 100000.m4a", Encoding.ASCII.GetBytes("first memo"));
-                WriteDeviceFile(session, "/Recordings/20130910 110000.m4a", Encoding.ASCII.GetBytes("second"));
-                Sqlite(Path.Combine(session.DeviceFolder, "Media", "Recordings", "Recordings.db"), @"
+                MediaDevice.WriteDeviceFile(session, "/Recordings/20130909 100000.m4a", Encoding.ASCII.GetBytes("first memo"));
+                MediaDevice.WriteDeviceFile(session, "/Recordings/20130910 110000.m4a", Encoding.ASCII.GetBytes("second"));
+                MediaDevice.Sqlite(Path.Combine(session.DeviceFolder, "Media", "Recordings", "Recordings.db"), @"
 create table ZRECORDING (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZDATE TIMESTAMP, ZDURATION FLOAT, ZCUSTOMLABEL VARCHAR, ZPATH VARCHAR, ZUNIQUEID VARCHAR);
 insert into ZRECORDING values (1, 1, 1, 400000000, 12.5, 'Lecture', '/var/mobile/Media/Recordings/20130909 100000.m4a', 'A-1');
 insert into ZRECORDING values (2, 1, 1, 400090000, 3, null, '/var/mobile/Media/Recordings/20130910 110000.m4a', 'A-2');
@@ -181,7 +127,7 @@ insert into ZRECORDING values (3, 1, 1, 400100000, 4, 'Gone', '/var/mobile/Media
                 Assert.Equal("12500", memos[0]["Length"]);
                 Assert.Equal(10L, ((Dictionary<string, object>)memos[0]["IPodTrackSize"])["ByteCount"]);
 
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 var source = new Dictionary<string, object> { { "Lecture", new Dictionary<string, object> { { "1", "/Recordings/20130909 100000.m4a" } } } };
                 for (int i = 0; i < 2; i++)
                 {
@@ -208,18 +154,18 @@ insert into ZRECORDING values (3, 1, 1, 400100000, 4, 'Gone', '/var/mobile/Media
         {
             using (var session = new DeviceSession(_service, "00008030-BOOKS0000001"))
             {
-                IPod pod = Pod(session);
+                IPod pod = session.Pod;
                 byte[] cover = { 0x89, (byte)'P', (byte)'N', (byte)'G', 1, 2, 3 };
-                WriteDeviceFile(session, "/Books/Thumbnails/1234567890.png", cover);
-                WriteDeviceFile(session, "/Books/1234567890.epub/OEBPS/content.opf", Encoding.ASCII.GetBytes("<package/>"));
-                WriteDeviceFile(session, "/Books/1234567890.epub/META-INF/container.xml", Encoding.ASCII.GetBytes("<container/>"));
-                WriteDeviceFile(session, "/Books/1234567890.epub/mimetype", Encoding.ASCII.GetBytes("application/epub+zip"));
-                WriteDeviceFile(session, "/Books/Manual.pdf", new byte[42]);
+                MediaDevice.WriteDeviceFile(session, "/Books/Thumbnails/1234567890.png", cover);
+                MediaDevice.WriteDeviceFile(session, "/Books/1234567890.epub/OEBPS/content.opf", Encoding.ASCII.GetBytes("<package/>"));
+                MediaDevice.WriteDeviceFile(session, "/Books/1234567890.epub/META-INF/container.xml", Encoding.ASCII.GetBytes("<container/>"));
+                MediaDevice.WriteDeviceFile(session, "/Books/1234567890.epub/mimetype", Encoding.ASCII.GetBytes("application/epub+zip"));
+                MediaDevice.WriteDeviceFile(session, "/Books/Manual.pdf", new byte[42]);
                 PListReadWrite.writeXml(new Dictionary<string, object> { { "Books", new List<object> {
                     new Dictionary<string, object> { { "Name", "Moby" }, { "Artist", "Herman" }, { "Persistent ID", "1234567890" }, { "Path", "1234567890.epub" }, { "Extension", "epub" }, { "Package Hash", "abc" } },
                     new Dictionary<string, object> { { "Name", "Manual" }, { "Persistent ID", "A1B2" }, { "Path", "Manual.pdf" } } } } },
                     Path.Combine(session.DeviceFolder, "Media", "Books", "Books.plist"));
-                WriteDeviceFile(session, "/Books/Purchases/Purchases.plist", Encoding.UTF8.GetBytes(PListReadWrite.writeXml(new Dictionary<string, object> { { "Books", new List<object> {
+                MediaDevice.WriteDeviceFile(session, "/Books/Purchases/Purchases.plist", Encoding.UTF8.GetBytes(PListReadWrite.writeXml(new Dictionary<string, object> { { "Books", new List<object> {
                     new Dictionary<string, object> { { "Name", "Bought" }, { "Persistent ID", "555" }, { "Path", "Bought.epub" } } } } })));
 
                 var manager = new IBookManager();
@@ -236,7 +182,7 @@ insert into ZRECORDING values (3, 1, 1, 400100000, 4, 'Gone', '/var/mobile/Media
                 Assert.Equal(cover, books[0].ArtworkByteData);
                 Assert.Null(books[1].ArtworkByteData);
 
-                string epub = Path.Combine(NewPcFolder(), "Moby.epub");
+                string epub = Path.Combine(ServiceFixture.NewPcFolder(), "Moby.epub");
                 var zip = new DeviceZipClass(pod);
                 var progress = new List<double>();
                 zip.FileProcessValueEvent += v => progress.Add(v);
@@ -263,11 +209,11 @@ insert into ZRECORDING values (3, 1, 1, 400100000, 4, 'Gone', '/var/mobile/Media
             using (var session = new DeviceSession(_service, "00008030-CRYPT0000001"))
             using (var rsa = new RSACryptoServiceProvider(2048))
             {
-                IPod pod = Pod(session);
+                IPod pod = session.Pod;
                 byte[] song = Encoding.ASCII.GetBytes(string.Join(",", Enumerable.Range(0, 5000)));
-                WriteDeviceFile(session, "/iTunes_Control/Music/F01/SONG.mp3", song);
+                MediaDevice.WriteDeviceFile(session, "/iTunes_Control/Music/F01/SONG.mp3", song);
                 DMEncryDataInitializer keys = DMEncryDataInitializer.getInstence();
-                string pc = Path.Combine(NewPcFolder(), "Song.mp3");
+                string pc = Path.Combine(ServiceFixture.NewPcFolder(), "Song.mp3");
                 try
                 {
                     keys.PubString = null;

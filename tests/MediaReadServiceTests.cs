@@ -22,13 +22,6 @@ namespace MacIosService.Tests
             _service = service;
         }
 
-        private static string NewPcFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "maciosservice-pc-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         private static Dictionary<string, object> Source(string name, string dbId, string devicePath)
         {
             return new Dictionary<string, object> { { name, new Dictionary<string, object> { { dbId, devicePath } } } };
@@ -66,7 +59,7 @@ insert into artwork_token values ('t1', 0, 1, 101, 0);
 insert into artwork values ('t1', 0, 'ab/cover1', 1);
 ");
                 MediaDevice.Tracks(session);
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 var reply = session.Call("MediaService", new Dictionary<string, object> {
                     { "Command", "GetTracksArtwork" }, { "dbid", new List<object> { "101", "102" } }, { "ArtworkPath", pc } }).Last();
                 Assert.Equal("ok", reply["state"]);
@@ -112,7 +105,7 @@ insert into artwork values ('t1', 0, 'ab/cover1', 1);
             using (var session = new DeviceSession(_service, "00008030-READEXP00001"))
             {
                 MediaDevice.MakeLibrary(session);
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 for (int i = 0; i < 2; i++)
                 {
                     var replies = session.Call("MediaService", new Dictionary<string, object> { { "Command", "ExportTracks" }, { "nodes", "Category_Music" },
@@ -132,7 +125,7 @@ insert into artwork values ('t1', 0, 'ab/cover1', 1);
             using (var session = new DeviceSession(_service, "00008030-READEXP10001"))
             {
                 MediaDevice.MakeLibrary(session);
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 var reply = session.Call("MediaService", new Dictionary<string, object> { { "Command", "ExportTracks1" },
                     { "source", Source("Red", "102", "/iTunes_Control/Music/F01/BBBB.mp3") }, { "destination", pc } }).Last();
                 Assert.Equal("ok", reply["state"]);
@@ -147,7 +140,7 @@ insert into artwork values ('t1', 0, 'ab/cover1', 1);
             {
                 MediaDevice.MakeLibrary(session);
                 MediaDevice.WriteDeviceFile(session, "/Books/Thumbnails/201.png", new byte[] { 1, 2, 3 });
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 var books = (List<object>)session.Call("iBookService", new Dictionary<string, object> { { "Command", "GetTracks" }, { "ArtworkPath", pc } }).Last()["Trackslist"];
                 var book = (Dictionary<string, object>)books.Single();
                 Assert.Equal(new object[] { "Moby", "Herman", "201", "201.png", "Books" },
@@ -162,7 +155,7 @@ insert into artwork values ('t1', 0, 'ab/cover1', 1);
             using (var session = new DeviceSession(_service, "00008030-READBEXP0001"))
             {
                 MediaDevice.MakeLibrary(session);
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 var reply = session.Call("iBookService", new Dictionary<string, object> { { "Command", "ExportTracks" }, { "destination", pc },
                     { "source", new Dictionary<string, object> { { "Moby", new Dictionary<string, object> { { "201", "/Books/201.epub" }, { "length", "30" } } } } } }).Last();
                 Assert.Equal("ok", reply["state"]);

@@ -36,12 +36,6 @@ namespace MacIosService.Tests
             _service = service;
         }
 
-        private static IPod LoadedIPod(DeviceSession session)
-        {
-            var lockdown = (Dictionary<string, object>)PListReadWrite.readPlist(Path.Combine(session.DeviceFolder, "lockdown.plist"));
-            return CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]);
-        }
-
         private static string DeviceFile(DeviceSession session, string path)
         {
             string file = Path.Combine(session.DeviceFolder, path);
@@ -66,7 +60,7 @@ namespace MacIosService.Tests
                         "insert into ABPersonFullTextSearch_content values(4, 'Ada', 'Lovelace', null, '+15550001 15550001');");
                     TestBackup.RunSql(DeviceFile(session, "Library/AddressBook/AddressBookImages.sqlitedb"), TestBackup.AddressBookImagesSchema +
                         "insert into ABThumbnailImage(record_id, format, data) values(4, 0, x'FFD8FF01');");
-                    var manager = new MessageManager(LoadedIPod(session), backupRoot);
+                    var manager = new MessageManager(session.Pod, backupRoot);
                     var completed = new List<bool>();
                     var progress = new List<string>();
                     manager.BackupCompleteEvent += ok => completed.Add(ok);
@@ -115,7 +109,7 @@ namespace MacIosService.Tests
                 string backupRoot = Path.Combine(Path.GetTempPath(), "maciosservice-backups-" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(backupRoot);
                 Directory.Move(backup.Folder, Path.Combine(backupRoot, session.Udid));
-                var manager = new MessageManager(LoadedIPod(session), backupRoot);
+                var manager = new MessageManager(session.Pod, backupRoot);
                 manager.ExtractMessageDataEvent += (id, parms) => { };
 
                 Assert.Equal(0, manager.GetDeviceMessageInfo(false));
@@ -167,7 +161,7 @@ namespace MacIosService.Tests
             {
                 TestBackup.RunSql(DeviceFile(session, "Library/SMS/sms.db"), SmsSchema);
                 ServiceFixture.SetLockdownValue(session.DeviceFolder, "PasscodeLocked", true);
-                var manager = new MessageManager(LoadedIPod(session), ListenIphoneService.GetBackupFolderPath());
+                var manager = new MessageManager(session.Pod, ListenIphoneService.GetBackupFolderPath());
                 var completed = new List<bool>();
                 var errors = new List<object[]>();
                 manager.BackupCompleteEvent += ok => completed.Add(ok);

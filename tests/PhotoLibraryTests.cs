@@ -58,38 +58,12 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
             _service = service;
         }
 
-        private static void Sqlite(string db, string sql)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(db));
-            var info = new ProcessStartInfo("sqlite3", "\"" + db + "\"") { UseShellExecute = false, RedirectStandardInput = true };
-            using (Process p = Process.Start(info))
-            {
-                p.StandardInput.Write(sql);
-                p.StandardInput.Close();
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-            }
-        }
-
-        private static void WriteDeviceFile(DeviceSession session, string devicePath, byte[] data)
-        {
-            string path = Path.Combine(session.DeviceFolder, "Media", devicePath.TrimStart('/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, data);
-        }
-
-        private static IPod Pod(DeviceSession session)
-        {
-            var lockdown = (Dictionary<string, object>)PListReadWrite.readPlist(Path.Combine(session.DeviceFolder, "lockdown.plist"));
-            return CIPodManager.getInstence().GetCIPodByKey((string)lockdown["SerialNumber"]);
-        }
-
         /// <summary>Writes the library to the device and loads it.</summary>
         private static PhotoManager LoadLibrary(DeviceSession session)
         {
-            Sqlite(Path.Combine(session.DeviceFolder, "Media", "PhotoData", "Photos.sqlite"), Library);
+            MediaDevice.Sqlite(Path.Combine(session.DeviceFolder, "Media", "PhotoData", "Photos.sqlite"), Library);
             var manager = new PhotoManager();
-            manager.LoadDevicePhotoData(Pod(session));
+            manager.LoadDevicePhotoData(session.Pod);
             return manager;
         }
 
@@ -105,7 +79,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
             {
                 // A device without a photo library has no albums.
                 var manager = new PhotoManager();
-                manager.LoadDevicePhotoData(Pod(session));
+                manager.LoadDevicePhotoData(session.Pod);
                 Assert.Empty(manager.PhotoAlbumList);
 
                 manager = LoadLibrary(session);
@@ -166,9 +140,9 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
                 PhotoManager manager = LoadLibrary(session);
                 NewPhoto photo = manager.GetPhotoInfoByAlbum(manager.PhotoAlbumList[2])[0];
                 byte[] small = { 1, 2, 3 }, large = { 4, 5, 6, 7, 8 }, original = { 9, 9 };
-                WriteDeviceFile(session, photo.ThumbnailImageDirectory + "/5003.JPG", small);
-                WriteDeviceFile(session, photo.ThumbnailImageDirectory + "/5005.JPG", large);
-                WriteDeviceFile(session, photo.FilePath, original);
+                MediaDevice.WriteDeviceFile(session, photo.ThumbnailImageDirectory + "/5003.JPG", small);
+                MediaDevice.WriteDeviceFile(session, photo.ThumbnailImageDirectory + "/5005.JPG", large);
+                MediaDevice.WriteDeviceFile(session, photo.FilePath, original);
 
                 Assert.Equal(large, manager.GetPhotoThumbnailData(photo.FilePath, photo.ThumbnailImageDirectory, false, true));
                 Assert.Equal(small, manager.GetPhotoThumbnailData(photo.FilePath, photo.ThumbnailImageDirectory, false));
@@ -186,11 +160,11 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
             using (var session = new DeviceSession(_service, "00008030-PHOTO0000004"))
             {
                 PhotoManager manager = LoadLibrary(session);
-                IPod pod = Pod(session);
+                IPod pod = session.Pod;
                 NewPhoto live = manager.GetPhotoInfoByAlbum(manager.PhotoAlbumList[2])[0];
-                WriteDeviceFile(session, "/DCIM/100APPLE/IMG_0001.HEIC", new byte[] { 1 });
-                WriteDeviceFile(session, "/DCIM/100APPLE/IMG_0001.MOV", new byte[] { 2 });
-                WriteDeviceFile(session, "/PhotoData/Mutations/DCIM/100APPLE/IMG_0001/Adjustments/FullSizeRender.jpg", new byte[] { 3 });
+                MediaDevice.WriteDeviceFile(session, "/DCIM/100APPLE/IMG_0001.HEIC", new byte[] { 1 });
+                MediaDevice.WriteDeviceFile(session, "/DCIM/100APPLE/IMG_0001.MOV", new byte[] { 2 });
+                MediaDevice.WriteDeviceFile(session, "/PhotoData/Mutations/DCIM/100APPLE/IMG_0001/Adjustments/FullSizeRender.jpg", new byte[] { 3 });
 
                 string movie = Path.Combine(Path.GetDirectoryName(live.FilePath), Path.GetFileNameWithoutExtension(live.FilePath) + ".MOV");
                 string render = Path.Combine(string.Format(@"\PhotoData\Mutations{0}\{1}\Adjustments", Path.GetDirectoryName(live.FilePath),
@@ -247,7 +221,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
         {
             using (var session = new DeviceSession(_service, "00008030-PHOTO0000006"))
             {
-                Sqlite(Path.Combine(session.DeviceFolder, "Media", "PhotoData", "Photos.sqlite"), PhotoSchema + @"
+                MediaDevice.Sqlite(Path.Combine(session.DeviceFolder, "Media", "PhotoData", "Photos.sqlite"), PhotoSchema + @"
 insert into ZGENERICALBUM (Z_PK, ZKIND, ZTITLE, ZUUID) values (5, 1550, 'Trip', '00000000-0000-0000-0000-000000000070');
 insert into ZGENERICASSET values
   (1, 0, 0, 256, 0, 1, 500, 510, 0, 'PhotoData/Sync/100SYNCF', 'IMG_0001.JPG', '00000000-0000-0000-0000-000000000071', null),
@@ -275,7 +249,7 @@ insert into Z_26ASSETS values (5, 1, 1), (5, 2, 2);
                     queue.AddSyncPhotos(-1000, "Fresh", new PhotoModel { PhotoPath = hill, AlbumTitle = "Fresh" });
                     queue.AddRemovePhotos(new List<int> { 2 }, -999999);
                     string plist = Path.Combine(pc, "PhotosFolder.plist");
-                    Assert.True(new SyncPhotoPlistBuilder(Pod(session), true).CreatePlistHeadAndContent(plist));
+                    Assert.True(new SyncPhotoPlistBuilder(session.Pod, true).CreatePlistHeadAndContent(plist));
 
                     var head = (Dictionary<string, object>)PListReadWrite.readPlist(plist);
                     Assert.Equal("Folder", head["libraryKind"]);
@@ -310,7 +284,7 @@ insert into Z_26ASSETS values (5, 1, 1), (5, 2, 2);
         {
             string folder = Path.Combine(Path.GetTempPath(), "maciosservice-photos-" + Guid.NewGuid().ToString("N"));
             string ios5 = Path.Combine(folder, "ios5.sqlite"), ios4 = Path.Combine(folder, "ios4.sqlite");
-            Sqlite(ios5, @"
+            MediaDevice.Sqlite(ios5, @"
 create table ZGENERICALBUM (Z_PK INTEGER PRIMARY KEY, ZKIND INTEGER, ZTITLE VARCHAR);
 create table Z_6ASSETS (Z_6ALBUMS INTEGER, Z_11ASSETS INTEGER);
 create table ZGENERICASSET (Z_PK INTEGER PRIMARY KEY, ZKIND INTEGER, ZTITLE VARCHAR, ZDATECREATED TIMESTAMP, ZWIDTH INTEGER, ZHEIGHT INTEGER,
@@ -322,7 +296,7 @@ insert into ZGENERICASSET values (11, 1, 'IMG_0002', 300.5, 640, 480, 1, 1, 'DCI
 insert into ZADDITIONALASSETATTRIBUTES values (1, 4.5, 5000), (2, 0, 700);
 insert into Z_6ASSETS values (1, 11), (1, 10), (3, 10);
 ");
-            Sqlite(ios4, @"
+            MediaDevice.Sqlite(ios4, @"
 create table PhotoAlbum (primaryKey INTEGER PRIMARY KEY, kind INTEGER, title TEXT);
 create table PhotoAlbumToPhotoJoin (""left"" INTEGER, ""right"" INTEGER);
 create table Photo (primaryKey INTEGER PRIMARY KEY, type INTEGER, title TEXT, captureTime REAL, width INTEGER, height INTEGER,

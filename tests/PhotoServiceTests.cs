@@ -106,13 +106,6 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
             return Photos(album).Select(p => (string)p["Key"]).ToArray();
         }
 
-        internal static string NewPcFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "maciosservice-pc-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         [Fact]
         public void GetPhotoListsTheAlbumsWithTheirPhotosAndTheTypedGroups()
         {
@@ -169,7 +162,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
                 MediaDevice.WriteDeviceFile(session, "/PhotoData/Thumbnails/V2/DCIM/100APPLE/IMG_0001.HEIC/5005.JPG", new byte[] { 3, 4, 5 });
                 // The client lists the photos first; the thumbnails are read from the device listed.
                 Albums(session, "CameraRoll");
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 var list = new List<object> {
                     new Dictionary<string, object> { { "FilePath", "/DCIM/100APPLE/IMG_0001.HEIC" }, { "Thumbnail", "/PhotoData/Thumbnails/V2/DCIM/100APPLE/IMG_0001.HEIC" }, { "PhotoKey", "1" } },
                     new Dictionary<string, object> { { "FilePath", "/DCIM/100APPLE/IMG_0004.GIF" }, { "Thumbnail", "/PhotoData/Thumbnails/V2/DCIM/100APPLE/IMG_0004.GIF" }, { "PhotoKey", "4" } } };
@@ -189,7 +182,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
             using (var session = new DeviceSession(_service, "00008030-PHOTOSVC0004"))
             {
                 MakeLibrary(session);
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 string sea = Path.Combine(pc, "sea.jpg"), hill = Path.Combine(pc, "hill.png");
                 File.WriteAllBytes(sea, Encoding.ASCII.GetBytes("sea picture"));
                 File.WriteAllBytes(hill, Encoding.ASCII.GetBytes("hill picture"));
@@ -223,7 +216,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
             using (var session = new DeviceSession(_service, "00008030-PHOTOSVC0005"))
             {
                 MakeLibrary(session);
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 string sea = Path.Combine(pc, "sea.jpg");
                 File.WriteAllBytes(sea, Encoding.ASCII.GetBytes("sea picture"));
                 File.WriteAllBytes(Path.Combine(pc, "t1.jpg"), new byte[] { 1, 1, 1 });
@@ -280,7 +273,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
             using (var session = new DeviceSession(_service, "00008030-PHOTOSVC0007"))
             {
                 MakeLibrary(session);
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 string sea = Path.Combine(pc, "sea.jpg");
                 File.WriteAllBytes(sea, Encoding.ASCII.GetBytes("sea picture"));
                 var paths = new List<object> { new Dictionary<string, object> { { "path", sea }, { "albumName", "Elsewhere" }, { "albumsKey", "4242" } } };
@@ -313,7 +306,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
             {
                 MakeLibrary(session);
                 MakeRenders(session);
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 var request = new Dictionary<string, object> { { "Command", "ExportPhoto" }, { "source", LivePhotoSource() }, { "destination", pc } };
                 var replies = Call(session, request, "ok", "off");
                 Assert.Equal("ok", replies.Last()["state"]);
@@ -336,7 +329,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
             using (var rsa = new RSACryptoServiceProvider(2048))
             {
                 MakeLibrary(session);
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 DMEncryDataInitializer keys = DMEncryDataInitializer.getInstence();
                 try
                 {
@@ -376,7 +369,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
             {
                 MakeLibrary(session);
                 MakeRenders(session);
-                string pc = NewPcFolder();
+                string pc = ServiceFixture.NewPcFolder();
                 var source = new Dictionary<string, object> { { "1", "/DCIM/100APPLE/IMG_0001.HEIC" }, { "4", "/DCIM/100APPLE/IMG_0004.GIF" } };
                 var replies = Call(session, new Dictionary<string, object> { { "Command", "ExportPhoto1" }, { "source", source }, { "destination", pc } }, "ok", "off");
                 Assert.Equal("ok", replies.Last()["state"]);

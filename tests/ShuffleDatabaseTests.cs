@@ -36,7 +36,7 @@ namespace MacIosService.Tests
                 MediaDevice.MakeLibrary(session);
                 // Every track on a shuffle has a kind.
                 MediaDevice.Sqlite(MediaDevice.LibraryPath(session), "insert into location_kind values (2, 'Book'); update item_extra set location_kind_id = 2 where item_pid = 201;");
-                IPod pod = DeviceConfigAndFlagsTests.Pod(session);
+                IPod pod = session.Pod;
                 pod.RefreshMusic();
                 string path = MediaDevice.DevicePath(session, "/iTunes_Control/iTunes/iTunesSD");
                 File.WriteAllBytes(path, new byte[] { 9 });
@@ -65,7 +65,7 @@ namespace MacIosService.Tests
                 MediaDevice.MakeLibrary(session);
                 // Every track on a shuffle has a kind.
                 MediaDevice.Sqlite(MediaDevice.LibraryPath(session), "insert into location_kind values (2, 'Book'); update item_extra set location_kind_id = 2 where item_pid = 201;");
-                IPod pod = DeviceConfigAndFlagsTests.Pod(session);
+                IPod pod = session.Pod;
                 pod.RefreshMusic();
                 string path = MediaDevice.DevicePath(session, "/iTunes_Control/iTunes/iTunesSD");
                 File.WriteAllBytes(path, new byte[] { 9 });

@@ -25,7 +25,7 @@ namespace MacIosService.Tests
             using (var session = new DeviceSession(_service, "00008030-ONTHEGO00001"))
             {
                 MediaDevice.MakeLibrary(session);
-                IPod pod = DeviceConfigAndFlagsTests.Pod(session);
+                IPod pod = session.Pod;
                 pod.RefreshMusic();
                 string folder = MediaDevice.DevicePath(session, "/iTunes_Control/iTunes");
                 // A new list (the unknown track 999 is dropped), a list that replaces one of the same name, a deletion.

@@ -1178,7 +1178,7 @@ namespace IPhoneConnector
 					int num4 = num - 1;
 					for (int i = 0; i <= num4; i++)
 					{
-						// Entries are read at a 4-byte stride.
+						// Entries are read at the native pointer size.
 						nint num5 = Marshal.ReadIntPtr(num2, i * IntPtr.Size);
 						nint num6 = Marshal.ReadIntPtr(num3, i * IntPtr.Size);
 						// Keys and values are converted recursively. A duplicate managed key makes
