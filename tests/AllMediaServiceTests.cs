@@ -71,7 +71,7 @@ namespace MacIosService.Tests
             using (var session = new DeviceSession(_service, "00008030-ALLMEDIA0002"))
             {
                 MediaDevice.MakeLibrary(session);
-                string folder = MediaImportTests.TempFolder();
+                string folder = ServiceFixture.NewPcFolder();
                 string song = MediaImportTests.MakeMedia(folder, "song.mp3", "-f lavfi -i sine=duration=1 -c:a libmp3lame -metadata title=\"Green Song\"");
 
                 // A PC path in AddUpdatePlaylist puts the imported track into the playlist.
@@ -143,7 +143,7 @@ namespace MacIosService.Tests
             using (var session = new DeviceSession(_service, "00008030-ALLMEDIA0005"))
             {
                 MediaDevice.MakeLibrary(session);
-                string folder = MediaImportTests.TempFolder();
+                string folder = ServiceFixture.NewPcFolder();
                 string pdf = Path.Combine(folder, "Manual.pdf");
                 File.WriteAllText(pdf, "%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n2 0 obj<</Type/Pages/Kids[]/Count 0>>endobj\ntrailer<</Root 1 0 R>>\n%%EOF\n");
                 var add = new Dictionary<string, object> { { "LocalPath", pdf }, { "ArtworkPath", "" }, { "MediaTypeName", "PDFBooks" } };

@@ -28,13 +28,6 @@ namespace MacIosService.Tests
             _service = service;
         }
 
-        private static string TempFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "maciosservice-convert-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         /// <summary>Runs a program to its end and gives its standard output.</summary>
         private static string Run(string program, string arguments)
         {
@@ -105,7 +98,7 @@ namespace MacIosService.Tests
         [Fact]
         public void MediaInfoToolReadsAudioAndVideoFiles()
         {
-            string folder = TempFolder();
+            string folder = ServiceFixture.NewPcFolder();
             string flac = MakeMedia(folder, "tone.flac", "-f lavfi -i sine=frequency=440:duration=1");
             string mp4 = MakeMedia(folder, "clip.mp4", "-f lavfi -i testsrc=size=320x240:rate=25:duration=1 -f lavfi -i sine=duration=1 -shortest -c:v libx264 -c:a aac");
 
@@ -130,7 +123,7 @@ namespace MacIosService.Tests
         {
             using (var session = new DeviceSession(_service, "00008030-CONVERT00001"))
             {
-                string folder = TempFolder();
+                string folder = ServiceFixture.NewPcFolder();
                 string clip = MakeMedia(folder, "clip.mp4", "-f lavfi -i testsrc=size=320x240:rate=25:duration=1 -f lavfi -i sine=duration=1 -shortest -c:v libx264 -c:a aac");
                 IPod pod = session.Pod;
                 MediaConverter converter = MediaConverter.getInstence();
@@ -179,7 +172,7 @@ namespace MacIosService.Tests
         {
             using (var session = new DeviceSession(_service, "00008030-CONVERT00002"))
             {
-                string folder = TempFolder();
+                string folder = ServiceFixture.NewPcFolder();
                 string flac = MakeMedia(folder, "tone.flac", "-f lavfi -i sine=frequency=440:duration=1:sample_rate=48000");
                 IPod pod = session.Pod;
 
@@ -213,7 +206,7 @@ namespace MacIosService.Tests
         {
             using (var session = new DeviceSession(_service, "00008030-CONVERT00003"))
             {
-                string folder = TempFolder();
+                string folder = ServiceFixture.NewPcFolder();
                 string song = MakeMedia(folder, "song.flac", "-f lavfi -i sine=frequency=440:duration=30:sample_rate=22050");
                 IPod pod = session.Pod;
 
@@ -245,7 +238,7 @@ namespace MacIosService.Tests
         {
             using (var session = new DeviceSession(_service, "00008030-CONVERT00004"))
             {
-                string folder = TempFolder();
+                string folder = ServiceFixture.NewPcFolder();
                 string text = Path.Combine(folder, "notes.txt");
                 File.WriteAllText(text, "not a song");
                 IPod pod = session.Pod;

@@ -21,13 +21,6 @@ namespace MacIosService.Tests
             _service = service;
         }
 
-        internal static string TempFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "maciosservice-import-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         /// <summary>A file made by ffmpeg from its lavfi test sources, with the given extra arguments (tags, codecs).</summary>
         internal static string MakeMedia(string folder, string name, string arguments)
         {
@@ -64,7 +57,7 @@ namespace MacIosService.Tests
             using (var session = new DeviceSession(_service, "00008030-IMPORTMP3001"))
             {
                 MediaDevice.MakeLibrary(session);
-                string folder = TempFolder();
+                string folder = ServiceFixture.NewPcFolder();
                 string song = MakeMedia(folder, "song.mp3", "-f lavfi -i sine=frequency=440:duration=2 -c:a libmp3lame "
                     + "-metadata title=\"Green Song\" -metadata artist=\"New Band\" -metadata album=\"Second\" -metadata genre=Jazz -metadata track=3");
                 string cover = MakeMedia(folder, "cover.jpg", "-f lavfi -i color=c=red:size=64x64 -frames:v 1");
@@ -95,7 +88,7 @@ namespace MacIosService.Tests
                 Assert.Equal(File.ReadAllBytes(song), File.ReadAllBytes(MediaDevice.DevicePath(session, devicePath)));
 
                 // The artwork went with it.
-                string artworkFolder = TempFolder();
+                string artworkFolder = ServiceFixture.NewPcFolder();
                 var artwork = session.Call("MediaService", new Dictionary<string, object> {
                     { "Command", "GetTracksArtwork" }, { "dbid", new List<object> { track["DBId"].ToString() } }, { "ArtworkPath", artworkFolder } }).Last();
                 string name = (string)((Dictionary<string, object>)artwork["ArtworkList"])[track["DBId"].ToString()];
@@ -119,7 +112,7 @@ namespace MacIosService.Tests
             using (var session = new DeviceSession(_service, "00008030-IMPORTBOOK01"))
             {
                 MediaDevice.MakeLibrary(session);
-                string folder = TempFolder();
+                string folder = ServiceFixture.NewPcFolder();
                 string epub = Path.Combine(folder, "Whale Tale.epub");
                 using (var zip = System.IO.Compression.ZipFile.Open(epub, System.IO.Compression.ZipArchiveMode.Create))
                 {
@@ -163,7 +156,7 @@ namespace MacIosService.Tests
                 MediaDevice.MakeLibrary(session);
                 ServiceFixture.SetLockdownValue(session.DeviceFolder, "ProductVersion", "4.3.5");
                 session.Call("IpodBaseInfoService", new Dictionary<string, object> { { "Command", "RefreshBaseInfo" } });
-                string folder = TempFolder();
+                string folder = ServiceFixture.NewPcFolder();
                 string song = MakeMedia(folder, "old.mp3", "-f lavfi -i sine=duration=1 -c:a libmp3lame -metadata title=\"Old Song\" -metadata artist=\"The Band\"");
                 LormeMex.IPod pod = session.Pod;
 
@@ -198,7 +191,7 @@ namespace MacIosService.Tests
             using (var session = new DeviceSession(_service, "00008030-IMPORTSKIP01"))
             {
                 MediaDevice.MakeLibrary(session);
-                string folder = TempFolder();
+                string folder = ServiceFixture.NewPcFolder();
                 string text = Path.Combine(folder, "notes.txt");
                 File.WriteAllText(text, "not a song");
 
@@ -223,7 +216,7 @@ namespace MacIosService.Tests
         {
             using (var session = new ProgramWithDevice("00008030-IMPORTCONV01"))
             {
-                string folder = MediaImportTests.TempFolder();
+                string folder = ServiceFixture.NewPcFolder();
                 string song = MediaImportTests.MakeMedia(folder, "plain.mp3", "-f lavfi -i sine=duration=1 -c:a libmp3lame -metadata title=Plain");
                 string wave = MediaImportTests.MakeMedia(folder, "tone.wav", "-f lavfi -i sine=frequency=880:duration=2");
 
@@ -265,7 +258,7 @@ namespace MacIosService.Tests
             public ProgramWithDevice(string udid)
             {
                 _udid = udid;
-                _devices = MediaImportTests.TempFolder();
+                _devices = ServiceFixture.NewPcFolder();
                 Process.Start(new ProcessStartInfo("bash", string.Format("\"{0}\" \"{1}\" {2} \"Import Phone\"",
                     Path.Combine(ServiceFixture.RepoRoot(), "stubs", "AppleMobileDevice", "new-device.sh"), _devices, udid)) { UseShellExecute = false }).WaitForExit();
                 DeviceFolder = Path.Combine(_devices, udid);
