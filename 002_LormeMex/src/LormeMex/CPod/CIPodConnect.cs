@@ -31,8 +31,6 @@ namespace LormeMex.CPod
         public event IPodCreatedFinishedEventHander OnIPodCreatedFinished;
 
         private static readonly CIPodConnect _instance = new CIPodConnect();
-        private bool _cigSupport;
-
         private CIPodConnect()
         {
         }
@@ -43,12 +41,12 @@ namespace LormeMex.CPod
         }
 
         /// <summary>
-        /// 同步签名（Cig）按 iTunes 版本提供，未装 iTunes 时不支持
+        /// 读取当前 iTunes 版本的同步签名（Cig）偏移量，同步时使用；取不到时为 0
         /// </summary>
         public void VerifyCigSupport()
         {
-            _cigSupport = !string.IsNullOrEmpty(IPhoneConnectionListener.GetiTunesVersion());
-            LogMessager.WriteInfo("Cig support: " + _cigSupport);
+            BriviTec.RegisterInfo.SoftwareInfo.iTunesCigOffset = LormeMex.Util.GlobalTools.GetCigOffset();
+            LogMessager.WriteInfo("Cig offset: " + BriviTec.RegisterInfo.SoftwareInfo.iTunesCigOffset);
         }
 
         /// <summary>

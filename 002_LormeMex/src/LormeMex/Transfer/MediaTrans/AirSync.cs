@@ -404,14 +404,26 @@ namespace LormeMex.Transfer.MediaTrans
         /// </summary>
         private List<Track> CreateTracks()
         {
+            return CreateTracks(_pod, _newTracks);
+        }
+
+        /// <summary>
+        /// 新媒体的编号接在设备上（含购买项目）最大的编号之后；FileImporter 也用它
+        /// </summary>
+        internal static List<Track> CreateTracks(IPod pod, List<NewTrack> newTracks)
+        {
             List<Track> tracks = new List<Track>();
             Random random = new Random();
             long nextId = 1;
-            foreach (Track track in _pod.Tracks.BindingList)
+            foreach (Track track in pod.Tracks.BindingList)
             {
                 nextId = Math.Max(nextId, track.DBId + 1);
             }
-            foreach (NewTrack newTrack in _newTracks)
+            foreach (Track track in pod.Purchase.PurchasesTracks)
+            {
+                nextId = Math.Max(nextId, track.DBId + 1);
+            }
+            foreach (NewTrack newTrack in newTracks)
             {
                 Track track = new Track();
                 track.DBId = nextId++;

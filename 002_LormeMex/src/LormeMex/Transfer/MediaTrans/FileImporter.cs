@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using BriviTec.SysLog;
 using LormeMex.CommonEnum;
-using LormeMex.DataTypes;
 using LormeMex.Parsers.iTunesDB;
 using LormeMex.Parsers.Photo;
 
@@ -17,7 +16,6 @@ namespace LormeMex.Transfer.MediaTrans
     /// </summary>
     public class FileImporter : AbstractProgress
     {
-        private const string MusicFolder = "/iTunes_Control/Music";
         private const string FullResolutionFolder = "/Photos/Full Resolution";
 
         private readonly IPod _pod;
@@ -130,50 +128,15 @@ namespace LormeMex.Transfer.MediaTrans
         }
 
         /// <summary>
-        /// 要导入的文件做成新的媒体：编号接在设备上最大的编号之后，设备上的路径为 Fxx 下的随机文件名
+        /// 要导入的文件做成新的媒体（同 AirSync），并记下文件大小与类型
         /// </summary>
         private List<Track> CreateTracks()
         {
-            long nextId = 1;
-            foreach (Track track in _pod.Tracks.BindingList)
+            List<Track> tracks = AirSync.CreateTracks(_pod, _newTracks);
+            foreach (Track track in tracks)
             {
-                nextId = Math.Max(nextId, track.DBId + 1);
-            }
-            foreach (Track track in _pod.Purchase.PurchasesTracks)
-            {
-                nextId = Math.Max(nextId, track.DBId + 1);
-            }
-            Random random = new Random();
-            List<Track> tracks = new List<Track>();
-            foreach (NewTrack newTrack in _newTracks)
-            {
-                Track track = new Track();
-                track.DBId = nextId++;
-                track.PersistentID = track.DBId.ToString();
-                track.Title = string.IsNullOrEmpty(newTrack.Title) ? Path.GetFileNameWithoutExtension(newTrack.FilePath) : newTrack.Title;
-                track.Artist = newTrack.Artist;
-                track.Album = newTrack.Album;
-                track.AlbumArtist = newTrack.AlbumArtist;
-                track.Genre = newTrack.Genre;
-                track.Composer = newTrack.Composer;
-                track.Comment = newTrack.Comments;
-                track.Year = newTrack.Year;
-                track.TrackNumber = newTrack.TrackNumber;
-                track.TotalDiscCount = newTrack.TotalDiscCount;
-                track.Bitrate = newTrack.Bitrate;
-                track.SampleRate = (uint)Math.Max(newTrack.SampleRate, 0);
-                track.Length = new IPodTrackLength(newTrack.Length);
-                track.MediaType = newTrack.DBMediaType;
-                track.IsVideo = newTrack.IsVideo == true;
-                track.IsShow = true;
-                track.IsDirty = true;
-                track.SrcFilePath = newTrack.FilePath;
-                track.FileSize = new IPodTrackSize(new FileInfo(newTrack.FilePath).Length);
                 track._NewfileSize = track.FileSize;
-                string extension = Path.GetExtension(newTrack.FilePath).ToLowerInvariant();
-                track.FileType = extension.TrimStart('.').ToUpperInvariant() + " file";
-                track.FilePath = string.Format("{0}/F{1:00}/{2}{3}", MusicFolder, random.Next(50), Path.GetRandomFileName().Substring(0, 4).ToUpperInvariant(), extension);
-                tracks.Add(track);
+                track.FileType = Path.GetExtension(track.SrcFilePath).TrimStart('.').ToUpperInvariant() + " file";
             }
             return tracks;
         }
