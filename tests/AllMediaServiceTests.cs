@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -98,11 +99,14 @@ namespace MacIosService.Tests
             {
                 PhotoServiceTests.MakeLibrary(session);
                 string pc = ServiceFixture.NewPcFolder();
-                string sea = Path.Combine(pc, "sea.jpg");
+                string sea = Path.Combine(pc, "sea.jpg"), hill = Path.Combine(pc, "hill.jpg");
                 File.WriteAllBytes(sea, Encoding.ASCII.GetBytes("sea picture"));
+                File.WriteAllBytes(hill, Encoding.ASCII.GetBytes("hill picture"));
+                // Each added photo goes to the album that it is listed under.
                 var photos = new List<object> {
                     new Dictionary<string, object> { { "AlbumKey", "5" }, { "AlbumTitle", "Trip" }, { "IsDelete", false },
-                        { "Photolist", new List<object> { new Dictionary<string, object> { { "Key", "9" }, { "FilePath", "" }, { "IsAdd", false } } } } },
+                        { "Photolist", new List<object> { new Dictionary<string, object> { { "Key", "9" }, { "FilePath", "" }, { "IsAdd", false } },
+                            new Dictionary<string, object> { { "Key", "0" }, { "FilePath", hill }, { "IsAdd", true } } } } },
                     new Dictionary<string, object> { { "AlbumKey", "-1000" }, { "AlbumTitle", "Fresh" }, { "IsDelete", false },
                         { "Photolist", new List<object> { new Dictionary<string, object> { { "Key", "0" }, { "FilePath", sea }, { "IsAdd", true } } } } } };
                 var replies = AllMedia(session, new Dictionary<string, object> { { "nodes", "Category_Photos" }, { "Photos", photos } });
@@ -112,7 +116,8 @@ namespace MacIosService.Tests
                 var fresh = PhotoServiceTests.Photos(PhotoServiceTests.Album(session, "CustomerAlbum", "Fresh")).Single();
                 Assert.Equal("sea.jpg", fresh["originalfilename"]);
                 Assert.Equal("sea picture", File.ReadAllText(MediaDevice.DevicePath(session, (string)fresh["FilePath"])));
-                Assert.Equal(new[] { "3" }, PhotoServiceTests.Keys(PhotoServiceTests.Album(session, "CustomerAlbum", "Trip")));
+                var trip = PhotoServiceTests.Photos(PhotoServiceTests.Album(session, "CustomerAlbum", "Trip"));
+                Assert.Equal(new[] { "IMG_0003.JPG", "hill.jpg" }, trip.Select(p => (string)p["originalfilename"]).OrderBy(n => n, StringComparer.Ordinal));
                 Assert.False(File.Exists(MediaDevice.DevicePath(session, "/PhotoData/Sync/100SYNCF/IMG_0009.JPG")));
             }
         }

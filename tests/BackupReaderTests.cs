@@ -166,7 +166,7 @@ namespace MacIosService.Tests
             backup.AddDirectory("HomeDomain", "");
             backup.AddDatabase("HomeDomain", "Library/Voicemail/voicemail.db", TestBackup.VoicemailSchema +
                 "insert into voicemail(remote_uid, date, sender, duration) values(11, 400000000, '+15550001', 12);" +
-                "insert into voicemail(remote_uid, date, sender, duration) values(12, 400000100, '+15550002', 30);");
+                "insert into voicemail(remote_uid, date, sender, duration) values(1, 400000100, '+15550002', 30);");
             backup.AddFile("HomeDomain", "Library/Voicemail/11.amr", new byte[] { 0x23, 0x21, 0x41, 0x4D, 0x52 });
             backup.WriteManifest();
             if (!withDatabaseFile)
@@ -185,7 +185,8 @@ namespace MacIosService.Tests
             manager.BackupDevicePath = backup.Folder;
             var mails = manager.GetVoicemail(1);
 
-            Assert.Equal(new[] { "+15550001 11 5", "+15550002 12 0" }, mails.Select(m => m.Sender + " " + m.RemoteUid + " " + m.FileSize));
+            // Voicemail 1 has no audio: 11.amr is 11's.
+            Assert.Equal(new[] { "+15550001 11 5", "+15550002 1 0" }, mails.Select(m => m.Sender + " " + m.RemoteUid + " " + m.FileSize));
             Assert.Equal(backup.PathOf("HomeDomain", "Library/Voicemail/11.amr"), mails[0].FilePath);
             Assert.Equal("", mails[1].FilePath);
         }

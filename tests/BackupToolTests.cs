@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BriviTec.Plist;
 using GarbeVex;
+using Mono.Data.Sqlite;
 using VelraLixModel.Clone;
 using Xunit;
 
@@ -93,8 +95,8 @@ namespace MacIosService.Tests
         [Fact]
         public void UpdateCameraRollBackupDataSwapsInTheOtherBackupsCameraRoll()
         {
+            // The camera roll's record comes first in the manifest.
             var source = new TestBackup();
-            source.AddDirectory("HomeDomain", "");
             source.AddDirectory("CameraRollDomain", "");
             string oldPhoto = source.AddFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0001.JPG", new byte[] { 1, 1, 1 });
             source.WriteManifest();
@@ -107,10 +109,51 @@ namespace MacIosService.Tests
             new DBCloneTool().UpdateCameraRollBackupData(source.Folder, target.Folder, (int)OturnDeviceEnum.DeviceRestoreToMoreThanFourFourDevice, true);
 
             var records = mbdb.ReadMBDB(Path.Combine(source.Folder, "Manifest.mbdb"));
-            Assert.Equal(new[] { "HomeDomain-", "CameraRollDomain-", "CameraRollDomain-Media/DCIM/100APPLE/IMG_0005.JPG", "CameraRollDomain-Media/DCIM/100APPLE/IMG_0006.JPG" },
+            Assert.Equal(new[] { "CameraRollDomain-", "CameraRollDomain-Media/DCIM/100APPLE/IMG_0005.JPG", "CameraRollDomain-Media/DCIM/100APPLE/IMG_0006.JPG" },
                 records.Select(r => r.Domain + "-" + r.Path));
             Assert.False(File.Exists(Path.Combine(source.Folder, oldPhoto)));
             Assert.Equal(new byte[] { 6, 6 }, File.ReadAllBytes(source.PathOf("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0006.JPG")));
+        }
+
+        private static void Run(string step, params object[] args)
+        {
+            typeof(DBCloneTool).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new DBCloneTool(), args);
+        }
+
+        [Fact]
+        public void CalendarAlarmsKeepTheirAcknowledgedDate()
+        {
+            const string alarm = "CREATE TABLE Alarm (ROWID INTEGER PRIMARY KEY, trigger_date REAL, trigger_interval INTEGER, type INTEGER, owner_id INTEGER, external_id TEXT, " +
+                "external_mod_tag TEXT, external_id_tag TEXT, external_rep BLOB, UUID TEXT, proximity INTEGER, disabled INTEGER, location_id INTEGER, acknowledgedDate REAL, " +
+                "default_alarm INTEGER, orig_alarm_id INTEGER);";
+            string source = Path.GetTempFileName(), target = Path.GetTempFileName();
+            TestBackup.RunSql(source, alarm + "insert into Alarm (ROWID, trigger_date, location_id, acknowledgedDate) values (1, 100.5, 7, 200.5);");
+            TestBackup.RunSql(target, alarm);
+            using (var sourceConn = new SqliteConnection("Data Source=" + source + ";Version=3;"))
+            using (var targetConn = new SqliteConnection("Data Source=" + target + ";Version=3;"))
+            {
+                sourceConn.Open();
+                targetConn.Open();
+                Run("TransAlarmTable", new SqliteCommand(sourceConn), new SqliteCommand(targetConn), "8");
+            }
+            Assert.Equal("100.5 7 200.5", TestBackup.Query(target, "select trigger_date || ' ' || location_id || ' ' || acknowledgedDate from Alarm").Single()[0]);
+        }
+
+        [Fact]
+        public void MessageAttachmentsTheTargetLacksAreCopiedAndRecorded()
+        {
+            const string photo = "Library/SMS/Attachments/ab/photo.jpg";
+            var source = new TestBackup();
+            source.AddFile("MediaDomain", photo, new byte[] { 4, 2 });
+            source.WriteManifest();
+            var target = new TestBackup();
+            target.AddDirectory("HomeDomain", "");
+            target.WriteManifest();
+
+            Run("TransferAttachmentFiles", new List<string> { "~/" + photo }, source.Folder, target.Folder);
+
+            Assert.Equal(new byte[] { 4, 2 }, File.ReadAllBytes(target.PathOf("MediaDomain", photo)));
+            AssertManifestMatchesFile(target, "MediaDomain", photo);
         }
 
         [Fact]

@@ -146,6 +146,12 @@ namespace MacIosService.Tests
                     { "Command", "RecoveryApp" }, { "isRecoverApp", false }, { "BackupPath", backup.Folder }, { "Path", "" } }).Last();
                 Assert.Equal("ok", reply["state"]);
                 Assert.False(File.Exists(onDevice));
+
+                // A copy to the device that fails answers fail.
+                Directory.CreateDirectory(onDevice);
+                reply = session.Call("BackUpService", new Dictionary<string, object> {
+                    { "Command", "RecoveryApp" }, { "isRecoverApp", true }, { "BackupPath", backup.Folder }, { "Path", Path.Combine(backup.Folder, "restore") } }).Last();
+                Assert.Equal("fail", reply["state"]);
             }
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -128,8 +129,7 @@ namespace MacIosService.Tests
             {
                 MediaDevice.MakeLibrary(session);
                 DMEncryDataInitializer keys = DMEncryDataInitializer.getInstence();
-                string pc = Path.Combine(Path.GetTempPath(), "maciosservice-pc-" + session.Udid);
-                Directory.CreateDirectory(pc);
+                string pc = ServiceFixture.NewPcFolder();
                 try
                 {
                     var config = new Dictionary<string, object> { { "Command", "EncryptConfig" }, { "ConfigState", "PECS_State_EnableEncrypt" },
@@ -140,16 +140,19 @@ namespace MacIosService.Tests
                     config["PubString"] = Encoding.ASCII.GetBytes(MediaLibraryTests.PublicKeyPem(rsa.ExportParameters(false)));
                     Assert.Equal("ok", session.Call("DeviceConfigService", config).Last()["state"]);
 
-                    var export = session.Call("MediaService", new Dictionary<string, object> { { "Command", "ExportTracks" }, { "nodes", "Category_Music" },
-                        { "source", new Dictionary<string, object> { { "Blue", new Dictionary<string, object> { { "101", "/iTunes_Control/Music/F00/AAAA.mp3" } } } } },
-                        { "destination", pc }, { "isTempEncrypt", true } });
-                    Assert.Equal("ok", export.Last()["state"]);
+                    Func<Dictionary<string, object>> export = () => session.Call("MediaService", new Dictionary<string, object> { { "Command", "ExportTracks" },
+                        { "nodes", "Category_Music" }, { "destination", pc }, { "isTempEncrypt", true },
+                        { "source", new Dictionary<string, object> { { "Blue", new Dictionary<string, object> { { "101", "/iTunes_Control/Music/F00/AAAA.mp3" } } } } } }).Last();
+                    Assert.Equal("ok", export()["state"]);
                     Assert.True(File.Exists(Path.Combine(pc, "Blue.mp3.velralix")));
                     Assert.False(File.Exists(Path.Combine(pc, "Blue.mp3")));
 
                     Assert.Equal("ok", session.Call("DeviceConfigService", new Dictionary<string, object> {
                         { "Command", "EncryptConfig" }, { "ConfigState", "PECS_State_DisableEncrypt" } }).Last()["state"]);
                     Assert.False(keys.isEncrypt);
+                    // With encryption off the copy is plain, under the name that the reply gives.
+                    Assert.Equal(new List<object> { Path.Combine(pc, "Blue.mp3") }, export()["pathList"]);
+                    Assert.Equal(100, new FileInfo(Path.Combine(pc, "Blue.mp3")).Length);
                 }
                 finally
                 {

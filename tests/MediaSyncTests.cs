@@ -125,8 +125,11 @@ namespace MacIosService.Tests
             using (var session = new DeviceSession(_service, "00008030-SYNCTAGS0001"))
             {
                 MediaDevice.MakeLibrary(session);
+                string pc = ServiceFixture.NewPcFolder(), cover = Path.Combine(pc, "moon.jpg");
+                File.WriteAllBytes(cover, new byte[] { 1, 2, 3 });
                 var edit = new Dictionary<string, object> { { "DBId", "101" }, { "Title", "Blue Moon" }, { "Artist", "New Band" }, { "Album", "Second" },
-                    { "AlbumArtist", "New Band" }, { "Genre", "Jazz" }, { "Composer", "Writer" }, { "Comment", "fine" }, { "Year", "2005" } };
+                    { "AlbumArtist", "New Band" }, { "Genre", "Jazz" }, { "Composer", "Writer" }, { "Comment", "fine" }, { "Year", "2005" },
+                    { "ArtworkPath", cover } };
                 var replies = Media(session, new Dictionary<string, object> {
                     { "Command", "UpdteTracks" }, { "nodes", "Category_Music" }, { "dbidlist", new List<object> { edit } } });
                 Assert.Equal("ok", replies.Last()["state"]);
@@ -139,6 +142,10 @@ namespace MacIosService.Tests
                     new[] { "Title", "Artist", "Album", "AlbumArtist", "Genre", "Composer", "Comment", "Year" }.Select(k => song[k]));
                 // The other song keeps its names.
                 Assert.Equal(new object[] { "Red Song", "The Band", "First" }, new[] { "Title", "Artist", "Album" }.Select(k => tracks[102][k]));
+                // The new cover is the song's.
+                var artwork = session.Call("MediaService", new Dictionary<string, object> {
+                    { "Command", "GetTracksArtwork" }, { "dbid", new List<object> { "101" } }, { "ArtworkPath", pc } }).Last();
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(pc, (string)((Dictionary<string, object>)artwork["ArtworkList"])["101"])));
             }
         }
 
@@ -203,8 +210,10 @@ insert into ZRECORDING values (101, 1, 1, 400000000, 12.5, 'Lecture', '/var/mobi
             {
                 MediaDevice.MakeLibrary(session);
                 var edit = new Dictionary<string, object> { { "DBId", "201" }, { "Title", "Moby Dick" }, { "Artist", "Melville" } };
+                // A DBId that no book has, before the known one, is passed over.
+                var unknown = new Dictionary<string, object> { { "DBId", "999" }, { "Title", "Nobody" } };
                 Assert.Equal("ok", session.Call("iBookService", new Dictionary<string, object> {
-                    { "Command", "UpdteTracks" }, { "nodes", "Category_iBooks" }, { "dbidlist", new List<object> { edit } } }).Last()["state"]);
+                    { "Command", "UpdteTracks" }, { "nodes", "Category_iBooks" }, { "dbidlist", new List<object> { unknown, edit } } }).Last()["state"]);
                 var books = (List<object>)session.Call("iBookService", new Dictionary<string, object> {
                     { "Command", "GetTracks" }, { "ArtworkPath", Path.GetTempPath() } }).Last()["Trackslist"];
                 var book = (Dictionary<string, object>)books.Single();

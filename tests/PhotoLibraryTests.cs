@@ -14,27 +14,15 @@ namespace MacIosService.Tests
 {
     /// <summary>
     /// The device's photo library (/PhotoData/Photos.sqlite and the DCIM/PhotoData files) as the photo jobs read it.
-    /// The tables are those the project's SQL reads.
     /// </summary>
     [Collection("Service")]
     public class PhotoLibraryTests
     {
-        internal const string PhotoSchema = @"
-create table ZGENERICASSET (Z_PK INTEGER PRIMARY KEY, ZKIND INTEGER, ZKINDSUBTYPE INTEGER, ZSAVEDASSETTYPE INTEGER, ZHASADJUSTMENTS INTEGER,
-  ZADDITIONALATTRIBUTES INTEGER, ZDATECREATED TIMESTAMP, ZMODIFICATIONDATE TIMESTAMP, ZDURATION FLOAT, ZDIRECTORY VARCHAR, ZFILENAME VARCHAR,
-  ZUUID VARCHAR, ZAVALANCHEUUID VARCHAR);
-create table ZADDITIONALASSETATTRIBUTES (Z_PK INTEGER PRIMARY KEY, ZORIGINALFILENAME VARCHAR, ZORIGINALFILESIZE INTEGER);
-create table ZGENERICALBUM (Z_PK INTEGER PRIMARY KEY, ZKIND INTEGER, ZTITLE VARCHAR, ZUUID VARCHAR, Z_ENT INTEGER);
-create table Z_26ASSETS (Z_26ALBUMS INTEGER, Z_3ASSETS INTEGER, Z_FOK_3ASSETS INTEGER);
-create table Z_METADATA (Z_VERSION INTEGER PRIMARY KEY, Z_UUID VARCHAR);
-create table Z_PRIMARYKEY (Z_ENT INTEGER PRIMARY KEY, Z_NAME VARCHAR);
-";
-
         /// <summary>
         /// Trip (a synced album) holds the synced photo 9 and the panorama 3; Camera Roll holds 1-7: a live, edited
         /// HEIC, a video, the panorama, a GIF, a screenshot and a burst of two. Photo 8 has no file.
         /// </summary>
-        private const string Library = PhotoSchema + @"
+        private const string Library = @"
 insert into ZGENERICALBUM (Z_PK, ZKIND, ZTITLE, ZUUID) values (5, 1550, 'Trip', '00000000-0000-0000-0000-000000000070'), (6, 2, 'Shared', null),
   (7, 1000, 'Camera Roll', '6a3c1d0e-1111-4222-8333-944455556666');
 insert into ZGENERICASSET values
@@ -77,7 +65,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
         {
             using (var session = new DeviceSession(_service, "00008030-PHOTO0000001"))
             {
-                // A device without a photo library has no albums.
+                // A new device's photo library is empty.
                 var manager = new PhotoManager();
                 manager.LoadDevicePhotoData(session.Pod);
                 Assert.Empty(manager.PhotoAlbumList);
@@ -221,7 +209,7 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
         {
             using (var session = new DeviceSession(_service, "00008030-PHOTO0000006"))
             {
-                MediaDevice.Sqlite(Path.Combine(session.DeviceFolder, "Media", "PhotoData", "Photos.sqlite"), PhotoSchema + @"
+                MediaDevice.Sqlite(Path.Combine(session.DeviceFolder, "Media", "PhotoData", "Photos.sqlite"), @"
 insert into ZGENERICALBUM (Z_PK, ZKIND, ZTITLE, ZUUID) values (5, 1550, 'Trip', '00000000-0000-0000-0000-000000000070');
 insert into ZGENERICASSET values
   (1, 0, 0, 256, 0, 1, 500, 510, 0, 'PhotoData/Sync/100SYNCF', 'IMG_0001.JPG', '00000000-0000-0000-0000-000000000071', null),

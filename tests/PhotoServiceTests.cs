@@ -21,7 +21,7 @@ namespace MacIosService.Tests
         /// Trip (5, synced) holds the synced photo 9 and the panorama 3; Camera Roll (7) holds 1-5: a live, edited HEIC, a video,
         /// the panorama, a GIF and a screenshot.
         /// </summary>
-        private const string Library = PhotoLibraryTests.PhotoSchema + @"
+        private const string Library = @"
 insert into Z_METADATA values (1, 'LIB-1');
 insert into ZGENERICALBUM (Z_PK, ZKIND, ZTITLE, ZUUID) values (5, 1550, 'Trip', '00000000-0000-0000-0000-000000000070'),
   (7, 1000, 'Camera Roll', '6A3C1D0E-1111-4222-8333-944455556666');
@@ -195,6 +195,27 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
                 Assert.Equal("hill picture", File.ReadAllText(MediaDevice.DevicePath(session, (string)fresh["FilePath"])));
                 // The plan and the sent files are gone once the device took them.
                 Assert.Empty(Directory.GetFiles(MediaDevice.DevicePath(session, "/Photos/Sync"), "*", SearchOption.AllDirectories));
+            }
+        }
+
+        /// <summary>
+        /// A new device holds an empty photo library that takes photos; an AddPhoto that ended in an error leaves nothing for
+        /// the next one to import again.
+        /// </summary>
+        [Fact]
+        public void AddPhotoOnANewDeviceAfterAFailedOne()
+        {
+            using (var session = new DeviceSession(_service, "00008030-PHOTOSVC0009"))
+            {
+                string sea = Path.Combine(ServiceFixture.NewPcFolder(), "sea.jpg");
+                File.WriteAllBytes(sea, Encoding.ASCII.GetBytes("sea picture"));
+                var photo = new Dictionary<string, object> { { "path", sea }, { "albumName", "Trip" }, { "albumsKey", "-1000" } };
+                var badKey = new Dictionary<string, object> { { "path", sea }, { "albumName", "Trip" }, { "albumsKey", "x" } };
+                Assert.Equal("err", Call(session, new Dictionary<string, object> { { "Command", "AddPhoto" }, { "path", new List<object> { photo, badKey } } }).Last()["Command"]);
+                var replies = Call(session, new Dictionary<string, object> { { "Command", "AddPhoto" }, { "path", new List<object> { photo } } }, "ok", "FileError", "SyncCigError");
+                Assert.Equal("ok", replies.Last()["state"]);
+                Assert.Equal(1L, replies.Single(r => "TransferFileCount".Equals(r["state"]))["TransCount"]);
+                Assert.Equal("sea.jpg", Photos(Album(session, "CustomerAlbum", "Trip")).Single()["originalfilename"]);
             }
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -90,6 +91,9 @@ namespace MacIosService.Tests
                         device.Send(new Dictionary<string, object> { { "Command", "CreateService" }, { "Udid", "another-device" }, { "ServiceName", "CreateService" } });
                         Assert.Equal("命令不能识别", device.Read()["Text"]);
                         device.SendRaw(new byte[0]);
+                        Assert.Equal("收到数据为空", device.Read()["Text"]);
+                        // A frame that is not a property list leaves the service running.
+                        device.SendRaw(Encoding.ASCII.GetBytes("hello"));
                         Assert.Equal("收到数据为空", device.Read()["Text"]);
                     }
 

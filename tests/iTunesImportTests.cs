@@ -145,6 +145,14 @@ namespace MacIosService.Tests
             Assert.Equal(new[] { other, song }, trip.Tracks.Cast<IITFileOrCDTrack>().Select(t => t.Location));
         }
 
+        [Fact]
+        public void ParseLibraryWriteDataAddsTheFilesToITunes()
+        {
+            string song = MakeFile("noon.mp3", "noon");
+            new ObmeNia.LibraryAnalyze.ParseLibrary().WriteData(new List<string> { song });
+            Assert.Equal("noon", LibraryTrack(song).Name);
+        }
+
         private static string Md5(string path)
         {
             using (var md5 = MD5.Create())

@@ -98,7 +98,7 @@ namespace MacIosService
                                             }
                                             catch (System.Exception)
                                             {
-                                                dictionary.Add("state", "fail");
+                                                dictionary["state"] = "fail";
                                             }
 
                                         }

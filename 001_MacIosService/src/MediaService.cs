@@ -1708,9 +1708,8 @@ namespace MacIosService
                                 {
                                     string desfile = CombineInFolder(destination, item.Key + Path.GetExtension(dictrack.First().Value.ToString()));
                                     device.FileSystem.FileCopyProgress += ProgressMessage;
-                                    // The copy method follows isTempEncrypt alone, while the name
-                                    // check above uses needEncrypt.
-                                    if (isTempEncrypt)
+                                    // The copy follows needEncrypt, as the name check above does.
+                                    if (needEncrypt)
                                     {
                                         device.FileSystem.CopyFileFromDeviceWithEncrypt(dictrack.First().Value.ToString(), desfile, modleType);
                                     }
@@ -1749,7 +1748,7 @@ namespace MacIosService
                                                 }
                                                 (objValue["DBId"] as List<object>).Add(dictrack.FirstOrDefault().Key);
                                                 device.FileSystem.FileCopyProgress += ProgressMessage;
-                                                if (isTempEncrypt)
+                                                if (needEncrypt)
                                                 {
                                                     device.FileSystem.CopyFileFromDeviceWithEncrypt(dictrack.First().Value.ToString(), destinations, modleType);
                                                 }

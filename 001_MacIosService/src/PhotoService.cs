@@ -382,8 +382,10 @@ namespace MacIosService
 
                             PrepareImport prePhotoData = PrepareImport.getInstence();
                             // The import singleton is shared, so tracks left from an earlier
-                            // import are cleared before this request's tracks are added.
+                            // import are cleared before this request's tracks are added, and so are
+                            // photos left in the photo sync queue by an earlier import.
                             prePhotoData.PrepareTracks.Clear();
+                            PhotoOperateInfo.getInstence().SyncPhotoList.Clear();
                             prePhotoData.InitPrepareData(device, Nodes.Category_Photos);
                             foreach (var s in filelist)
                             {

@@ -208,11 +208,7 @@ namespace MacIosService
                             Nodes node = ToNodes(msgObject["nodes"].ToString());
                             List<Track> trackList = new List<Track>();
                             // For each requested DBId the device tracks are scanned and the first
-                            // match is updated in place, then the inner loop breaks. Edited fields
-                            // are written through trackList[i], which assumes every earlier DBId
-                            // found a match. If one DBId has no matching device track, the later
-                            // entries shift and indexing by i either lands on the wrong track or
-                            // goes out of range.
+                            // match is updated in place, then the inner loop breaks.
                             for (int i = 0; i < dbidlist.Count(); i++)
                             {
                                 for (int j = 0; j < device.Tracks.Count; j++)
@@ -229,43 +225,43 @@ namespace MacIosService
                                            // parse as an unsigned integer, or the whole command
                                            // fails.
                                            uint  Year = uint.Parse(trackobj["Year"].ToString());
-                                           trackList[i].Year = Year;
+                                           device.Tracks[j].Year = Year;
                                         }
                                         if(trackobj.ContainsKey("Title"))
                                         {
                                            string Title = trackobj["Title"].ToString();
-                                           trackList[i].Title = Title;
+                                           device.Tracks[j].Title = Title;
                                         }
                                         if (trackobj.ContainsKey("Album"))
                                         {
                                             string Album = trackobj["Album"].ToString();
-                                            trackList[i].Album = Album;
+                                            device.Tracks[j].Album = Album;
                                         }
                                         
                                         if (trackobj.ContainsKey("Artist"))
                                         {
                                            string  Artist = trackobj["Artist"].ToString();
-                                           trackList[i].Artist = Artist;
+                                           device.Tracks[j].Artist = Artist;
                                         }
                                        if (trackobj.ContainsKey("AlbumArtist"))
                                         {
                                             string AlbumArtist = trackobj["AlbumArtist"].ToString();
-                                            trackList[i].AlbumArtist = AlbumArtist;
+                                            device.Tracks[j].AlbumArtist = AlbumArtist;
                                         }
                                         if (trackobj.ContainsKey("Comment"))
                                         {
                                             string Comment = trackobj["Comment"].ToString();
-                                            trackList[i].Comment = Comment;
+                                            device.Tracks[j].Comment = Comment;
                                         }
                                         if (trackobj.ContainsKey("Genre"))
                                         {
                                             string Genre = trackobj["Genre"].ToString();
-                                            trackList[i].Genre = Genre;
+                                            device.Tracks[j].Genre = Genre;
                                         }
                                         if (trackobj.ContainsKey("Composer"))
                                         {
                                             string Composer = trackobj["Composer"].ToString();
-                                            trackList[i].Composer = Composer;
+                                            device.Tracks[j].Composer = Composer;
                                         }
                                         // Both paths leave the inner loop after the first match.
                                         // Duplicate DBIds on the device are not all edited.
@@ -274,7 +270,7 @@ namespace MacIosService
                                             break;
                                         }
                                         string isArtworkPath = trackobj["ArtworkPath"].ToString();
-                                         trackList[i].ArtworkPath = isArtworkPath;
+                                         device.Tracks[j].ArtworkPath = isArtworkPath;
                                         break;
                                     } 
                                 }

@@ -5,7 +5,7 @@
 // Grappa bytes; MetadataSyncFinished → the device takes the sync plans the host wrote over AFC, checks their
 // signature (.cig: HMAC-SHA1 of the plan keyed by the Grappa bytes, as the Cig stand-in makes it) and applies
 // them, then asks for the new tracks' files (AssetManifest; each FileComplete names where the file was put; a
-// new track's artwork image is put by the host under Media/iTunes_Control/iTunes/Artwork/Originals and named in
+// new or edited track's artwork image is put by the host under Media/iTunes_Control/iTunes/Artwork/Originals and named in
 // the plan) and ends with SyncFinished, or SyncFailed. Data classes: "Media" (Media/iTunes_Control/Sync/Media/
 // Sync_<anchor>.plist: operations on Media/iTunes_Control/iTunes/MediaLibrary.sqlitedb, created with the plain
 // schema when missing), "Book" (Media/Books/Sync/Books.plist: the books to keep in Books.plist and
@@ -237,20 +237,14 @@ create table db_info (db_pid INTEGER);
                                 "@kind", NameId(db, "location_kind", "location_kind_id", "kind", kind));
                             Exec(db, "insert into item_playback (item_pid, bit_rate, sample_rate, has_video) values (@p, @rate, @sample, @video)",
                                 "@p", pid, "@rate", Num(item, "bit_rate"), "@sample", Num(item, "sample_rate"), "@video", (Num(item, "media_type") & 2) != 0 ? 1 : 0);
-                            if (op.ObjectForKey("artwork") is NSDictionary artwork)
-                            {
-                                // The image was put under iTunes_Control/iTunes/Artwork/Originals by the host; the item gets it as its artwork.
-                                Exec(db, "insert or ignore into artwork (artwork_token, artwork_source_type, relative_path, artwork_type) values (@t, 1, @path, 1)",
-                                    "@t", Text(artwork, "artwork_token"), "@path", Text(artwork, "relative_path"));
-                                Exec(db, "insert into artwork_token (artwork_token, artwork_source_type, artwork_type, entity_pid, entity_type) values (@t, 1, 1, @p, 0)",
-                                    "@t", Text(artwork, "artwork_token"), "@p", pid);
-                            }
+                            SetArtwork(db, pid, op);
                             Exec(db, "insert into item_stats (item_pid, play_count_user, date_played, user_rating, bookmark_time_ms) values (@p, 0, 0, 0, 0)", "@p", pid);
                             UpdateItem(db, pid, item);
                             pendingAssets.Add(pid);
                             break;
                         case "update_track":
                             UpdateItem(db, pid, item);
+                            SetArtwork(db, pid, op);
                             break;
                         case "delete_track":
                             object location = Scalar(db, "select b.path || '/' || e.location from item_extra as e left join item as i on i.item_pid = e.item_pid "
@@ -283,6 +277,19 @@ create table db_info (db_pid INTEGER);
                         default:
                             throw new InvalidDataException("Unknown sync operation: " + op["operation"]);
                     }
+                }
+            }
+
+            /// <summary>The image was put under iTunes_Control/iTunes/Artwork/Originals by the host; the item gets it as its artwork in place of any it had.</summary>
+            private static void SetArtwork(SqliteConnection db, long pid, NSDictionary op)
+            {
+                if (op.ObjectForKey("artwork") is NSDictionary artwork)
+                {
+                    Exec(db, "delete from artwork_token where entity_pid = @p and entity_type = 0", "@p", pid);
+                    Exec(db, "insert or ignore into artwork (artwork_token, artwork_source_type, relative_path, artwork_type) values (@t, 1, @path, 1)",
+                        "@t", Text(artwork, "artwork_token"), "@path", Text(artwork, "relative_path"));
+                    Exec(db, "insert into artwork_token (artwork_token, artwork_source_type, artwork_type, entity_pid, entity_type) values (@t, 1, 1, @p, 0)",
+                        "@t", Text(artwork, "artwork_token"), "@p", pid);
                 }
             }
 
@@ -430,22 +437,12 @@ create table db_info (db_pid INTEGER);
 
             #region Photos
             // The photo library: photos (ZGENERICASSET, with ZADDITIONALASSETATTRIBUTES), albums (ZGENERICALBUM) and the album-photo
-            // table Z_nASSETS (its name changes with the database version: the one with an ALBUMS and an ASSETS column), created
-            // with the plain schema when missing. Synced photos have ZSAVEDASSETTYPE 256 and their files in PhotoData/Sync/100SYNCF;
-            // synced albums have ZKIND 1550. A photo's file comes as the file itself or as an airlock file: the original, its
+            // table Z_nASSETS (its name changes with the database version: the one with an ALBUMS and an ASSETS column); a new
+            // device's library is made by new-device.sh with the plain schema (Photos.sql). Synced photos have ZSAVEDASSETTYPE 256
+            // and their files in PhotoData/Sync/100SYNCF; synced albums have ZKIND 1550. A photo's file comes as the file itself or as an airlock file: the original, its
             // thumbnails and a big-endian index ending in "imth", whose third number is the original's length; the thumbnails
             // are kept as the photo's PhotoData/Thumbnails/V2/<photo path>/Thumbs.ithmb.
             private const string PhotoDataclass = "Photo";
-            private const string PhotoSchema = @"
-create table ZGENERICASSET (Z_PK INTEGER PRIMARY KEY, ZKIND INTEGER, ZKINDSUBTYPE INTEGER, ZSAVEDASSETTYPE INTEGER, ZHASADJUSTMENTS INTEGER,
-  ZADDITIONALATTRIBUTES INTEGER, ZDATECREATED TIMESTAMP, ZMODIFICATIONDATE TIMESTAMP, ZDURATION FLOAT, ZDIRECTORY VARCHAR, ZFILENAME VARCHAR,
-  ZUUID VARCHAR, ZAVALANCHEUUID VARCHAR);
-create table ZADDITIONALASSETATTRIBUTES (Z_PK INTEGER PRIMARY KEY, ZORIGINALFILENAME VARCHAR, ZORIGINALFILESIZE INTEGER);
-create table ZGENERICALBUM (Z_PK INTEGER PRIMARY KEY, ZKIND INTEGER, ZTITLE VARCHAR, ZUUID VARCHAR, Z_ENT INTEGER);
-create table Z_26ASSETS (Z_26ALBUMS INTEGER, Z_3ASSETS INTEGER, Z_FOK_3ASSETS INTEGER);
-create table Z_METADATA (Z_VERSION INTEGER PRIMARY KEY, Z_UUID VARCHAR);
-create table Z_PRIMARYKEY (Z_ENT INTEGER PRIMARY KEY, Z_NAME VARCHAR);
-";
             private const string SyncedPhotoFolder = "PhotoData/Sync/100SYNCF";
             /// <summary>Seconds from 1904 (the plan's dates) to 2001 (the database's).</summary>
             private const long From1904To2001 = 3061152000L;
@@ -624,12 +621,9 @@ create table Z_PRIMARYKEY (Z_ENT INTEGER PRIMARY KEY, Z_NAME VARCHAR);
 
             private void WithPhotoLibrary(Action<SqliteConnection> work)
             {
-                bool create = !File.Exists(PhotoLibraryPath);
-                Directory.CreateDirectory(Path.GetDirectoryName(PhotoLibraryPath));
                 using (SqliteConnection db = new SqliteConnection("Data Source=" + PhotoLibraryPath + ";Version=3;"))
                 {
                     db.Open();
-                    if (create) Exec(db, PhotoSchema);
                     using (SqliteTransaction transaction = db.BeginTransaction())
                     {
                         work(db);

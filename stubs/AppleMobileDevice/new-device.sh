@@ -3,7 +3,8 @@
 # iPhones behind it: makes a blank device folder for the stand-in to serve.
 # Usage: new-device.sh <devices-folder> [udid] [name]
 #   <devices-folder>/<udid>/lockdown.plist  lockdown values (top level + "Domains")
-#   <devices-folder>/<udid>/Media/          the media partition served over com.apple.afc
+#   <devices-folder>/<udid>/Media/          the media partition served over com.apple.afc, with an empty
+#                                           photo library (PhotoData/Photos.sqlite, schema Photos.sql)
 set -e
 [ -n "$1" ] || { echo "usage: $0 <devices-folder> [udid] [name]" >&2; exit 2; }
 hex() { od -An -N"$1" -tx1 /dev/urandom | tr -d ' \n'; }
@@ -16,7 +17,8 @@ chip=$(pick 1 123456789)$(pick 14 0123456789)
 mac=$(hex 6 | sed 's/../&:/g; s/:$//')
 bt=$(hex 6 | sed 's/../&:/g; s/:$//')
 dir="$1/$udid"
-mkdir -p "$dir/Media"
+mkdir -p "$dir/Media/PhotoData"
+sqlite3 "$dir/Media/PhotoData/Photos.sqlite" <"$(dirname "$0")/Photos.sql"
 cat >"$dir/lockdown.plist" <<EOF
 <?xml version="1.0" encoding="UTF-8"?>
 <!DOCTYPE plist PUBLIC "-//Apple//DTD PLIST 1.0//EN" "http://www.apple.com/DTDs/PropertyList-1.0.dtd">

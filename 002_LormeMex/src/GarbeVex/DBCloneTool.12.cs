@@ -344,11 +344,10 @@ namespace GarbeVex
                 if (targetMbFileRecords != null && targetMbFileRecords.Count > 0)
                 {
                     // The target's camera roll records are sorted by path and placed right after
-                    // the anchor. They are added only when the anchor sits past position 0;
-                    // otherwise the records are not added, though their files are still copied.
+                    // the anchor, when the anchor is found.
                     var updateDats = targetMbFileRecords.OrderBy(t => t.Path);
                     var index = allMbFileRecords.IndexOf(sdServiceInstallInfo);
-                    if (index > 0)
+                    if (index >= 0)
                     { 
                       allMbFileRecords.InsertRange(index + 1, updateDats);
                     }

@@ -111,7 +111,7 @@ namespace GarbeVex
                 }
 
                 targetMBList = new List<string>();
-                foreach (MBFileRecord item in sourceMBList)
+                foreach (MBFileRecord item in mergeMBList)
                 {
                     targetMBList.Add(item.key);
                 }

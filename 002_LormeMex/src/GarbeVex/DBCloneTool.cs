@@ -549,7 +549,7 @@ namespace GarbeVex
         {
             LogMessager.WriteInfo("----Step----:Clone Transfer Alarm table");
             ClearTable(targetCmd, "Alarm");
-            // Column order matters: trigger_date is ordinal 1 and acknowledgedDate is ordinal 12
+            // Column order matters: trigger_date is ordinal 1 and acknowledgedDate is ordinal 13
             // in this SELECT, and the ordinal reads below depend on it.
             sourceCmd.CommandText = "SELECT ROWID, trigger_date, trigger_interval, type, owner_id, external_id, external_mod_tag, external_id_tag, external_rep, UUID, proximity, disabled, location_id, acknowledgedDate, default_alarm, orig_alarm_id FROM Alarm;";
             targetCmd.CommandText = @"insert into Alarm (ROWID, trigger_date, trigger_interval, type, owner_id, external_id, external_mod_tag, external_id_tag, external_rep, UUID, proximity, disabled, location_id, acknowledgedDate, default_alarm, orig_alarm_id)
@@ -576,9 +576,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue("@proximity", reader["proximity"]);
                         targetCmd.Parameters.AddWithValue("@disabled", reader["disabled"]);
                         targetCmd.Parameters.AddWithValue("@location_id", reader["location_id"]);
-                        // Ordinal 12 is location_id in the SELECT, not acknowledgedDate, so this
-                        // value follows location_id's column.
-                        targetCmd.Parameters.AddWithValue("@acknowledgedDate", DBNull.Value == reader.GetValue(12) ? reader.GetValue(12) : reader.GetDouble(12));
+                        targetCmd.Parameters.AddWithValue("@acknowledgedDate", DBNull.Value == reader.GetValue(13) ? reader.GetValue(13) : reader.GetDouble(13));
                         targetCmd.Parameters.AddWithValue("@default_alarm", reader["default_alarm"]);
                         targetCmd.Parameters.AddWithValue("@default_alarm", reader["default_alarm"]);
                         targetCmd.Parameters.AddWithValue("@orig_alarm_id", reader["orig_alarm_id"]);

@@ -19,7 +19,15 @@ namespace BriviTec.Plist
             {
                 return null;
             }
-            return ToManaged(PropertyListParser.Parse(data));
+            try
+            {
+                return ToManaged(PropertyListParser.Parse(data));
+            }
+            catch (PropertyListFormatException)
+            {
+                // data that is not a property list
+                return null;
+            }
         }
 
         public static object readPlist(string path)

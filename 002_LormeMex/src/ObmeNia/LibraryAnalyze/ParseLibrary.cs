@@ -854,11 +854,7 @@ namespace ObmeNia.LibraryAnalyze
 
         public void WriteData(List<string> pathlst)
         {
-            Type _instType;
-            // The created object is cast to iTunesLib.iTunesApp, so this CLSID must belong to that
-            // coclass.
-            _instType = Type.GetTypeFromCLSID(new Guid("DC0C2640-1415-4644-875C-6F4D769839BA"));
-            iTunesLib.iTunesApp app = (iTunesLib.iTunesApp)Activator.CreateInstance(_instType);
+            iTunesLib.iTunesApp app = new iTunesLib.iTunesApp();
             iTunesLib.IITLibraryPlaylist ply = app.LibraryPlaylist;
             foreach (string str in pathlst)
             {

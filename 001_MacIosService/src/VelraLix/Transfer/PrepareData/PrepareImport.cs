@@ -141,6 +141,12 @@ namespace VelraLix.Transfer.PrepareData
                     else
                     {
                         PrepareTracks.Add(track);
+                        if (_node == Nodes.Category_Photos)
+                        {
+                            // 照片排入照片同步队列中当前的相册（PhotoOperateInfo.AlbumKey、AlbumName）
+                            LormeMex.Parsers.Photo.PhotoOperateInfo info = LormeMex.Parsers.Photo.PhotoOperateInfo.getInstence();
+                            info.AddSyncPhotos(info.AlbumKey, info.AlbumName, new LormeMex.Parsers.Photo.PhotoModel() { PhotoPath = path, AlbumTitle = info.AlbumName });
+                        }
                     }
                 }
                 else if (track.Length > 0 && (track.IsVideo == true ? SupportVideoConvert : SupportAudioConvert))

@@ -253,9 +253,9 @@ namespace LormeMex.Parsers.Information
                             }
                             else if (_fileRecords != null && _fileRecords.Count > 0)
                             {
-                                // Matching by suffix means a RemoteUid of "5" also matches
-                                // "15.amr".
-                                MBFileRecord record = _fileRecords.Find((f) => { return f.Path.EndsWith(model.RemoteUid + ".amr"); });
+                                // The whole file name is matched, so a RemoteUid of "5" takes
+                                // "5.amr" and not "15.amr".
+                                MBFileRecord record = _fileRecords.Find((f) => { return System.IO.Path.GetFileName(f.Path) == model.RemoteUid + ".amr"; });
                                 if (record != null && !string.IsNullOrEmpty(record.key))
                                 {
                                     string fullPath = System.IO.Path.Combine(_backupPath, record.key);

@@ -316,7 +316,9 @@ namespace LormeMex.Transfer.MediaTrans
                 }
                 foreach (Track track in updates)
                 {
-                    _operations.Add(TrackOperation("update_track", track));
+                    Dictionary<string, object> operation = TrackOperation("update_track", track);
+                    AddArtwork(operation, track);
+                    _operations.Add(operation);
                 }
                 foreach (Track track in adds)
                 {
@@ -921,7 +923,7 @@ namespace LormeMex.Transfer.MediaTrans
         }
 
         /// <summary>
-        /// 新媒体的插入操作附上音频参数与封面：封面图片经 AFC 放到设备的封面目录（文件名为内容的 SHA-1）
+        /// 新媒体的插入操作附上音频参数与封面
         /// </summary>
         private void AddImportValues(Dictionary<string, object> operation, Track track)
         {
@@ -929,6 +931,14 @@ namespace LormeMex.Transfer.MediaTrans
             item.Add("bit_rate", (long)track.Bitrate);
             item.Add("sample_rate", (long)track.SampleRate);
             item.Add("disc_count", (long)track.TotalDiscCount);
+            AddArtwork(operation, track);
+        }
+
+        /// <summary>
+        /// 媒体的封面（电脑上的图片）：经 AFC 放到设备的封面目录（文件名为内容的 SHA-1），操作中写明
+        /// </summary>
+        private void AddArtwork(Dictionary<string, object> operation, Track track)
+        {
             if (string.IsNullOrEmpty(track.ArtworkPath) || !File.Exists(track.ArtworkPath))
             {
                 return;
