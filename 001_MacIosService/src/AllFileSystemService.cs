@@ -274,9 +274,9 @@ namespace MacIosService
 								{ 
 								isok=true;
 								}
-								else if (!fileSystem.DirectoryExists(item.ToString())) 
+								if (fileSystem.DirectoryExists(item.ToString())) 
 								{ 
-								isok=true;
+								isok=false;
 								}
 								if (isok)
 								{ 
@@ -318,6 +318,10 @@ namespace MacIosService
 									}
 									catch(Exception ex)
 									{
+										BriviTec.SysLog.LogMessager.WriteDebug ("RendMessge" + ex.Message);
+										SendErr (ex.Message);
+										this.Close ();
+										return;
 										
 									}
 									

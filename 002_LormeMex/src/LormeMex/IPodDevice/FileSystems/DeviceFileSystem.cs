@@ -84,7 +84,10 @@ namespace LormeMex.IPodDevice.FileSystems
 
         public void Rename(string oldPath, string newPath)
         {
-            _iphone.RenamePath(oldPath, newPath);
+            if (!_iphone.RenamePath(oldPath, newPath))
+            {
+                throw new IOException("Rename failed: " + oldPath);
+            }
         }
 
         public long GetFileLength(string path)
