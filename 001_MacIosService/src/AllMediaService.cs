@@ -71,7 +71,7 @@ namespace MacIosService
         Nodes ToNodes(string s)
         {
             Nodes ret = Nodes.Category_Calendar;
-            if (s == " Category_Playlist")
+            if (s == "Category_Playlist")
                 ret = Nodes.Category_Playlist;
             if (s == "Category_AllMedia")
                 ret = Nodes.Category_AllMedia;
