@@ -434,6 +434,7 @@ namespace MacIosService
                 }
                 catch (SystemException se)
                 {
+                    device.iPhoneObject.CloseAppConnection();
                     LogMessager.WriteDebug("RendMessge" + se.Message);
                     this.SendErr(se.Message);
                     this.Close();

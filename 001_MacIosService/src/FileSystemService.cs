@@ -205,7 +205,7 @@ namespace MacIosService
             }
             catch (Exception ee)
             {
-
+                throw new IOException(ee.Message, ee);
             }
         }
 
@@ -325,7 +325,8 @@ namespace MacIosService
                 if (!string.IsNullOrEmpty(relativelyPath))
                 {
                     FileInfo fileInfo = new FileInfo(sourcePath);
-                    if (fileInfo.Attributes == FileAttributes.SparseFile || fileInfo.Attributes == FileAttributes.Normal)
+                    FileAttributes attributes = fileInfo.Attributes & ~FileAttributes.Archive;
+                    if (attributes == 0 || attributes == FileAttributes.SparseFile || attributes == FileAttributes.Normal)
                     {
                         CopyFileToDevice(_iphone, sourcePath, relativelyPath);
                     }
@@ -731,9 +732,9 @@ namespace MacIosService
                                 {
                                     isDelOk = true;
                                 }
-                                else if(!fileSystem.DirectoryExists(path.ToString()))
+                                if(fileSystem.DirectoryExists(path.ToString()))
                                 {
-                                    isDelOk = true;
+                                    isDelOk = false;
                                 }
                                 if(isDelOk)
                                 {
@@ -774,7 +775,10 @@ namespace MacIosService
                                 }
                                 catch (Exception ex)
                                 {
-
+                                    LogMessager.WriteDebug("RendMessge" + ex.Message);
+                                    this.SendErr(ex.Message);
+                                    this.Close();
+                                    return;
                                 }
                                 Dictionary<Object, Object> dictionary = new Dictionary<Object, Object>();
                                 dictionary.Add("Command", "RenameFile");
