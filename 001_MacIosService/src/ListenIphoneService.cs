@@ -212,8 +212,14 @@ namespace MacIosService
                         }
 
 
-                        //清空
-                        DeleteDeivceList.Clear();
+                        //移除已发送
+                        foreach (var item in new List<KeyValuePair<String, Boolean>>(DeleteDeivceList))
+                        {
+                            if (item.Value)
+                            {
+                                DeleteDeivceList.Remove(item.Key);
+                            }
+                        }
                         #endregion
 
                         #region 发送设备验证
@@ -257,10 +263,11 @@ namespace MacIosService
 
                         #region 发送设备基本信息devicestart
                         //后发送基本信息
+                        lock (DeivceBaselist)
                         if (DeivceBaselist.Count > 0)
                         {
-                            // Entries here are added under the DeivceBaselist lock but read
-                            // without it.
+                            // Entries here are added and read under the DeivceBaselist
+                            // lock.
                             foreach (var item in DeivceBaselist)
                             {
 
@@ -290,6 +297,7 @@ namespace MacIosService
 
                         #region 设备创建服务 SendObj CreateSerivce
                         int port = 0;
+                        lock (Ipodlist)
                         if (Ipodlist.Count > 0)
                         {
                             foreach (var item in Ipodlist)
@@ -392,6 +400,7 @@ namespace MacIosService
         }
         private String GetSerialnumber(String s)
         {
+            lock (DeivceBaselist)
             foreach (var item in DeivceBaselist)
             {
                 DeviceBaseInfo det = item.Value as DeviceBaseInfo;
@@ -404,6 +413,7 @@ namespace MacIosService
         }
         private String GetUdid(String s)
         {
+            lock (DeivceBaselist)
             foreach (var item in DeivceBaselist)
             {
                 DeviceBaseInfo det = item.Value as DeviceBaseInfo;
@@ -435,9 +445,9 @@ namespace MacIosService
                 dic.Add("Udid", testudid);
                 if (SendData(dic) == false)
                 {
-                    // A repeated udid in this list makes Add throw. The catch then skips the
-                    // cleanup below.
-                    DeleteDeivceList.Add(testudid, false);
+                    // A repeated udid in this list just keeps its pending entry.
+                    lock (DeleteDeivceList)
+                    DeleteDeivceList[testudid] = false;
                 }
                 if (theDevice != null)
                 {
