@@ -171,9 +171,7 @@ namespace MacIosService
                                 if (_sourceTracks[i].MediaType != MediaType.VoiceMemo)
                                 {
                                     Dictionary<object, object> dictrack = new Dictionary<object, object>();
-                                    // If _NewfileSize is null this line throws, although the later
-                                    // check guards IPodTrackSize.
-                                    dictrack.Add("FileIsExist", _sourceTracks[i]._NewfileSize.NewByteCount > 0);
+                                    dictrack.Add("FileIsExist", _sourceTracks[i]._NewfileSize != null && _sourceTracks[i]._NewfileSize.NewByteCount > 0);
                                     if (!string.IsNullOrEmpty(_sourceTracks[i].FilePath))
                                     {
                                         dictrack.Add("FilePath", _sourceTracks[i].FilePath);
@@ -419,7 +417,7 @@ namespace MacIosService
                                     if (track.MediaType != MediaType.VoiceMemo && track.IsShow)
                                     {
                                         Dictionary<object, object> dictrack = new Dictionary<object, object>();
-                                        dictrack.Add("FileIsExist", track._NewfileSize.NewByteCount > 0);
+                                        dictrack.Add("FileIsExist", track._NewfileSize != null && track._NewfileSize.NewByteCount > 0);
                                         if (!string.IsNullOrEmpty(track.FilePath))
                                         {
                                             dictrack.Add("FilePath", track.FilePath);
@@ -501,13 +499,13 @@ namespace MacIosService
                                         dictrack.Add("TotalDiscCount", track.TotalDiscCount.ToString());
                                         dictrack.Add("TrackNumber", track.TrackNumber);
                                         dictrack.Add("Year", track.Year);
-                                        // Adds the artwork file name under "ArtworkPath".
-                                        // Dictionary.Add throws if the track's own ArtworkPath was
-                                        // already added above.
+                                        // Sets the artwork file name under "ArtworkPath",
+                                        // replacing the track's own ArtworkPath if it was added
+                                        // above.
                                         if (track.ArtworkList.Count > 0)
                                         {
                                             string artname = Path.GetFileName(track.ArtworkList[0].FilePath);
-                                            dictrack.Add("ArtworkPath", artname);
+                                            dictrack["ArtworkPath"] = artname;
                                         }
                                         ill.Add(dictrack);
                                     }
