@@ -26,8 +26,7 @@ namespace MacIosService
         protected Socket _serivcesocket = null;      //服务
         /// <summary>
         /// Set true when a send or receive hits a socket error. While it is true, SendData and
-        /// SendDataRenad refuse to send, and only an accept that replaces the client clears it on a
-        /// host.
+        /// SendDataRenad refuse to send, and an accept that replaces the client clears it.
         /// </summary>
         protected Boolean Isoffice = false;         ///断开连接///
         protected Socket _client = null;             //与本机相连的socket
@@ -175,9 +174,13 @@ namespace MacIosService
                             }
                             else
                             {
+                                acceptSocket.Close();
+                                Listen(flg,flg1);
                                 return;
                             }
                         }
+                        Isoffice = false;
+                        Ofcount = 0;
                         _client = acceptSocket;
                         LogMessager.WriteDebug("客户端接入 2");
                         // flg marks the first connection for a device service. The peer gets a
@@ -562,8 +565,9 @@ namespace MacIosService
         {
             try
             {
-                // If _client is null this throws, and the listener is never closed.
-                _client.Close();
+                // Closes the client, if any, then the listener.
+                if (_client != null)
+                    _client.Close();
                 _serivcesocket.Close();
             }
             catch
