@@ -125,11 +125,15 @@ namespace BriviTec.RegisterInfo
         private static String GetATHSetupPath()
         {
             // The install directory read from the registry is rewritten to point at the 32-bit
-            // Program Files folder.
+            // Program Files folder; the folder as read is used when ATH.exe is not there.
             String athPath = (String)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Apple Inc.\Apple Mobile Device Support", @"InstallDir", null);
             if (!String.IsNullOrEmpty(athPath))
             {
-                String name = Path.Combine(athPath.Replace("Program Files", "Program Files (x86)"), "ATH.exe");
+                String name = Path.Combine(athPath.Contains("Program Files (x86)") ? athPath : athPath.Replace("Program Files", "Program Files (x86)"), "ATH.exe");
+                if (!File.Exists(name))
+                {
+                    name = Path.Combine(athPath, "ATH.exe");
+                }
                 return name;
             }
             // The variable is absent on 32-bit Windows, so there is a fixed default folder to fall
