@@ -1289,7 +1289,7 @@ namespace BriviTec.Tool
             Version vs = os.Version;
             switch (os.Platform)
             {
-                case PlatformID.Win32Windows:
+                case PlatformID.Win32NT:
                     // XP is recognised only as major 5, minor 1; every other version goes through
                     // the nested checks below.
                     if ((vs.Major != 5) || (vs.Minor != 1))
@@ -1342,10 +1342,9 @@ namespace BriviTec.Tool
                     {
                         return SystemOSEnum.WinXP;
                     }
-                case PlatformID.Win32NT:
-                    // This branch is reached only on NT-family platforms, so it compares only the
-                    // minor version number. Every NT version whose minor number is 0, which
-                    // includes Vista and Windows 10, is reported as Win95.
+                case PlatformID.Win32Windows:
+                    // This branch is reached only on 9x-family platforms, so it compares only the
+                    // minor version number. A minor number of 0 is reported as Win95.
                     if (vs.Minor == 0)
                     {
                         return SystemOSEnum.Win95;
@@ -1492,9 +1491,8 @@ namespace BriviTec.Tool
         {
             try
             {
-                // The search uses the name "ATH.exe", but process names are compared without the
-                // extension, so this name is unlikely to match a running process.
-                var pros = Process.GetProcessesByName(@"ATH.exe");
+                // Process names are compared without the extension, so "ATH" is searched for.
+                var pros = Process.GetProcessesByName(@"ATH");
                 if (pros != null && pros.Count() > 0)
                 {
                     foreach (Process pro in pros)
