@@ -180,7 +180,7 @@ namespace DorlaNo.Parsers.Application
         public byte[] ReadImportAppIconData(string Appkey)
         {
             byte[] ImageDatas = null;
-            if (_iphone.InitAppIconSpringBoard())
+            if (OpenAppSpringBoard())
             {
                 ImageDatas = GetAppIconData(Appkey);
                 _iphone.CloseAppIconconnect();
