@@ -65,7 +65,7 @@ namespace GarbeVex
             {
                 while (reader.Read())
                 {
-
+                    targetCmd.Parameters.Clear();
                     targetCmd.Parameters.AddWithValue("@Z_PK", reader["Z_PK"]);
                     targetCmd.Parameters.AddWithValue("@Z_ENT", reader["Z_ENT"]);
                     targetCmd.Parameters.AddWithValue("@Z_OPT", reader["Z_OPT"]);
@@ -243,6 +243,7 @@ namespace GarbeVex
                                 foreach (var item in updates)
                                 {
                                     targetCmd.CommandText = "update call set id=@id where rowid=@rowid";
+                                    targetCmd.Parameters.Clear();
                                     targetCmd.Parameters.AddWithValue("@rowid", item.Key);
                                     targetCmd.Parameters.AddWithValue("@id", item.Value);
                                     targetCmd.ExecuteNonQuery();
@@ -512,7 +513,7 @@ namespace GarbeVex
                 if (soIrItem != null)
                 {
                     var soItem = targetMBRecords.Find(t => t.Domain == "HomeDomain" && t.Path.Contains("IconState.plist"));
-                    var pF = Path.Combine(targetBackupPath, soItem.key);//IconState.plist
+                    var pF = soItem != null ? Path.Combine(targetBackupPath, soItem.key) : null;//IconState.plist
                     if (File.Exists(pF))
                     {
                         var obj = PListReadWrite.readPlist(pF);
