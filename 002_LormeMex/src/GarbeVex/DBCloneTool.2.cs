@@ -52,6 +52,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue("@unique_identifier", reader["unique_identifier"]);
                         targetCmd.Parameters.AddWithValue("@UUID", reader["UUID"]);
                         targetCmd.Parameters.AddWithValue("@entity_type", reader["entity_type"]);
+                        targetCmd.Parameters.AddWithValue("@store_id", reader["store_id"]);
                         targetCmd.Parameters.AddWithValue("@has_dirty_instance_attributes", reader["has_dirty_instance_attributes"]);
                         targetCmd.Parameters.AddWithValue("@old_calendar_id", reader["old_calendar_id"]);
                         targetCmd.Parameters.AddWithValue("@old_external_id", reader["old_external_id"]);
