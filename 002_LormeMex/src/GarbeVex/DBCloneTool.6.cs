@@ -581,8 +581,6 @@ namespace GarbeVex
             // name appears only once.
             ClearTable(targetCmd, "sqlite_sequence");
 
-            sourceCmd.CommandText = "delete from sqlite_sequence";
-            sourceCmd.ExecuteNonQuery();
             sourceCmd.CommandText = "SELECT name, seq FROM sqlite_sequence;";
             // Each row pairs a table name with its counter value.
             targetCmd.CommandText = "insert into sqlite_sequence(name, seq) values(@name, @seq )";
