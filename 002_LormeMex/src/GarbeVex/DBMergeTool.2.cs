@@ -10,7 +10,7 @@ namespace GarbeVex
     {
         /// <summary>
         /// Copies every category link of a source item onto its new target item id. The category_id
-        /// is copied as stored in the source, without mapping it through sourceTargetCategoryIDs.
+        /// is mapped through sourceTargetCategoryIDs to the target category id.
         /// </summary>
         private static void InsertCategoryLinkRecord(int item, int newItemID, SqliteCommand sourceCmd, SqliteCommand targetCmd, Dictionary<int, int> sourceTargetCategoryIDs)
         {
@@ -22,7 +22,7 @@ namespace GarbeVex
                 {
                     targetCmd.CommandText = "insert into CategoryLink( owner_id, category_id) values( @owner_id, @category_id )";
                     targetCmd.Parameters.AddWithValue("@owner_id", (int)newItemID);
-                    targetCmd.Parameters.AddWithValue("@category_id", categoryLinkReader["category_id"]);
+                    targetCmd.Parameters.AddWithValue("@category_id", sourceTargetCategoryIDs[Convert.ToInt32(categoryLinkReader["category_id"])]);
 
                     targetCmd.ExecuteNonQuery();
                 }
@@ -459,8 +459,8 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue("@uti_type", attachmentReader["uti"]);
                         targetCmd.Parameters.AddWithValue("@mime_type", attachmentReader["mime_type"]);
                         targetCmd.Parameters.AddWithValue("@transfer_state", attachmentReader["transfer_state"]);
-                        // The source is_outgoing value is written into is_incoming unchanged.
-                        targetCmd.Parameters.AddWithValue("@is_incoming", attachmentReader["is_outgoing"]);
+                        // The source is_outgoing value is inverted into is_incoming; NULL stays NULL.
+                        targetCmd.Parameters.AddWithValue("@is_incoming", attachmentReader["is_outgoing"] == (object)System.DBNull.Value ? attachmentReader["is_outgoing"] : (object)(Convert.ToInt32(attachmentReader["is_outgoing"]) == 0 ? 1 : 0));
                         // message_id is stored as -1 here rather than linked to a target message.
                         targetCmd.Parameters.AddWithValue("@message_id", -1);
 
