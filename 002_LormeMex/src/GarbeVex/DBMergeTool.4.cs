@@ -77,12 +77,12 @@ namespace GarbeVex
                         // ZEXTERNALSEQUENCENUMBER present the dates sit at 12 and 13, and at 11
                         // and 12 without it. Adding or removing a column before ZCREATIONDATE
                         // shifts these indexes.
-                        double tempdate = reader.GetDouble(12);
+                        double tempdate = reader.IsDBNull(12) ? 0 : reader.GetDouble(12);
                         if (tempdate > 0)
                             targetCmd.Parameters.AddWithValue("@ZCREATIONDATE", tempdate);
                         else
                             targetCmd.Parameters.AddWithValue("@ZCREATIONDATE", DBNull.Value);
-                        tempdate = reader.GetDouble(13);
+                        tempdate = reader.IsDBNull(13) ? 0 : reader.GetDouble(13);
                         if (tempdate > 0)
                             targetCmd.Parameters.AddWithValue("@ZMODIFICATIONDATE", tempdate);
                         else
@@ -91,12 +91,12 @@ namespace GarbeVex
                     }
                     if (minIOSVersion == "6" || minIOSVersion == "5")
                     {
-                        double tempdate = reader.GetDouble(11);
+                        double tempdate = reader.IsDBNull(11) ? 0 : reader.GetDouble(11);
                         if (tempdate > 0)
                             targetCmd.Parameters.AddWithValue("@ZCREATIONDATE", tempdate);
                         else
                             targetCmd.Parameters.AddWithValue("@ZCREATIONDATE", DBNull.Value);
-                        tempdate = reader.GetDouble(12);
+                        tempdate = reader.IsDBNull(12) ? 0 : reader.GetDouble(12);
                         if (tempdate > 0)
                             targetCmd.Parameters.AddWithValue("@ZMODIFICATIONDATE", tempdate);
                         else
@@ -341,7 +341,7 @@ namespace GarbeVex
 
         /// <summary>
         /// Copies OccurrenceCache rows for source event "item". The calendar and store ids come
-        /// from the target's Calendar joined through CalendarItem rowid = item, not from the two
+        /// from the target's Calendar joined through CalendarItem rowid = newItemID, not from the two
         /// maps passed in. When no calendar is found, both ids stay -1.
         /// </summary>
         private static void InsertOccurrenceCacheRecord(int item, int newItemID, Dictionary<int, int> sourceTargetCalendarIDs,
@@ -357,9 +357,9 @@ namespace GarbeVex
                 {
                     int calendarID = -1;
                     int storeID = -1;
-                    // This lookup uses the source id "item" against the target tables.
+                    // This lookup uses the new id "newItemID" against the target tables.
                     targetCmd.CommandText = @"select rowid,store_id from calendar where rowid in (select calendar_id from CalendarItem where rowid=@rowid)";
-                    targetCmd.Parameters.AddWithValue("@rowid", item);
+                    targetCmd.Parameters.AddWithValue("@rowid", newItemID);
                     using (SqliteDataReader rd = targetCmd.ExecuteReader())
                     {
                         if (rd.Read())
@@ -371,9 +371,8 @@ namespace GarbeVex
 
                     targetCmd.CommandText = @"insert into OccurrenceCache(day, event_id, calendar_id, store_id, occurrence_date, occurrence_start_date, occurrence_end_date) values(@day, @event_id, @calendar_id, @store_id, @occurrence_date, @occurrence_start_date, @occurrence_end_date)";
                     targetCmd.Parameters.AddWithValue("@day", System.DBNull.Value == reader.GetValue(0) ? reader.GetValue(0) : reader.GetDouble(0));
-                    // event_id is copied unchanged from the source row; newItemID is not applied
-                    // here.
-                    targetCmd.Parameters.AddWithValue("@event_id", reader["event_id"]);
+                    // event_id is set to newItemID rather than copied from the source row.
+                    targetCmd.Parameters.AddWithValue("@event_id", newItemID);
                     targetCmd.Parameters.AddWithValue("@calendar_id", (calendarID));
                     targetCmd.Parameters.AddWithValue("@store_id", (storeID));
 
