@@ -221,7 +221,7 @@ namespace GarbeVex
         {
             using (SqliteCommand cmd = new SqliteCommand(sourceConn))
             {
-                cmd.CommandText = "select rowid from zcallrecord";
+                cmd.CommandText = sourceIOSVersion.Split(new char[] { '.' })[0] == "8" ? "select rowid from zcallrecord" : "select rowid from call";
                 using (SqliteDataReader reader = cmd.ExecuteReader())
                 {
                     while (reader.Read())
@@ -249,9 +249,9 @@ namespace GarbeVex
                             try
                             {
                                 var sqlGetCallRecordItem = @"SELECT  Z_ENT, Z_OPT, ZANSWERED, ZCALLTYPE, ZDISCONNECTED_CAUSE, ZFACE_TIME_DATA, ZNUMBER_AVAILABILITY, ZORIGINATED, ZREAD, ZDATE, ZDURATION, ZADDRESS, ZDEVICE_ID, ZISO_COUNTRY_CODE, ZNAME, ZUNIQUE_ID FROM ZCALLRECORD where z_pk=@z_pk";
-                                var sqlGetCall = @"SELECT  address, date, duration, flags, id, name, country_code, network_code, read, assisted, face_time_data, originalAddress, answered FROM call;";
-                                var sqlGetCall_6 = @"SELECT  address, date, duration, flags, id, name, country_code, network_code, read, assisted, face_time_data, originalAddress FROM call;";
-                                var sqlGetCall_others = @"SELECT  address, date, duration, flags, id, name, country_code, network_code FROM call;";
+                                var sqlGetCall = @"SELECT  address, date, duration, flags, id, name, country_code, network_code, read, assisted, face_time_data, originalAddress, answered FROM call where rowid=@z_pk;";
+                                var sqlGetCall_6 = @"SELECT  address, date, duration, flags, id, name, country_code, network_code, read, assisted, face_time_data, originalAddress FROM call where rowid=@z_pk;";
+                                var sqlGetCall_others = @"SELECT  address, date, duration, flags, id, name, country_code, network_code FROM call where rowid=@z_pk;";
 
                                 var sqlInsertCallRecordItem = @"insert into zcallrecord( Z_ENT, Z_OPT, ZANSWERED, ZCALLTYPE, ZDISCONNECTED_CAUSE, ZFACE_TIME_DATA, ZNUMBER_AVAILABILITY, ZORIGINATED, ZREAD, ZDATE, ZDURATION, ZADDRESS, ZDEVICE_ID, ZISO_COUNTRY_CODE, ZNAME, ZUNIQUE_ID)
                                                                      values( @Z_ENT, @Z_OPT, @ZANSWERED, @ZCALLTYPE, @ZDISCONNECTED_CAUSE, @ZFACE_TIME_DATA, @ZNUMBER_AVAILABILITY, @ZORIGINATED, @ZREAD, @ZDATE, @ZDURATION, @ZADDRESS, @ZDEVICE_ID, @ZISO_COUNTRY_CODE, @ZNAME, @ZUNIQUE_ID)";
@@ -282,8 +282,8 @@ namespace GarbeVex
                                         cmdSource.CommandText = sqlGetCall_others;
                                         break;
                                 }
-                                // Only the major 8 query has a @z_pk placeholder. The old call
-                                // table queries have no such parameter.
+                                // Every query has a @z_pk placeholder. The old call table
+                                // queries match it against rowid.
                                 cmdSource.Parameters.AddWithValue("@z_pk", key);
 
                                 using (var sourceReader = cmdSource.ExecuteReader())
@@ -454,9 +454,9 @@ namespace GarbeVex
 
                         #region update contact id column in callhistory
                         var dict = new Dictionary<int, int>();
-                        // The contact id fix-up applies only to the old call table. When either
-                        // side is major 8, minIosVersion is "8" and this step is skipped.
-                        if (minIosVersion != "8")
+                        // The contact id fix-up applies only to the old call table. When the
+                        // target is major 8, it has no such table and this step is skipped.
+                        if (targetVersion != "8")
                         {
                             // This opens the target backup's contact database, so calls are
                             // matched against the target's contacts, not the source's.
