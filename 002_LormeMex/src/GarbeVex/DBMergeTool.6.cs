@@ -58,6 +58,7 @@ namespace GarbeVex
                                 {
                                     LogMessager.WriteInfo("----Error----:Merge insert note error:" + ex.StackTrace.ToString());
                                     transaction.Rollback();
+                                    return;
                                 }
                             }
                             transaction.Commit();
@@ -133,10 +134,15 @@ namespace GarbeVex
                                         targetCmd.CommandText = @"Drop trigger insert_unread_message;";
                                         targetCmd.ExecuteNonQuery();
 
-                                        InsertIOS5SMS(sourceCmd, targetCmd, i, addressList, targetcChat, transferAttachments);
-
-                                        targetCmd.CommandText = @"CREATE TRIGGER insert_unread_message AFTER INSERT ON message WHEN NOT read(new.flags) BEGIN UPDATE msg_group SET unread_count = (SELECT unread_count FROM msg_group WHERE ROWID = new.group_id) + 1 WHERE ROWID = new.group_id; END;";
-                                        targetCmd.ExecuteNonQuery();
+                                        try
+                                        {
+                                            InsertIOS5SMS(sourceCmd, targetCmd, i, addressList, targetcChat, transferAttachments);
+                                        }
+                                        finally
+                                        {
+                                            targetCmd.CommandText = @"CREATE TRIGGER insert_unread_message AFTER INSERT ON message WHEN NOT read(new.flags) BEGIN UPDATE msg_group SET unread_count = (SELECT unread_count FROM msg_group WHERE ROWID = new.group_id) + 1 WHERE ROWID = new.group_id; END;";
+                                            targetCmd.ExecuteNonQuery();
+                                        }
                                         #endregion
                                     }
                                 }
@@ -151,9 +157,9 @@ namespace GarbeVex
                                     if (chatIDs == null || chatIDs.Count == 0)
                                     {
                                         LogMessager.WriteInfo("handle merge item is 0");
-                                        // Returning here also skips the remaining handles and the
-                                        // attachment file transfer below.
-                                        return;
+                                        // Only this handle is skipped; the remaining handles and the
+                                        // attachment file transfer below still run.
+                                        continue;
                                     }
                                     foreach (int j in chatIDs)
                                     {
@@ -249,6 +255,7 @@ namespace GarbeVex
                                 {
                                     LogMessager.WriteInfo("----error----:Merge voice mail error:" + ex.StackTrace.ToString());
                                     transaction.Rollback();
+                                    return;
                                 }
                             }
                             transaction.Commit();
@@ -428,10 +435,13 @@ namespace GarbeVex
                 byte[] attachBytes = null;
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    // The whole dictionary is serialized with BinaryFormatter, so the stored blob
-                    // is in .NET binary format.
-                    new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(ms, attachdata);//Dictionary This object by binary serialization
-                    attachBytes = ms.GetBuffer();
+                    // The entries' bytes are written one after another in entry order, so the
+                    // stored blob is the concatenated typed-stream bytes.
+                    foreach (byte[] part in attachdata.Values)
+                    {
+                        ms.Write(part, 0, part.Length);
+                    }
+                    attachBytes = ms.ToArray();
                 }
                 if (attachBytes != null)
                 {
