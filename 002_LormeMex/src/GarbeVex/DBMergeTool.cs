@@ -27,9 +27,9 @@ namespace GarbeVex
                 string attachmentTargetCmdTextIos6 = @"Insert into attachment(guid, created_date, start_date, filename, uti, mime_type, transfer_state, is_outgoing) 
                                                         values(@guid,@created_date,@start_date,@filename,@uti,@mime_type,@transfer_state,@is_outgoing)";
 
-                // Only "7" and "6" choose a query pair here; for any other value both commands
+                // Only "7", "8" and "6" choose a query pair here; for any other value both commands
                 // keep whatever CommandText they already held.
-                if (minIOSVersion == "7")
+                if (minIOSVersion == "7" || minIOSVersion == "8")
                 {
                     sourceCmd.CommandText = attachmentSourceCmdTextIos7;
                     targetCmd.CommandText = attachmentTargetCmdTextIos7;
@@ -132,14 +132,14 @@ namespace GarbeVex
 
             // Each version has its own column list because the bookmarks table gains columns over
             // versions: iOS 5 lacks local_attributes, locally_added and archive_status, and only
-            // iOS 7 has syncable and web_filter_status.
+            // iOS 7 and 8 have syncable and web_filter_status.
             if (minIOSVersion == "6")
             {
                 sourceCmd.CommandText = sourceCmdTextIos6;
                 targetCmd.CommandText = targetCmdTextIos6;
 
             }
-            if (minIOSVersion == "7")
+            if (minIOSVersion == "7" || minIOSVersion == "8")
             {
                 sourceCmd.CommandText = sourceCmdTextIos7;
                 targetCmd.CommandText = targetCmdTextIos7;
@@ -174,7 +174,7 @@ namespace GarbeVex
                 targetCmd.Parameters.AddWithValue("@order_index", reader["order_index"]);
                 targetCmd.Parameters.AddWithValue("@external_uuid", reader["external_uuid"]);
                 targetCmd.Parameters.AddWithValue("@read", reader["read"]);
-                targetCmd.Parameters.AddWithValue("@last_modified", reader.GetValue(13) == DBNull.Value ? reader.GetValue(13) : (object)reader.GetDouble(13));
+                targetCmd.Parameters.AddWithValue("@last_modified", reader.GetValue(14) == DBNull.Value ? reader.GetValue(14) : (object)reader.GetDouble(14));
                 targetCmd.Parameters.AddWithValue("@server_id", reader["server_id"]);
                 targetCmd.Parameters.AddWithValue("@sync_key", reader["sync_key"]);
                 targetCmd.Parameters.AddWithValue("@sync_data", reader["sync_data"]);
@@ -195,7 +195,7 @@ namespace GarbeVex
                     targetCmd.Parameters.AddWithValue("@archive_status", reader["archive_status"]);
                 }
                 // syncable and web_filter_status are selected only by the iOS 7 query.
-                if (minIOSVersion == "7")
+                if (minIOSVersion == "7" || minIOSVersion == "8")
                 {
                     targetCmd.Parameters.AddWithValue("@syncable", reader["syncable"]);
                     targetCmd.Parameters.AddWithValue("@web_filter_status", reader["web_filter_status"]);
@@ -209,7 +209,7 @@ namespace GarbeVex
                 targetCmd.Parameters.AddWithValue("@external_uuid", reader["external_uuid"]);
 
                 object newData = targetCmd.ExecuteScalar();
-                if (newData != DBNull.Value)
+                if (newData != null && newData != DBNull.Value)
                 {
                     // The new id in the target, which the caller passes on as newID when it copies
                     // title words.
