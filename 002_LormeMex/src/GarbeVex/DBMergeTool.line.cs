@@ -262,6 +262,7 @@ namespace GarbeVex
                 {
                     // if title and flags are same, reuse the target calendar
                     targetCmd.CommandText = "select rowid from calendar where title=@title and flags=@flags ";
+                    targetCmd.Parameters.Clear();
                     targetCmd.Parameters.AddWithValue("@title", sourceCalendarReader["title"]);
                     targetCmd.Parameters.AddWithValue("@flags", sourceCalendarReader["flags"]);
 
@@ -285,6 +286,7 @@ namespace GarbeVex
                         if (minIOSVersion == "6") { targetCmd.CommandText = ios6_insertCommandText; }
                         if (minIOSVersion == "5") { targetCmd.CommandText = ios5_insertCommandText; }
                         #endregion
+                        targetCmd.Parameters.Clear();
                         // Despite its name, this holds the source store_id. The lookup below turns
                         // it into the target store, and throws KeyNotFoundException when that
                         // store was not mapped.
@@ -338,13 +340,10 @@ namespace GarbeVex
                         // The new calendar's rowid is read back afterwards, because the insert
                         // itself returns none.
                         targetCmd.ExecuteNonQuery();
-                        // look up the new calendar by title and type
-                        targetCmd.CommandText = "select rowid from calendar where title=@title and supported_entity_types=@supported_entity_types";
-                        targetCmd.Parameters.AddWithValue("@title", sourceCalendarReader["title"]);
-                        targetCmd.Parameters.AddWithValue("@supported_entity_types", sourceCalendarReader["supported_entity_types"]);
+                        // look up the rowid of the calendar just inserted
+                        targetCmd.CommandText = "select last_insert_rowid()";
+                        targetCmd.Parameters.Clear();
                         object targetValue = targetCmd.ExecuteScalar();
-                        // When no row matches, the source calendar stays out of the map, and items
-                        // from it hit KeyNotFoundException in InsertCalendarItemRecord.
                         if (targetValue != null)
                         {
                             sourceTargetCalendarIDs.Add(Convert.ToInt32(sourceCalendarReader["rowid"]), Convert.ToInt32(targetValue));
