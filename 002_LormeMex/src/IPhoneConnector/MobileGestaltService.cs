@@ -193,7 +193,7 @@ namespace IPhoneConnector
                     for (int i = 0; i < onceReceved; i++)
                         recivedByte.Add(buf[i]);
 
-                    if (onceReceved == messageLength)
+                    if (onceReceved < 0 || onceReceved == messageLength)
                         break;
 
                     messageLength -= onceReceved;
