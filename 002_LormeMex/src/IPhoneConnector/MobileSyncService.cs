@@ -123,7 +123,7 @@ namespace IPhoneConnector
             {
                 for (int i = 0; i < onceReceved; i++)
                     recivedByte.Add(buf[i]);
-                if (onceReceved == messageLength)
+                if (onceReceved == messageLength || onceReceved < 0)
                     break;
                 messageLength -= onceReceved;
                 buf = new byte[messageLength];
@@ -227,10 +227,12 @@ namespace IPhoneConnector
             xml = BriviTec.Plist.PListReadWrite.writeXml(new List<object>() { "SDMessageAcknowledgeChangesFromDevice", domainName });
             bool isEnd = false;
             // Repeats the acknowledgement until some reply holds a boolean false. A null reply
-            // just sends it again.
+            // ends the loop.
             while (!isEnd)
             {
                 reply = SendMessageGetReply(xml, true);
+                if (reply == null)
+                    break;
                 if (reply != null)
                 {
                     foreach (object element in reply)
@@ -274,6 +276,8 @@ namespace IPhoneConnector
             while (!isEnd)
             {
                 reply = SendMessageGetReply(xml, true);
+                if (reply == null)
+                    break;
                 if (reply != null)
                 {
                     foreach (object element in reply)
@@ -403,6 +407,8 @@ namespace IPhoneConnector
             while (!isEnd)
             {
                 reply = SendMessageGetReply(xml, true);
+                if (reply == null)
+                    break;
                 if (reply != null)
                 {
                     foreach (object element in reply)
