@@ -505,9 +505,11 @@ namespace LormeMex.Converter.ConvertTools
 
             if (mediaFile != null)
             {
-                // Adds this file's duration before encoding so progress reports can subtract what
-                // remains.
-                CurrCompleteDatetime += Convert.ToInt64(mediaFile.Duration.TotalSeconds);
+                // Adds this file's duration (the clip length for ringtones) before encoding so
+                // progress reports can subtract what remains.
+                CurrCompleteDatetime += IsRingtone
+                    ? Convert.ToInt64(mediaFile.ConvertLength)
+                    : Convert.ToInt64(mediaFile.Duration.TotalSeconds);
             }
 
             ConvEnc.FFmpegPath = "ffmpeg.static.exe";
@@ -533,6 +535,13 @@ namespace LormeMex.Converter.ConvertTools
                 Directory.CreateDirectory(ConvertTempPath);
             }
             outputFileName = Path.Combine(ConvertTempPath, fileName + outputExt);
+            var dupIndex = 1;
+            while (OutputPathList.Any(p => string.Equals(Path.ChangeExtension(p, null),
+                Path.ChangeExtension(outputFileName, null), StringComparison.OrdinalIgnoreCase)))
+            {
+                outputFileName = Path.Combine(ConvertTempPath,
+                    string.Format("{0} ({1}){2}", fileName, dupIndex++, outputExt));
+            }
 
             // Asynchronous; the result arrives through ConvEnc_OnEncodeFinished, which drives the
             // next file.
@@ -548,6 +557,8 @@ namespace LormeMex.Converter.ConvertTools
         {
             BriviTec.SysLog.LogMessager.WriteDebug("ConvertMedia method enter");
             ConvertTempPath = FolderPath;
+            ConvEnc.OnEncodeProgress -= ConvEnc_OnEncodeProgress;
+            ConvEnc.OnEncodeFinished -= ConvEnc_OnEncodeFinished;
             ConvEnc.OnEncodeProgress += ConvEnc_OnEncodeProgress;
             ConvEnc.OnEncodeFinished += ConvEnc_OnEncodeFinished;
 
