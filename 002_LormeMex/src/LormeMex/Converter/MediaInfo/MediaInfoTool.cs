@@ -144,14 +144,14 @@ namespace LormeMex.Converter.MediaInfo
                 }
 
                 outputInfo.RawVideoFormat = "";
-                string VideoFormat = MediaType.Get(StreamKind.Video, 0, "Format");
+                string VideoFormat = MediaType.Get(StreamKind.Video, 0, "Format").ToLower();
                 if (!string.IsNullOrEmpty(VideoFormat))
                 {
-                    if (VideoFormat.Contains("h264"))
+                    if (VideoFormat.Contains("h264") || VideoFormat.Contains("avc"))
                     {
                         outputInfo.VideoFormat = MediaFormatEnum.H264;
                     }
-                    else if (VideoFormat.Contains("mpeg4"))
+                    else if (VideoFormat.Contains("mpeg4") || VideoFormat.Contains("mpeg-4"))
                     {
                         outputInfo.VideoFormat = MediaFormatEnum.MPEG4;
                     }
@@ -214,7 +214,7 @@ namespace LormeMex.Converter.MediaInfo
 
 
                 // 视频长宽比（SAR）——单元格的大小是指显示设备的单个像素的大小。
-                string SAR = MediaType.Get(StreamKind.Audio, 0, "PixelAspectRatio");
+                string SAR = MediaType.Get(StreamKind.Video, 0, "PixelAspectRatio");
                 if (!string.IsNullOrEmpty(SAR))
                 {
                     outputInfo.SAR = string.Format("{0}:{1}", SAR, 1);
@@ -225,7 +225,7 @@ namespace LormeMex.Converter.MediaInfo
                 }
 
                 // 显示长宽比（DAR）——则表示该像素区域被播放器缩放到何种尺寸。
-                string DAR = MediaType.Get(StreamKind.Audio, 0, "DisplayAspectRatio");
+                string DAR = MediaType.Get(StreamKind.Video, 0, "DisplayAspectRatio");
                 if (!string.IsNullOrEmpty(DAR))
                 {
                     outputInfo.DAR = string.Format("{0}:{1}", DAR, 1);
@@ -236,11 +236,11 @@ namespace LormeMex.Converter.MediaInfo
                 }
 
                 string Rotation = MediaType.Get(StreamKind.Image, 0, ":Height");
-                if (!string.IsNullOrEmpty(Rotation))
+                if (string.IsNullOrEmpty(outputInfo.DAR) && !string.IsNullOrEmpty(Rotation))
                 {
                     outputInfo.DAR = string.Format("{0}:{1}", Rotation, 1);
                 }
-                else
+                else if (outputInfo.DAR == null)
                 {
                     outputInfo.DAR = "";
                 }
