@@ -335,11 +335,11 @@ namespace LormeMex
                     {
                         // If today's original backup exists, the library files join it instead of
                         // getting a separate dated folder.
-                        backupFolder = originalBackupRoot + currTime + "/iTunes Library.itlp";
+                        backupFolder = originalBackupRoot + (currTime.StartsWith("/") ? "" : "/") + currTime + "/iTunes Library.itlp";
                     }
                     else
                     {
-                        backupFolder = backupRoot + "/" + currDateBackupPath + currTime + "/iTunes Library.itlp";
+                        backupFolder = backupRoot + "/" + currDateBackupPath + (currTime.StartsWith("/") ? "" : "/") + currTime + "/iTunes Library.itlp";
                     }
 
                     // Only a newly created folder is filled, so the library is backed up at most
