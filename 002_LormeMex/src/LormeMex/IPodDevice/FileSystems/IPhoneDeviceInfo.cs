@@ -304,7 +304,7 @@ namespace LormeMex.IPodDevice.FileSystems
                 // The match is exact and case-sensitive, so any other state, such as
                 // "Unactivated", gives false. When the key is missing, the previous value is kept
                 // (false for a new instance).
-                if (dic_info["ActivationState"].ToString() == "Activated")
+                if (dic_info["ActivationState"] == "Activated")
                 {
                     ActivationState = true;
                 }
