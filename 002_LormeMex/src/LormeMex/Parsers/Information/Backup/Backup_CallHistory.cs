@@ -192,10 +192,11 @@ namespace LormeMex.Parsers.Information.Backup
                         sqlText.Append("select c0First,c1last,c2Middle from ABPersonFullTextSearch_content where c15Phone like ");
                         sqlText.Append("@phone");
 
+                        if (!string.IsNullOrWhiteSpace(info.Address))
                         using (SqliteCommand command = new SqliteCommand(sqlText.ToString(), contactdbConnection))
                         {
                             // The address is passed as a parameter, so quotes in it cannot break
-                            // the SQL. A null Address throws here.
+                            // the SQL. Empty or null addresses are not looked up.
                             command.Parameters.AddWithValue("@phone", string.Format("%{0}%", info.Address.Trim()));
                             SqliteDataReader reader = null;
                             try
