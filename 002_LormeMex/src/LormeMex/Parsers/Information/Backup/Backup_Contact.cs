@@ -261,7 +261,7 @@ namespace LormeMex.Parsers.Information.Backup
                                         case 12:
                                             {
                                                 ContactDateEntity keyValue = new ContactDateEntity() { Type = label, ContactCategory = ContactInfoCategoryEnum.Contact_Date };
-                                                if (dataReader["value"] != null)
+                                                if (dataReader["value"] != null && dataReader["value"] != System.DBNull.Value)
                                                 {
                                                     // The date is stored as a number and converted by
                                                     // GetDateTimeFromTimeStamp2001. The entry is added
