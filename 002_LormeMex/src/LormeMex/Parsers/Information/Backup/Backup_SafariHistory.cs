@@ -32,7 +32,7 @@ namespace LormeMex.Parsers.Information.Backup
                             {
                                 LormeMex.Parsers.Information.Model.SafariHistory model = new LormeMex.Parsers.Information.Model.SafariHistory()
                                 {
-                                    VisitCount = dataReader["visit_count"] != null ? Convert.ToInt32(dataReader["visit_count"]) : 0,
+                                    VisitCount = dataReader["visit_count"] != null && dataReader["visit_count"] != DBNull.Value ? Convert.ToInt32(dataReader["visit_count"]) : 0,
                                     Url = dataReader["url"] != null ? dataReader["url"].ToString() : "",
                                     Title = dataReader["title"] != null ? dataReader["title"].ToString() : "",
                                     LastVisitDate = dataReader.GetDouble(2),
