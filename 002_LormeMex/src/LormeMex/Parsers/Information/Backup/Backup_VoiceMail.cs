@@ -43,7 +43,11 @@ namespace LormeMex.Parsers.Information.Backup
                                 // numeric fields are only set when a value is present.
                                 if (dataReader["callback_num"] != null && !string.IsNullOrEmpty(dataReader["callback_num"].ToString()))
                                 {
-                                    model.CallbackNum = Convert.ToInt32(dataReader["callback_num"]);
+                                    int callbackNum;
+                                    if (int.TryParse(dataReader["callback_num"].ToString(), out callbackNum))
+                                    {
+                                        model.CallbackNum = callbackNum;
+                                    }
                                 }
                                 if (dataReader["date"] != null && !string.IsNullOrEmpty(dataReader["date"].ToString()))
                                 {
