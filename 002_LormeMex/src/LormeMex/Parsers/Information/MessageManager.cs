@@ -876,8 +876,8 @@ namespace LormeMex.Parsers.Information
                                         {
                                             item.LastMsgDate = msgItem.MsgDate;
                                         }
-                                        msgItem.MadridDateRead = reader["madrid_date_read"] != null ? long.Parse(reader["madrid_date_read"].ToString()) : 0;
-                                        msgItem.MadridDateDelivered = reader["madrid_date_delivered"] != null ? long.Parse(reader["madrid_date_delivered"].ToString()) : 0;
+                                        msgItem.MadridDateRead = reader["madrid_date_read"] != DBNull.Value ? long.Parse(reader["madrid_date_read"].ToString()) : 0;
+                                        msgItem.MadridDateDelivered = reader["madrid_date_delivered"] != DBNull.Value ? long.Parse(reader["madrid_date_delivered"].ToString()) : 0;
                                         // IsFinished is set only when exactly one of the read and
                                         // delivered dates is non-zero.
                                         if (msgItem.MadridDateRead == 0 && msgItem.MadridDateDelivered > 0)
@@ -1481,7 +1481,7 @@ namespace LormeMex.Parsers.Information
                         {
                             using (var reader = cmd.ExecuteReader())
                             {
-                                if (reader.Read())
+                                if (!string.IsNullOrWhiteSpace(item.ChatIdentifier) && reader.Read())
                                 {
                                     int dbid = -1;
                                     if (isIos5)
