@@ -49,10 +49,9 @@ namespace LormeMex.Parsers.Information.Model
                             {
                                 FirefoxDBBookmark folder = new FirefoxDBBookmark();
                                 folder.Key = sdr.GetInt32(0);
-                                // GetString throws on a NULL title, and the left join can give a
-                                // NULL url. Those errors are not SqliteException, so they are not
-                                // caught here.
-                                folder.Name = sdr.GetString(1);
+                                // A NULL title, or a NULL url from the left join, is read as an
+                                // empty string.
+                                folder.Name = sdr.IsDBNull(1) ? "" : sdr.GetString(1);
                                 folder.IsFolder = true;
 
                                 folders.Add(folder);
@@ -69,9 +68,9 @@ namespace LormeMex.Parsers.Information.Model
                             {
                                 FirefoxDBBookmark bkmk = new FirefoxDBBookmark();
                                 bkmk.Key = sdr.GetInt32(0);
-                                bkmk.Name = sdr.GetString(1);
+                                bkmk.Name = sdr.IsDBNull(1) ? "" : sdr.GetString(1);
                                 bkmk.IsFolder = false;
-                                bkmk.Url = sdr.GetString(2);
+                                bkmk.Url = sdr.IsDBNull(2) ? "" : sdr.GetString(2);
 
                                 folders.Add(bkmk);
                             }
