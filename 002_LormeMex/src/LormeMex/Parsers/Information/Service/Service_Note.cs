@@ -111,14 +111,14 @@ namespace LormeMex.Parsers.Information.Service
         }
 
         /// <summary>
-        /// Adds d seconds to 2001-01-01 08:00 after converting that base to local time. Appending
+        /// Adds d seconds to 2001-01-01 00:00 after converting that base to local time. Appending
         /// seven zeros multiplies by 10,000,000 ticks per second, so d = 60 gives one minute past
         /// the converted base. A negative d makes the string unparseable for long.Parse only when
         /// the sign lands wrongly; large d overflows the parse.
         /// </summary>
         public DateTime ConvertLongDateTime(long d)
         {
-            DateTime dt = new DateTime(2001, 1, 1, 8, 0, 0);
+            DateTime dt = new DateTime(2001, 1, 1, 0, 0, 0);
             dt = TimeZone.CurrentTimeZone.ToLocalTime(dt);//转换为当前时区时间
             long lTime = long.Parse(d + "0000000");
             TimeSpan toNow = new TimeSpan(lTime);
@@ -244,8 +244,7 @@ namespace LormeMex.Parsers.Information.Service
 
         /// <summary>
         /// Sends the notes as new records and copies the key the device reports for each one back
-        /// onto the note. Any exception makes it return false, and in that case CloseMobileSync is
-        /// skipped.
+        /// onto the note. Any exception makes it close the service and return false.
         /// </summary>
         public bool InsertNotes(List<Note> notes)
         {
@@ -285,6 +284,7 @@ namespace LormeMex.Parsers.Information.Service
             }
             catch
             {
+                CloseMobileSync();
                 return false;
             }            
             CloseMobileSync();
