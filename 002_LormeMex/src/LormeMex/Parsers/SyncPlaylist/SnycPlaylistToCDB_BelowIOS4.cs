@@ -51,7 +51,7 @@ namespace LormeMex.Parsers.SyncPlaylist
                     {
                         Int64 playlistDBId = (Int64)dictionary["playlistPersistentID"];
                         List<Object> lstTrackdbid = null;
-                        if (dictionary["trackPersistentIDs"] != null)
+                        if (dictionary.ContainsKey("trackPersistentIDs") && dictionary["trackPersistentIDs"] != null)
                             lstTrackdbid = (List<Object>)dictionary["trackPersistentIDs"];
                         // An existing playlist is matched by name and emptied, so the device's
                         // track list replaces its contents. The device's persistent ID is used
