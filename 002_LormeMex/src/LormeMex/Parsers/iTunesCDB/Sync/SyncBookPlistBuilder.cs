@@ -632,13 +632,15 @@ namespace LormeMex.Parsers.iTunesCDB.Sync
             byte[] fileData = null;
             try
             {
-                var deviceFile = _ipod.iPhoneObject.GetIPhoneFile(filePath);
-                if(deviceFile !=null)
+                using (var deviceFile = _ipod.iPhoneObject.GetIPhoneFile(filePath))
                 {
-                    // The whole device file is read into memory in one block; a length above
-                    // int.MaxValue cannot be passed to Read.
-                    fileData = new byte[deviceFile.Length];
-                    deviceFile.Read(fileData, 0, (int)deviceFile.Length);
+                    if(deviceFile !=null)
+                    {
+                        // The whole device file is read into memory in one block; a length above
+                        // int.MaxValue cannot be passed to Read.
+                        fileData = new byte[deviceFile.Length];
+                        deviceFile.Read(fileData, 0, (int)deviceFile.Length);
+                    }
                 }
             }
             catch (Exception)
