@@ -284,7 +284,7 @@ namespace LormeMex.Parsers.iTunesCDB.Sync
                             if (album.ContainsKey("assetUUIDs"))
                             {
                                 List<object> uuids = album["assetUUIDs"] as List<object>;
-                                if (uuids != null && ssp.AlbumTitle == album["albumName"].ToString())
+                                if (uuids != null && (ssp.AlbumTitle == album["albumName"].ToString() || (album.ContainsKey("subclass") && album["subclass"].ToString() == "5")))
                                 {
                                     uuids.Add(photoUUID);
                                 }
@@ -355,9 +355,9 @@ namespace LormeMex.Parsers.iTunesCDB.Sync
 
         #region 连接Photo数据库
         /// <summary>
-        /// Returns true only when the first Open succeeds. If Open throws, the connection is
-        /// disposed and opened once more, and false is still returned. Callers then skip the
-        /// database, although _photoDataBaseConnection may be left open.
+        /// Returns true when the connection is open. If Open throws, the connection is
+        /// disposed and opened once more, and true is returned only when that second Open
+        /// succeeds. Otherwise false is returned and callers skip the database.
         /// </summary>
         private bool ConnectionDB(string DataBasePath)
         {
@@ -378,10 +378,18 @@ namespace LormeMex.Parsers.iTunesCDB.Sync
             catch (Exception ex)
             {
                 isConnection = false;
-                _photoDataBaseConnection.Dispose();
-                _photoDataBaseConnection = new SqliteConnection("Data Source=" + DataBasePath + ";Version=3;");
-                _photoDataBaseConnection.Open();
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+                try
+                {
+                    _photoDataBaseConnection.Dispose();
+                    _photoDataBaseConnection = new SqliteConnection("Data Source=" + DataBasePath + ";Version=3;");
+                    _photoDataBaseConnection.Open();
+                    isConnection = true;
+                }
+                catch (Exception retryEx)
+                {
+                    LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", retryEx.StackTrace, retryEx.Message), LogMessager.LogMessageType.Error);
+                }
                 return isConnection;
             }
         }
@@ -891,6 +899,11 @@ namespace LormeMex.Parsers.iTunesCDB.Sync
                         {
                             //满足条件 1.不删除相册的；2，不被删除相册的图片
                             List<int> devicePhotoKeyList = QueryDevicePhotoKeyList(ailbum.Zkey.ToString());
+                            if (devicePhotoKeyList == null)
+                            {
+                                CloseDB();
+                                return null;
+                            }
 
                             if (devicePhotoKeyList != null && devicePhotoKeyList.Count > 0)
                             {
@@ -1019,7 +1032,7 @@ namespace LormeMex.Parsers.iTunesCDB.Sync
         {
             List<PhotoAlbumInfo> photoAlbumList = new List<PhotoAlbumInfo>();
             StringBuilder builder = new StringBuilder();
-            builder.Append(@"SELECT Z_PK,ZTITLE,ZUUID,ZKIND FROM ZGENERICALBUM WHERE ZKIND =1550");//"我的照片"
+            builder.Append(@"SELECT Z_PK,ZTITLE,ZUUID,ZKIND FROM ZGENERICALBUM WHERE ZKIND IN (1550,1552)");//"我的照片"
             using (SqliteCommand comm = new SqliteCommand(builder.ToString(), _photoDataBaseConnection))
             {
                 using (SqliteDataReader sdr = comm.ExecuteReader())
@@ -1119,7 +1132,7 @@ namespace LormeMex.Parsers.iTunesCDB.Sync
                     Version minOSVersion = new Version("8.2");
                     // Version compares by parts, so "8.2" itself uses the older names and "8.2.1"
                     // or "8.3" uses the newer ones. A version string that cannot be parsed throws
-                    // and ends in the catch, which returns an empty list.
+                    // and ends in the catch, which returns null.
                     if (new Version(version) > minOSVersion)
                     {
                         return QueryPhotoKeyList("Z_17ASSETS", "Z_17ALBUMS", AlbumKey, "Z_24ASSETS");
@@ -1156,6 +1169,7 @@ namespace LormeMex.Parsers.iTunesCDB.Sync
             catch (System.Exception ex)
             {
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+                return null;
             }
             return devicePhotoKeyList;
         }
