@@ -11,9 +11,8 @@ namespace LormeMex.Parsers.iTunesDB
     {
         public int Compare(Track x, Track y)
         {
-            // Only x is null-coalesced. A null y compares as smaller, since string.CompareTo(null)
-            // returns a positive value.
-            int result = (x.Album ?? string.Empty).CompareTo(y.Album);
+            // Both x and y are null-coalesced, so a null value compares as an empty string.
+            int result = (x.Album ?? string.Empty).CompareTo(y.Album ?? string.Empty);
             if (result != 0)
             {
                 return result;
@@ -23,7 +22,7 @@ namespace LormeMex.Parsers.iTunesDB
             {
                 return result;
             }
-            return (x.Title ?? string.Empty).CompareTo(y.Title);
+            return (x.Title ?? string.Empty).CompareTo(y.Title ?? string.Empty);
         }
     }
 
@@ -34,12 +33,12 @@ namespace LormeMex.Parsers.iTunesDB
     {
         public int Compare(Track x, Track y)
         {
-            int result = (x.SortArtist ?? string.Empty).CompareTo(y.SortArtist);
+            int result = (x.SortArtist ?? string.Empty).CompareTo(y.SortArtist ?? string.Empty);
             if (result != 0)
             {
                 return result;
             }
-            result = (x.Album ?? string.Empty).CompareTo(y.Album);
+            result = (x.Album ?? string.Empty).CompareTo(y.Album ?? string.Empty);
             if (result != 0)
             {
                 return result;
@@ -49,7 +48,7 @@ namespace LormeMex.Parsers.iTunesDB
             {
                 return result;
             }
-            return (x.Title ?? string.Empty).CompareTo(y.Title);
+            return (x.Title ?? string.Empty).CompareTo(y.Title ?? string.Empty);
         }
     }
 }
