@@ -33,8 +33,8 @@ namespace LormeMex.Transfer.MediaOperate
         }
 
         /// <summary>
-        /// DoProcedure reads only _albumDictInfo, so a job built this way fails InitProcedure and
-        /// never runs.
+        /// DoProcedure reads only _albumDictInfo, so InitProcedure builds it from the album list
+        /// for a job built this way.
         /// </summary>
         public DeletePhotos(
             IPod ipod, PhotoManager photoManager, List<NewPhotoAlbum> albumList)
@@ -46,8 +46,7 @@ namespace LormeMex.Transfer.MediaOperate
         }
 
         /// <summary>
-        /// This constructor also leaves _albumDictInfo null, so InitProcedure returns false for it
-        /// as well.
+        /// This constructor fills _albumDictInfo with the given album key and its photo keys.
         /// </summary>
         public DeletePhotos(IPod ipod, PhotoManager photoManager, int albumKey, List<int> PhotoList)
         {
@@ -56,6 +55,11 @@ namespace LormeMex.Transfer.MediaOperate
             _photoList = PhotoList;
             _photoManager = photoManager;
             _delType = DelPhotoType.Photos;
+            _albumDictInfo = new Dictionary<int, List<int>>();
+            if (PhotoList != null && PhotoList.Count > 0)
+            {
+                _albumDictInfo[albumKey] = PhotoList;
+            }
         }
 
         private void airSync_FileErrorMessageEvent(string messID, params object[] parms)
@@ -185,6 +189,19 @@ namespace LormeMex.Transfer.MediaOperate
             {
                 LogMessager.WriteInfo("Photo Manager Is Null.");
                 return false;
+            }
+
+            if (_albumDictInfo == null && _albumList != null)
+            {
+                _albumDictInfo = new Dictionary<int, List<int>>();
+                foreach (NewPhotoAlbum photoAlbum in _albumList)
+                {
+                    List<int> photoKeysByAlbum = _photoManager.GetPhotoKeysByAlbum(photoAlbum.Key, photoAlbum.AlbumType);
+                    if ((photoKeysByAlbum != null) && (photoKeysByAlbum.Count > 0))
+                    {
+                        _albumDictInfo[photoAlbum.Key] = photoKeysByAlbum;
+                    }
+                }
             }
 
             // An empty request sets threadBreak and also returns false, so the job stops before
