@@ -38,15 +38,17 @@ namespace LormeMex.Transfer.MediaOperate
                 {
                     LogMessager.WriteInfo("Creating new folder failed. unknown reason.");
                     base.OnProcedureErrorEvent("MSG_NewFolder_Failed_UnKnown", name);
+                    return;
                 }
             }
             else
             {
                 base.OnProcedureErrorEvent("MSG_NewFolder_Failed_Exist", name);
+                return;
             }
 
-            // The success key is raised even after either error above, so listeners receive both
-            // an error and a completion.
+            // The success key is raised only when neither error above occurred, so listeners receive
+            // either an error or a completion.
             base.OnProcedureCompeleteEvent("MSG_NewFolder_Success", name);
         }
 
