@@ -235,6 +235,10 @@ namespace LormeMex.Transfer.MediaOperate
             {
                 SaveDataToDevice();
             }
+            else
+            {
+                pod.EndSync();
+            }
         }
 
         /// <summary>
@@ -307,7 +311,7 @@ namespace LormeMex.Transfer.MediaOperate
                     break;
             }
             // StartSync runs only after every check has passed. SaveDataToDevice calls EndSync to
-            // pair with it, but that is reached only on success.
+            // pair with it on success, and DoProcedure calls it directly on failure.
             pod.StartSync();
             return true;
         }
