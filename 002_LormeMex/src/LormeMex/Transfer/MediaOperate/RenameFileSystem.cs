@@ -61,9 +61,8 @@ namespace LormeMex.Transfer.MediaOperate
 
         protected override void DoProcedure()
         {            
-            // When the source is missing, the "exist" error is raised, and when the target already
-            // exists, nothing happens at all. In every case completion is raised with the success
-            // message afterwards.
+            // When the source is missing or the target already exists, the "exist" error is raised.
+            // Completion is raised with the success message only after a successful rename.
             if (iphone.ItemExists(olderpath))
             {
                 if (!iphone.ItemExists(newpath))
@@ -77,12 +76,19 @@ namespace LormeMex.Transfer.MediaOperate
                         // Any failure in Rename is reported with the new name only; the exception
                         // itself is not logged.
                         this.OnProcedureErrorEvent("MSG_NewFolder_Failed_UnKnown", newname);
+                        return;
                     }
+                }
+                else
+                {
+                    this.OnProcedureErrorEvent("MSG_NewFolder_Failed_Exist", newname);
+                    return;
                 }
             }
             else
             {
                 this.OnProcedureErrorEvent("MSG_NewFolder_Failed_Exist", newname);
+                return;
             }
             this.OnProcedureCompeleteEvent("MSG_NewFolder_Success", newname);
         }
