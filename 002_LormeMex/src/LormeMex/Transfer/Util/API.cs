@@ -218,7 +218,7 @@ namespace LormeMex.Transfer.Util
 
 			public string lpDesktop;
 
-			public int lpTitle;
+			public string lpTitle;
 
 			public int dwX;
 
@@ -236,11 +236,11 @@ namespace LormeMex.Transfer.Util
 
 			public int dwFlags;
 
-			public int wShowWindow;
+			public short wShowWindow;
 
-			public int cbReserved2;
+			public short cbReserved2;
 
-			public byte lpReserved2;
+			public IntPtr lpReserved2;
 
 			public IntPtr hStdInput;
 
