@@ -13,14 +13,14 @@ namespace LormeMex.Transfer.Util.Photo
 
         /// <summary>
         /// Returns null for an empty path, a missing file, an empty file or data that cannot be
-        /// decoded. The file is opened for ReadWrite, so a read-only file fails here.
+        /// decoded. The file is opened for Read only.
         /// </summary>
         public static Image GetOriginalImageObject(string ImagePath)
         {
             Image sourceImage = null;
             if (!string.IsNullOrEmpty(ImagePath) && File.Exists(ImagePath))
             {
-                FileStream fsFile = new FileStream(ImagePath, FileMode.Open, FileAccess.ReadWrite);
+                FileStream fsFile = new FileStream(ImagePath, FileMode.Open, FileAccess.Read);
                 if (fsFile == null) return sourceImage;
                 try
                 {
@@ -34,9 +34,9 @@ namespace LormeMex.Transfer.Util.Photo
                         {
                             byte[] bytes = new byte[BufferMax];
                             fsFile.Seek((int)fsFile.Position, SeekOrigin.Begin);
-                            fsFile.Read(bytes, 0, bytes.Length);
+                            int bytesRead = fsFile.Read(bytes, 0, bytes.Length);
                             mstream.Seek((int)mstream.Position, SeekOrigin.Begin);
-                            mstream.Write(bytes, 0, bytes.Length);
+                            mstream.Write(bytes, 0, bytesRead);
                             bytes = null;
                         }
                         fsFile.Close();
@@ -45,6 +45,7 @@ namespace LormeMex.Transfer.Util.Photo
                             try
                             {
                                 // Decode failures here are swallowed and leave the result null.
+                                mstream.Position = 0;
                                 sourceImage = Image.FromStream(mstream, true);
                             }
                             catch (Exception ex) { }
@@ -53,8 +54,11 @@ namespace LormeMex.Transfer.Util.Photo
                         {
                             sourceImage = null;
                         }
-                        mstream.Close();
-                        mstream.Dispose();
+                        if (sourceImage == null)
+                        {
+                            mstream.Close();
+                            mstream.Dispose();
+                        }
 
                         return sourceImage;
                     }
@@ -66,12 +70,8 @@ namespace LormeMex.Transfer.Util.Photo
                         if (Datagram == null || Datagram.Length == 0) { return sourceImage; }
                         try
                         {
-                            using (MemoryStream ms = new MemoryStream(Datagram))
-                            {
-                                ms.Write(Datagram, 0, Datagram.Length);
-                                sourceImage = Image.FromStream(ms, true);
-                                ms.Close();
-                            }
+                            // The stream stays open for as long as the image uses it.
+                            sourceImage = Image.FromStream(new MemoryStream(Datagram), true);
                             return sourceImage;
                         }
                         catch (Exception ex)
