@@ -336,8 +336,7 @@ namespace LormeMex.Transfer.Util.Photo
 
         /// <summary>
         /// Returns the whole file's bytes, or null for a missing file, an index past the end, or
-        /// any exception, including a negative index. The file is opened for ReadWrite, so it must
-        /// be writable even though it is only read.
+        /// any exception, including a negative index. The file is opened for Read only.
         /// </summary>
         public byte[] getaImageThumWithIndex(int index, string path)
         {
@@ -348,7 +347,7 @@ namespace LormeMex.Transfer.Util.Photo
                 {
                     if (File.Exists(PathArray[index]))
                     {
-                        FileStream ImageStream = new FileStream(PathArray[index], FileMode.Open, FileAccess.ReadWrite);
+                        FileStream ImageStream = new FileStream(PathArray[index], FileMode.Open, FileAccess.Read);
                         BinaryReader reader = new BinaryReader(ImageStream);
                         Byte[] Datagram = reader.ReadBytes((int)reader.BaseStream.Length);
                         reader.Close();

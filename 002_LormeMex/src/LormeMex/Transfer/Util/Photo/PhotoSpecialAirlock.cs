@@ -177,9 +177,9 @@ namespace LormeMex.Transfer.Util.Photo
                         LogMessager.WriteInfo("Error:CreatePhotoAirlock[WriterImage] - SourceImgPath No Exists. failed 1");
                         return false;
                     }
-                    // The local file is opened with ReadWrite access, so a read-only source fails
-                    // here and is caught below. The (int) cast limits the source to int range.
-                    FileStream imgStream = new FileStream(_sourceImgPath, FileMode.Open, FileAccess.ReadWrite);
+                    // The local file is opened with Read access only. The (int) cast limits the
+                    // source to int range.
+                    FileStream imgStream = new FileStream(_sourceImgPath, FileMode.Open, FileAccess.Read);
                     BinaryReader imgReader = new BinaryReader(imgStream);
                     this.imgByte = imgReader.ReadBytes((int)imgReader.BaseStream.Length);
                     imgReader.Close();
@@ -238,6 +238,7 @@ namespace LormeMex.Transfer.Util.Photo
 
             // Any existing target is deleted first so that WriteNew starts from an empty file.
             if (_ipod.FileSystem.FileExists(targetPath)) _ipod.FileSystem.DeleteFile(targetPath);
+            string deviceTargetPath = targetPath;
             targetPath = FilterImagePath(targetPath);
 
             IPhoneFile file = new IPhoneFile(_ipod.iPhoneObject, targetPath, OpenMode.WriteNew);
@@ -280,8 +281,13 @@ namespace LormeMex.Transfer.Util.Photo
             var format_4031_offset = ReverseByte(index, 4);
             file.Write(format_4031_offset, 0, format_4031_offset.Length);
 
-            // A break here leaves a partly written file on the device without closing it.
-            if (_photoSync.ThreadBreak) return false;
+            // A break here closes and removes the partly written file on the device.
+            if (_photoSync.ThreadBreak)
+            {
+                file.Close();
+                if (_ipod.FileSystem.FileExists(deviceTargetPath)) _ipod.FileSystem.DeleteFile(deviceTargetPath);
+                return false;
+            }
 
             int unknown1 = 28800;
             var unknown2 = new byte[4];

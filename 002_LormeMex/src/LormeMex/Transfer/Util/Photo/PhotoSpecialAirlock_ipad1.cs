@@ -401,9 +401,8 @@ namespace LormeMex.Transfer.Util.Photo
                         LogMessager.WriteInfo("Error:CreatePhotoAirlock[WriterImage] - SourceImgPath No Exists. failed 2!");
                         return false;
                     }
-                    // ReadWrite access means a read-only local source throws and is logged in the
-                    // catch below.
-                    FileStream imgStream = new FileStream(_sourceImgPath, FileMode.Open, FileAccess.ReadWrite);
+                    // The local source is opened with Read access only.
+                    FileStream imgStream = new FileStream(_sourceImgPath, FileMode.Open, FileAccess.Read);
                     BinaryReader imgReader = new BinaryReader(imgStream);
                     this.imgByte = imgReader.ReadBytes((int)imgReader.BaseStream.Length);
                     imgReader.Close();
