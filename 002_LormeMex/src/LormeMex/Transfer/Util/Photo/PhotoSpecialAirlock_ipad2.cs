@@ -62,12 +62,10 @@ namespace LormeMex.Transfer.Util.Photo
             Image img = null;
             try
             {
-                // The stream is disposed right after FromStream, while GDI+ may still need it for
-                // a lazily loaded Image. Later drawing from img then depends on that.
-                using (MemoryStream ms = new MemoryStream(imgData))
-                {
-                    img = Image.FromStream(ms);
-                }
+                // The stream is left open after FromStream, because GDI+ may still need it for
+                // a lazily loaded Image. Later drawing from img depends on that.
+                MemoryStream ms = new MemoryStream(imgData);
+                img = Image.FromStream(ms);
 
             }
             catch (Exception ex)
@@ -466,10 +464,9 @@ namespace LormeMex.Transfer.Util.Photo
                         SysLog.LogMessager.WriteInfo("Error:CreatePhotoAirlock[WriterImage] - SourceImgPath No Exists!");
                         return false;
                     }
-                    // The local file is opened with ReadWrite access even though it is only read,
-                    // so a read-only or locked source file throws here. The catch below then ends
-                    // in a false return.
-                    FileStream fs = new FileStream(this._sourceImgPath, FileMode.Open, FileAccess.ReadWrite);
+                    // The local file is opened with read access only and shared with other
+                    // programs, since it is only read here.
+                    FileStream fs = new FileStream(this._sourceImgPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     BinaryReader br = new BinaryReader(fs);
                     this.imgByte = br.ReadBytes((int)br.BaseStream.Length);
                     br.Close();
