@@ -371,7 +371,7 @@ namespace LormeMex.Transfer.Util
             }
             if (string.IsNullOrEmpty(newTrack.Title))
             {
-                var name = (new FileInfo(newTrack.FilePath)).Name;
+                var name = Path.GetFileName(string.IsNullOrEmpty(newTrack.FilePath) ? filePath : newTrack.FilePath);
                 newTrack.Title = Path.GetFileNameWithoutExtension(name);
             }
 
