@@ -52,7 +52,7 @@ namespace LormeMex.Util
                 return;
             }
             GetDBFilePath();
-            if (DBPaths != null)
+            if (DBPaths != null && DBPaths.Count > 0)
             {
                 //判断device是否存在数据库文件
                 _deviceName = _ipod.DeviceInfo.DeviceName;
@@ -139,9 +139,9 @@ namespace LormeMex.Util
                     tmp_DBPaths.Add(pair.Key, NewFilePath);
                 }        
             }
-            DBPaths = tmp_DBPaths;
             if (IsDelete)
             {
+                DBPaths = tmp_DBPaths;
                 try
                 {
                     foreach (KeyValuePair<string, string> pair in DBPaths)
