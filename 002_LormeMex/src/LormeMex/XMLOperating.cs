@@ -48,7 +48,10 @@ namespace LormeMex
             try
             {
                 System.IO.FileInfo fi=new System.IO.FileInfo(XMLPath);
-                fi.IsReadOnly = false;
+                if (fi.Exists)
+                    fi.IsReadOnly = false;
+                else//自动创建xml文件
+                    new XDocument(new XElement("Transaction", new XAttribute("Status", "NotStart"))).Save(XMLPath);
 
                 xDoc = XDocument.Load(XMLPath);
                 VisitPath = XMLPath;
