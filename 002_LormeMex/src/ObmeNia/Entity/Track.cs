@@ -673,9 +673,9 @@ namespace ObmeNia.Entity
             try
             {
                 fileInfo = new FileInfo(str1);
-                // Size here is the extracted plist's length, not the package's, and a length above
+                // Size here is the package's length, or 0 for an empty plist, and a length above
                 // int.MaxValue would not fit this cast.
-                this.Size = (int)fileInfo.Length;
+                this.Size = (fileInfo.Length > 0 ? (int)new FileInfo(this._location).Length : 0);
             }
             catch (Exception exception1)
             {
@@ -683,8 +683,8 @@ namespace ObmeNia.Entity
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", exception1.StackTrace, exception1.Message), LogMessager.LogMessageType.Error);
             }
             // An empty or unreadable plist stops here, before parsing, and the extracted file is
-            // left in place.
-            if (this.Size <= 0)
+            // left in place. The plist's own length decides this, not the package's.
+            if (fileInfo == null || fileInfo.Length <= 0)
             {
                 return;
             }
