@@ -53,7 +53,7 @@ namespace ObmeNia.LibraryWriteData
             if (alltracks != null && alltracks.Count > 0)
             {
                 LogMessager.WriteInfo(string.Format("all tracks in itunes'count is {0}", alltracks.Count()));
-                var ssss = alltracks.Where(track => (track as IITFileOrCDTrack).ModificationDate >= time.AddSeconds(-1));
+                var ssss = alltracks.Where(track => track is IITFileOrCDTrack && (track as IITFileOrCDTrack).ModificationDate >= time.AddSeconds(-1));
                 if (ssss != null && ssss.Count() > 0)
                 {
                     res = ssss.ToList();
@@ -712,6 +712,7 @@ namespace ObmeNia.LibraryWriteData
                 UpdatePlaylists();
             }
             ClearAllMemoryObject();
+            itunesapp = null;
             FinshEvent();
         }
 
@@ -833,6 +834,7 @@ namespace ObmeNia.LibraryWriteData
             }
 
             ClearAllMemoryObject();
+            itunesapp = null;
             if (FinshEvent != null)
             {
                 FinshEvent();
