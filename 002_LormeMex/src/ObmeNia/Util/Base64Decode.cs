@@ -29,8 +29,8 @@ namespace ObmeNia.Util
 
             MemoryStream ostream = new MemoryStream((toby.Length * 3 + 3) / 4);
             // Size is (n*3+3)/4 whatever the padding; 8 characters give 27/4 = 6 bytes. A final
-            // group ending in "==" writes 1 byte and one ending in "=" writes 2, so the array's
-            // tail stays zero.
+            // group ending in "==" writes 1 byte and one ending in "=" writes 2, so the array is
+            // resized to the bytes written before it is filled.
             byte[] outarr = new byte[(toby.Length * 3 + 3) / 4];
 
                 for (int i = 0; i < toby.Length; i += 4)
@@ -69,6 +69,7 @@ namespace ObmeNia.Util
                         ostream.WriteByte(o2);
                     }
                 }
+            outarr = new byte[(int)ostream.Length];
             ostream.Seek(0, SeekOrigin.Begin);
             ostream.Read(outarr, 0, outarr.Length);
             
