@@ -20,7 +20,7 @@ namespace ObmeNia.iTunesLibCom
 
         /// <summary>
         /// The cached playlist is reused only while its name matches; if no playlist has that name
-        /// the cast below throws.
+        /// it returns false.
         /// </summary>
         public bool AddTrackToPlaylist(string filePath, PlaylistModel playlistItem)
         {
@@ -43,6 +43,9 @@ namespace ObmeNia.iTunesLibCom
                 _currPlaylist = SearchPlaylist(playlistItem.Name);
             }
 
+
+            if (_currPlaylist == null)
+                return false;
 
             //2:添加文件
             IITTrack filetrack = ((IITUserPlaylist)_currPlaylist).AddFile(filePath);
