@@ -292,7 +292,7 @@ namespace ID3
                 }
                 num3 += this.GetFrameLength(buffer, num3);
             }
-            if ((this.audioTail - num3) < num)
+            if ((num3 - this.audioBegin + 1) < num)
             {
                 num = (num3 - this.audioBegin) + 1;
             }
@@ -584,6 +584,7 @@ namespace ID3
             this.bitRateIndex = this.GetBits(chArray, 0x10, 4);
             this.samplingIndex = this.GetBits(chArray, 20, 2);
             this.paddingBit = this.GetBits(chArray, 0x16, 1);
+            this.channelMode = this.GetBits(chArray, 0x18, 2);
         }
 
         /// <summary>
@@ -815,10 +816,10 @@ namespace ID3
         private void SkipApeHeader(byte[] data, ref int position)
         {
             // Skips the block only when "APETAGEX" appears at both its start and its end. The size
-            // at +12 is read with ReadBigEndianInt32.
-            if (((data.Length > (position + 0x20)) && (Encoding.ASCII.GetString(data, position, 8).ToUpper() == "APETAGEX")) && (Encoding.ASCII.GetString(data, (position + this.ReadBigEndianInt32(data, position + 12)) - 0x20, 8).ToUpper() == "APETAGEX"))
+            // at +12 is read with BitConverter in host byte order.
+            if (((data.Length > (position + 0x20)) && (Encoding.ASCII.GetString(data, position, 8).ToUpper() == "APETAGEX")) && (Encoding.ASCII.GetString(data, (position + BitConverter.ToInt32(data, position + 12)) - 0x20, 8).ToUpper() == "APETAGEX"))
             {
-                position += this.ReadBigEndianInt32(data, position + 12);
+                position += BitConverter.ToInt32(data, position + 12);
             }
         }
 
@@ -1019,7 +1020,7 @@ namespace ID3
                 }
             }
             bool flag2 = true;
-            for (int i = 0; i < num2; i++)
+            for (int i = 0; i < num2 - 1; i++)
             {
                 if (numArray2[i] != numArray2[i + 1])
                 {
