@@ -357,9 +357,9 @@ namespace MacIosService
                                     {
                                         isSucess = true;
                                     }
-                                    else if (!this.fileSystem.DirectoryExists(item.ToString()))
+                                    if (this.fileSystem.DirectoryExists(item.ToString()))
                                     {
-                                        isSucess = true;
+                                        isSucess = false;
                                     }
                                     if (isSucess)
                                     {
@@ -409,7 +409,14 @@ namespace MacIosService
                                     {
                                         this.fileSystem.Rename(filePath, filePath1);
                                     }
-                                    catch (Exception) { }
+                                    catch (Exception ex)
+                                    {
+                                        device.iPhoneObject.CloseAppConnection();
+                                        LogMessager.WriteDebug("RendMessge" + ex.Message);
+                                        this.SendErr(ex.Message);
+                                        this.Close();
+                                        return;
+                                    }
                                     Dictionary<object, object> objValue2 = new Dictionary<object, object>();
                                     objValue2.Add("Command", "RenameFile");
                                     objValue2.Add("Udid", device.DeviceInfo.SerialNumberForHashing);
