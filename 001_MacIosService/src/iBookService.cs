@@ -94,10 +94,7 @@ namespace MacIosService
                                     continue;
 
                                 Dictionary<object, object> childrenObject = new Dictionary<object, object>();
-                                // This reads NewByteCount before the null check on _NewfileSize
-                                // just below. A track with a null size object would throw here and
-                                // abort the whole listing.
-                                childrenObject.Add("FileIsExist", _sourceTracks[i]._NewfileSize.NewByteCount > 0);
+                                childrenObject.Add("FileIsExist", _sourceTracks[i]._NewfileSize != null && _sourceTracks[i]._NewfileSize.NewByteCount > 0);
                                 if (!string.IsNullOrEmpty(_sourceTracks[i].FilePath))
                                 {
                                     childrenObject.Add("FilePath", _sourceTracks[i].FilePath);
@@ -1189,9 +1186,7 @@ namespace MacIosService
         /// </summary>
         private Nodes ToNodes(string s)
         {
-            // The expected value here starts with a space, so "Category_Playlist" without the
-            // space does not match and falls through to CalendarNode.
-            if (s == " Category_Playlist")
+            if (s == "Category_Playlist")
             {
                 return Nodes.Category_Playlist;
             }
