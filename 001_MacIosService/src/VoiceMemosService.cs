@@ -377,9 +377,7 @@ namespace MacIosService
         {
             switch (s)
             {
-                // This case label has a leading space, so the plain string "Category_Playlist"
-                // falls through to the default.
-                case " Category_Playlist": return Nodes.Category_Playlist;
+                case "Category_Playlist": return Nodes.Category_Playlist;
                 case "Category_AllMedia": return Nodes.Category_AllMedia;
                 case "Category_iBooks": return Nodes.Category_iBooks;
                 case "Category_Movies": return Nodes.Category_Movies;
