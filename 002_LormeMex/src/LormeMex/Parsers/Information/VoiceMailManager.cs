@@ -216,7 +216,11 @@ namespace LormeMex.Parsers.Information
                             // Convert would throw.
                             if (dbDataReader["callback_num"] != null && !string.IsNullOrEmpty(dbDataReader["callback_num"].ToString()))
                             {
-                                model.CallbackNum = Convert.ToInt32(dbDataReader["callback_num"]);
+                                int callbackNum;
+                                if (int.TryParse(dbDataReader["callback_num"].ToString(), out callbackNum))
+                                {
+                                    model.CallbackNum = callbackNum;
+                                }
                             }
 
                             if (dbDataReader["date"] != null && !string.IsNullOrEmpty(dbDataReader["date"].ToString()))
