@@ -137,12 +137,18 @@ namespace GarbeVex
                 targetCmd.ExecuteNonQuery();
                 targetCmd.CommandText = "drop trigger mark_message_unread";
                 targetCmd.ExecuteNonQuery();
-                UpdateIOS5MessageAttachmentInfo(sourceCmd, targetCmd, rowidList);
-                //重新创建短信相关触发器
-                targetCmd.CommandText = "CREATE TRIGGER mark_message_read AFTER UPDATE ON message WHEN NOT read(old.flags) AND read(new.flags) BEGIN UPDATE msg_group SET unread_count = (SELECT unread_count FROM msg_group WHERE ROWID = new.group_id) - 1 WHERE ROWID = new.group_id; END;";
-                targetCmd.ExecuteNonQuery();
-                targetCmd.CommandText = "CREATE TRIGGER mark_message_unread AFTER UPDATE ON message WHEN read(old.flags) AND NOT read(new.flags) BEGIN UPDATE msg_group SET unread_count = (SELECT unread_count FROM msg_group WHERE ROWID = new.group_id) + 1 WHERE ROWID = new.group_id; END;";
-                targetCmd.ExecuteNonQuery();
+                try
+                {
+                    UpdateIOS5MessageAttachmentInfo(sourceCmd, targetCmd, rowidList);
+                }
+                finally
+                {
+                    //重新创建短信相关触发器
+                    targetCmd.CommandText = "CREATE TRIGGER mark_message_read AFTER UPDATE ON message WHEN NOT read(old.flags) AND read(new.flags) BEGIN UPDATE msg_group SET unread_count = (SELECT unread_count FROM msg_group WHERE ROWID = new.group_id) - 1 WHERE ROWID = new.group_id; END;";
+                    targetCmd.ExecuteNonQuery();
+                    targetCmd.CommandText = "CREATE TRIGGER mark_message_unread AFTER UPDATE ON message WHEN read(old.flags) AND NOT read(new.flags) BEGIN UPDATE msg_group SET unread_count = (SELECT unread_count FROM msg_group WHERE ROWID = new.group_id) + 1 WHERE ROWID = new.group_id; END;";
+                    targetCmd.ExecuteNonQuery();
+                }
             }
         }
 
