@@ -65,6 +65,12 @@ namespace MacIosService.Tests
                     { "Command", "RenameFile" }, { "FilePath", "/general_storage/note.txt" }, { "NewPath", "/general_storage/renamed.txt" } }).Last()["state"]);
                 Assert.Equal("off", session.Call("FileSystemService", new Dictionary<string, object> {
                     { "Command", "RenameFile" }, { "FilePath", "/general_storage/renamed.txt" }, { "NewPath", "/general_storage/album" } }).Last()["state"]);
+                // A rename or a copy that fails on the device is answered err, not ok.
+                Assert.Equal("err", session.Call("FileSystemService", new Dictionary<string, object> {
+                    { "Command", "RenameFile" }, { "FilePath", "/general_storage/missing.txt" }, { "NewPath", "/general_storage/x.txt" } }).Last()["Command"]);
+                Assert.Equal("err", session.Call("FileSystemService", new Dictionary<string, object> {
+                    { "Command", "CopyFilesToIPhone" }, { "CurrentPath", "/general_storage/nofolder" },
+                    { "PathList", new List<object> { Path.Combine(pc, "note.txt") } } }).Last()["Command"]);
                 Assert.Equal("ok", session.Call("FileSystemService", new Dictionary<string, object> {
                     { "Command", "CreateFolder" }, { "FolderName", "/general_storage/new" } }).Last()["state"]);
                 session.Call("FileSystemService", new Dictionary<string, object> {

@@ -115,6 +115,8 @@ namespace MacIosService.Tests
             Assert.Equal(240, video.Height);
             Assert.Equal(25.0, video.FrameRate);
             Assert.Equal(MediaFormatEnum.AAC, video.AudioFormat);
+            Assert.Equal(MediaFormatEnum.H264, video.VideoFormat);
+            Assert.Equal("1.333:1", video.DAR);
             Directory.Delete(folder, true);
         }
 
@@ -188,10 +190,15 @@ namespace MacIosService.Tests
                 converter.LoadDeviceSupportEntity(pod);
                 converter.ReInit();
                 Assert.True(converter.CreateConvertInfo(flac, true, true, true, true));
+                // A second source of the same name gets an output of its own.
+                string other = MakeMedia(Directory.CreateDirectory(Path.Combine(folder, "b")).FullName, "tone.flac",
+                    "-f lavfi -i sine=frequency=880:duration=1:sample_rate=48000");
+                Assert.True(converter.CreateConvertInfo(other, true, true, true, true));
                 object[] summary = ConvertQueued(converter, folder, false, new List<string>());
 
-                Assert.Equal(new object[] { 1, 0, 0 }, summary);
-                string output = converter.OutputPathList.Single();
+                Assert.Equal(new object[] { 2, 0, 0 }, summary);
+                Assert.Equal(2, converter.OutputPathList.Distinct().Count(File.Exists));
+                string output = converter.OutputPathList.First();
                 Assert.Equal(".mp3", Path.GetExtension(output));
                 MediaFile mp3 = MediaInfoTool.getInstence().GetMediaInfo(output);
                 Assert.Equal(MediaFormatEnum.MP, mp3.AudioFormat);

@@ -241,7 +241,11 @@ insert into Z_26ASSETS values (5, 9, 1), (5, 3, 2), (7, 1, 1), (7, 2, 2), (7, 3,
                     helper.Paths = new List<object> { new Dictionary<string, object> { { "path", sea }, { "path1", Path.Combine(pc, "t1.jpg") },
                         { "path2", Path.Combine(pc, "t2.jpg") }, { "path3", "" }, { "path4", "" }, { "path5", "" } } };
                     var paths = new List<object> { new Dictionary<string, object> { { "path", sea }, { "albumName", "Trip" }, { "albumsKey", "5" } } };
-                    replies = Call(session, new Dictionary<string, object> { { "Command", "AddPhoto" }, { "path", paths } }, "ok", "FileError", "SyncCigError");
+                    // A photo that another program holds open for reading is read all the same.
+                    using (new FileStream(sea, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    {
+                        replies = Call(session, new Dictionary<string, object> { { "Command", "AddPhoto" }, { "path", paths } }, "ok", "FileError", "SyncCigError");
+                    }
                 }
                 finally
                 {

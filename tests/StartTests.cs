@@ -116,6 +116,7 @@ namespace MacIosService.Tests
         public void LockedDeviceAsksForThePasscodeAndIsAnnouncedOnceUnlocked()
         {
             const string udid = "00008030-LOCK000000001";
+            int port = 0;
             using (var agent = new AgentClient(_service.Port))
             {
                 string device = _service.PlugIn(udid, "Locked Phone", locked: true);
@@ -127,13 +128,18 @@ namespace MacIosService.Tests
 
                     ServiceFixture.SetLockdownValue(device, "PasswordProtected", false);
                     Assert.Equal(udid, agent.ReadUntil("IpodAdd", "start")["Udid"]);
-                    Assert.Equal(udid, agent.ReadUntil("IpodAdd", "ok")["Udid"]);
+                    var ok = agent.ReadUntil("IpodAdd", "ok");
+                    Assert.Equal(udid, ok["Udid"]);
+                    port = int.Parse((string)ok["CreateService"]);
                 }
                 finally
                 {
                     _service.Unplug(udid);
                     agent.ReadUntil("IpodDelete");
                 }
+                // The device's CreateService frees its port even though no Agent connected to it.
+                Thread.Sleep(500);
+                Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
             }
         }
 
