@@ -332,7 +332,7 @@ namespace ID3
                         num = info.Length / num5 * 8f;
                     }
                 }
-                else if (this.method_6(info, this.audioBegin))
+                else if (this.HasVBRiTag(info, this.audioBegin))
                 {
                     num2 = this.GetSamplePerFrame(this.version, this.layer);
                     double sampling = this.GetSamplingRate(this.version, this.samplingIndex);
@@ -437,7 +437,7 @@ namespace ID3
         }
 
         /// <summary>
-        /// Reads the big-endian frame count 14 bytes past the "VBRI" tag that method_6 expects at
+        /// Reads the big-endian frame count 14 bytes past the "VBRI" tag that HasVBRiTag expects at
         /// frameHead + 4, so at frameHead + 18.
         /// </summary>
         public int GetVBRiFrames(byte[] info, int frameHead)
@@ -956,7 +956,7 @@ namespace ID3
         /// True when the four bytes at frameHead + 4 equal "vbri" after trimming and lowercasing.
         /// Decoding uses the system default code page.
         /// </summary>
-        public bool method_6(byte[] info, int frameHead)
+        public bool HasVBRiTag(byte[] info, int frameHead)
         {
             byte[] buffer = new byte[4];
             if ((frameHead + 7) >= info.Length)
@@ -974,7 +974,7 @@ namespace ID3
         /// Estimates seconds from the length minus 128 bytes and the GetAPELength result, times 8
         /// over BitRate. Example: 4,000,128 bytes with no APE at 128000 bit/s gives 250 s.
         /// </summary>
-        public double method_7(byte[] info, int frameHead)
+        public double GetDurationFromBitRate(byte[] info, int frameHead)
         {
             int num = this.GetAPELength(info);
             return ((((double)(info.Length - 0x80)) - num) / ((double)this.BitRate)) * 8.0;
@@ -985,7 +985,7 @@ namespace ID3
         /// mark near the end. It returns true only when all gaps between marks are equal. Two int
         /// arrays as long as the buffer are allocated.
         /// </summary>
-        public bool method_8(byte[] Info)
+        public bool HasEqualFrameGaps(byte[] Info)
         {
             int num = 0;
             bool flag = true;
