@@ -695,14 +695,14 @@ namespace MacIosService
                                                                                                               {"Udid", device.DeviceInfo.SerialNumberForHashing},
                                                                                                               {"state","SyncCigError"}
                                                                                                           };
-                                                                                               if (errorCode == -2)
+                                                                                               if (errorCode == (int)AbstractProgress.SyncCigError.SyncCigError_Download_Failed)
                                                                                                {
 
                                                                                                    data.Add("msg", "Import failed, please make sure your network connection is working.");
 
 
                                                                                                }
-                                                                                               else if (errorCode == -1)
+                                                                                               else if (errorCode == (int)AbstractProgress.SyncCigError.SyncCigError_Download_Exception)
                                                                                                {
 
                                                                                                    data.Add("msg", "Import failed, please contact us for a solution.");

@@ -1175,11 +1175,11 @@ namespace MacIosService
                                     objValue.Add("state", "SyncCigError");
                                     // -2 and -1 get specific messages. Any other code sends the
                                     // state with no "msg".
-                                    if (errorCode == -2)
+                                    if (errorCode == (int)AbstractProgress.SyncCigError.SyncCigError_Download_Failed)
                                     {
                                         objValue.Add("msg", "Import failed, please make sure your network connection is working.");
                                     }
-                                    else if (errorCode == -1)
+                                    else if (errorCode == (int)AbstractProgress.SyncCigError.SyncCigError_Download_Exception)
                                     {
                                         objValue.Add("msg", "Import failed, please contact us for a solution.");
                                     }
@@ -1383,11 +1383,11 @@ namespace MacIosService
                                 objValue.Add("Command", "AddTracks");
                                 objValue.Add("Udid", device.DeviceInfo.SerialNumberForHashing);
                                 objValue.Add("state", "SyncCigError");
-                                if (errorCode == -2)
+                                if (errorCode == (int)AbstractProgress.SyncCigError.SyncCigError_Download_Failed)
                                 {
                                     objValue.Add("msg", "Import failed, please make sure your network connection is working.");
                                 }
-                                else if (errorCode == -1)
+                                else if (errorCode == (int)AbstractProgress.SyncCigError.SyncCigError_Download_Exception)
                                 {
                                     objValue.Add("msg", "Import failed, please contact us for a solution.");
                                 }

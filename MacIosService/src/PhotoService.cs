@@ -434,11 +434,11 @@ namespace MacIosService
                                 // Only error codes -2 and -1 come with a msg. Any other code sends
                                 // state SyncCigError with no msg. In every case the wait is
                                 // released.
-                                if (errorCode == -2)
+                                if (errorCode == (int)AbstractProgress.SyncCigError.SyncCigError_Download_Failed)
                                 {
                                     re.Add("msg", "Import failed, please make sure your network connection is working.");
                                 }
-                                else if (errorCode == -1)
+                                else if (errorCode == (int)AbstractProgress.SyncCigError.SyncCigError_Download_Exception)
                                 {
                                     re.Add("msg", "Import failed, please contact us for a solution.");
                                 }

@@ -48,7 +48,7 @@ namespace IPhoneConnector
             get
             {
                 long current = Position;
-                AppleMobileDeviceAPI.AFCFileRefSeek(_afc, _fileRef, 0, 2);
+                AppleMobileDeviceAPI.AFCFileRefSeek(_afc, _fileRef, 0, (int)SeekOrigin.End);
                 long length = Position;
                 Position = current;
                 return length;

@@ -1257,7 +1257,7 @@ namespace LormeMex.Parsers.Information
             bool isPerviewImage = false;
             // For images or an unset type (0), only "preview_" files count as previews. For other
             // types, any image file, such as a video thumbnail, counts.
-            if (item.AttachmentType == AttachmentType.Image || (int)item.AttachmentType == 0)
+            if (item.AttachmentType == AttachmentType.Image || item.AttachmentType == AttachmentType.Unkown)
             {
                 if (fileName.Contains("preview_"))
                 {
