@@ -49,7 +49,7 @@ namespace MacIosService.Tests
             Assert.Equal(44100, plain.Sampling);
             Assert.Equal("MPEG-1", plain.MpegVersion);
             Assert.Equal("Layer 3", plain.LayerVersion);
-            Assert.Equal(-1, plain.Int32_0);
+            Assert.Equal(-1, plain.XingHead);
             Assert.Equal("", plain.LameTag);
             Assert.Equal(0, plain.Mp3Begin);
             Assert.Equal(audio.Length - 1, plain.Tail);
@@ -83,7 +83,7 @@ namespace MacIosService.Tests
 
             MediaInfo info = Analyse(mp3);
 
-            Assert.Equal(36, info.Int32_0);
+            Assert.Equal(36, info.XingHead);
             Assert.Equal(0, info.Head);
             Assert.Equal(FrameSize, info.Mp3Begin);
             Assert.Equal(1000 * 1152 / 44100.0, info.Duration, 6);

@@ -312,8 +312,8 @@ namespace ID3
                 int num2;
                 int num6;
                 int num3 = 0;
-                int samplePerFrame;
-                double length;
+                int frameLength;
+                double samplingRate;
                 if (this.xingHead >= 0)
                 {
                     num2 = this.GetSamplePerFrame(this.version, this.layer);
@@ -343,8 +343,8 @@ namespace ID3
                     num6 = this.audioBegin;
                     while (num6 < this.Tail)
                     {
-                        samplePerFrame = this.GetFrameLength(info, num6);
-                        if (samplePerFrame < 0)
+                        frameLength = this.GetFrameLength(info, num6);
+                        if (frameLength < 0)
                         {
                             // An invalid frame ends the count. If valid frames resume later, the
                             // count is replaced by the byte-count estimate below.
@@ -354,14 +354,14 @@ namespace ID3
                             }
                             break;
                         }
-                        num6 += samplePerFrame;
+                        num6 += frameLength;
                         num3++;
                     }
 
                     num2 = this.GetSamplePerFrame(this.version, this.layer);
-                    length = this.GetSamplingRate(this.version, this.samplingIndex);
+                    samplingRate = this.GetSamplingRate(this.version, this.samplingIndex);
 
-                    num = (num3 * num2) / length;
+                    num = (num3 * num2) / samplingRate;
                 }
                 // frameChainBroken is a field, so once set it also applies to every later call.
                 if (this.frameChainBroken)
@@ -1169,7 +1169,7 @@ namespace ID3
             }
         }
 
-        public int Int32_0
+        public int XingHead
         {
             get
             {

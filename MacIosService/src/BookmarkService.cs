@@ -70,11 +70,11 @@ namespace MacIosService
                                     Dictionary<object, object> objValue = new Dictionary<object, object>();
                                     objValue.Add("Command", "AllMedia");
                                     objValue.Add("Udid", device.DeviceInfo.SerialNumberForHashing);
-                                    Service_Bookmark _ServiceNote = ServiceBookmark.getBookmarkObject() as Service_Bookmark;
+                                    Service_Bookmark _ServiceBookmark = ServiceBookmark.getBookmarkObject() as Service_Bookmark;
 
                                     if (msg.ContainsKey("AddTracks") && (ServiceBookmark is Service_Bookmark))
                                     {
-                                        LormeMex.Parsers.Information.Service.Service_Bookmark.AddBookmarksHandler NoteEvent = delegate(string msg1)
+                                        LormeMex.Parsers.Information.Service.Service_Bookmark.AddBookmarksHandler BookmarkEvent = delegate(string msg1)
                                         {
                                             Dictionary<object, object> objValue1 = new Dictionary<object, object>();
                                             objValue1.Add("Command", "AllMedia");
@@ -87,19 +87,19 @@ namespace MacIosService
 
                                         Dictionary<string, object> objValue2 = msg["AddTracks"] as Dictionary<string, object>;
 
-                                        Dictionary<string, object> _objValue = _ServiceNote.ObjectKeyDictToStringKeyDict(objValue2);
+                                        Dictionary<string, object> _objValue = _ServiceBookmark.ObjectKeyDictToStringKeyDict(objValue2);
 
-                                        var ListNote = _ServiceNote.ConvertDictionaryToBookmarks(_objValue);
+                                        var ListBookmark = _ServiceBookmark.ConvertDictionaryToBookmarks(_objValue);
 
-                                        if (ListNote.Count > 0)
+                                        if (ListBookmark.Count > 0)
                                         {
-                                            _ServiceNote.AddBookmarksEvent += NoteEvent;
-                                            ServiceBookmark.InsertBookmarks(ListNote);
-                                            _ServiceNote.AddBookmarksEvent -= NoteEvent;
+                                            _ServiceBookmark.AddBookmarksEvent += BookmarkEvent;
+                                            ServiceBookmark.InsertBookmarks(ListBookmark);
+                                            _ServiceBookmark.AddBookmarksEvent -= BookmarkEvent;
 
                                             Dictionary<object, object> objValue1 = new Dictionary<object, object>();
                                             objValue1.Add("Command", "AllMedia");
-                                            GetTracksObj(objValue1, ListNote, _ServiceNote);
+                                            GetTracksObj(objValue1, ListBookmark, _ServiceBookmark);
                                             objValue1.Add("Udid", device.DeviceInfo.SerialNumberForHashing);
                                             objValue1.Add("state", "AddTracks");
                                             this.SendData(objValue1);
@@ -109,14 +109,14 @@ namespace MacIosService
                                     if (msg.ContainsKey("EditTracks"))
                                     {
                                         Dictionary<string, object> objValue2 = msg["EditTracks"] as Dictionary<string, object>;
-                                        Dictionary<string, object> _objValue = _ServiceNote.ObjectKeyDictToStringKeyDict(objValue2);
-                                        var ListNote = _ServiceNote.ConvertDictionaryToBookmarks(_objValue);
-                                        if (ListNote.Count > 0)
+                                        Dictionary<string, object> _objValue = _ServiceBookmark.ObjectKeyDictToStringKeyDict(objValue2);
+                                        var ListBookmark = _ServiceBookmark.ConvertDictionaryToBookmarks(_objValue);
+                                        if (ListBookmark.Count > 0)
                                         {
-                                            ServiceBookmark.ModifyBookmarks(ListNote);
+                                            ServiceBookmark.ModifyBookmarks(ListBookmark);
                                             Dictionary<object, object> objValue1 = new Dictionary<object, object>();
                                             objValue1.Add("Command", "AllMedia");
-                                            GetTracksObj(objValue1, ListNote, _ServiceNote);
+                                            GetTracksObj(objValue1, ListBookmark, _ServiceBookmark);
                                             objValue1.Add("Udid", device.DeviceInfo.SerialNumberForHashing);
                                             objValue1.Add("state", "EditTracks");
                                             this.SendData(objValue1);
@@ -126,11 +126,11 @@ namespace MacIosService
                                     if (msg.ContainsKey("DeleteTracks"))
                                     {
                                         Dictionary<string, object> objValue2 = msg["DeleteTracks"] as Dictionary<string, object>;
-                                        Dictionary<string, object> _objValue = _ServiceNote.ObjectKeyDictToStringKeyDict(objValue2);
-                                        var ListNote = _ServiceNote.ConvertDictionaryToBookmarks(_objValue);
-                                        if (ListNote.Count > 0)
+                                        Dictionary<string, object> _objValue = _ServiceBookmark.ObjectKeyDictToStringKeyDict(objValue2);
+                                        var ListBookmark = _ServiceBookmark.ConvertDictionaryToBookmarks(_objValue);
+                                        if (ListBookmark.Count > 0)
                                         {
-                                            ServiceBookmark.DeleteBookmarks(ListNote);
+                                            ServiceBookmark.DeleteBookmarks(ListBookmark);
                                         }
                                     }
 

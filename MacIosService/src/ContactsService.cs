@@ -328,7 +328,7 @@ namespace MacIosService
                             else if (command == "SyncSms")
                             {
 
-                                clo = false;
+                                CloseWithCreateService = false;
                                 ManualResetEvent hand = new ManualResetEvent(false);
                                 // Path names the message backup that is pushed to the device.
                                 string tmpPath = obj["Path"].ToString();

@@ -172,7 +172,7 @@ namespace MacIosService
 
             for (int i = 0; i < ServiceList.Count; i++)
             {
-                if (ServiceList[i] != null && ServiceList[i].clo)
+                if (ServiceList[i] != null && ServiceList[i].CloseWithCreateService)
                     ServiceList[i].Close();
             }
         }

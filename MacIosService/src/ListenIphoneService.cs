@@ -436,25 +436,25 @@ namespace MacIosService
 
                 // sender is the serial number, not the udid. GetUdid maps it back and returns an
                 // empty string if basic info was never recorded.
-                String KeyDevice = sender as String;  //SERIVCE
-                LogMessager.WriteDebug("OnMonitorCloseConnected 移除设备: " + KeyDevice);
-                IPod theDevice = CIPodManager.getInstence().GetCIPodByKey(KeyDevice);
-                String testudid = GetUdid(KeyDevice);
+                String serialNumber = sender as String;  //SERIVCE
+                LogMessager.WriteDebug("OnMonitorCloseConnected 移除设备: " + serialNumber);
+                IPod theDevice = CIPodManager.getInstence().GetCIPodByKey(serialNumber);
+                String udid = GetUdid(serialNumber);
                 Dictionary<Object, Object> dic = new Dictionary<object, object>();
                 dic.Add("Command", "IpodDelete");
-                dic.Add("Udid", testudid);
+                dic.Add("Udid", udid);
                 if (SendData(dic) == false)
                 {
                     // A repeated udid in this list just keeps its pending entry.
                     lock (DeleteDeivceList)
-                    DeleteDeivceList[testudid] = false;
+                    DeleteDeivceList[udid] = false;
                 }
                 if (theDevice != null)
                 {
                     try
                     {
                         theDevice.Eject();
-                        CIPodManager.getInstence().DestoryCIPodByKey(KeyDevice);
+                        CIPodManager.getInstence().DestoryCIPodByKey(serialNumber);
                     }
                     catch (Exception exp)
                     {
@@ -464,32 +464,32 @@ namespace MacIosService
                 {
                     lock (Ipodlist)
                     {
-                        if (Ipodlist.ContainsKey(testudid))
+                        if (Ipodlist.ContainsKey(udid))
                         {
-                            Ipodlist.Remove(testudid);
+                            Ipodlist.Remove(udid);
                         }
                     }
                     lock (DeivceBaselist)
                     {
-                        if (DeivceBaselist.ContainsKey(testudid))
+                        if (DeivceBaselist.ContainsKey(udid))
                         {
-                            DeivceBaselist.Remove(testudid);
+                            DeivceBaselist.Remove(udid);
                         }
                     }
                     lock (passLisst)
                     {
-                        if (passLisst.ContainsKey(testudid))
+                        if (passLisst.ContainsKey(udid))
                         {
-                            passLisst.Remove(testudid);
+                            passLisst.Remove(udid);
                         }
                     }
                     lock (ServiceList)
                     {
-                        if (ServiceList.ContainsKey(testudid))
+                        if (ServiceList.ContainsKey(udid))
                         {
                             // Closes the device's own listener so its port is released.
-                            ServiceList[testudid].Close();
-                            ServiceList.Remove(testudid);
+                            ServiceList[udid].Close();
+                            ServiceList.Remove(udid);
                         }
                     }
                 }

@@ -20,9 +20,9 @@ namespace MacIosService
     {
         #region 属性
         /// <summary>
-        /// Only ever assigned here; nothing in this class reads it.
+        /// CreateService closes the services it made only while this is true.
         /// </summary>
-        public Boolean clo = true;
+        public Boolean CloseWithCreateService = true;
         protected Socket _serivcesocket = null;      //服务
         /// <summary>
         /// Set true when a send or receive hits a socket error. While it is true, SendData and

@@ -29,7 +29,7 @@ namespace MacIosService
         /// use. The creation is not synchronized.
         /// </summary>
         public static IBookManager _IBookManager;
-        public  static IBookManager GetPhotoService()
+        public  static IBookManager GetIBookManager()
         {
             if (_IBookManager == null)
             {
@@ -41,7 +41,7 @@ namespace MacIosService
         /// <summary>
         /// Each service instance keeps a reference to the shared manager.
         /// </summary>
-        private IBookManager _iBookManager = GetPhotoService();
+        private IBookManager _iBookManager = GetIBookManager();
  
         Dictionary<string, string> msglist; 
         List<Track> _sourceTracks = new List<Track>(); 

@@ -1253,17 +1253,17 @@ namespace ObmeNia.LibraryAnalyze
                         // Matches hohm case 19 in drain: a size word of 1 and 4 zero bytes, then
                         // the raw UTF-16BE URL. The total is 24 plus the URL.
                         toatallen = urlbt.Length + 24;
-                        byte[] bbbb = Util.GetBytes(toatallen, 4);
-                        byte[] cccc = Util.GetBytes(1, 4);
-                        byte[] ssss = new byte[4];
-                        for (int i = 0; i < ssss.Length; i++)
-                            ssss[i] = 0;
+                        byte[] totalLengthBytes = Util.GetBytes(toatallen, 4);
+                        byte[] sizeWordBytes = Util.GetBytes(1, 4);
+                        byte[] zeroWord = new byte[4];
+                        for (int i = 0; i < zeroWord.Length; i++)
+                            zeroWord[i] = 0;
                         hohm.Write(tchar, 0, tchar.Length);
                         hohm.Write(lengthhbytes, 0, lengthhbytes.Length);
-                        hohm.Write(bbbb, 0, bbbb.Length);
+                        hohm.Write(totalLengthBytes, 0, totalLengthBytes.Length);
                         hohm.Write(byteType, 0, byteType.Length);
-                        hohm.Write(cccc, 0, cccc.Length);
-                        hohm.Write(ssss, 0, ssss.Length);
+                        hohm.Write(sizeWordBytes, 0, sizeWordBytes.Length);
+                        hohm.Write(zeroWord, 0, zeroWord.Length);
                         hohm.Write(urlbt, 0, urlbt.Length);
                         return;
                     }
@@ -1298,15 +1298,15 @@ namespace ObmeNia.LibraryAnalyze
                         {
                             subunknown1[i] = 0;
                         }
-                        var bgsssss = ((Playlist)source).Smartcriteria;
-                        toatallen = bgsssss.Length + 24;
-                        byte[] dgsssss = Util.GetBytes(toatallen, 4);
+                        var smartCriteria = ((Playlist)source).Smartcriteria;
+                        toatallen = smartCriteria.Length + 24;
+                        byte[] totalLengthBytes = Util.GetBytes(toatallen, 4);
                         hohm.Write(tchar, 0, tchar.Length);
                         hohm.Write(lengthhbytes, 0, lengthhbytes.Length);
-                        hohm.Write(dgsssss, 0, dgsssss.Length);
+                        hohm.Write(totalLengthBytes, 0, totalLengthBytes.Length);
                         hohm.Write(byteType, 0, byteType.Length);
                         hohm.Write(subunknown1, 0, subunknown1.Length);
-                        hohm.Write(bgsssss, 0, bgsssss.Length);
+                        hohm.Write(smartCriteria, 0, smartCriteria.Length);
                     }
                     break;
                 case 102:
@@ -1317,15 +1317,15 @@ namespace ObmeNia.LibraryAnalyze
                         {
                             unknown2[i] = 0;
                         }
-                        var sdsssss = ((Playlist)source).Smartinfo;
-                        toatallen = sdsssss.Length + 24;
-                        byte[] fdsssss = Util.GetBytes(toatallen, 4);
+                        var smartInfo = ((Playlist)source).Smartinfo;
+                        toatallen = smartInfo.Length + 24;
+                        byte[] totalLengthBytes = Util.GetBytes(toatallen, 4);
                         hohm.Write(tchar, 0, tchar.Length);
                         hohm.Write(lengthhbytes, 0, lengthhbytes.Length);
-                        hohm.Write(fdsssss, 0, fdsssss.Length);
+                        hohm.Write(totalLengthBytes, 0, totalLengthBytes.Length);
                         hohm.Write(byteType, 0, byteType.Length);
                         hohm.Write(unknown2, 0, unknown2.Length);
-                        hohm.Write(sdsssss, 0, sdsssss.Length);
+                        hohm.Write(smartInfo, 0, smartInfo.Length);
                     }
                     break;
                 case 11:
@@ -1584,12 +1584,12 @@ namespace ObmeNia.LibraryAnalyze
             }
             else
             {
-                var ssss1 = new byte[8];
-                for (var i = 0; i < ssss1.Length; i++)
+                var zeroAlbumId = new byte[8];
+                for (var i = 0; i < zeroAlbumId.Length; i++)
                 {
-                    ssss1[i] = 0;
+                    zeroAlbumId[i] = 0;
                 }
-                hmtim.Write(ssss1, 0, ssss1.Length);
+                hmtim.Write(zeroAlbumId, 0, zeroAlbumId.Length);
             }
             // The htim header is 156 fixed bytes, then 144 zero bytes and the 8-byte album id,
             // then padding up to ah. So ah must be at least 308. With 660 this pads 352 bytes.

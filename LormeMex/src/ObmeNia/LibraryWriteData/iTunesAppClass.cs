@@ -53,10 +53,10 @@ namespace ObmeNia.LibraryWriteData
             if (alltracks != null && alltracks.Count > 0)
             {
                 LogMessager.WriteInfo(string.Format("all tracks in itunes'count is {0}", alltracks.Count()));
-                var ssss = alltracks.Where(track => track is IITFileOrCDTrack && (track as IITFileOrCDTrack).ModificationDate >= time.AddSeconds(-1));
-                if (ssss != null && ssss.Count() > 0)
+                var addedTracks = alltracks.Where(track => track is IITFileOrCDTrack && (track as IITFileOrCDTrack).ModificationDate >= time.AddSeconds(-1));
+                if (addedTracks != null && addedTracks.Count() > 0)
                 {
-                    res = ssss.ToList();
+                    res = addedTracks.ToList();
                 }
             }
             LogMessager.WriteInfo(string.Format("there is {0} tracks after time {1}", res.Count(), time.ToString()));

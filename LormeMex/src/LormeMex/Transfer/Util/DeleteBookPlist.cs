@@ -29,7 +29,7 @@ namespace LormeMex.Transfer.Util
 				List<object> list = (List<object>)dictionary["Books"];
 				if (list != null && list.Count > 0)
 				{
-					this.SearchDictionary(list, DBIdList);
+					this.RemoveBooksById(list, DBIdList);
 				}
 				plistParse.SaveiBookPlist(this.pod, ref dictionary);
 			}
@@ -40,7 +40,7 @@ namespace LormeMex.Transfer.Util
 		/// enumerating it throws. A book without "Persistent ID" throws KeyNotFoundException, and
 		/// an ID that is null or empty in DBIdList never matches.
 		/// </summary>
-		private void SearchDictionary(List<object> booklist, List<string> DBIdList)
+		private void RemoveBooksById(List<object> booklist, List<string> DBIdList)
 		{
 			if (booklist != null && booklist.Count > 0)
 			{

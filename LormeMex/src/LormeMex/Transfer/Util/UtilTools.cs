@@ -259,10 +259,10 @@ namespace LormeMex.Transfer.Util
                     ConnectionOptions conn = new ConnectionOptions();
                     ManagementScope scope = new ManagementScope(@"\\localhost", conn);
                     ObjectQuery query = new ObjectQuery("select AddressWidth from Win32_Processor");
-                    var obj = new ManagementObjectSearcher(scope, query);
-                    foreach (var property in obj.Get())
+                    var searcher = new ManagementObjectSearcher(scope, query);
+                    foreach (var processor in searcher.Get())
                     {
-                        _osBits = property["AddressWidth"].ToString();
+                        _osBits = processor["AddressWidth"].ToString();
                     }
                 }
 
