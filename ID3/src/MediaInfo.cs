@@ -562,8 +562,7 @@ namespace ID3
                             }
                             if (((this.GetFrameLength(buffer, i + frameSize) > 0) && (this.GetFrameLength(buffer, (i + frameSize) + this.GetFrameLength(buffer, i + frameSize)) > 0)))
                             {
-                                num = i;
-                                return num;
+                                return i;
                             }
                         }
                     }
@@ -776,7 +775,7 @@ namespace ID3
                 {
                     // Computes samples / 8 * bit rate / sampling rate, floored, plus one padding
                     // byte. Example: 144 * 128000 / 44100 = 417.96, so 417, or 418 with padding.
-                    return (int)Math.Floor((double)(num4 / 8 * num2 / num3)) + ((str6 == "1") ? 1 : 0);
+                    return (int)Math.Floor(num4 / 8 * num2 / num3) + ((str6 == "1") ? 1 : 0);
                 }
             }
             return num;
@@ -977,7 +976,7 @@ namespace ID3
         public double GetDurationFromBitRate(byte[] info, int frameHead)
         {
             int num = this.GetAPELength(info);
-            return ((((double)(info.Length - 0x80)) - num) / ((double)this.BitRate)) * 8.0;
+            return ((((double)(info.Length - 0x80)) - num) / this.BitRate) * 8.0;
         }
 
         /// <summary>
@@ -1144,7 +1143,7 @@ namespace ID3
                     {
                         num2 = 0x48L;
                     }
-                    num = Convert.ToInt64((long)(((num2 * this.BitRate) / ((long)this.Sampling))) + 1L);
+                    num = (num2 * this.BitRate) / this.Sampling + 1L;
                 }
                 catch
                 {

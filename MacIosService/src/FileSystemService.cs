@@ -184,7 +184,7 @@ namespace MacIosService
                             }
                             bytesTransferred += byteCopy;
 
-                            ((System.IO.Stream)newOut).Write(bytes, 0, byteCopy);
+                            newOut.Write(bytes, 0, byteCopy);
 
                             Dictionary<object, object> dictionary = new Dictionary<object, object>();
                             dictionary.Add("Command", "CopyFilesToIPhone");

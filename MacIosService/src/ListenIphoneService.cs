@@ -403,7 +403,7 @@ namespace MacIosService
             lock (DeivceBaselist)
             foreach (var item in DeivceBaselist)
             {
-                DeviceBaseInfo det = item.Value as DeviceBaseInfo;
+                DeviceBaseInfo det = item.Value;
                 if (det.Udid == s)
                 {
                     return det.Serialnumber;
@@ -416,7 +416,7 @@ namespace MacIosService
             lock (DeivceBaselist)
             foreach (var item in DeivceBaselist)
             {
-                DeviceBaseInfo det = item.Value as DeviceBaseInfo;
+                DeviceBaseInfo det = item.Value;
                 if (det.Serialnumber == s)
                 {
                     return det.Udid;

@@ -17,7 +17,7 @@ namespace IPhoneConnector
 
         private IntPtr _service = IntPtr.Zero;
 
-        protected long socket_fd = (long)0;
+        protected long socket_fd = 0;
 
         private Dictionary<string, object> message = new Dictionary<string, object>();
 
@@ -274,13 +274,13 @@ namespace IPhoneConnector
         /// </summary>
         private byte[] ReByte(byte[] SourceByte)
         {
-            byte[] numArray = new byte[checked(unchecked((int)SourceByte.Length))];
+            byte[] numArray = new byte[SourceByte.Length];
             if (SourceByte != null)
             {
                 int length = SourceByte.Length - 1;
                 checked
                 {
-                    int num = unchecked((int)SourceByte.Length) - 1;
+                    int num = SourceByte.Length - 1;
                     int num1 = 0;
                     while (num1 <= num)
                     {
@@ -305,14 +305,14 @@ namespace IPhoneConnector
                 byte[] bytes = Encoding.UTF8.GetBytes(message);
                 checked
                 {
-                    int length = (int)bytes.Length;
+                    int length = bytes.Length;
                     bool flag1 = true;
                     byte[] numArray = BigEndianBitConverter.ReverseBytes(BitConverter.GetBytes(length), 0, 4);
                     if (AppleMobileDeviceAPI.AMDServiceConnectionSend(this.socket_fd, numArray, unchecked((long)4)) != 4)
                     {
                         flag1 = false;
                     }
-                    else if (AppleMobileDeviceAPI.AMDServiceConnectionSend(this.socket_fd, bytes, (int)bytes.Length) != length)
+                    else if (AppleMobileDeviceAPI.AMDServiceConnectionSend(this.socket_fd, bytes, bytes.Length) != length)
                     {
                         flag1 = false;
                     }

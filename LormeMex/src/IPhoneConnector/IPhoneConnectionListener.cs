@@ -1116,7 +1116,7 @@ namespace IPhoneConnector
 				{
 					// CoreFoundation booleans are shared singletons, so pointer equality with
 					// kCFBooleanTrue gives the value.
-					return (object)(sourceRef == AppleMobileDeviceAPI.kCFBooleanTrue);
+					return sourceRef == AppleMobileDeviceAPI.kCFBooleanTrue;
 				}
 				if (num == kCFDateTypeID)
 				{

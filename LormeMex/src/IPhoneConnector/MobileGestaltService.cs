@@ -231,7 +231,7 @@ namespace IPhoneConnector
                 Int32 _submitLength = _message.Length;
                 byte[] _submitLengthByte = BigEndianBitConverter.ReverseBytes(BitConverter.GetBytes(_submitLength), 0, 4);
                 if (AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_fd, _submitLengthByte, sizeof(int)) == sizeof(int)
-                        && AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_fd, _message, _message.Length) == (Int32)_submitLength)
+                        && AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_fd, _message, _message.Length) == _submitLength)
                     return true;
                 return false;
             }

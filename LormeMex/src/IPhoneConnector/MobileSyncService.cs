@@ -201,7 +201,7 @@ namespace IPhoneConnector
             // Made big-endian to match the header format that ReadXMLReply expects.
             byte[] _submitLengthByte = BigEndianBitConverter.ReverseBytes(BitConverter.GetBytes(_submitLength), 0, 4); //得到此XML文本的长度前缀
             if (AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_fd, _submitLengthByte, sizeof(int)) == sizeof(int) //发送长度前缀
-                    && AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_fd, _message, _message.Length) == (Int32)_submitLength) //发送XML正文
+                    && AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_fd, _message, _message.Length) == _submitLength) //发送XML正文
                 return true;
             return false;
         }

@@ -78,7 +78,7 @@ namespace LormeMex.Transfer.ResultData
             }
             else
             {
-                return (double)TotalCount - not_succ > 0;
+                return TotalCount - not_succ > 0;
             }
         }
 

@@ -26,7 +26,7 @@ namespace LormeMex.Transfer.Util
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 			request.Method = "POST";
 			request.ContentType = "application/x-www-form-urlencoded";
-			request.ContentLength = (long)bytes.Length;
+			request.ContentLength = bytes.Length;
 			// The User-Agent header is restricted on HttpWebRequest, so it is written through
 			// reflection instead of Headers.Set.
 			HtmlGet.SetHeaderValue(request.Headers, "User-Agent", "Microsoft Internet Explorer");
@@ -67,7 +67,7 @@ namespace LormeMex.Transfer.Util
 				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 				request.Method = "POST";
 				request.ContentType = "application/x-www-form-urlencoded";
-				request.ContentLength = (long)bytes.Length;
+				request.ContentLength = bytes.Length;
 				HtmlGet.SetHeaderValue(request.Headers, "User-Agent", "Microsoft Internet Explorer");
 				Stream requestStream = request.GetRequestStream();
 				requestStream.Write(bytes, 0, bytes.Length);

@@ -351,8 +351,7 @@ namespace LormeMex.Parsers.iTunesCDB.Sync
                 // For example "C:\tmp\Books.plist" becomes something like
                 // "C:\tmp\20240101120000.plist", keeping the folder and the extension.
                 var filename = DateTime.Now.ToString("yyyyMMddHHmmss") + extension;
-                var destName = Path.Combine(directory, filename);
-                return destName;
+                return Path.Combine(directory, filename);
             }
             catch (Exception)
             {

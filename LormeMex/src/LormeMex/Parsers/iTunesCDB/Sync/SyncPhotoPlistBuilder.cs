@@ -494,8 +494,7 @@ namespace LormeMex.Parsers.iTunesCDB.Sync
             // Throws when the value is above 0x7FFFFFFF once one is added. The output is
             // upper-case hex with no padding, for example "FF" gives "100".
             int maxn = Convert.ToInt32(MaxUUID, 16) + 1;
-            string newUUID = maxn.ToString("X");
-            return newUUID;
+            return maxn.ToString("X");
         }
         #endregion
 

@@ -312,7 +312,7 @@ namespace LormeMex.Transfer.Util.Photo
             int x1 = mhiLen - 88;
             var img_size = ReverseByte(x1, 4);
             file.Write(img_size, 0, img_size.Length);
-            var airlock_id = (int)_airlockImgId;
+            var airlock_id = _airlockImgId;
             // These eight bytes are always zero; the airlock id itself is written four bytes
             // later.
             byte[] _airlock_id = new byte[8];

@@ -588,7 +588,7 @@ namespace LormeMex.Transfer.Util.Photo
             var img_size = mhiLen - 124;
             var img_size1 = ReverseByte(img_size, 4);
             file.Write(img_size1, 0, img_size1.Length);
-            var airlock_id = (int)this._airlockImgId;
+            var airlock_id = this._airlockImgId;
             // Eight zero bytes; the id follows after the next four zero bytes.
             var _airlock_id = new byte[8];
             file.Write(_airlock_id, 0, _airlock_id.Length);
