@@ -217,13 +217,13 @@ namespace GarbeVex
             // The column set is chosen by minIosVersion. Only "6", "7" and "8" set both command
             // texts here, and the row loop below reads ZEXTERNALSEQUENCENUMBER only for "7" and
             // "8", so these branches and that check must list the same versions.
-            if (minIosVersion == "7" || minIosVersion == "8")
+            if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
             {
                 sourceCmd.CommandText = selectstr_ios7;
                 targetCmd.CommandText = insertstr_ios7;
             }
 
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = selectstr_ios6;
                 targetCmd.CommandText = insertstr_ios6;
@@ -246,7 +246,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue("@ZEXTERNALFLAGS", reader["ZEXTERNALFLAGS"]);
                         // Only the "7"/"8" select includes this column. Reading it under "6" would
                         // fail, because the reader has no such column.
-                        if (minIosVersion == "7" || minIosVersion == "8")
+                        if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
                         {
                             targetCmd.Parameters.AddWithValue("@ZEXTERNALSEQUENCENUMBER", reader["ZEXTERNALSEQUENCENUMBER"]);
                         }
@@ -265,12 +265,12 @@ namespace GarbeVex
                         // shifts these numbers.
                         int currentIndex = 0;
 
-                        if (minIosVersion == "7" || minIosVersion == "8")
+                        if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
                         {
                             currentIndex = 13;
                         }
 
-                        if (minIosVersion == "6")
+                        if (minIosVersion == MIN_IOS6_VERSION)
                         {
                             currentIndex = 12;
                         }

@@ -47,12 +47,12 @@ namespace GarbeVex
 
             // Only "6", "7" and "8" pick a statement pair. Versions 7 and 8 share one schema that
             // has the extra ZVISIBLE, credential and authentication columns.
-            if (minIosVersion == "7" || minIosVersion == "8")
+            if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
             {
                 sourceCmd.CommandText = selectSql7;
                 targetCmd.CommandText = insertSql7;
             }
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = selectSql6;
                 targetCmd.CommandText = insertSql6;
@@ -81,7 +81,7 @@ namespace GarbeVex
                         // ZDATE is column 8 in the version 6 SELECT and column 9 in the later one,
                         // because ZVISIBLE comes before it there. GetDouble throws on NULL or a
                         // non-numeric value. The catch leaves 0, which is then stored as NULL.
-                        date = minIosVersion == "6" ? reader.GetDouble(8) : reader.GetDouble(9);
+                        date = minIosVersion == MIN_IOS6_VERSION ? reader.GetDouble(8) : reader.GetDouble(9);
                     }
                     catch
                     {
@@ -98,7 +98,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue("@ZDATE", DBNull.Value);
                     }
 
-                    if (minIosVersion == "7" || minIosVersion == "8")
+                    if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
                     {
                         double doubleDate2 = 0.0D;
 

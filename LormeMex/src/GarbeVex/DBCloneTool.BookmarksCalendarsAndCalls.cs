@@ -208,12 +208,12 @@ namespace GarbeVex
 
             // "7" and "8" copy the three extra columns: user_info, transfer_name and total_bytes.
             // "6" copies only the first nine columns.
-            if (minIosVersion == "7" || minIosVersion == "8")
+            if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
             {
                 sourceCmd.CommandText = sourceSql;
                 targetCmd.CommandText = iOSSourceSql;
             }
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = targetSql;
                 targetCmd.CommandText = iOSTargetSql;
@@ -242,7 +242,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue("@is_outgoing", reader["is_outgoing"]);
                         // This must match the branch above. The extra parameters are bound only
                         // when the insert statement names them.
-                        if (minIosVersion == "7" || minIosVersion == "8")
+                        if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
                         {
                             targetCmd.Parameters.AddWithValue("@user_info", reader["user_info"]);
                             targetCmd.Parameters.AddWithValue("@transfer_name", reader["transfer_name"]);
@@ -335,17 +335,17 @@ namespace GarbeVex
                                         @sync_data, @added, @deleted, @extra_attributes, @local_attributes, @fetched_icon, @icon, 
                                         @dav_generation, @locally_added, @archive_status)";
             ClearTable(targetCmd, "bookmarks");
-            if (minIosVersion == "8")
+            if (minIosVersion == MIN_IOS8_VERSION)
             {
                 sourceCmd.CommandText = sourceSql;
                 targetCmd.CommandText = targetSql;
             }
-            if (minIosVersion == "7")
+            if (minIosVersion == MIN_IOS7_VERSION)
             {
                 sourceCmd.CommandText = sourceSql;
                 targetCmd.CommandText = targetSql;
             }
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = sourceSql6;
                 targetCmd.CommandText = targetSql6;
@@ -465,7 +465,7 @@ namespace GarbeVex
                     TransferResourceChangesTable(sourceCmd, targetCmd, minIosVersion);
                     // The schedule task cache table is only copied when both sides are at version
                     // 7 or later.
-                    if (minIosVersion == "7" || minIosVersion == "8")
+                    if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
                     {
                         TransferScheduleTashCacheTable(sourceCmd, targetCmd, minIosVersion);
                     }

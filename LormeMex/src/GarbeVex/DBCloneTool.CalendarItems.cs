@@ -160,14 +160,14 @@ namespace GarbeVex
             ClearTable(targetCmd, "CalendarItem");
             // The version is compared as an exact string, so "7" and "8" match here but "7.0" or
             // "8.1" do not.
-            if (minIosVersion == "7" || minIosVersion=="8")
+            if (minIosVersion == MIN_IOS7_VERSION || minIosVersion=="8")
             {
                 sourceCmd.CommandText = sqliteCommandText1;
                 targetCmd.CommandText = targeSqliteCommandText1;
             }
             // Version "6" still reads with sqliteCommandText1, so the source table has to contain
             // participation_status_modified_date even though the insert leaves it out.
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = sqliteCommandText1;
                 targetCmd.CommandText = targeSqliteCommandText2;
@@ -236,7 +236,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue("@phantom_master", reader["phantom_master"]);
                         // This parameter is bound only for versions "7" and "8", because only
                         // their insert text contains @participation_status_modified_date.
-                        if (minIosVersion == "7"||minIosVersion=="8")
+                        if (minIosVersion == MIN_IOS7_VERSION||minIosVersion=="8")
                         {
                             // Ordinal 51 is the last column of sqliteCommandText1, so this line
                             // depends on that SELECT keeping its order.
@@ -312,7 +312,7 @@ namespace GarbeVex
             // The version is matched as an exact string. The SELECT and insert chosen for a
             // version must list the same columns, because the row loop binds parameters by the
             // same version test.
-            if (minIosVersion == "7" || minIosVersion=="8")
+            if (minIosVersion == MIN_IOS7_VERSION || minIosVersion=="8")
             {
                 sourceCmd.CommandText = sourceSqliteCommandText_1;
                 targetCmd.CommandText = targetSqliteCommandText_1;
@@ -320,7 +320,7 @@ namespace GarbeVex
 
             // For "6" both texts leave out the same six columns, so the reader lookups further
             // down stay within the selected set.
-            if (minIosVersion == "6" )
+            if (minIosVersion == MIN_IOS6_VERSION )
             {
                 sourceCmd.CommandText = sourceSqliteCommandText_2;
                 targetCmd.CommandText = targetSqliteCommandText_2;
@@ -340,7 +340,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue("@color", reader["color"]);
                         // Bound only for "7" and "8". For "6" the column is not selected, and
                         // reader["symbolic_color_name"] would throw.
-                        if (minIosVersion == "7" || minIosVersion == "8")
+                        if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
                         {
                             targetCmd.Parameters.AddWithValue("@symbolic_color_name", reader["symbolic_color_name"]);
                         }
@@ -367,7 +367,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue("@owner_identity_email", reader["owner_identity_email"]);
                         // These five columns exist only in the "7"/"8" SELECT and insert, so they
                         // are read and bound only under the same test.
-                        if (minIosVersion == "7" || minIosVersion == "8")
+                        if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
                         {
                             targetCmd.Parameters.AddWithValue("@notes", reader["notes"]);
                             targetCmd.Parameters.AddWithValue("@bulk_requests", reader["bulk_requests"]);

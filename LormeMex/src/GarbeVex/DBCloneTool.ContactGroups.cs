@@ -180,12 +180,12 @@ namespace GarbeVex
             // Only "7" and "8" read and write the guid column, and only "6" uses the six-column
             // form without it. The version check inside the loop below must stay in step with this
             // choice, because @guid is bound only when the insert text names it.
-            if (minIosVersion == "7" || minIosVersion == "8")
+            if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
             {
                 sourceCmd.CommandText = sourceCmdText1;
                 targetCmd.CommandText = targetCmdText1;
             }
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = sourceCmdText2;
                 targetCmd.CommandText = targetCmdText2;
@@ -204,7 +204,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue("@value", reader["value"]);
                         // Binds @guid only for the versions whose insert text names it, so the
                         // parameter set always matches the chosen statement.
-                        if (minIosVersion == "7" || minIosVersion =="8")
+                        if (minIosVersion == MIN_IOS7_VERSION || minIosVersion =="8")
                         {
                             targetCmd.Parameters.AddWithValue("@guid", reader["guid"]);
                         }

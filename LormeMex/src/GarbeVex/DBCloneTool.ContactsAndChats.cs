@@ -22,7 +22,7 @@ namespace GarbeVex
             // minIosVersion is compared as a whole string, so only the exact value "8" keeps the
             // existing target "call" rows. Any other value empties that table before rows are
             // copied into it.
-            if (minIosVersion != "8")
+            if (minIosVersion != MIN_IOS8_VERSION)
             {
                 ClearTable(targetCmd, "call");
             }
@@ -47,12 +47,12 @@ namespace GarbeVex
 
                 // "7" writes the answered column and "6" leaves it out. Any other value leaves
                 // both CommandText properties as they were before this method.
-                if (minIosVersion == "7")
+                if (minIosVersion == MIN_IOS7_VERSION)
                 {
                     sourceCmd.CommandText = sourceCmdSelect1;
                     targetCmd.CommandText = targetCmdInsert1;
                 }
-                if (minIosVersion == "6")
+                if (minIosVersion == MIN_IOS6_VERSION)
                 {
                     sourceCmd.CommandText = sourceCmdSelect1;
                     targetCmd.CommandText = targetCmdInsert6;
@@ -119,7 +119,7 @@ namespace GarbeVex
 
                                 // The answered parameter is added only when the insert text names
                                 // @answered, that is, when minIosVersion is "7".
-                                if (minIosVersion == "7")
+                                if (minIosVersion == MIN_IOS7_VERSION)
                                 {
                                     targetCmd.Parameters.AddWithValue("@answered", reader["ZANSWERED"]);
                                 }
@@ -134,7 +134,7 @@ namespace GarbeVex
                 }
                 // The contact links in call history are updated only after the commit, so that
                 // step sees the newly copied rows.
-                if (minIosVersion != "8")
+                if (minIosVersion != MIN_IOS8_VERSION)
                 {
                     UpdateCallHistoryContact(targetCmd);
                 }
@@ -151,12 +151,12 @@ namespace GarbeVex
             string targetCmdInsert6 = "insert into call(ROWID, address, date, duration, flags, id, name,country_code, network_code, read, assisted, face_time_data) \r\n"
                                     + "                                        values(@ROWID, @address, @date, @duration, @flags, @id, @name, @country_code, @network_code, @read, @assisted, @face_time_data)";
 
-            if (minIosVersion == "7")
+            if (minIosVersion == MIN_IOS7_VERSION)
             {
                 sourceCmd.CommandText = sourceCmdSelect1;
                 targetCmd.CommandText = targetCmdInsert1;
             }
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = sourceCmdSelect6;
                 targetCmd.CommandText = targetCmdInsert6;
@@ -185,7 +185,7 @@ namespace GarbeVex
 
                         // originalAddress and answered are bound only for "7", which matches the
                         // columns named by insertTableSql1.
-                        if (minIosVersion == "7")
+                        if (minIosVersion == MIN_IOS7_VERSION)
                         {
                             targetCmd.Parameters.AddWithValue("@originalAddress", reader["originalAddress"]);
                             targetCmd.Parameters.AddWithValue("@answered", reader["answered"]);
@@ -453,12 +453,12 @@ namespace GarbeVex
             ResetAutoIncrementValue(targetCmd, "chat", 0);
             // "7" and "8" include display_name and "6" leaves it out. Any other value keeps the
             // previous CommandText.
-            if (minIosVersion == "7" || minIosVersion == "8")
+            if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
             {
                 sourceCmd.CommandText = selectTableSql1;
                 targetCmd.CommandText = insertTableSql1;
             }
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = selectTableSql6;
                 targetCmd.CommandText = insertTableSql6;
@@ -482,7 +482,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue("@is_archived", reader["is_archived"]);
                         targetCmd.Parameters.AddWithValue("@last_addressed_handle", reader["last_addressed_handle"]);
                         // display_name is bound only when the insert text names it.
-                        if (minIosVersion == "7" || minIosVersion == "8")
+                        if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
                         {
                             targetCmd.Parameters.AddWithValue("@display_name", reader["display_name"]);
                         }

@@ -52,7 +52,7 @@ namespace GarbeVex
                 sourceCmd.CommandText = sSqlSelectIOS7;
                 targetCmd.CommandText = sSqlInsertIOS7;
             }
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = sSqlSelectIOS6;
                 targetCmd.CommandText = sSqlInsertIOS6;
@@ -84,7 +84,7 @@ namespace GarbeVex
                             // ZSUPPORTSDEFERREDPAYMENT at index 5, so ZINSERTDATE is at index 9.
                             // The iOS 7 and iOS 6 selects lack it, so ZINSERTDATE is at index 8.
                             // Reordering any select list breaks these ordinals.
-                            zinsertdate = minIosVersion == "8" ? reader.GetDouble(9) : reader.GetDouble(8);
+                            zinsertdate = minIosVersion == MIN_IOS8_VERSION ? reader.GetDouble(9) : reader.GetDouble(8);
                         } catch
                         { }
                         // Any date that is zero, negative, missing or unreadable is written as
@@ -103,7 +103,7 @@ namespace GarbeVex
                         {
                             // ZORIGINALPURCHASEDATE is at index 10 for iOS 8 and 9 otherwise. This
                             // is the same one-column shift as ZINSERTDATE.
-                            zoriginalpurchasedate = minIosVersion == "8" ? reader.GetDouble(10) : reader.GetDouble(9);
+                            zoriginalpurchasedate = minIosVersion == MIN_IOS8_VERSION ? reader.GetDouble(10) : reader.GetDouble(9);
                         }
                         catch
                         { }
@@ -121,7 +121,7 @@ namespace GarbeVex
                             // ZPURCHASEDATE is at index 11 for iOS 8 and 10 otherwise. The later
                             // columns are read by name, so only these three dates depend on
                             // position.
-                            zpurchasedate = minIosVersion == "8" ? reader.GetDouble(11) : reader.GetDouble(10);
+                            zpurchasedate = minIosVersion == MIN_IOS8_VERSION ? reader.GetDouble(11) : reader.GetDouble(10);
                         }
                         catch
                         { }
@@ -143,7 +143,7 @@ namespace GarbeVex
                             targetCmd.Parameters.AddWithValue(@"@ZAPPLICATIONUSERNAME", reader[@"ZAPPLICATIONUSERNAME"]);
                             targetCmd.Parameters.AddWithValue(@"@ZPARTNERIDENTIFIER", reader[@"ZPARTNERIDENTIFIER"]);
                             targetCmd.Parameters.AddWithValue(@"@ZPARTNERTRANSACTIONIDENTIFIER", reader[@"ZPARTNERTRANSACTIONIDENTIFIER"]);
-                            if (minIosVersion == "8")
+                            if (minIosVersion == MIN_IOS8_VERSION)
                             {
                                 targetCmd.Parameters.AddWithValue(@"@ZSUPPORTSDEFERREDPAYMENT", reader[@"ZSUPPORTSDEFERREDPAYMENT"]);
                                 targetCmd.Parameters.AddWithValue(@"@ZASKPERMISSIONREQUESTIDENTIFIER", reader[@"ZASKPERMISSIONREQUESTIDENTIFIER"]);
@@ -212,7 +212,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue(@"@Z_OPT", reader[@"Z_OPT"]);
                         // The extra columns are bound only when the full insert is active, because
                         // the iOS 6 insert has no placeholders for them.
-                        if (minIosVersion == "7" || minIosVersion=="8")
+                        if (minIosVersion == MIN_IOS7_VERSION || minIosVersion=="8")
                         {
                             targetCmd.Parameters.AddWithValue(@"@ZALLOWSBOOTSTRAPCELLULARDATA", reader[@"ZALLOWSBOOTSTRAPCELLULARDATA"]);
                             targetCmd.Parameters.AddWithValue(@"@ZHIDESCONFIRMATIONDIALOGS", reader[@"ZHIDESCONFIRMATIONDIALOGS"]);
@@ -328,7 +328,7 @@ namespace GarbeVex
 
                         // Rows are selected and copied only when the version is "7". For any other
                         // version no kvs_value select is set here.
-                        if (minIosVersion == "7")
+                        if (minIosVersion == MIN_IOS7_VERSION)
                         {
                             sourceCmd.CommandText = sSqlSelect;
                         }
@@ -337,7 +337,7 @@ namespace GarbeVex
                         {
                             while (reader.Read())
                             {
-                                if (minIosVersion == "7")
+                                if (minIosVersion == MIN_IOS7_VERSION)
                                 {
                                     // The insert text is reassigned on every row. It is the same
                                     // statement each time.
@@ -374,7 +374,7 @@ namespace GarbeVex
 
             string sSqlInsert8 = @"insert into Location(ROWID, title,  latitude, longitude, address_book_id, radius, item_owner_id, alarm_owner_id) values(@ROWID, @title,  @latitude, @longitude, @address_book_id, @radius, @item_owner_id, @alarm_owner_id)";
             // iOS 7 and iOS 8 copy the address column into the target.
-            if (minIosVersion == "7" || minIosVersion == "8")
+            if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
             {
                 sourceCmd.CommandText = sSqlSelect;
                 targetCmd.CommandText = sSqlInsert;
@@ -398,7 +398,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue(@"@ROWID", reader[@"ROWID"]);
                         targetCmd.Parameters.AddWithValue(@"@title", reader[@"title"]);
                         // @address is bound only for the statement that contains it.
-                        if (minIosVersion == "7" || minIosVersion == "8")
+                        if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
                         {
                             targetCmd.Parameters.AddWithValue(@"@address", reader[@"address"]);
                         }

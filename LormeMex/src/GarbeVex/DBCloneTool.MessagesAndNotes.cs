@@ -119,12 +119,12 @@ namespace GarbeVex
             ResetAutoIncrementValue(targetCmd, "message", 0);
             // Only "6", "7" and "8" choose a statement pair. For any other value the command text
             // stays as the previous step left it.
-            if (minIosVersion == "7" || minIosVersion == "8")
+            if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
             {
                 sourceCmd.CommandText = iOS7SelMsg;
                 targetCmd.CommandText = iOS7InsMsg;
             }
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = iOS6SelMsg;
                 targetCmd.CommandText = iOS6InsMsg;
@@ -356,13 +356,13 @@ namespace GarbeVex
             // The iOS 6 insert lists eight columns against the nine the SELECT reads.
             string iOS6InsPartChg = @"insert into ParticipantChanges(record, type, entity_type, owner_id, UUID, email, store_id, calendar_id) values(@record, @type, @entity_type, @owner_id, @UUID, @email,@store_id, @calendar_id)";
             ClearTable(targetCmd, "ParticipantChanges");
-            if (minIosVersion == "7" || minIosVersion == "8")
+            if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
             {
                 sourceCmd.CommandText = iOS7SelPartChg;
                 targetCmd.CommandText = iOS7InsPartChg;
             }
 
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = iOS6SelPartChg;
                 targetCmd.CommandText = iOS6InsPartChg;
@@ -382,7 +382,7 @@ namespace GarbeVex
                         // This condition must match the statement chosen above. Binding @comment
                         // for an insert without that column, or leaving it out for one that has
                         // it, breaks the pairing.
-                        if (minIosVersion == "7" || minIosVersion == "8")
+                        if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
                         {
                             targetCmd.Parameters.AddWithValue("@comment", sourceReader["comment"]);
                         }
@@ -409,12 +409,12 @@ namespace GarbeVex
             string iOS6SelPart = @"SELECT ROWID, entity_type, type, status, pending_status, role, identity_id, owner_id, external_rep, UUID, email, is_self FROM Participant;";
             string iOS6InsPart = @"insert into Participant (ROWID, entity_type, type, status, pending_status, role, identity_id, owner_id, external_rep, UUID, email, is_self)
                                         values(@ROWID, @entity_type, @type, @status, @pending_status, @role, @identity_id, @owner_id, @external_rep, @UUID, @email, @is_self)";
-            if (minIosVersion == "7" || minIosVersion == "8")
+            if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
             {
                 sourceCmd.CommandText = iOS7SelPart;
                 targetCmd.CommandText = iOS7InsPart;
             }
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = iOS6SelPart;
                 targetCmd.CommandText = iOS6InsPart;
@@ -440,7 +440,7 @@ namespace GarbeVex
                         // The four extra columns are bound only for the iOS 7/8 statements.
                         // last_modified is ordinal 14 in the iOS 7 SELECT and is bound as a double
                         // unless NULL.
-                        if (minIosVersion == "7" || minIosVersion == "8")
+                        if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
                         {
                             targetCmd.Parameters.AddWithValue("@comment", sourceReader["comment"]);
                             targetCmd.Parameters.AddWithValue("@schedule_agent", sourceReader["schedule_agent"]);

@@ -265,14 +265,14 @@ namespace GarbeVex
             ios6TargetCmdText = "insert into store(ROWID, name, default_alarm_offset, type, constraint_path, disabled, external_id, persistent_id, flags) values(@ROWID, @name, @default_alarm_offset, @type, @constraint_path, @disabled, @external_id, @persistent_id, @flags )";
             // The version is compared by exact string equality. For example, "8" matches but "8.1"
             // matches neither branch.
-            if (minIosVersion == "7" || minIosVersion == "8")
+            if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
             {
                 sourceCmd.CommandText = ios7andios8SourceCmdText;
                 targetCmd.CommandText = ios7andios8TargetCmdText;
             }
             // A version of "6" selects the nine-column statements. Their names must also exist in
             // the target Store table.
-            if (minIosVersion == "6")
+            if (minIosVersion == MIN_IOS6_VERSION)
             {
                 sourceCmd.CommandText = ios6SourceCmdText;
                 targetCmd.CommandText = ios6TargetCmdText;
@@ -294,7 +294,7 @@ namespace GarbeVex
                         targetCmd.Parameters.AddWithValue("@flags", sourceDataReader["flags"]);
                         // The four extra parameters are bound only on the 7/8 path. The version 6
                         // reader has no such columns, so reading them there would throw.
-                        if (minIosVersion == "7" || minIosVersion == "8")
+                        if (minIosVersion == MIN_IOS7_VERSION || minIosVersion == MIN_IOS8_VERSION)
                         {
                             targetCmd.Parameters.AddWithValue("@creator_bundle_id", sourceDataReader["creator_bundle_id"]);
                             targetCmd.Parameters.AddWithValue("@creator_code_signing_identity", sourceDataReader["creator_code_signing_identity"]);
