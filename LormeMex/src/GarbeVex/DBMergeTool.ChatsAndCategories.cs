@@ -15,13 +15,13 @@ namespace GarbeVex
         private static void InsertCategoryLinkRecord(int item, int newItemID, SqliteCommand sourceCmd, SqliteCommand targetCmd, Dictionary<int, int> sourceTargetCategoryIDs)
         {
             sourceCmd.CommandText = "SELECT ROWID, owner_id, category_id FROM CategoryLink where owner_id=@owner_id;";
-            sourceCmd.Parameters.AddWithValue("@owner_id", (int)item);
+            sourceCmd.Parameters.AddWithValue("@owner_id", item);
             using (SqliteDataReader categoryLinkReader = sourceCmd.ExecuteReader())
             {
                 while (categoryLinkReader.Read())
                 {
                     targetCmd.CommandText = "insert into CategoryLink( owner_id, category_id) values( @owner_id, @category_id )";
-                    targetCmd.Parameters.AddWithValue("@owner_id", (int)newItemID);
+                    targetCmd.Parameters.AddWithValue("@owner_id", newItemID);
                     targetCmd.Parameters.AddWithValue("@category_id", sourceTargetCategoryIDs[Convert.ToInt32(categoryLinkReader["category_id"])]);
 
                     targetCmd.ExecuteNonQuery();
@@ -82,7 +82,7 @@ namespace GarbeVex
         {
             targetCmd.CommandText = "insert into chat_handle_join values(@chat_id,@handle_id)";
             targetCmd.Parameters.AddWithValue("@chat_id", targetChatROWID);
-            targetCmd.Parameters.AddWithValue("@handle_id", (int)targetHandleROWID);
+            targetCmd.Parameters.AddWithValue("@handle_id", targetHandleROWID);
             targetCmd.ExecuteNonQuery();
         }
         /// <summary>
@@ -95,7 +95,7 @@ namespace GarbeVex
 
                 targetCmd.CommandText = "insert into chat_message_join values(@chat_id,@message_id)";
                 targetCmd.Parameters.AddWithValue("@chat_id", targetChatROWID);
-                targetCmd.Parameters.AddWithValue("@message_id", (int)targetMessageID);
+                targetCmd.Parameters.AddWithValue("@message_id", targetMessageID);
                 targetCmd.ExecuteNonQuery();
             }
         }
@@ -238,7 +238,7 @@ namespace GarbeVex
         {
 
             sourceCmd.CommandText = "SELECT date, sync_order FROM ExceptionDate where owner_id=@owner_id;";
-            sourceCmd.Parameters.AddWithValue("@owner_id", (int)item);
+            sourceCmd.Parameters.AddWithValue("@owner_id", item);
 
             using (SqliteDataReader exceptionDateReader = sourceCmd.ExecuteReader())
             {
@@ -247,12 +247,12 @@ namespace GarbeVex
                 {
 
                     targetCmd.CommandText = "insert into ExceptionDate (owner_id,date, sync_order)values(@owner_id,@date, @sync_order)";
-                    targetCmd.Parameters.AddWithValue("@owner_id", (int)newItemID);
+                    targetCmd.Parameters.AddWithValue("@owner_id", newItemID);
 
                     double exceptionDate = exceptionDateReader.GetDouble(0);
-                    if ((double)exceptionDate > 0)
+                    if (exceptionDate > 0)
                     {
-                        targetCmd.Parameters.AddWithValue("@date", (double)exceptionDate);
+                        targetCmd.Parameters.AddWithValue("@date", exceptionDate);
                         targetCmd.Parameters.AddWithValue("@sync_order", exceptionDateReader["sync_order"]);
                     }
                     else
@@ -307,9 +307,9 @@ namespace GarbeVex
                         int ancestorID = Convert.ToInt32(targetCmd.ExecuteScalar());
 
                         targetCmd.CommandText = "insert into folder_ancestors(id,folder_id,ancestor_id)values(@id,@folder_id,@ancestor_id)";
-                        targetCmd.Parameters.AddWithValue("@id", (int)idPair.Value);
-                        targetCmd.Parameters.AddWithValue("@folder_id", (int)parentID);
-                        targetCmd.Parameters.AddWithValue("@ancestor_id", (int)ancestorID);
+                        targetCmd.Parameters.AddWithValue("@id", idPair.Value);
+                        targetCmd.Parameters.AddWithValue("@folder_id", parentID);
+                        targetCmd.Parameters.AddWithValue("@ancestor_id", ancestorID);
                         targetCmd.ExecuteNonQuery();
                     }
                 }

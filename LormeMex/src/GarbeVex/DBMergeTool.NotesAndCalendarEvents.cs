@@ -476,7 +476,7 @@ namespace GarbeVex
             }
             else
             {
-                targetCmd.Parameters.AddWithValue("@hash", (int)0);
+                targetCmd.Parameters.AddWithValue("@hash", 0);
             }
 
             targetCmd.ExecuteNonQuery();

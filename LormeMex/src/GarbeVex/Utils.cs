@@ -11,18 +11,16 @@ namespace GarbeVex
         /// </summary>
         public static bool? CheckCloneIsHighToLow(string sourceVersion, string targetVersion)
         {
-            bool flag = string.IsNullOrEmpty(sourceVersion);
             checked
             {
                 bool? result;
-                if (flag)
+                if (string.IsNullOrEmpty(sourceVersion))
                 {
                     result = null;
                 }
                 else
                 {
-                    bool flag2 = string.IsNullOrEmpty(targetVersion);
-                    if (flag2)
+                    if (string.IsNullOrEmpty(targetVersion))
                     {
                         result = null;
                     }
@@ -30,24 +28,22 @@ namespace GarbeVex
                     {
                         // Only the part before the first dot is read here; a non-numeric part
                         // throws FormatException.
-                        int num = Convert.ToInt32(sourceVersion.Split(new char[]
+                        int sourceMajor = Convert.ToInt32(sourceVersion.Split(new char[]
                         {
                             '.'
                         })[0].ToString());
-                        int num2 = Convert.ToInt32(targetVersion.Split(new char[]
+                        int targetMajor = Convert.ToInt32(targetVersion.Split(new char[]
                         {
                             '.'
                         })[0].ToString());
-                        bool flag3 = num > num2;
                         bool value;
-                        if (flag3)
+                        if (sourceMajor > targetMajor)
                         {
                             value = false;
                         }
                         else
                         {
-                            bool flag4 = num < num2;
-                            if (flag4)
+                            if (sourceMajor < targetMajor)
                             {
                                 value = true;
                             }
@@ -58,15 +54,13 @@ namespace GarbeVex
                                 // "13.0.2" to "13.0" gives true.
                                 Version version = new Version(sourceVersion);
                                 Version version2 = new Version(targetVersion);
-                                bool flag5 = version.Minor == version2.Minor;
-                                if (flag5)
+                                if (version.Minor == version2.Minor)
                                 {
                                     value = true;
                                 }
                                 else
                                 {
-                                    bool flag6 = version.Minor < version2.Minor;
-                                    if (flag6)
+                                    if (version.Minor < version2.Minor)
                                     {
                                         value = true;
                                     }

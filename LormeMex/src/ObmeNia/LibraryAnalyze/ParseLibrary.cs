@@ -72,10 +72,10 @@ namespace ObmeNia.LibraryAnalyze
                 String type = Util.toString(Util.ToInt32(reader.ReadBytes(4), 0, hdr.isMustReverse));
                 currentPosition += 4;
 
-                int length = (int)Util.ToInt32(reader.ReadBytes(4), 0, hdr.isMustReverse);
+                int length = Util.ToInt32(reader.ReadBytes(4), 0, hdr.isMustReverse);
                 currentPosition += 4;
 
-                hunk.Length = (int)length;
+                hunk.Length = length;
                 hunk.Type = type;
 
                 int nextPosition = 0;
@@ -85,10 +85,10 @@ namespace ObmeNia.LibraryAnalyze
                 // currentPosition is what is still unread.
                 if (type.Equals("hohm"))
                 {
-                    nextPosition = (int)Util.ToInt32(reader.ReadBytes(4), 0, hdr.isMustReverse);
+                    nextPosition = Util.ToInt32(reader.ReadBytes(4), 0, hdr.isMustReverse);
                     currentPosition += 4;
 
-                    int more = (int)Util.ToInt32(reader.ReadBytes(4), 0, hdr.isMustReverse);
+                    int more = Util.ToInt32(reader.ReadBytes(4), 0, hdr.isMustReverse);
                     currentPosition += 4;
 
                     hunk.More = more;
@@ -169,13 +169,13 @@ namespace ObmeNia.LibraryAnalyze
                             break;
 
                         case 19:
-                            int size = (int)Util.ToInt32(reader.ReadBytes(4), 0, hdr.isMustReverse);
+                            int size = Util.ToInt32(reader.ReadBytes(4), 0, hdr.isMustReverse);
                             ParseLibrary.expectZeroBytes(reader, 4);
                             currentPosition += 8;
                             // A size word and 4 zero bytes follow the 16-byte header, so the URL
                             // is nextPosition − 24 bytes. For example, 64 gives 40. Its encoding
                             // is guessed rather than flagged.
-                            var bytes = new byte[((int)nextPosition) - currentPosition];
+                            var bytes = new byte[nextPosition - currentPosition];
                             bytes = reader.ReadBytes(bytes.Length);
                             var urlStr = ToString(bytes);
                             if (currentTrack == null)
@@ -185,7 +185,7 @@ namespace ObmeNia.LibraryAnalyze
                             break;
 
                         case 21:
-                            HexDumpBytes(reader, (int)nextPosition - currentPosition);
+                            HexDumpBytes(reader, nextPosition - currentPosition);
                             currentPosition = nextPosition;
                             break;
 
@@ -238,7 +238,7 @@ namespace ObmeNia.LibraryAnalyze
                             break;
 
                         case 36:
-                            HexDumpBytes(reader, (int)nextPosition - currentPosition);
+                            HexDumpBytes(reader, nextPosition - currentPosition);
                             currentPosition = nextPosition;
                             break;
 
@@ -259,7 +259,7 @@ namespace ObmeNia.LibraryAnalyze
                         case 50:
                             ParseLibrary.expectZeroBytes(reader, 8);
                             currentPosition += 8;
-                            bytes = new Byte[((int)nextPosition - currentPosition)];
+                            bytes = new Byte[(nextPosition - currentPosition)];
                             bytes = reader.ReadBytes(bytes.Length);
                             // Decoded but not kept. It only advances past the block.
                             String stun = Encoding.Default.GetString(bytes);
@@ -281,7 +281,7 @@ namespace ObmeNia.LibraryAnalyze
                             ParseLibrary.expectZeroBytes(reader, 8);
                             // The payload is nextPosition − 24 bytes. For example, 124 gives 100.
                             // A second criteria block for the same playlist throws.
-                            var smartCriteria = new byte[((int)nextPosition - currentPosition - 8)];
+                            var smartCriteria = new byte[(nextPosition - currentPosition - 8)];
                             smartCriteria = reader.ReadBytes(smartCriteria.Length);
                             if (currentPlaylist != null && currentPlaylist.Smartcriteria != null)
                                 throw new Exception("Unexpected duplicate smart criteria");
@@ -292,7 +292,7 @@ namespace ObmeNia.LibraryAnalyze
 
                         case 102:
                             ParseLibrary.expectZeroBytes(reader, 8);
-                            var smartInfo = new byte[(int)nextPosition - currentPosition - 8];
+                            var smartInfo = new byte[nextPosition - currentPosition - 8];
                             smartInfo = reader.ReadBytes(smartInfo.Length);
                             if (currentPlaylist != null && currentPlaylist.Smartinfo != null)
                                 throw new Exception("Unexpected duplicate smart info");
@@ -301,7 +301,7 @@ namespace ObmeNia.LibraryAnalyze
                             currentPosition = nextPosition;
                             break;
                         case 103:
-                            var podcastBytes = new byte[(int)nextPosition - currentPosition];
+                            var podcastBytes = new byte[nextPosition - currentPosition];
                             podcastBytes = reader.ReadBytes(podcastBytes.Length);
                             // A podcast parse failure is only logged. The bytes are already
                             // consumed, so the stream stays aligned.
@@ -325,7 +325,7 @@ namespace ObmeNia.LibraryAnalyze
                         case 503:
                             {
                                 // Skips these blocks without reading their contents.
-                                reader.BaseStream.Seek((int)nextPosition - currentPosition, SeekOrigin.Current);
+                                reader.BaseStream.Seek(nextPosition - currentPosition, SeekOrigin.Current);
                                 currentPosition = nextPosition;
                                 hunk.More = (more + " [skipped]");
                             }
@@ -372,7 +372,7 @@ namespace ObmeNia.LibraryAnalyze
 
                         default:
                             // Reads the unread rest so the stream lands on the next block.
-                            var other = new byte[((int)nextPosition) - currentPosition];
+                            var other = new byte[nextPosition - currentPosition];
                             reader.ReadBytes(other.Length);
                             break;
                     }
@@ -381,48 +381,48 @@ namespace ObmeNia.LibraryAnalyze
                 {
                     int skipLength = 0;
                     // Finding this hdsm is the only way the loop ends.
-                    keepGoing = !readHdsm(reader, (int)length, hdr.isMustReverse, ref skipLength);
-                    currentPosition = ((int)length) + skipLength;
+                    keepGoing = !readHdsm(reader, length, hdr.isMustReverse, ref skipLength);
+                    currentPosition = length + skipLength;
 
                 }
                 else if (type.Equals("hpim"))
                 {
-                    readHpim(reader, (int)length, hdr.isMustReverse);
+                    readHpim(reader, length, hdr.isMustReverse);
                     // drain stores the kind as the block key. WriteData later finds hpim blocks by
                     // the keys "0", "204" and the itt value.
                     hunk.Key = (currentPlaylist.Distinguishedkind.ToString());
-                    currentPosition = (int)length;
+                    currentPosition = length;
                 }
                 else if (type.Equals("hptm"))
                 {
-                    readHptm(reader, (int)length, hdr.isMustReverse);
-                    currentPosition = (int)length;
+                    readHptm(reader, length, hdr.isMustReverse);
+                    currentPosition = length;
                 }
                 else if (type.Equals("htim"))
                 {
                     int skipLength = 0;
-                    skipLength = (int)readHtim(reader, (int)length, hdr.isMustReverse);
-                    currentPosition = (int)length;
+                    skipLength = readHtim(reader, length, hdr.isMustReverse);
+                    currentPosition = length;
                     currentPosition += skipLength;
                 }
                 else if (type.Equals("haim"))
                 {
                     // readHaim gets the length minus the 8 header bytes already read.
-                    hunk.Details = readHaim(reader, (int)length - currentPosition);
-                    currentPosition = (int)length;
+                    hunk.Details = readHaim(reader, length - currentPosition);
+                    currentPosition = length;
                 }
                 else if (type.Equals("hdfm"))
                 {
                     Hdfm.readInline(reader, length, currentPosition, hdr.isMustReverse);
-                    currentPosition = (int)length;
+                    currentPosition = length;
                 }
                 else if (type.Equals("hghm") || type.Equals("halm") || type.Equals("hilm") || type.Equals("htlm") || type.Equals("hplm") || type.Equals("hiim") || type.Equals("hslm") || type.Equals("hqlm") || type.Equals("hqim") || type.Equals("hpsm"))
                 {
                     // Only this block's own length is consumed. Whatever follows is read by the
                     // next pass of the loop.
-                    var rest = new byte[((int)length - currentPosition)];
+                    var rest = new byte[(length - currentPosition)];
                     var blah = reader.Read(rest, 0, rest.Length);
-                    currentPosition = (int)length;
+                    currentPosition = length;
                 }
                 else
                 {
@@ -638,7 +638,7 @@ namespace ObmeNia.LibraryAnalyze
                 // 96 and subType 1000 give skipLength 904, and drain counts 1000 bytes for this
                 // block.
                 reader.BaseStream.Seek(subType - 16, SeekOrigin.Current);
-                skipLength = (int)(subType - length);
+                skipLength = subType - length;
             }
             else
             {
@@ -795,7 +795,7 @@ namespace ObmeNia.LibraryAnalyze
             }
             // After this skip the stream is exactly at offset length. The hohm children are then
             // read by drain as their own blocks.
-            reader.BaseStream.Seek((int)extra, SeekOrigin.Current);
+            reader.BaseStream.Seek(extra, SeekOrigin.Current);
             var toSkipPosition = reader.BaseStream.Position;
 
             tracks.Add(t);
@@ -828,7 +828,7 @@ namespace ObmeNia.LibraryAnalyze
         {
             // 0 is ASCII. 1 is UTF-16, little-endian unless the byte order is reversed. 2 is UTF-8
             // and 3 is windows-1252. Any other flag throws.
-            switch ((int)encodingFlag)
+            switch (encodingFlag)
             {
                 case 0:
                     return Encoding.GetEncoding("US-ASCII").GetString(data);
