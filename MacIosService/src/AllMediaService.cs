@@ -660,7 +660,7 @@ namespace MacIosService
                             newAirSync.FileTotalProgressMessageEvent += (messID, parms) =>
                                                                          {
                                                                              _transFinishCount++;
-                                                                             uint prs = (uint)((double)_transFinishCount / (double)_transCounttotal * 100);
+                                                                             uint prs = (uint)((double)_transFinishCount / _transCounttotal * 100);
                                                                              var dto = new Dictionary<object, object>
                                                                                        {
                                                                                            {"Command", "AllMedia"},

@@ -200,13 +200,13 @@ namespace MacIosService
                                 this.SendData(objValue2);
                                 foreach (var item in lis)
                                 {
-                                    string ok = CopyItemToDevice(this._iphone, item.ToString(), destBasePath);
+                                    string devicePath = CopyItemToDevice(this._iphone, item.ToString(), destBasePath);
                                     Dictionary<object, object> objValue = new Dictionary<object, object>();
                                     objValue.Add("Command", "CopyFilesToIPhone");
                                     objValue.Add("Udid", device.DeviceInfo.SerialNumberForHashing);
-                                    objValue.Add("FileName", ok);
+                                    objValue.Add("FileName", devicePath);
                                     objValue.Add("state", "FileNum");
-                                    lists.Add(ok);
+                                    lists.Add(devicePath);
                                     this.SendData(objValue);
                                 }
                                 device.iPhoneObject.CloseAppConnection();
@@ -400,14 +400,14 @@ namespace MacIosService
                         {
                             #region 重命名文件
                             string filePath = dictResult["FilePath"].ToString();
-                            string filePath1 = dictResult["NewPath"].ToString();
+                            string newPath = dictResult["NewPath"].ToString();
                             if (device.iPhoneObject.AppConnection(appKey))
                             {
-                                if (!_iphone.ItemExists(filePath1))
+                                if (!_iphone.ItemExists(newPath))
                                 {
                                     try
                                     {
-                                        this.fileSystem.Rename(filePath, filePath1);
+                                        this.fileSystem.Rename(filePath, newPath);
                                     }
                                     catch (Exception ex)
                                     {

@@ -1265,12 +1265,12 @@ namespace MacIosService
                                     _currCount++;
                                     // Percentage of files done, rounded to 4 places. For example,
                                     // 3 of 12 gives 25.0.
-                                    double num = Math.Round((double)_currCount / (double)_totalCount * 100, 4);
+                                    double percent = Math.Round((double)_currCount / _totalCount * 100, 4);
                                     Dictionary<object, object> objValue = new Dictionary<object, object>();
                                     objValue.Add("Command", "UpdteTracks");
                                     objValue.Add("Udid", device.DeviceInfo.SerialNumberForHashing);
                                     objValue.Add("state", "FileTotalProgress");
-                                    objValue.Add("num", num);
+                                    objValue.Add("num", percent);
                                     SendData(objValue);
                                 };
                                 _airsync.FileTotalProgressMessageEvent += FileTotalProgressMessage;
@@ -1463,12 +1463,12 @@ namespace MacIosService
                             {
                                 _currCount++;
 
-                                double num = Math.Round((double)_currCount / (double)_totalCount * 100, 4);
+                                double percent = Math.Round((double)_currCount / _totalCount * 100, 4);
                                 Dictionary<object, object> objValue = new Dictionary<object, object>();
                                 objValue.Add("Command", "AddTracks");
                                 objValue.Add("Udid", device.DeviceInfo.SerialNumberForHashing);
                                 objValue.Add("state", "FileTotalProgress");
-                                objValue.Add("num", num);
+                                objValue.Add("num", percent);
                                 SendData(objValue);
                             };
 

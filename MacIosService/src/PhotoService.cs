@@ -523,7 +523,7 @@ namespace MacIosService
                                 // rounded to 4 places. For example, the 3rd event out of 8 sends
                                 // 37.5. The total is whatever the last TransferFileCount event
                                 // set, and it is still 0 if no such event has arrived yet.
-                                double val = Math.Round((double)(++_currCount) / (double)_totalCount * 100, 4);
+                                double val = Math.Round((double)(++_currCount) / _totalCount * 100, 4);
                                 Dictionary<object, object> re = new Dictionary<object, object>();
                                 re.Add("Command", "AddPhoto");
                                 re.Add("Udid", device.DeviceInfo.SerialNumberForHashing);

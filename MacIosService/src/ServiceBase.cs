@@ -262,7 +262,7 @@ namespace MacIosService
                             Byte[] bytes = Encoding.Default.GetBytes(length);
                             _client.Send(bytes);
                             // The body goes out in chunks of at most 1024 bytes. Each iteration
-                            // copies the next slice so a partial Send resumes at num8.
+                            // copies the next slice so a partial Send resumes at the count sent.
                             Byte[] sendbyte = new Byte[1024];
                             if (senddate.Length < 1024)
                             {
@@ -273,23 +273,23 @@ namespace MacIosService
                             {
                                 Array.Copy(senddate, 0, sendbyte, 0, 1024);
                             }
-                            int length2 = senddate.Length;
-                            int num8 = 0;
-                            while (num8 < length2)
+                            int total = senddate.Length;
+                            int sent = 0;
+                            while (sent < total)
                             {
-                                num8 += _client.Send(sendbyte, 0, sendbyte.Length, SocketFlags.None);
+                                sent += _client.Send(sendbyte, 0, sendbyte.Length, SocketFlags.None);
                                 sendbyte = null;
-                                if (num8 < length2)
+                                if (sent < total)
                                 {
-                                    if ((length2 - num8) >= 1024)
+                                    if ((total - sent) >= 1024)
                                     {
                                         sendbyte = new byte[1024];
-                                        Array.Copy(senddate, num8, sendbyte, 0, 1024);
+                                        Array.Copy(senddate, sent, sendbyte, 0, 1024);
                                     }
-                                    else if ((length2 - num8) > 0)
+                                    else if ((total - sent) > 0)
                                     {
-                                        sendbyte = new byte[(length2 - num8)];
-                                        Array.Copy(senddate, num8, sendbyte, 0, (length2 - num8));
+                                        sendbyte = new byte[(total - sent)];
+                                        Array.Copy(senddate, sent, sendbyte, 0, (total - sent));
                                     }
                                 }
                             }
@@ -349,12 +349,12 @@ namespace MacIosService
                             byte[] bytes = Encoding.Default.GetBytes(length);
                             _client.Send(bytes);
                             byte[] sendbyte = Encoding.UTF8.GetBytes(msg);
-                            int length2 = sendbyte.Length;
-                            int num8 = 0;
+                            int total = sendbyte.Length;
+                            int sent = 0;
 
-                            while (num8 != length2)
+                            while (sent != total)
                             {
-                                num8 += _client.Send(sendbyte, num8, length2 - num8, SocketFlags.None);
+                                sent += _client.Send(sendbyte, sent, total - sent, SocketFlags.None);
                             }
                             byte[] bytes2 = ReceiveExact(8);
                             // The reply uses the same 8-hex-digit length frame. A non-hex header

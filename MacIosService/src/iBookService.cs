@@ -366,12 +366,12 @@ namespace MacIosService
                                     // The percentage is rounded to four decimals. For example, 3
                                     // of 8 files gives 37.5. If no count event has arrived yet,
                                     // _totalCount is zero and the result is infinity.
-                                    double num = Math.Round((double)_currCount / (double)_totalCount * 100, 4);
+                                    double percent = Math.Round((double)_currCount / _totalCount * 100, 4);
                                     Dictionary<object, object> msgback = new Dictionary<object, object>();
                                     msgback.Add("Command", "UpdteTracks");
                                     msgback.Add("Udid", device.DeviceInfo.SerialNumberForHashing);
                                     msgback.Add("state", "FileTotalProgress");
-                                    msgback.Add("num", num);
+                                    msgback.Add("num", percent);
                                     SendData(msgback);
                                 };
                                 _airsync.ProgressFileNameEvent += (string fileName) =>
@@ -552,12 +552,12 @@ namespace MacIosService
                             iProgress.FileTotalProgressMessageEvent += (string messID, object[] parms) =>
                             {
                                 _currCount++;
-                                double num = Math.Round((double)_currCount / (double)_totalCount * 100, 4);
+                                double percent = Math.Round((double)_currCount / _totalCount * 100, 4);
                                 Dictionary<object, object> msgback = new Dictionary<object, object>();
                                 msgback.Add("Command", "AddTracks");
                                 msgback.Add("Udid", device.DeviceInfo.SerialNumberForHashing);
                                 msgback.Add("state", "FileTotalProgress");
-                                msgback.Add("num", num);
+                                msgback.Add("num", percent);
                                 SendData(msgback);
                             };
                             iProgress.ProgressFileNameEvent += (string fileName) =>
