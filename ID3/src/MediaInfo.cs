@@ -222,17 +222,17 @@ namespace ID3
         /// </summary>
         public int GetAPELength(byte[] Info)
         {
-            int num = 0;
+            int round = 0;
             int length = Info.Length - 1;
-            int num3 = 0;
+            int skipped = 0;
 
-            bool logo = false;
-            while (num != 2)
+            bool matched = false;
+            while (round != 2)
             {
                 bool found = true;
                 while (!(((Info[length] == 0x47) && (Info[length - 1] == 0x41)) && (((Info[length - 2] == 0x54) && (Info[length - 3] == 0x45)) && ((Info[length - 4] == 80) && (Info[length - 5] == 0x41)))))
                 {
-                    num3++;
+                    skipped++;
                     length--;
                     if (length < 5)
                     {
@@ -243,15 +243,15 @@ namespace ID3
                 if (found)
                 {
                     // Steps past the match so the second pass finds an earlier occurrence. This
-                    // step is not counted in num3.
+                    // step is not counted in skipped.
                     length--;
-                    logo = true;
+                    matched = true;
                 }
-                num++;
+                round++;
             }
-            if (logo)
+            if (matched)
             {
-                return (num3 - 0x79);
+                return (skipped - 0x79);
             }
             return 0;
         }
@@ -263,16 +263,16 @@ namespace ID3
         /// </summary>
         public string GetHashByByteCount(byte[] buffer, int byteCount)
         {
-            int num = byteCount;
-            if ((this.audioBegin + num) > this.audioTail)
+            int count = byteCount;
+            if ((this.audioBegin + count) > this.audioTail)
             {
-                num = (this.audioTail - this.audioBegin) + 1;
+                count = (this.audioTail - this.audioBegin) + 1;
             }
-            if (num <= 0)
+            if (count <= 0)
             {
                 return string.Empty;
             }
-            return this.ComputeHash(buffer, this.audioBegin, num);
+            return this.ComputeHash(buffer, this.audioBegin, count);
         }
 
         /// <summary>
@@ -282,21 +282,21 @@ namespace ID3
         /// </summary>
         public string GetHashByFrameCount(byte[] buffer, int frameCount)
         {
-            int num = (this.Tail - this.audioBegin) + 1;
-            int num3 = this.audioBegin;
+            int count = (this.Tail - this.audioBegin) + 1;
+            int offset = this.audioBegin;
             for (int i = 0; i < frameCount; i++)
             {
-                if (num3 >= this.Tail)
+                if (offset >= this.Tail)
                 {
                     break;
                 }
-                num3 += this.GetFrameLength(buffer, num3);
+                offset += this.GetFrameLength(buffer, offset);
             }
-            if ((num3 - this.audioBegin + 1) < num)
+            if ((offset - this.audioBegin + 1) < count)
             {
-                num = (num3 - this.audioBegin) + 1;
+                count = (offset - this.audioBegin) + 1;
             }
-            return this.ComputeHash(buffer, this.audioBegin, num);
+            return this.ComputeHash(buffer, this.audioBegin, count);
         }
 
         /// <summary>

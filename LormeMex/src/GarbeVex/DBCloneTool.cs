@@ -277,10 +277,10 @@ namespace GarbeVex
                 // result is reported through CloneDataResultEvent.
                 foreach (var s in cloneBaseModel.SelectedBackupDBs)
                 {
-                    bool flag2 = TransferDbData(cloneBaseModel.SourceBackupPath, cloneBaseModel.TargetBackupPath, cloneBaseModel.SourceIOSVersion, cloneBaseModel.TargetIOSVersion, s);
+                    bool isSuccess = TransferDbData(cloneBaseModel.SourceBackupPath, cloneBaseModel.TargetBackupPath, cloneBaseModel.SourceIOSVersion, cloneBaseModel.TargetIOSVersion, s);
                     if (CloneDataResultEvent != null)
                     {
-                        CloneDataResultEvent(s, flag2);
+                        CloneDataResultEvent(s, isSuccess);
                     }
                 }
                 UpdateDeviceSystemRecord(cloneBaseModel.TargetBackupPath, cloneBaseModel.SourceBackupPath, sourceDeviceName);//克隆DeviceSystemRecord文件                              

@@ -79,10 +79,10 @@ namespace LormeMex.Parsers.iTunesDB
             _identifier = reader.ReadChars(4);
             _headerSize = reader.ReadInt32();
             ValidateHeader("mhla");
-            int num = reader.ReadInt32();
+            int itemCount = reader.ReadInt32();
             // Items start after the full header, not after the 12 required bytes.
             ReadToHeaderEnd(reader);
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < itemCount; i++)
             {
                 AlbumListItem albumListItem = new AlbumListItem();
                 albumListItem.Read(iPod, reader);

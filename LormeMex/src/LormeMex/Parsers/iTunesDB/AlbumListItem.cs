@@ -60,13 +60,13 @@ namespace LormeMex.Parsers.iTunesDB
             this._sectionSize = reader.ReadInt32();
             // This is the child record count. The records start at the header end, so
             // ReadToHeaderEnd must run before the loop.
-            int num2 = reader.ReadInt32();
+            int childCount = reader.ReadInt32();
             this._sortIndex = reader.ReadInt32();
             this._pid = reader.ReadInt64();
             this._type = reader.ReadInt32();
             this._defaultTrackPid = reader.ReadInt64();
             base.ReadToHeaderEnd(reader);
-            for (int i = 0; i < num2; i++)
+            for (int i = 0; i < childCount; i++)
             {
                 BaseMHODElement item = MHODFactory.ReadMHOD(iPod, reader);
                 this._childSections.Add(item);
@@ -79,12 +79,12 @@ namespace LormeMex.Parsers.iTunesDB
         /// </summary>
         internal override int GetSectionSize()
         {
-            int num = this._headerSize;
+            int size = this._headerSize;
             foreach (BaseMHODElement element in this._childSections)
             {
-                num += element.GetSectionSize();
+                size += element.GetSectionSize();
             }
-            return num;
+            return size;
         }
 
         internal override void Write(BinaryWriter writer)

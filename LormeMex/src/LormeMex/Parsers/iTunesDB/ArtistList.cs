@@ -64,11 +64,11 @@ namespace LormeMex.Parsers.iTunesDB
             this._headerSize = reader.ReadInt32();
             this.ValidateHeader("mhli");
             // Item count. The items follow only after the full header.
-            int num = reader.ReadInt32();
+            int itemCount = reader.ReadInt32();
             // Items start after the whole header, however long _headerSize says it is, not right
             // after the 12 required bytes.
             this.ReadToHeaderEnd(reader);
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < itemCount; i++)
             {
                 ArtistListItem artistListItem = new ArtistListItem();
                 artistListItem.Read(iPod, reader);

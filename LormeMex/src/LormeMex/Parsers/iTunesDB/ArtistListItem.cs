@@ -81,7 +81,7 @@ namespace LormeMex.Parsers.iTunesDB
             // Read, but Write recomputes it from the records.
             this._sectionSize = reader.ReadInt32();
             // Number of string records that follow the header.
-            int num = reader.ReadInt32();
+            int recordCount = reader.ReadInt32();
             // Field order and widths here must match Write exactly, or the file will not read
             // back.
             this._sortIndex = reader.ReadInt32();
@@ -89,7 +89,7 @@ namespace LormeMex.Parsers.iTunesDB
             this._type = reader.ReadInt32();
             this._defaultTrackPid = reader.ReadInt64();
             this.ReadToHeaderEnd(reader);
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < recordCount; i++)
             {
                 // Each record reads its full section, so the next one starts right after it.
                 BaseMHODElement item = MHODFactory.ReadMHOD(iPod, reader);
@@ -100,12 +100,12 @@ namespace LormeMex.Parsers.iTunesDB
         internal override int GetSectionSize()
         {
             // Header plus every record, e.g. 80 + two records of 50 = 180.
-            int num = this._headerSize;
+            int size = this._headerSize;
             foreach (BaseMHODElement current in this._mhodList)
             {
-                num += current.GetSectionSize();
+                size += current.GetSectionSize();
             }
-            return num;
+            return size;
         }
 
         internal override void Write(BinaryWriter writer)

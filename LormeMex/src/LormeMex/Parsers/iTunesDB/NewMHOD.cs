@@ -85,16 +85,16 @@ namespace LormeMex.Parsers.iTunesDB
             this._dataLength = reader.ReadInt32();
             this._unknown1 = reader.ReadInt32();
             this._unknown2 = reader.ReadInt32();
-            byte[] array = reader.ReadBytes(this._dataLength);
+            byte[] textBytes = reader.ReadBytes(this._dataLength);
             // Two bytes per character outside surrogate pairs.
-            this._data = System.Text.Encoding.Unicode.GetString(array);
+            this._data = System.Text.Encoding.Unicode.GetString(textBytes);
             // Whatever is left after header, fixed block and text is kept. E.g. 100 - (40 + 24 +
             // 16) = 20 trailing bytes.
-            int num = this._sectionSize - (this._dataLength + this._headerSize + 16);
+            int trailingLength = this._sectionSize - (this._dataLength + this._headerSize + 16);
             // Zero or less leaves _trailingData null, so nothing extra is written back.
-            if (num > 0)
+            if (trailingLength > 0)
             {
-                this._trailingData = reader.ReadBytes(num);
+                this._trailingData = reader.ReadBytes(trailingLength);
             }
         }
 
@@ -102,17 +102,17 @@ namespace LormeMex.Parsers.iTunesDB
         {
             base.Write(writer);
             // Null Data is written as zero-length text.
-            byte[] array = new byte[0];
+            byte[] textBytes = new byte[0];
             if (this._data != null)
             {
-                array = System.Text.Encoding.Unicode.GetBytes(this._data);
+                textBytes = System.Text.Encoding.Unicode.GetBytes(this._data);
             }
             writer.Write(this._position);
             // Length comes from the encoded bytes, so it always matches the text written after it.
-            writer.Write(array.Length);
+            writer.Write(textBytes.Length);
             writer.Write(this._unknown1);
             writer.Write(this._unknown2);
-            writer.Write(array);
+            writer.Write(textBytes);
             if (this._trailingData != null)
             {
                 writer.Write(this._trailingData);
@@ -121,18 +121,18 @@ namespace LormeMex.Parsers.iTunesDB
 
         internal override int GetSectionSize()
         {
-            int num = this._headerSize;
+            int size = this._headerSize;
             if (this._data != null)
             {
-                num += System.Text.Encoding.Unicode.GetByteCount(this._data);
+                size += System.Text.Encoding.Unicode.GetByteCount(this._data);
             }
             // The four int fields written before the text: 4 × 4 = 16 bytes.
-            num += 16;
+            size += 16;
             if (this._trailingData != null)
             {
-                num += this._trailingData.GetLength(0);
+                size += this._trailingData.GetLength(0);
             }
-            return num;
+            return size;
         }
 
         #endregion Internal Methods

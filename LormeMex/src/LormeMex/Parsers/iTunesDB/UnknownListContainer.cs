@@ -36,8 +36,8 @@ namespace LormeMex.Parsers.iTunesDB
         {
             base.Read(iPod, reader);
             // Body length is section size minus header size, e.g. 200 - 12 = 188 bytes.
-            int num = _header.SectionSize - _header.HeaderSize;
-            _unk1 = reader.ReadBytes(num);
+            int bodyLength = _header.SectionSize - _header.HeaderSize;
+            _unk1 = reader.ReadBytes(bodyLength);
         }
 
         internal override void Write(BinaryWriter writer)

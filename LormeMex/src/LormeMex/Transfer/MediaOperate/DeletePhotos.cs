@@ -142,9 +142,9 @@ namespace LormeMex.Transfer.MediaOperate
                     {
                         info.AlbumKey = _albumKey;
                         info.IsDelAlbum = false;
-                        foreach (int num2 in _photoList)
+                        foreach (int photoId in _photoList)
                         {
-                            info.AddRemovePhotos(num2, _albumKey);
+                            info.AddRemovePhotos(photoId, _albumKey);
                         }
                         break;
                     }

@@ -55,10 +55,10 @@ namespace LormeMex.Parsers.Information.Backup
         /// </summary>
         public List<CalendarEvent> QueryCalendar()
         {
-            bool? flag = CheckiosAbove4();
-            if (flag == true)
+            bool? isAbove4 = CheckiosAbove4();
+            if (isAbove4 == true)
                 return QueryDataAbove4();
-            else if (flag == false)
+            else if (isAbove4 == false)
                 return QueryData4();
             else
                 return null;

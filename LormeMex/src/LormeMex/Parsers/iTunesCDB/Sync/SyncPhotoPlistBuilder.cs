@@ -326,8 +326,8 @@ namespace LormeMex.Parsers.iTunesCDB.Sync
             {
                 // Only the major version number counts: "7.1.2" gives 7. A version that is missing
                 // or cannot be parsed is treated as below 7.
-                int num = Convert.ToInt32(_ipod.DeviceInfo.Version.Split('.')[0].ToString());
-                if (num >= 7)
+                int majorVersion = Convert.ToInt32(_ipod.DeviceInfo.Version.Split('.')[0].ToString());
+                if (majorVersion >= 7)
                 {
                     _isHighiOS = true;
                 }
