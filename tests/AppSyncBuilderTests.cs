@@ -62,6 +62,19 @@ namespace MacIosService.Tests
                 rows = (List<object>)((List<object>)PListReadWrite.readPlist(iconPath)).Single();
                 Assert.Equal(2, rows.Count);
                 Assert.Equal("Reader", ((Dictionary<string, object>)((List<object>)rows[1]).Single())["displayName"]);
+
+                // A layout fetched from this device is not used for the next device.
+                builder.SbIconStatePath = "";
+                Assert.True(builder.CreateAppSyncPlist(session.Pod, apps, syncPath, iconPath));
+            }
+            using (var second = new DeviceSession(_service, "00008030-APPSYNC00002"))
+            {
+                Directory.CreateDirectory(Path.Combine(second.DeviceFolder, "Applications", "com.example.second"));
+                string pc = ServiceFixture.NewPcFolder(), iconPath = Path.Combine(pc, "IconState.plist");
+                SyncAppBuilder builder = SyncAppBuilder.getInstence();
+                Assert.True(builder.CreateAppSyncPlist(second.Pod, new List<AppSyncModel>(), Path.Combine(pc, "ApplicationSync.plist"), iconPath));
+                var pages = (List<object>)PListReadWrite.readPlist(iconPath);
+                Assert.Equal("com.example.second", ((Dictionary<string, object>)((List<object>)pages.Last()).Single())["bundleIdentifier"]);
                 builder.SbIconStatePath = "";
             }
         }

@@ -194,9 +194,12 @@ namespace MacIosService.Tests
         [Fact]
         public void VoiceMailManagerGivesNothingWhenTheBackupLacksTheDatabaseFile()
         {
-            var backup = VoicemailBackup(false);
+            var manager = new VoiceMailManager { BackupDevicePath = VoicemailBackup(true).Folder };
+            Assert.Equal(2, manager.GetVoicemail(1).Count);
 
-            Assert.Null(new VoiceMailManager { BackupDevicePath = backup.Folder }.GetVoicemail(1));
+            // The same manager on a backup without it: the first backup's messages are not given again.
+            manager.BackupDevicePath = VoicemailBackup(false).Folder;
+            Assert.Null(manager.GetVoicemail(1));
         }
     }
 }

@@ -121,7 +121,7 @@ namespace MacIosService.Tests
         }
 
         [Fact]
-        public void CalendarAlarmsKeepTheirAcknowledgedDate()
+        public void CalendarAlarmsAndItemsAreCopiedWithTheirDates()
         {
             const string alarm = "CREATE TABLE Alarm (ROWID INTEGER PRIMARY KEY, trigger_date REAL, trigger_interval INTEGER, type INTEGER, owner_id INTEGER, external_id TEXT, " +
                 "external_mod_tag TEXT, external_id_tag TEXT, external_rep BLOB, UUID TEXT, proximity INTEGER, disabled INTEGER, location_id INTEGER, acknowledgedDate REAL, " +
@@ -137,6 +137,24 @@ namespace MacIosService.Tests
                 Run("TransAlarmTable", new SqliteCommand(sourceConn), new SqliteCommand(targetConn), "8");
             }
             Assert.Equal("100.5 7 200.5", TestBackup.Query(target, "select trigger_date || ' ' || location_id || ' ' || acknowledgedDate from Alarm").Single()[0]);
+
+            // Two version 6 backups: their CalendarItem tables have no participation_status_modified_date.
+            string item = "CREATE TABLE CalendarItem (ROWID INTEGER PRIMARY KEY, " + string.Join(", ", ("summary location_id description start_date start_tz end_date all_day " +
+                "calendar_id orig_item_id orig_date organizer_id self_attendee_id status invitation_status availability privacy_level url last_modified sequence_num " +
+                "birthday_id modified_properties external_tracking_status external_id external_mod_tag unique_identifier external_schedule_id external_rep response_comment " +
+                "hidden has_recurrences has_attendees UUID entity_type priority due_date due_tz due_all_day completion_date creation_date conference display_order " +
+                "created_by_id modified_by_id shared_item_created_date shared_item_created_tz shared_item_modified_date shared_item_modified_tz " +
+                "invitation_changed_properties default_alarm_removed phantom_master").Split(' ')) + ");";
+            TestBackup.RunSql(source, item + "insert into CalendarItem (ROWID, summary, start_date) values (3, 'Standup', 400000000.5);");
+            TestBackup.RunSql(target, item + "insert into CalendarItem (ROWID, summary) values (1, 'Old');");
+            using (var sourceConn = new SqliteConnection("Data Source=" + source + ";Version=3;"))
+            using (var targetConn = new SqliteConnection("Data Source=" + target + ";Version=3;"))
+            {
+                sourceConn.Open();
+                targetConn.Open();
+                Run("TransCalendarItemTable", new SqliteCommand(sourceConn), new SqliteCommand(targetConn), "6");
+            }
+            Assert.Equal("3 Standup 400000000.5", TestBackup.Query(target, "select ROWID || ' ' || summary || ' ' || start_date from CalendarItem").Single()[0]);
         }
 
         [Fact]

@@ -59,6 +59,7 @@ namespace MacIosService.Tests
             Put(b, 16, id); Put(b, 36, size); Put(b, 40, 215000); Put(b, 76, playCount); b[108] = (byte)rating;
             Put(b, 264, mediaType);
             b[300] = 0xAB; b[307] = (byte)id;
+            b[128] = 0x8A; b[135] = (byte)id; // the persistent id, bytes that are no UTF-8 text
             Add(b);
             Text(2, name);
             Text(4, artist);
@@ -202,6 +203,8 @@ namespace MacIosService.Tests
             parser.categoryPreHpimPos = itl.MusicOrigin;
             var added = new Track { Name = "New Song", Artist = "Cid", Size = 1234, Playcount = 3 };
             added.Location = "C:\\Music\\new.mp3";
+            string firstId = parser.lib.tracks[0].Persistentid;
+            added.Persistentid = firstId;
 
             string temp = Environment.GetEnvironmentVariable("TEMP");
             Environment.SetEnvironmentVariable("TEMP", Path.Combine(dir, "work"));
@@ -220,20 +223,21 @@ namespace MacIosService.Tests
             Library lib = reread.parse(new FileInfo(file.FullName));
             Assert.NotNull(lib);
             Track track = lib.tracks.Single(t => t.Name == "New Song");
-            Assert.Equal(3, track.Trackid);
+            Assert.Equal(6, track.Trackid);
             Assert.Equal("Cid", track.Artist);
             Assert.Equal("C:\\Music\\new.mp3", track.Location);
             Assert.Equal(1234, track.Size);
             Assert.Equal(3, track.Playcount);
+            Assert.Equal(firstId, track.Persistentid);
             Assert.Equal(3, lib.tracks.Count);
-            Assert.Equal(new[] { 1, 2, 3 }, lib.playlists[0].Items);
-            Assert.Equal(new[] { 1, 2, 3 }, lib.playlists.Single(p => p.Name == "Music").Items);
+            Assert.Equal(new[] { 1, 2, 6 }, lib.playlists[0].Items);
+            Assert.Equal(new[] { 1, 2, 6 }, lib.playlists.Single(p => p.Name == "Music").Items);
             Assert.Empty(lib.playlists.Single(p => p.Name == "Podcasts").Items);
 
             // The counters iTunes reads: tracks in htlm, items and byte size in each changed hpim.
             byte[] data = lib.hdr.fileData;
             int htlm = IndexOf(data, "htlm", 0);
-            Assert.Equal(3, ItlBuilder.Get(data, htlm + 8));
+            Assert.Equal(4, ItlBuilder.Get(data, htlm + 8));
             int master = IndexOf(data, "hpim", 0);
             int music = IndexOf(data, "hpim", master + 4);
             Assert.Equal(3, ItlBuilder.Get(data, master + 16));

@@ -243,6 +243,11 @@ namespace MacIosService.Tests
                 Assert.Equal("ok", again.Last()["state"]);
                 Assert.Single(again, r => "TransferComplete".Equals(AgentClient.Get(r, "state")));
                 Assert.Contains(session.Tracks(), t => "other".Equals(t["Title"]));
+
+                // The book service's AddTracks converts and imports the same way.
+                var book = session.Call("iBookService", MediaImportTests.AddRequest("Category_Music", MediaImportTests.MakeMedia(folder, "third.flac", "-f lavfi -i sine=duration=1")));
+                Assert.Equal("ok", book.Last()["state"]);
+                Assert.Contains(session.Tracks(), t => "third".Equals(t["Title"]));
                 Directory.Delete(folder, true);
             }
         }

@@ -40,6 +40,7 @@ namespace MacIosService.Tests
 		<dict>
 			<key>Track ID</key><integer>102</integer>
 			<key>Name</key><string>Night</string>
+			<key>Size</key><integer>3221225472</integer>
 			<key>Disabled</key><true/>
 		</dict>
 	</dict>
@@ -102,6 +103,8 @@ namespace MacIosService.Tests
                 Assert.Equal(4, morning.Filefoldercount);
                 Assert.Equal(1, morning.Libraryfoldercount);
                 Assert.Equal("Night", tracks[1].Name);
+                // Over 2 GB: kept as the 32-bit size the library uses.
+                Assert.Equal(3221225472u, (uint)tracks[1].Size);
 
                 Playlist library = morning.Playlistlist[0];
                 Assert.Equal("Library", library.Name);

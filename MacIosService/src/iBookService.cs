@@ -593,12 +593,13 @@ namespace MacIosService
                                 {
                                     return;
                                 }
-                                // When conversions are pending, the reply and the wait are left to
-                                // the conversion path. ConvertMediaFiles reports TransferComplete
-                                // but never calls Set, so this command then stays blocked.
+                                // When conversions are pending, the converted files (now in
+                                // PrepareTracks) are imported by the same sync, which comes back here when done.
                                 if (_prepareImport.ConvertTracks.Count > 0)
                                 {
                                     ConvertMediaFiles(false, "AddTracks");
+                                    _prepareImport.ConvertTracks.Clear();
+                                    iProgress.ImportConvertedTracks(_prepareImport.PrepareTracks);
                                 }
                                 else
                                 {
@@ -951,20 +952,22 @@ namespace MacIosService
                         msgback.Add("msg", msg);
                         SendData(msgback);
                     };
+                    ManualResetEvent encoded = new ManualResetEvent(false);
                     converter.AllEncodeFinishedEvent += delegate(string messID, object[] parms)
                     {
                         MediaConverter converterFinished = MediaConverter.getInstence();
 
                         // When the conversion produced output, the shared PrepareImport is
-                        // disposed and the converter reset, but the saved ConvertArtwork is
-                        // carried over to the instance. No completion reply is sent on this path.
-                        // Only when there is no output does the client get TransferComplete.
+                        // disposed and given the converted files with their artwork, to be
+                        // imported next. Either way the client gets TransferComplete.
                         if (converterFinished.OutputPathList != null && converterFinished.OutputPathList.Count > 0)
                         {
                             PrepareImport _prepareImport = PrepareImport.getInstence();
                             _prepareImport.OnDispose();
+                            _prepareImport.ConvertArtwork = new Dictionary<string, string>(converterFinished.ConvertArtwork);
+                            _prepareImport.PrepareImportTracks(converterFinished.OutputPathList.ToArray());
                             converterFinished.ReInit();
-                            _prepareImport.ConvertArtwork = prepareImport.ConvertArtwork;
+                            TransferComplete(messID, parms, "AddTracks");
                         }
                         else
                         {
@@ -972,6 +975,7 @@ namespace MacIosService
                             converterFinished.ReInit();
                             TransferComplete(messID, parms, "AddTracks");
                         }
+                        encoded.Set();
                     };
                     // Converted files go into a per-device "Convert" folder under the program temp
                     // path, keyed by serial number.
@@ -985,6 +989,7 @@ namespace MacIosService
                     {
                         converter.CleanConvertThumbnail();
                         converter.ConvertMedia(tempPath, isRingtone);
+                        encoded.WaitOne();
                     }
                    
                     catch (System.Exception ex)

@@ -20,7 +20,7 @@ namespace IPhoneConnector
     }
 
     /// <summary>
-    /// Thin wrappers over native library loading; handles and addresses are kept as 32-bit ints.
+    /// Thin wrappers over native library loading; Kernel32 handles and addresses are kept as 32-bit ints.
     /// </summary>
     internal class DLLWrapper
     {
@@ -34,10 +34,10 @@ namespace IPhoneConnector
         public static extern int LoadLibraryEx(string filecname, long hFile, long dwFlags);
 
         [DllImport("/usr/lib/libSystem.dylib")]
-        public static extern int dlopen(string filecname);
+        public static extern IntPtr dlopen(string filecname, int mode);
 
         [DllImport("/usr/lib/libSystem.dylib")]
-        public static extern int dlsym(int handle, string symbol);
+        public static extern IntPtr dlsym(IntPtr handle, string symbol);
 
         /// <summary>
         /// A zero address gives null instead of an exception, so callers must check for null.

@@ -804,13 +804,13 @@ namespace IPhoneConnector
 				}
 				if (type == typeof(ulong))
 				{
-					int value3 = short.Parse(inObject.ToString());
-					return AppleMobileDeviceAPI.CFNumberCreate_2(AppleMobileDeviceAPI.kCFAllocatorDefault, AppleMobileDeviceAPI.CFNumberType.kCFNumberFloat64Type, ref value3);
+					long value3 = (long)(ulong)inObject;
+					return AppleMobileDeviceAPI.CFNumberCreate_3(AppleMobileDeviceAPI.kCFAllocatorDefault, AppleMobileDeviceAPI.CFNumberType.kCFNumberSInt64Type, ref value3);
 				}
 				if (type == typeof(ushort))
 				{
-					int value4 = short.Parse(inObject.ToString());
-					return AppleMobileDeviceAPI.CFNumberCreate_2(AppleMobileDeviceAPI.kCFAllocatorDefault, AppleMobileDeviceAPI.CFNumberType.kCFNumberFloat32Type, ref value4);
+					int value4 = ushort.Parse(inObject.ToString());
+					return AppleMobileDeviceAPI.CFNumberCreate_2(AppleMobileDeviceAPI.kCFAllocatorDefault, AppleMobileDeviceAPI.CFNumberType.kCFNumberSInt32Type, ref value4);
 				}
 				if (type == typeof(long))
 				{
@@ -824,8 +824,8 @@ namespace IPhoneConnector
 				}
 				if (type == typeof(float))
 				{
-					float value7 = short.Parse(inObject.ToString());
-					return AppleMobileDeviceAPI.CFNumberCreate_4(AppleMobileDeviceAPI.kCFAllocatorDefault, AppleMobileDeviceAPI.CFNumberType.kCFNumberSInt64Type, ref value7);
+					float value7 = (float)inObject;
+					return AppleMobileDeviceAPI.CFNumberCreate_4(AppleMobileDeviceAPI.kCFAllocatorDefault, AppleMobileDeviceAPI.CFNumberType.kCFNumberFloat32Type, ref value7);
 				}
 				if (type == typeof(double))
 				{

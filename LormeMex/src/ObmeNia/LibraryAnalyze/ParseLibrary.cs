@@ -568,13 +568,14 @@ namespace ObmeNia.LibraryAnalyze
             // offsets into that array.
             BinaryReader it = new BinaryReader(new MemoryStream(hdr.fileData));
             ParseLibrary.path = this.drain(it, hdr.fileData.Length, hdr);
+            List<Track> located = tracks;
             if (tracks.Count > 0)
             {
-                // Tracks without a location are dropped. Track counts and the next track id in
-                // WriteData are based on this filtered list.
-                tracks = tracks.FindAll(t => !string.IsNullOrEmpty(t.Location));
+                // Tracks without a location are left out of the Library. WriteData keeps counting
+                // every htim in the file, so tracks itself stays whole.
+                located = tracks.FindAll(t => !string.IsNullOrEmpty(t.Location));
             }
-            this.lib = new Library(hdr, path, playlists, podcasts, tracks, resourcesWithArtwork);
+            this.lib = new Library(hdr, path, playlists, podcasts, located, resourcesWithArtwork);
             return this.lib;
         }
 
@@ -771,9 +772,9 @@ namespace ObmeNia.LibraryAnalyze
             t.Dateadded = (dateAdded.ToString());
             reader.BaseStream.Seek(4, SeekOrigin.Current);
             var persistentId = readPersistentId(reader);
-            // The 8 id bytes are kept as Encoding.Default text. WriteHtim only writes them back if
-            // they re-encode to 8 bytes.
-            t.Persistentid = (Encoding.Default.GetString(persistentId));
+            // The 8 id bytes are kept as Latin-1 text, one char per byte, so WriteHtim writes the
+            // same 8 bytes back.
+            t.Persistentid = (Encoding.GetEncoding("iso-8859-1").GetString(persistentId));
             reader.BaseStream.Seek(20, SeekOrigin.Current);
 
             // 156 bytes of the header have been consumed by now. Above 152 extra bytes there is
@@ -1004,9 +1005,8 @@ namespace ObmeNia.LibraryAnalyze
                 //读取to...hpim、hptmlist、htimhtm
                 msf.Read(qian, 0, qian.Length);
                 var blah = Util.GetBytes(tracks.Count() + tls.Count, 4);
-                // This is htlm + 8. The track count there is replaced by the number of kept tracks
-                // plus the new ones. Kept tracks are only those with a location, because parse
-                // filters the list.
+                // This is htlm + 8. The track count there is replaced by the number of htim blocks
+                // already in the file plus the new ones.
                 int tocheck = qian.Length - 4 - 80;
                 for (var i = 0; i < 4; i++)
                 {
@@ -1544,8 +1544,8 @@ namespace ObmeNia.LibraryAnalyze
             }
             hmtim.Write(unknown1, 0, unknown1.Length);
             var track1 = track.Persistentid != null ? track.Persistentid.ToString() : "";
-            byte[] track2 = Encoding.Default.GetBytes(track1);
-            // The id is written only when Encoding.Default turns it back into exactly 8 bytes.
+            byte[] track2 = Encoding.GetEncoding("iso-8859-1").GetBytes(track1);
+            // The id is written only when Latin-1 turns it back into exactly 8 bytes.
             // Anything else, including an empty id, gives eight zero bytes.
             if (track2.Length == 8)
             {

@@ -238,14 +238,14 @@ namespace ObmeNia.LibraryAnalyze {
 
         #region Common Tools
         /// <summary>
-        /// Backslashes become forward slashes; because the last part starts with "/", Path.Combine
-        /// returns just "/" plus the path and drops the first two parts.
+        /// Backslashes become forward slashes, after "file://localhost/": C:\a.mp3 gives
+        /// file://localhost/C:/a.mp3.
         /// </summary>
         public static string toUrl(string p)
         {
             try
             {
-                return Path.Combine(Path.Combine("file", "localhost"), "/" + p.Replace('\\', '/'));
+                return "file://localhost/" + p.Replace('\\', '/');
             }
             catch (Exception exp)
             {

@@ -70,7 +70,7 @@ namespace ObmeNia.XmlAnalyze
                 }
                 if (track.Elements("Size").Count() > 0)
                 {
-                    eTrack.Size = Convert.ToInt32(track.Element("Size").Value);
+                    eTrack.Size = (int)Convert.ToInt64(track.Element("Size").Value);
                 }
                 if (track.Elements("TotalTime").Count() > 0)
                 {

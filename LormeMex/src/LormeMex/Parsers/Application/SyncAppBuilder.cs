@@ -150,7 +150,10 @@ namespace LormeMex.Parsers.Application
         /// <returns></returns>
         public bool CreateAppSyncPlist(IPod ipod, List<AppSyncModel> AppSyncs, string AppSyncPath, string AppIconStatePath)
         {
-            // Stored on the shared instance, so it stays in place after this call.
+            // Stored on the shared instance, so it stays in place after this call. A layout
+            // fetched for another device is not reused for this one.
+            if (_ipod != null && _ipod != ipod)
+                this.SbIconStatePath = "";
             _ipod = ipod;
             bool blRet = false;
             var listRecord = new List<object>();
@@ -178,8 +181,8 @@ namespace LormeMex.Parsers.Application
             // The icon layout is handled only after the sync list was written successfully.
             if (blRet)
             {
-                // A layout fetched earlier is reused while its file still exists. The device is
-                // queried only when no path is set or the file is gone.
+                // A layout fetched earlier for this device is reused while its file still exists.
+                // The device is queried only when no path is set or the file is gone.
                 if (string.IsNullOrEmpty(this.SbIconStatePath) || !File.Exists(this.SbIconStatePath))
                 {
                     var iphone = _ipod.iPhoneObject;

@@ -191,8 +191,6 @@ namespace LormeMex.Parsers.Information
         {
             // Returns null, not an empty list, when no database could be opened.
             List<VoiceMail> voiceMails=null;
-            // If fetching fails, dbPath keeps its previous value, so an older database may be
-            // read.
             GetVoicemailDataBase(ReadType);
             if (OpenDBCon())
             {
@@ -287,6 +285,7 @@ namespace LormeMex.Parsers.Information
         /// </summary>
         private void GetVoicemailDataBase(int ReadType)
         {
+            dbPath = null;
             if (ReadType == 0)
             {
                 if (GetDeviceDataBaseFileRelay())

@@ -121,7 +121,7 @@ namespace LormeMex.Transfer.Util.Photo
                 int cutwidth;
                 if (cuttype == "H")//横截
                 {
-                    cutx = (originalImage.Width - height) / 2;
+                    cutx = (originalImage.Width - originalImage.Height) / 2;
                     cuty = 0;
                     cutheight = originalImage.Height;
                     cutwidth = originalImage.Height * height / width;
@@ -129,7 +129,7 @@ namespace LormeMex.Transfer.Util.Photo
                 else//竖截
                 {
                     cutx = 0;
-                    cuty = (originalImage.Height - width) / 2;
+                    cuty = (originalImage.Height - originalImage.Width * height / width) / 2;
                     cutheight = originalImage.Width;
                     cutwidth = originalImage.Width * height / width;
                 }
