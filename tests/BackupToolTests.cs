@@ -129,16 +129,7 @@ namespace MacIosService.Tests
             string source = Path.GetTempFileName(), target = Path.GetTempFileName();
             TestBackup.RunSql(source, alarm + "insert into Alarm (ROWID, trigger_date, location_id, acknowledgedDate) values (1, 100.5, 7, 200.5);");
             TestBackup.RunSql(target, alarm);
-            using (var sourceConn = new SqliteConnection("Data Source=" + source + ";Version=3;"))
-            using (var targetConn = new SqliteConnection("Data Source=" + target + ";Version=3;"))
-            {
-                sourceConn.Open();
-                targetConn.Open();
-                Run("TransAlarmTable", new SqliteCommand(sourceConn), new SqliteCommand(targetConn), "8");
-            }
-            Assert.Equal("100.5 7 200.5", TestBackup.Query(target, "select trigger_date || ' ' || location_id || ' ' || acknowledgedDate from Alarm").Single()[0]);
-
-            // Two version 6 backups: their CalendarItem tables have no participation_status_modified_date.
+            // Version 6 CalendarItem tables have no participation_status_modified_date.
             string item = "CREATE TABLE CalendarItem (ROWID INTEGER PRIMARY KEY, " + string.Join(", ", ("summary location_id description start_date start_tz end_date all_day " +
                 "calendar_id orig_item_id orig_date organizer_id self_attendee_id status invitation_status availability privacy_level url last_modified sequence_num " +
                 "birthday_id modified_properties external_tracking_status external_id external_mod_tag unique_identifier external_schedule_id external_rep response_comment " +
@@ -152,8 +143,10 @@ namespace MacIosService.Tests
             {
                 sourceConn.Open();
                 targetConn.Open();
+                Run("TransAlarmTable", new SqliteCommand(sourceConn), new SqliteCommand(targetConn), "8");
                 Run("TransCalendarItemTable", new SqliteCommand(sourceConn), new SqliteCommand(targetConn), "6");
             }
+            Assert.Equal("100.5 7 200.5", TestBackup.Query(target, "select trigger_date || ' ' || location_id || ' ' || acknowledgedDate from Alarm").Single()[0]);
             Assert.Equal("3 Standup 400000000.5", TestBackup.Query(target, "select ROWID || ' ' || summary || ' ' || start_date from CalendarItem").Single()[0]);
         }
 

@@ -96,22 +96,9 @@ namespace GarbeVex
                             phantom_master, 
                             participation_status_modified_date FROM CalendarItem;";
 
-            // Select used for version "6". It is the same as the one above but without
-            // participation_status_modified_date, which a version 6 table doesn't have.
-            string sqliteCommandText2 = "SELECT ROWID, summary, location_id, description, start_date, start_tz, end_date, all_day, " +
-                            @"calendar_id, orig_item_id, orig_date, organizer_id, self_attendee_id, 
-                            status, invitation_status, availability, privacy_level, 
-                            url, last_modified, sequence_num, birthday_id, 
-                            modified_properties, external_tracking_status, external_id, 
-                            external_mod_tag, unique_identifier, external_schedule_id, 
-                            external_rep, response_comment, hidden, has_recurrences, 
-                            has_attendees, UUID, entity_type, priority, 
-                            due_date, due_tz, due_all_day, completion_date, creation_date, 
-                            conference, display_order, created_by_id, modified_by_id, 
-                            shared_item_created_date, shared_item_created_tz, 
-                            shared_item_modified_date, shared_item_modified_tz, 
-                            invitation_changed_properties, default_alarm_removed, 
-                            phantom_master FROM CalendarItem;";
+            // Select used for version "6": the one above up to phantom_master, as a version 6 table
+            // has no participation_status_modified_date.
+            string sqliteCommandText2 = sqliteCommandText1.Substring(0, sqliteCommandText1.IndexOf("phantom_master") + "phantom_master".Length) + " FROM CalendarItem;";
 
             // Insert used for versions "7" and "8". It ends with
             // participation_status_modified_date.
