@@ -11,7 +11,7 @@ namespace MacIosService.Tests
     public class ReplyNumberTests
     {
         [Fact]
-        public void AnIntKeepsItsValue()
+        public void NumbersKeepTheirValue()
         {
             // Sent value, then what comes back: CoreFoundation has no unsigned numbers, so these widen.
             foreach (object[] pair in new[] { new object[] { 12, 12 }, new object[] { (ushort)40000, 40000 },
