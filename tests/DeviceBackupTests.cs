@@ -77,7 +77,7 @@ namespace MacIosService.Tests
         }
 
         [Fact]
-        public void ExtractDeviceDBFilesCopiesTheMediaLibraryOrNotesThatItIsMissing()
+        public void ExtractDeviceDBFilesCopiesTheDatabasesOrNotesThatTheMediaLibraryIsMissing()
         {
             using (var session = new DeviceSession(_service, "00008030-EXTRACTDB001"))
             {
@@ -91,6 +91,11 @@ namespace MacIosService.Tests
                 Assert.True(ExtractDeviceDBFiles.IsDeviceMediaLibraryExist[ipod.DeviceInfo.SerialNumber]);
                 Assert.Equal("library", File.ReadAllText(ipod.MediaDBPath));
                 Assert.Equal("wal", File.ReadAllText(ipod.MediaDBPath + "-wal"));
+
+                MediaDevice.WriteDeviceFile(session, "/Books/Sync/Database/OutstandingAssets_4.sqlite", new byte[] { 4 });
+                var books = new ExtractDeviceDBFiles(ipod, ExtractType.Books);
+                books.StartExtract();
+                Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(books.NativeDbPath));
 
                 File.Delete(Path.Combine(itunes, "MediaLibrary.sqlitedb"));
                 ipod.MediaDBPath = null;

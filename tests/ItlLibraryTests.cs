@@ -86,12 +86,12 @@ namespace MacIosService.Tests
 
         /// <summary>Two tracks with a location and one without, the master, Music and Podcasts
         /// playlists, one podcast with its artwork, the end block and the trailing path.</summary>
-        public static ItlBuilder Sample()
+        public static ItlBuilder Sample(string firstSong = "First Song")
         {
             var itl = new ItlBuilder();
             var hdsm = itl.Block("hdsm", 96); Put(hdsm, 12, 1); itl.Add(hdsm);
             var htlm = itl.Block("htlm", 92); Put(htlm, 8, 3); itl.Add(htlm);
-            itl.Track(1, 4000000, 7, 80, 0x20, "First Song", "Ann", "C:\\Music\\first.mp3");
+            itl.Track(1, 4000000, 7, 80, 0x20, firstSong, "Ann", "C:\\Music\\first.mp3");
             itl.Track(2, 3000000, 0, 0, 1, "Second Song", "Bob", "C:\\Music\\second.mp3");
             itl.Track(5, 10, 0, 0, 1, "Gone", "Nobody", null);
             itl.Add(itl.Block("hplm", 92));
@@ -195,9 +195,10 @@ namespace MacIosService.Tests
         [Fact]
         public void WritesNewTracksIntoTheLibraryAndItsMasterAndCategoryPlaylists()
         {
+            var parser = new ParseLibrary();
+            Assert.NotNull(parser.parse(Write(ItlBuilder.Sample("A song whose name moves every later block").File(102400))));
             ItlBuilder itl = ItlBuilder.Sample();
             FileInfo file = Write(itl.File(102400));
-            var parser = new ParseLibrary();
             Assert.NotNull(parser.parse(file));
             parser.totalPreHpimPos = itl.MasterOrigin;
             parser.categoryPreHpimPos = itl.MusicOrigin;

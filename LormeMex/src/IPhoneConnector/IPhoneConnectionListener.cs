@@ -364,7 +364,7 @@ namespace IPhoneConnector
 		{
 			try
 			{
-				AppleApplicationSupportDir = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Apple Inc.\\Apple Application Support", "InstallDir", Environment.CurrentDirectory).ToString();
+				AppleApplicationSupportDir = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Apple Inc.\\Apple Application Support", "InstallDir", Environment.CurrentDirectory)?.ToString();
 				if (m_list == null)
 				{
 					m_list = new List<string>();

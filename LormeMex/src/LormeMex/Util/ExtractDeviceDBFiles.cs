@@ -246,9 +246,9 @@ namespace LormeMex.Util
                     DBPaths.Add("/PhotoData/Photos.sqlite-wal", "");
                     break;              
                 case ExtractType.Books:
-                    DBPaths.Add("/Books/Photos.sqlite", "");
-                    DBPaths.Add("/Books/Photos.sqlite-shm", "");
-                    DBPaths.Add("/Books/Photos.sqlite-wal", "");
+                    DBPaths.Add("/Books/Sync/Database/OutstandingAssets_4.sqlite", "");
+                    DBPaths.Add("/Books/Sync/Database/OutstandingAssets_4.sqlite-shm", "");
+                    DBPaths.Add("/Books/Sync/Database/OutstandingAssets_4.sqlite-wal", "");
                     break;
                 case ExtractType.iTunesCDB:  
                     break; 

@@ -514,8 +514,11 @@ namespace ObmeNia.LibraryAnalyze
             this.file = file;
             var sourceFileSize = file.Length;
             BinaryReader reader = null;
-            // Only these three lists are cleared. diagnostics, resourcesWithArtwork and the
-            // current* fields keep what earlier parses left.
+            // The lists are cleared. The current* fields keep what earlier parses left.
+            if (diagnostics != null && diagnostics.Count > 0)
+                diagnostics.Clear();
+            if (resourcesWithArtwork != null && resourcesWithArtwork.Count > 0)
+                resourcesWithArtwork.Clear();
             if (playlists != null && playlists.Count > 0)
                 playlists.Clear();
             if (podcasts != null && podcasts.Count > 0)
